@@ -1,0 +1,101 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using IXTADOR.Shared.Services.General.Framework;
+using IXTADOR.Shared.Services.JobManager.Jobs;
+using IXTADOR.Shared.Services.JobManager.Workers;
+
+namespace IXTADOR.Shared.Services.JobManager
+{
+    public class PullFromQueueWorker : IWorker
+    {
+        private readonly IThreadSafeQueue<IJob> _queue;
+
+        private CancellationTokenSource _tokenSource;
+
+        private bool _running;
+        public PullFromQueueWorker(IThreadSafeQueue<IJob> queue)
+        {
+            _queue = queue;
+        }
+
+        public bool DoWork(IJob job)
+        {
+            _queue.Enqueue(job);
+            return true;
+        }
+
+        /// <summary>
+        /// The loop polls once a second while the queue is empty, and it checks _running only
+        /// between jobs.
+        /// </summary>
+        public async void Start()
+        {
+            _running = true;
+            while (_running)
+            {
+                IJob job;
+                if (_queue.TryDequeue(out job))
+                {
+                    // Jobs marked Cancelling, or already finished, are dropped here without being
+                    // run.
+                    if (job.Status != JobStatus.Pending)
+                    {
+                        continue;
+                    }
+
+                    Job = job;
+                    await ExecuteJob(job);
+                    Job = null;
+                    continue;
+                }
+
+                await Task.Delay(1000);
+            }
+        }
+
+        public void Stop(bool cancel = false)
+        {
+            _running = false;
+
+            if (cancel)
+            {
+                _tokenSource?.Cancel();
+            }
+        }
+
+        private async Task ExecuteJob(IJob job)
+        {
+            // The token is shared by both attempts, so Stop(true) cancels a retry as well as the
+            // first run.
+            _tokenSource = new CancellationTokenSource();
+            var completed = await ExecuteWithTimeout(job, _tokenSource.Token);
+            if (!completed)
+            {
+                // A second attempt runs only after a timeout; a job whose activity failed returns
+                // before the delay and counts as completed.
+                completed = await ExecuteWithTimeout(job, _tokenSource.Token);
+                if (!completed)
+                {
+                    var exception = new JobTimeoutException("Job took too long to complete");
+                    job.Fail(exception);
+                }
+            }
+        }
+
+        private async Task<bool> ExecuteWithTimeout(IJob job, CancellationToken token)
+        {
+            // The limit is 360000 ms (6 minutes) for long-running jobs and 120000 ms (2 minutes)
+            // otherwise.
+            var timespan = job.JobType == JobType.LongRunning ? 360000 : 120000;
+            var delayTask = Task.Delay(timespan, token);
+            await Task.WhenAny(delayTask, job.RunActivity(token));
+            // The result is true when the job finished before the delay ended; a cancelled token
+            // also completes the delay and counts as a timeout.
+            return !delayTask.IsCompleted;
+        }
+
+        public bool IsBusy => Job != null;
+        public IJob Job { get; private set; }
+    }
+}

@@ -1,0 +1,21 @@
+namespace IXTADOR.Shared.Services.Locks.DataTransferObjects
+{
+    /// <summary>
+    /// Drill-hole lock as returned by the service; the nullable fields may be absent from the
+    /// reply.
+    /// </summary>
+    public class MicroServiceBoreholeLockData
+    {
+        public string ProjectId { get; set; }
+        public string BoreholeId { get; set; }
+        public bool IsBoreholeLocked { get; set; }
+        public string LockedBy { get; set; }
+        public double? LockInaccessibleTime { get; set; }
+        public string UnlockedBy { get; set; }
+        public bool? IsMine { get; set; }
+        /// <summary>
+        /// This is the amount of time remianing until the lock automatically expires
+        /// </summary>
+        public double? AutomaticLockTime { get; set; }
+    }
+}

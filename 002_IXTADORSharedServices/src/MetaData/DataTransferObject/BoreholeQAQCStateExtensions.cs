@@ -1,0 +1,55 @@
+using System.Linq;
+
+namespace IXTADOR.Shared.Services.MetaData.DataTransferObject
+{
+    /// <summary>
+    /// Model to wire mapping. DepthPoints, DepthSegmentEditing, their History lists and both QA
+    /// lists must be non-null, or this throws.
+    /// </summary>
+    public static class BoreholeQAQCStateExtensions
+    {
+        public static BoreholeQAQCStateDto ToDto(this IBoreholeQAQCState state)
+        {
+            var stateDto = new BoreholeQAQCStateDto
+            {
+                _id = state._id,
+                projectId = state.ProjectId,
+                depthPoints = new BoreholeQAQCStateDto.Depthpoints
+                {
+                    completed = state.DepthPoints.Completed,
+                    dateModified = state.DepthPoints.DateModified,
+                    history = state.DepthPoints.History.Select(x => x.ToDto()).ToArray()
+                },
+                depthsegmentediting = new BoreholeQAQCStateDto.Depthsegmentediting
+                {
+                    completed = state.DepthSegmentEditing.Completed,
+                    dateModified = state.DepthSegmentEditing.DateModified,
+                    history = state.DepthSegmentEditing.History.Select(x => x.ToDto()).ToArray()
+                },
+                coreLogging = state.CoreLogging.ToArray(),
+                spectralClassification = state.SpectralClassification.ToArray()
+            };
+            return stateDto;
+        }
+
+        /// <summary>
+        /// Only date and user go into a history entry, so Completed, CompletedDate, Type and the
+        /// ids are dropped. A null User throws here.
+        /// </summary>
+        private static BoreholeQAQCStateDto.History ToDto(this StateBase state)
+        {
+            return new BoreholeQAQCStateDto.History
+            {
+                dateModified = state.DateModified,
+                user = new BoreholeQAQCStateDto.User
+                {
+                    _id = state.User._id,
+                    username = state.User.username,
+                    firstName = state.User.firstname,
+                    lastName = state.User.lastname,
+                    email = state.User.email
+                }
+            };
+        }
+    }
+}

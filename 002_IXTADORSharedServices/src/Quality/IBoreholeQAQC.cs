@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace IXTADOR.Shared.Services.Quality
+{
+    /// <summary>
+    /// QA/QC metadata for a borehole, returned as one entry per box.
+    /// </summary>
+    public interface IBoreholeQAQC
+    {
+        Task<List<BoxQAQCMetaDataDto>> GetQAQCMetaData(CancellationToken cancellationToken);
+    }
+}

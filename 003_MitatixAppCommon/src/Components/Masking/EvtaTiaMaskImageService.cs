@@ -1,0 +1,12 @@
+using Mitatix.App.Common.Services.Image;
+
+namespace Mitatix.App.Common.Components.Masking
+{
+    public interface EvtaTiaMaskImageService
+    {
+        /// <summary>
+        /// Nullable so "no count known" stays distinct from zero issues.
+        /// </summary>
+        int? IssueCount(ImageDisplayModel image);
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using Mitatix.App.Common.Redux;
+
+namespace Mitatix.App.Common.Components.ProjectFinder.Project.Messages
+{
+    /// <summary>
+    /// Reports a failed borehole group load for one project, with the exception.
+    /// </summary>
+    public class FetchBoreholeGroupsFailed : Message, IProjectSpecific
+    {
+        public const string Type = "FetchBoreholeGroupsFailed";
+        public FetchBoreholeGroupsFailed(string projectId, Exception exception) : base(Type)
+        {
+            ProjectId = projectId;
+            Exception = exception;
+        }
+
+        public Exception Exception { get; }
+
+        public string ProjectId { get; }
+    }
+}

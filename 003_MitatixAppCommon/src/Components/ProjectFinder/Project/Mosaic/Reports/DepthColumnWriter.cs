@@ -1,0 +1,53 @@
+using System.Text;
+
+namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
+{
+    /// <summary>
+    /// Writes a single heading column for a tabular depth export.
+    /// </summary>
+    public class DepthColumnWriter : IDepthColumnWriter
+    {
+        private double[] _depthValues;
+        private double[] _fromDepthValues;
+        private double[] _toDepthValues;
+        private bool _useSingleDepthColumn;
+
+        public StringBuilder StringBuilder { get; } = new StringBuilder();
+
+        /// <summary>
+        /// The one heading text written by WriteHeading.
+        /// </summary>
+        public DepthColumnWriter(string columnName) => ColumnName = columnName;
+
+        public string ColumnName { get; }
+
+        public void InitializeWithValues(double[] depthValues)
+        {
+            _depthValues = depthValues;
+            // This flag picks which array RowCount reads.
+            _useSingleDepthColumn = true;
+        }
+
+        public void InitializeWithValues(double[] fromValues, double[] toValues)
+        {
+            _fromDepthValues = fromValues;
+            _toDepthValues = toValues;
+            _useSingleDepthColumn = false;
+        }
+
+        /// <summary>
+        /// Clears first, so calling it again replaces the heading instead of appending a second
+        /// one.
+        /// </summary>
+        public void WriteHeading()
+        {
+            StringBuilder.Clear();
+            StringBuilder.Append(ColumnName);
+        }
+
+        /// <summary>
+        /// Counts rows from the single array or from the "from" array; a null array gives 0 rows.
+        /// </summary>
+        public int RowCount => _useSingleDepthColumn ? _depthValues?.Length ?? 0 : _fromDepthValues?.Length ?? 0;
+    }
+}

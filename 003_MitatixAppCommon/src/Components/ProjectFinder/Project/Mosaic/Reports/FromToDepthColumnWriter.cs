@@ -1,0 +1,85 @@
+using System.Text;
+
+namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
+{
+    /// <summary>
+    /// Writes separate from and to heading columns for a tabular depth export.
+    /// </summary>
+    public class FromToDepthColumnWriter : IDepthColumnWriter
+    {
+        private readonly string _fromColumnName;
+        private readonly string _toColumnName;
+        private double[] _depthValues;
+        private double[] _fromDepthValues;
+        private double[] _toDepthValues;
+        private bool _useSingleDepthColumn;
+
+        public StringBuilder StringBuilder { get; } = new StringBuilder();
+
+        public FromToDepthColumnWriter(string fromColumnName, string toColumnName)
+        {
+            _fromColumnName = fromColumnName;
+            _toColumnName = toColumnName;
+        }
+
+        public void InitializeWithValues(double[] depthValues)
+        {
+            _depthValues = depthValues;
+            _useSingleDepthColumn = true;
+        }
+
+        public void InitializeWithValues(double[] fromValues, double[] toValues)
+        {
+            _fromDepthValues = fromValues;
+            _toDepthValues = toValues;
+            _useSingleDepthColumn = false;
+        }
+
+        public void WriteHeading()
+        {
+            StringBuilder.Clear();
+            // The two names are joined by a comma with no quoting, so a name that contains a comma
+            // shifts the columns after it.
+            StringBuilder.Append(_fromColumnName + "," + _toColumnName);
+        }
+
+        /// <summary>
+        /// Scans back from the row before this one for the nearest depth that is not -9999; returns
+        /// -9999 when every earlier depth is -9999 or the row is 0.
+        /// </summary>
+        private double ValueBefore(int row)
+        {
+            for (var i = row - 1; i >= 0; i--)
+            {
+                var depth = _depthValues[i];
+
+                // -9999 marks a missing depth and is skipped.
+                if (depth != -9999d)
+                    return depth;
+            }
+
+            return -9999d;
+        }
+
+        /// <summary>
+        /// Scans forward from the row after this one; returns -9999 when no later depth is present.
+        /// </summary>
+        private double ValueAfter(int row)
+        {
+            for (var i = row + 1; i < _depthValues.Length; i++)
+            {
+                var depth = _depthValues[i];
+
+                if (depth != -9999d)
+                    return depth;
+            }
+
+            return -9999d;
+        }
+
+        /// <summary>
+        /// Counts rows from the single array or from the "from" array; a null array gives 0 rows.
+        /// </summary>
+        public int RowCount => _useSingleDepthColumn ? _depthValues?.Length ?? 0 : _fromDepthValues?.Length ?? 0;
+    }
+}

@@ -1,0 +1,16 @@
+using System.Linq;
+using IXTADOR.Shared.Services.Report;
+
+namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes
+{
+    public class MoreThanOneSeriesVisibleRequirement : IReportRequirement
+    {
+        public bool IsMet(DefaultDepthReport depthReport)
+        {
+            if (depthReport == null) return false;
+
+            // Combined visible count across this report and its linked report must be two or more.
+            return (depthReport.LinkedReport?.VisibleSeries?.Count() ?? 0) + (depthReport.VisibleSeries?.Count() ?? 0) > 1;
+        }
+    }
+}

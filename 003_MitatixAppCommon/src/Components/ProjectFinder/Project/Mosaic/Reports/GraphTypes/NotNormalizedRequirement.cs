@@ -1,0 +1,15 @@
+using IXTADOR.Shared.Services.Report;
+
+namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes
+{
+    public class NotNormalizedRequirement : IReportRequirement
+    {
+        public bool IsMet(DefaultDepthReport depthReport)
+        {
+            if (depthReport == null) return false;
+
+            // Passes only when normalisation is off; a null report fails.
+            return !depthReport.Normalize;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
+using Mitatix.App.Common.Redux;
+
+namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages
+{
+    /// <summary>
+    /// Mouse button pressed over a class number with Ctrl held.
+    /// </summary>
+    public class MouseCtrlDownClassNumber : Message, IBoreholeSpecific
+    {
+        public MouseCtrlDownClassNumber(string boreholeId, ClassNumber classNumber) : base(Type)
+        {
+            BoreholeId = boreholeId;
+            ClassNumber = classNumber;
+        }
+
+        public string BoreholeId { get; }
+        public ClassNumber ClassNumber { get; }
+
+        public const string Type = "MouseCtrlDownClassNumber";
+    }
+}

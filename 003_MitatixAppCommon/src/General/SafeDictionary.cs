@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Concurrent;
+
+namespace Mitatix.App.Common.General
+{
+    /// <summary>
+    /// A dictionary implementation that provides thread-safety.
+    /// </summary>
+    /// <typeparam name="TKey"></typeparam>
+    /// <typeparam name="TValue"></typeparam>
+    public class SafeDictionary<TKey, TValue> : ConcurrentDictionary<TKey, TValue>
+    {
+        /// <summary>
+        /// Constructs a thread-safe dictionary.
+        /// </summary>
+        public SafeDictionary() : base()
+        { }
+
+        /// <summary>
+        /// Thread-safe addition to a dictionary.
+        /// </summary>
+        /// <param name="key"></param>
+        /// <param name="value"></param>
+        public new void Add(TKey key, TValue value)
+        {
+            // Hides the base Add so a duplicate key throws, matching Dictionary.Add, rather than
+            // being silently ignored as TryAdd would allow.
+            if (!TryAdd(key, value))
+            {
+                // The check and insert are one atomic TryAdd, so two threads adding the same key
+                // cannot both succeed.
+                throw new ArgumentException("An element with the same key already exists.");
+            }
+        }
+
+        /// <summary>
+        /// Thread-safe removal from a dictionary.
+        /// </summary>
+        /// <param name="key"></param>
+        public new bool Remove(TKey key)
+        {
+            // The removed value is discarded; the result is false when the key was absent.
+            return TryRemove(key, out var value);
+        }
+    }
+}
