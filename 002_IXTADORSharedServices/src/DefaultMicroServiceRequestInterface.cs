@@ -859,7 +859,7 @@ namespace IXTADOR.Shared.Services {
 				} else {
 					// The error text is fetched once with a 1000 length limit and reused by both
 					// the not-found exception and the generic exception.
-					string reason = await response.GetErrorMessageAsync (maxReasonLength: 1000);
+					string reason = await response.GetErrorMessageAsync (maxContentLength: 1000);
 
 					if (response.StatusCode == System.Net.HttpStatusCode.NotFound) {
 						isRetry = true;

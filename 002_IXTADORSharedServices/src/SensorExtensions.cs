@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
-using IXTADOR.Shared.Contracts.Enums;
 
 namespace IXTADOR.Shared.Services
 {

@@ -1,5 +1,3 @@
-using IXTADOR.Shared.Contracts.Enums;
-
 namespace IXTADOR.Shared.Services
 {
     public abstract class SensorTitleBase : ISensorTitle

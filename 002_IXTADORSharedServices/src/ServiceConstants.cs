@@ -19,6 +19,14 @@ namespace IXTADOR.Shared.Services
         public const string DateModifiedHeader = "X-Date-Modified";
 
         /// <summary>
+        /// File type ids of the global spectral libraries.
+        /// </summary>
+        public enum GlobalLibraryType
+        {
+            DominantMaterial = 386,
+        }
+
+        /// <summary>
         /// Values are set explicitly from 0 to 10; add new members after 10 rather than renumbering
         /// existing ones.
         /// </summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using IXTADOR.Shared.Services.Classification.DataTransferObjects;
 
 namespace IXTADOR.Shared.Services.Classification;

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
 using IXTADOR.Shared.Services.Classification.DataTransferObjects;
 using IXTADOR.Shared.Services.General.Extensions;
 

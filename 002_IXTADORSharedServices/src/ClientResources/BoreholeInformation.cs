@@ -3,6 +3,7 @@ using IXTADOR.Shared.Services.General;
 using IXTADOR.Shared.Services.General.Parsing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using UnixDateTimeConverter = IXTADOR.Shared.Services.General.Parsing.UnixDateTimeConverter;
 using System;
 
 namespace IXTADOR.Shared.Services.ClientResources

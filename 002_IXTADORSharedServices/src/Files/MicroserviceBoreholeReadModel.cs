@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using IXTADOR.Shared.Helpers;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 
 namespace IXTADOR.Shared.Services.Files

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using IXTADOR.Shared.Helpers;
 using IXTADOR.Shared.Services.Files.DataTransferObjects;
 using IXTADOR.Shared.Services.ImageProduct;
 using Newtonsoft.Json;

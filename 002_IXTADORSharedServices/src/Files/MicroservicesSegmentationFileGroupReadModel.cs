@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using IXTADOR.Shared.Platform.Temp;
 using IXTADOR.Shared.Services.Authentication;
 using IXTADOR.Shared.Services.Files.DataTransferObjects;
 using IXTADOR.Shared.Services.General.Parsing;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IXTADOR.Shared.JSON;
 using IXTADOR.Shared.Services.General;
 using IXTADOR.Shared.Services.General.Parsing;
 using Newtonsoft.Json;

@@ -26,7 +26,7 @@ namespace IXTADOR.Shared.Services.Files
         public async Task<IFile> GetLatestFile(string url)
         {
             var cachebleString = await _requestInterface.Request<string>(url);
-            return new RemoteFile(cachebleString.Data, _authenticationContext);
+            return new RemoteFile(cachebleString, _authenticationContext);
         }
     }
 }

@@ -238,7 +238,7 @@ namespace IXTADOR.Shared.Services.General
                 {
                     // The file is opened with replace, so it is overwritten. The settings below
                     // drop nulls and default values to keep the file small.
-                    using (var deviceStream = _dataStore.GetWriteStream(key, replace: true))
+                    using (var deviceStream = _dataStore.GetWriteStream(key, clearFileContents: true))
                     using (var writer = new StreamWriter(deviceStream))
                     using (var jsonWriter = new JsonTextWriter(writer)) 
                     {

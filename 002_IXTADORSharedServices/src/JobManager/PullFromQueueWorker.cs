@@ -39,7 +39,7 @@ namespace IXTADOR.Shared.Services.JobManager
                 {
                     // Jobs marked Cancelling, or already finished, are dropped here without being
                     // run.
-                    if (job.Status != JobStatus.Pending)
+                    if (job.Status != JobStatus.Initialized)
                     {
                         continue;
                     }

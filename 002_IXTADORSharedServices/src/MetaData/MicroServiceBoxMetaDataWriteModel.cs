@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using IXTADOR.Shared.Services.MetaData.SubModels;
 
 namespace IXTADOR.Shared.Services.MetaData
 {

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using IXTADOR.Shared.Services.Diagnostics;
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
 using IXTADOR.Shared.Services.General;
 using IXTADOR.Shared.Services.General.Parsing;

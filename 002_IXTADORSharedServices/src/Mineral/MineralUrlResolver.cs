@@ -1,5 +1,3 @@
-using IXTADOR.Shared.Services.Location.DataTransferObjects;
-
 namespace IXTADOR.Shared.Services.Mineral
 {
     /// <summary>

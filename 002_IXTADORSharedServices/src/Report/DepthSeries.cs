@@ -4,14 +4,10 @@ using System.Linq;
 using IXTADOR.Shared.Services.General;
 using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.General.Extensions;
-using IXTADOR.Shared.Services.Messaging;
 using IXTADOR.Shared.Services.Mineral;
 using IXTADOR.Shared.Services.Report.Containers;
-using IXTADOR.Shared.Services.Report.Containers.Settings;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
-using IXTADOR.Shared.Services.Report.Messages;
 using IXTADOR.Shared.Services.Report.Settings;
-using IXTADOR.Shared.Services.Report.RDF.Containers;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Newtonsoft.Json;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using IXTADOR.Shared.Services.SpectralOperations.DataTransferObjects;
-using Spectrum.BusinessLogic.SpectralOperations;
-using Spectrum.BusinessLogic.SpectralOperations.DataTransferObjects;
 
 namespace IXTADOR.Shared.Services.SpectralOperations {
     /// <summary>

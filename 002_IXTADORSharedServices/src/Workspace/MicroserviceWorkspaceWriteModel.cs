@@ -53,7 +53,7 @@ namespace IXTADOR.Shared.Services.Workspace
 
             // The interface validates the status, and the call after it throws again if a failed
             // response still gets through.
-            var resp = await _requestInterface.DeleteData(url, validateStatusCode: true);
+            var resp = await _requestInterface.DeleteData(url, retry: true);
             resp.EnsureSuccessStatusCode();
         }
     }

@@ -24,7 +24,7 @@ namespace IXTADOR.Shared.Services.Classification.DataTransferObjects
         public static ClassificationMineralMappingSaveFormat ToSaveFormat(this ClassificationMapping classification)
         {
             var convertedClassification = classification
-                .UnsafeConvert<ClassificationMineralMappingSaveFormat>(disable: true);
+                .UnsafeConvert<ClassificationMineralMappingSaveFormat>(camelCase: true);
 
             // Set explicitly because the enum SensorId does not carry over by the generic
             // conversion into the integer field.
@@ -54,7 +54,7 @@ namespace IXTADOR.Shared.Services.Classification.DataTransferObjects
         public static ClassificationGroupSaveFormat ToSaveFormat(this ClassificationGroup classification)
         {
             var convertedClassificationGroup = classification
-                .UnsafeConvert<ClassificationGroupSaveFormat>(disable: false);
+                .UnsafeConvert<ClassificationGroupSaveFormat>(camelCase: false);
 
             // Overwrites the converted value with the enum's name text, as the save format stores
             // SOMLEVELNAME as a string.
@@ -68,7 +68,7 @@ namespace IXTADOR.Shared.Services.Classification.DataTransferObjects
 
         public static MineralGroupMappingSaveFormat ToSaveFormat(this MineralClassMapping mineralGroup)
         {
-            return mineralGroup.UnsafeConvert<MineralGroupMappingSaveFormat>(disable: true);
+            return mineralGroup.UnsafeConvert<MineralGroupMappingSaveFormat>(camelCase: true);
         }
 
         #endregion

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace IXTADOR.Shared.Services.Files.DataStructures;
 
 public static class LineNumberValuePairExtensions

@@ -30,7 +30,7 @@ namespace IXTADOR.Shared.Services.General.Security
 
             if (item.AccessControl.Everyone != null)
             {
-                if (item.AccessControl.Everyone == Permission.Read)
+                if (item.AccessControl.Everyone == Permission.VIEW)
                 {
                     return item;
                 }

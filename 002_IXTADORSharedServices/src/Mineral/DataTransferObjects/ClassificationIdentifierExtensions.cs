@@ -12,7 +12,7 @@ namespace IXTADOR.Shared.Services.Mineral.DataTransferObjects
         {
             if ( filter == null ) return false;
             // ClassificationGroup must not be null here.
-            return filter.ClassificationGroup.LIB_FILETYPEID == ( int )Constants.GlobalLibraryType.DominantMaterial && !filter.IsEdited;
+            return filter.ClassificationGroup.LIB_FILETYPEID == ( int )ServiceConstants.GlobalLibraryType.DominantMaterial && !filter.IsEdited;
         }
 
         /// <summary>

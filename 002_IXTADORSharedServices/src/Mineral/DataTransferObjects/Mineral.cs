@@ -7,7 +7,7 @@ namespace IXTADOR.Shared.Services.Mineral.DataTransferObjects
     /// A single mineral with always-present colour channels, unlike the nullable ones on a mineral
     /// group.
     /// </summary>
-    public class Mineral : IMineralColour, IEditableColour, IHasEditableTitle
+    public class Mineral : IMineralColour, IEditableColour, IHasEditableTitle, IPolymorphicColour
     {
         public Mineral()
         {

@@ -9,7 +9,7 @@ namespace IXTADOR.Shared.Services.Mineral.DataTransferObjects
     /// Colour channels are nullable so a group can arrive without colour; interface views read a
     /// missing channel as 0.
     /// </summary>
-    public class MineralGroup : IMineralColour, IEditableColour
+    public class MineralGroup : IMineralColour, IEditableColour, IPolymorphicColour
     {
         public string _id { get; set; }
         public int? MineralGroupId { get; set; }

@@ -9,7 +9,7 @@ namespace IXTADOR.Shared.Services.Report.Settings.DisplayModels;
 /// Display wrapper for a core log item; R, G and B are copied from the item's base colour when
 /// CoreLog is set.
 /// </summary>
-public class DisplayLithology : ILithologyColour
+public class DisplayLithology : ILithologyColour, IPolymorphicColour
 {
     private EvtaTiaLogItem _coreLog;
 

@@ -1,0 +1,6 @@
+namespace IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects
+{
+    public class AnnotationGroupPublishChangeResponse
+    {
+    }
+}
