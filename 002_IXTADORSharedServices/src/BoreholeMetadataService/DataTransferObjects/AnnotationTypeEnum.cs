@@ -6,5 +6,7 @@ namespace IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects
         /// Numbering starts at 1, so a default value of 0 matches no member.
         /// </summary>
         Boundary = 1,
+        Linear = 2,
+        Depth = 3,
     }
 }

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using IXTADOR.Shared.Services;
+using IXTADOR.Shared.Services.General.Extensions;
+using Xunit;
+
+namespace Mitatix.Tests.SharedServices
+{
+    public class RequestInterfaceTests
+    {
+        private static string Jwt(DateTime expires)
+        {
+            string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            return Part("{\"alg\":\"HS256\"}") + "." + Part("{\"exp\":" + (long)expires.UnixSecondsFromDate() + "}") + ".c2ln";
+        }
+
+        [Theory]
+        [InlineData("clientresources/v1/client", "/clientresources/v1/client")]
+        [InlineData("/clientresources//v1/client", "/clientresources/v1/client")]
+        public async Task RelativePathsAreJoinedToTheEndpoint(string relativePath, string expectedPath)
+        {
+            using (var service = new LoopbackService())
+            {
+                service.Reply(200, "[\"a\",\"b\"]");
+                var result = await service.Client().Request<List<string>>(relativePath);
+
+                Assert.Equal(new[] { "a", "b" }, result);
+                Assert.True(service.Requests.TryDequeue(out var request));
+                Assert.Equal("GET " + expectedPath, request.Item1);
+                Assert.Null(request.Item2["Authorization"]);
+            }
+        }
+
+        [Fact]
+        public async Task ASignedInRequestCarriesTheTokenAndTheModifiedDateAndAcceptsNotModified()
+        {
+            using (var service = new LoopbackService())
+            {
+                var token = Jwt(DateTime.UtcNow.AddHours(1));
+                var since = new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+                service.Reply(304, "");
+
+                var result = await service.Client(token).Request<List<string>>("projects", since);
+
+                Assert.Null(result.Data);
+                Assert.False(result.DidChange);
+                Assert.True(service.Requests.TryDequeue(out var request));
+                Assert.Equal("Bearer " + token, request.Item2["Authorization"]);
+                Assert.Equal(((long)since.UnixSecondsFromDate()).ToString(), request.Item2["X-Date-Modified"]);
+            }
+        }
+
+        /// <summary>
+        /// A server error is tried once more (after the interface's 10 s pause); a missing
+        /// resource is not.
+        /// </summary>
+        [Theory]
+        [InlineData(new[] { 500, 200 }, 2, null)]
+        [InlineData(new[] { 404 }, 1, typeof(HttpNotFound))]
+        public async Task ServerErrorsAreRetriedOnce(int[] statuses, int expectedRequests, Type expectedException)
+        {
+            using (var service = new LoopbackService())
+            {
+                foreach (var status in statuses)
+                    service.Reply(status, "\"done\"");
+
+                var call = service.Client().Request<string>("jobs/1");
+                if (expectedException == null)
+                    Assert.Equal("\"done\"", await call);
+                else
+                    Assert.IsType(expectedException, await Record.ExceptionAsync(() => call));
+                Assert.Equal(expectedRequests, service.Requests.Count);
+            }
+        }
+    }
+}
