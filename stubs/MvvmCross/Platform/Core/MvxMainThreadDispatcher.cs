@@ -2,7 +2,8 @@
 // registry here). The main thread is the one that runs the given System.Windows.Threading
 // Dispatcher (the one MitatixMvxApp captures and hands to its store): called on that thread, the
 // action runs at once; called from any other thread, it is queued onto that dispatcher
-// (BeginInvoke) and runs when the dispatcher's thread pumps. Given no dispatcher, every action runs
+// (BeginInvoke at Normal priority, the form Mono implements) and runs when the dispatcher's
+// thread pumps. Given no dispatcher, every action runs
 // at once on the calling thread. Constructing one makes it MvxSingleton<IMvxMainThreadDispatcher>.Instance.
 using System;
 using System.Windows.Threading;
@@ -42,7 +43,7 @@ namespace MvvmCross.Platform.Core
             }
             else
             {
-                _dispatcher.BeginInvoke(run);
+                _dispatcher.BeginInvoke(DispatcherPriority.Normal, run);
             }
         }
     }
