@@ -102,7 +102,7 @@ namespace Mitatix.App.SPA.Host.Bootstrappers
             container.Register<IResolver<ResolveFieldContext<MitaTixRoot>, Task<IReadOnlyList<SensorGroup>>>, SensorGroupsResolver>();
 
             container.Register<ITemplateService<BoxMaskTemplate>, BoxMaskTemplateService>();
-            container.Register<IDependencyResolver, DependencyResolver>();
+            container.Register<DependencyResolver>(new DependencyResolver(container));
         }
 
         protected override void RequestStartup(TinyIoCContainer container, IPipelines pipelines, NancyContext context)

@@ -13,7 +13,7 @@ namespace Mitatix.App.SPA.Host.Models
 
         public DateTime? DateModified { get; }
 
-        public SpaFile(Stream stream, string path, DateTime? dateModified)
+        public SpaFile(Stream stream, string path, DateTime? dateModified = null)
         {
             DateModified = dateModified;
             _stream = stream;

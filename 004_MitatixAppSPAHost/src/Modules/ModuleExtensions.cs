@@ -4,6 +4,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Mitatix.App.SPA.Host.Modules.GraphQLModules;
 using Mitatix.App.SPA.Host.Pages;
+using GraphQL.Execution;
+using ExecutionErrorJsonConverter = GraphQL.NewtonsoftJson.ExecutionErrorJsonConverter;
+using ExecutionResultJsonConverter = GraphQL.NewtonsoftJson.ExecutionResultJsonConverter;
 using Nancy;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -24,7 +27,8 @@ namespace Mitatix.App.SPA.Host.Modules {
                 // Camel-cased property names, so a property Name serializes as "name"; no
                 // indentation, unlike the query error body below.
                 var json = JsonConvert.SerializeObject(data, JsonFormatting, new JsonSerializerSettings {
-                    ContractResolver = new CamelCasePropertyNamesContractResolver()
+                    ContractResolver = new CamelCasePropertyNamesContractResolver(),
+                    Converters = { new ExecutionResultJsonConverter(), new ExecutionErrorJsonConverter(new ErrorInfoProvider()) }
                 });
                 // Nancy's implicit string conversion makes the JSON text the response body.
                 var response = (Response) json;
@@ -68,7 +72,8 @@ namespace Mitatix.App.SPA.Host.Modules {
                 // rather than as an error page.
                 Response response = JsonConvert.SerializeObject(e.Result, Formatting.Indented, 
                     new JsonSerializerSettings {
-                        ContractResolver = new CamelCasePropertyNamesContractResolver()
+                        ContractResolver = new CamelCasePropertyNamesContractResolver(),
+                        Converters = { new ExecutionResultJsonConverter(), new ExecutionErrorJsonConverter(new ErrorInfoProvider()) }
                     });
                 response.StatusCode = HttpStatusCode.BadRequest;
                 return response;

@@ -3,8 +3,7 @@ using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing.TrayMaskEditor;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.SPA.Host.Modules.GraphQLModules.Query;
-using static Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing.TrayMaskEditor
-    .Reducer;
+using Messages = Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing.TrayMaskEditor.Messages;
 
 namespace Mitatix.App.SPA.Host.Modules.CommandModule
 {
@@ -16,8 +15,8 @@ namespace Mitatix.App.SPA.Host.Modules.CommandModule
         /// </summary>
         private static System.Func<AppState, Message> GoBack = (appState) =>
         {
-            if (appState.NavigationState.CurrentlyEditing == NavigationState.EditingState.TrayMask ||
-                appState.NavigationState.CurrentlyEditing == NavigationState.EditingState.BoxMask)
+            if (appState.NavigationState.CurrentlyEditing == NavigationState.EditingState.CoreMaskEditing ||
+                appState.NavigationState.CurrentlyEditing == NavigationState.EditingState.BoxMaskEditing)
             {
                 if (!string.IsNullOrEmpty(appState.NavigationState.BoxId))
                 {

@@ -31,7 +31,7 @@ namespace Mitatix.App.SPA.Host.Modules.CommandModule
 
             // First throws when no registered command matches, so an unknown name never reaches
             // the handler; matching ignores case, so "goback" works.
-            Query.Command command = AvailableCommands.Commands.Keys
+            GraphQLModules.Query.Command command = AvailableCommands.Commands.Keys
                 .First(c => string.Equals(c.Name, commandName, System.StringComparison.InvariantCultureIgnoreCase));
 
             // The command builds its message from the current state, which may yield null when

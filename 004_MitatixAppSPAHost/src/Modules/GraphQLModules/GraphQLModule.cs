@@ -4,6 +4,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules
     using System.Threading;
     using System.Threading.Tasks;
     using GraphQL;
+    using GraphQL.NewtonsoftJson;
     using GraphQL.Types;
     using Nancy;
     using Nancy.ModelBinding;
@@ -41,14 +42,14 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules
 
             // Variables are converted before execution so the executer receives GraphQL inputs,
             // not raw JSON.
-            var inputs = query.Variables.ToInputs();
+            var inputs = new GraphQLSerializer().ReadNode<Inputs>(query.Variables);
 
             var result = await this._executer.ExecuteAsync(c =>
             {
                 c.Schema = this._schema;
                 c.Query = query.Query;
                 c.OperationName = query.OperationName;
-                c.Inputs = inputs;
+                c.Variables = inputs;
             }).ConfigureAwait(false);
 
             // Any error at all, even alongside partial data, turns the result into a thrown

@@ -15,7 +15,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules
         /// Resolvers are taken from the container here so the query and mutation roots receive them
         /// through their constructors.
         /// </summary>
-        public MitaTixSchema(IDependencyResolver resolver)
+        public MitaTixSchema(Resolvers.DependencyResolver resolver)
             : base(resolver)
         {
             // Each resolver is looked up by its exact generic signature, so a registration must

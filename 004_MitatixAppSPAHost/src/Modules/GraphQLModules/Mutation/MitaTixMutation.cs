@@ -1,3 +1,4 @@
+using GraphQL;
 using GraphQL.Types;
 using Mitatix.App.SPA.Host.Modules.GraphQLModules.Common;
 using Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers;
@@ -204,38 +205,32 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Mutation
         {
             // Every argument is non-null, so a request missing any of them is refused before the
             // resolver runs.
-            this.Field<OverrideOutputType>(
-                name: "overrideBox",
-                description: "override a part of the mask's sensor",
-                arguments: new QueryArguments(new QueryArgument<NonNullGraphType<OverrideInputType>>() { Name = "override" },
+            this.Field<OverrideOutputType, OverrideOutput>("overrideBox")
+                .Description("override a part of the mask's sensor")
+                .Arguments(new QueryArguments(new QueryArgument<NonNullGraphType<OverrideInputType>>() { Name = "override" },
                                               new QueryArgument<NonNullGraphType<StringGraphType>>() { Name = "boxId" },
                                               new QueryArgument<NonNullGraphType<IntGraphType>>() { Name = "sensorId" },
-                                              new QueryArgument<NonNullGraphType<IntGraphType>>() { Name = "productId" }),
-                resolve: context => sensorResolver.Resolve(context)
-            );
+                                              new QueryArgument<NonNullGraphType<IntGraphType>>() { Name = "productId" }))
+                .ResolveAsync(context => sensorResolver.Resolve(new ResolveFieldContext<MitaTixMutationRoot>(context)));
 
             // The boreholeId and projectId arguments are required even though the template itself
             // only carries geometry.
-            this.Field<SaveTemplateOutputType>(
-                name: "saveTemplate",
-                description: "Saves a template of the box to be used in other boxes of the same project.",
-                arguments: new QueryArguments(
+            this.Field<SaveTemplateOutputType, SaveTemplateOutput>("saveTemplate")
+                .Description("Saves a template of the box to be used in other boxes of the same project.")
+                .Arguments(new QueryArguments(
                     new QueryArgument<NonNullGraphType<SaveTemplateType>>() { Name = "boxMask" },
                     new QueryArgument<NonNullGraphType<IntGraphType>>() { Name = "sensorId" },
                     new QueryArgument<NonNullGraphType<StringGraphType>>() { Name = "boxId" },
                     new QueryArgument<NonNullGraphType<StringGraphType>>() { Name = "boreholeId" },
-                    new QueryArgument<NonNullGraphType<StringGraphType>>() { Name = "projectId" }),
-                resolve: context => saveTemplateResolver.Resolve(context)
-            );
+                    new QueryArgument<NonNullGraphType<StringGraphType>>() { Name = "projectId" }))
+                .ResolveAsync(context => saveTemplateResolver.Resolve(new ResolveFieldContext<MitaTixMutationRoot>(context)));
 
             // The event and box id are both mandatory, so events cannot be logged without a box.
-            this.Field<LogEventOutputType>(
-                name: "logEvent",
-                description: "Log a telemetry event for analytical use.",
-                arguments: new QueryArguments(new QueryArgument<NonNullGraphType<TelemetricEventInputType>>() { Name = "telemetricEvent" },
-                                              new QueryArgument<NonNullGraphType<StringGraphType>>() { Name = "boxId" }),
-                resolve: context => logTelemetricEventResolver.Resolve(context)
-            );
+            this.Field<LogEventOutputType, LogEventOutput>("logEvent")
+                .Description("Log a telemetry event for analytical use.")
+                .Arguments(new QueryArguments(new QueryArgument<NonNullGraphType<TelemetricEventInputType>>() { Name = "telemetricEvent" },
+                                              new QueryArgument<NonNullGraphType<StringGraphType>>() { Name = "boxId" }))
+                .ResolveAsync(context => logTelemetricEventResolver.Resolve(new ResolveFieldContext<MitaTixMutationRoot>(context)));
         }
     }
 }

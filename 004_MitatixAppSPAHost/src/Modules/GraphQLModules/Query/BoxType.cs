@@ -2,6 +2,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Query
 {
     using System.Collections.Generic;
     using System.Threading.Tasks;
+    using GraphQL;
     using GraphQL.Types;
     using Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers;
 
@@ -36,25 +37,25 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Query
             this.Field(x => x.Sensors, nullable: true, type: typeof(ListGraphType<SensorType>))
                 .Name("sensors")
                 .Description("Array of available sensor data for the box.")
-                .ResolveAsync(sensorArrayResolver.Resolve);
+                .ResolveAsync(context => sensorArrayResolver.Resolve(new ResolveFieldContext<Box>(context)));
 
             // A null owner means the caller holds the lock, so null does not mean unlocked.
             this.Field(x => x.Lock, nullable: true, type: typeof(LockType))
                 .Name("lock")
                 .Description("The lock to the box, only the owner of the lock may edit the box.")
-                .ResolveAsync(lockResolver.Resolve);
+                .ResolveAsync(context => lockResolver.Resolve(new ResolveFieldContext<Box>(context)));
 
             // The transform resolver never returns null; an unknown box gets the default rotation.
             this.Field(x => x.Transform, nullable: true, type: typeof(TransformType))
                 .Name("transform")
                 .Description("The transform that should be applied to the box images.")
-                .ResolveAsync(transformResolver.Resolve);
+                .ResolveAsync(context => transformResolver.Resolve(new ResolveFieldContext<Box>(context)));
 
             // Permissions are per user and project, resolved for each query.
             this.Field(x => x.ProjectPermissions, nullable: true, type: typeof(ProjectPermissionsType))
                 .Name("projectPermissions")
                 .Description("The user's masking permissions")
-                .ResolveAsync(projectPermissionsResolver.Resolve);
+                .ResolveAsync(context => projectPermissionsResolver.Resolve(new ResolveFieldContext<Box>(context)));
         }
     }
 }

@@ -3,7 +3,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
     using Boxes = Mitatix.App.SPA.Host.Modules.GraphQLModules.Query;
     using AppCommon = Mitatix.App.Common;
     using System.Threading.Tasks;
-    using GraphQL.Types;
+    using GraphQL;
 
     /// <summary>
     /// Maps a box id to its borehole and project ids.
@@ -35,7 +35,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
         {
             try
             {
-                var id = (string)context.Arguments["id"];
+                var id = (string)context.Arguments["id"].Value;
                 var boreholeId = GetBoreholeId(id);
                 // Runs after the borehole lookup because the project is found through the
                 // borehole.

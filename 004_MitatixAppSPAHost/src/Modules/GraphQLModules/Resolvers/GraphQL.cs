@@ -18,10 +18,12 @@ using IXTADOR.Shared.Services.Locks;
 using IXTADOR.Shared.Services.Telemetries;
 using IXTADOR.Shared.Services.Quality;
 using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;
+using Box = Mitatix.App.SPA.Host.Modules.GraphQLModules.Query.Box;
+using Sensor = IXTADOR.Shared.Services.Sensor;
 
 namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
 {
-    public class DependencyResolver : IDependencyResolver
+    public class DependencyResolver : IServiceProvider
     {
         private TinyIoCContainer _container;
 
@@ -30,9 +32,18 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
             _container = container;
         }
 
-        T IDependencyResolver.Resolve<T>()
+        public T Resolve<T>()
         {
             return (T) Resolve(typeof(T));
+        }
+
+        /// <summary>
+        /// GraphQL also asks for services it can do without: the container throws for a type it
+        /// cannot resolve, where GraphQL expects null.
+        /// </summary>
+        object IServiceProvider.GetService(Type serviceType)
+        {
+            try { return Resolve(serviceType); } catch (InvalidOperationException) { return null; }
         }
 
         public object Resolve(Type type)

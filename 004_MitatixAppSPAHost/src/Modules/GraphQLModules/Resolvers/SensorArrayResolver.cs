@@ -22,7 +22,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
     /// Resolves the sensor list for one Box; each Sensor merges the box mask and core mask products
     /// sharing a name with their QA metadata, audit-based edit flags and box mask template.
     /// </summary>
-    public class SensorArrayResolver : IResolver<global::GraphQL.Types.ResolveFieldContext<Box>, Task<IEnumerable<Sensor>>>
+    public class SensorArrayResolver : IResolver<global::GraphQL.ResolveFieldContext<Box>, Task<IEnumerable<Sensor>>>
     {
         private readonly IImageMaskProductHierarchyReadModel _imageMaskProductHierarchyReadModel;
         private readonly IQualityStore _qualityStore;

@@ -3,6 +3,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
     using System.Linq;
     using System.Threading.Tasks;
     using Mitatix.App.Common.Services.WebApp;
+    using IXTADOR.Shared.Services;
     using IXTADOR.Shared.Services.ImageMaskProduct;
     using IXTADOR.Shared.Services.SpatialGroups;
     using Query;
@@ -11,7 +12,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
     /// Resolves the sensorGroups query for one box, returning stored groups with a leading base
     /// group, or the two built-in groups when none are stored.
     /// </summary>
-    public class SensorGroupsResolver : IResolver<GraphQL.Types.ResolveFieldContext<MitaTixRoot>, Task<System.Collections.Generic.IReadOnlyList<SensorGroup>>>
+    public class SensorGroupsResolver : IResolver<GraphQL.ResolveFieldContext<MitaTixRoot>, Task<System.Collections.Generic.IReadOnlyList<SensorGroup>>>
     {
         private readonly ISpatialGroupStore _sensorGroupStore;
         private readonly IBoxResolver _boxResolver;
@@ -28,13 +29,13 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
         }
 
         public async Task<System.Collections.Generic.IReadOnlyList<SensorGroup>> Resolve(
-            GraphQL.Types.ResolveFieldContext<MitaTixRoot> context)
+            GraphQL.ResolveFieldContext<MitaTixRoot> context)
         {
             // Any failure yields an empty list rather than a GraphQL error, so clients cannot tell
             // an unknown box from a faulty store.
             try
             {
-                var boxId = (string)context.Arguments["boxId"];
+                var boxId = (string)context.Arguments["boxId"].Value;
                 var boxState = _boxResolver.GetBoxState(boxId);
                 // An unknown box has no project or borehole to look groups up by.
                 if (boxState == null)

@@ -7,7 +7,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
     /// <summary>
     /// Supplies the box's rotation to the transform field.
     /// </summary>
-    public class TransformResolver : IResolver<GraphQL.Types.ResolveFieldContext<Box>, Task<Query.Transform>>
+    public class TransformResolver : IResolver<GraphQL.ResolveFieldContext<Box>, Task<Query.Transform>>
     {
         private readonly IBoxResolver _boxResolver;
 
@@ -16,7 +16,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
             _boxResolver = boxResolver;
         }
 
-        public async Task<Query.Transform> Resolve(GraphQL.Types.ResolveFieldContext<Box> context)
+        public async Task<Query.Transform> Resolve(GraphQL.ResolveFieldContext<Box> context)
         {
             Box box = context.Source;
 
