@@ -23,11 +23,11 @@ namespace IXTADOR.Shared.Services.Files
         /// <summary>
         /// Reads the file as a string.
         /// </summary>
-        Task<string> ReadAsString(CancellationToken cancellationToken);
+        Task<string> ReadAsString(CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Returns the path of the file.
         /// </summary>
-        Task<string> Path(CancellationToken cancellationToken);
+        Task<string> Path(CancellationToken cancellationToken = default);
     }
 }

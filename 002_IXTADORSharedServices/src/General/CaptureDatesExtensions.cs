@@ -12,7 +12,7 @@ namespace IXTADOR.Shared.Services.General
         /// </summary>
         /// <param name="boxQAQCMetaData"></param>
         /// <returns><see cref="CaptureDates"/></returns>
-        public static CaptureDates GetBoxMaskQAQCDates(IEnumerable<BoxQAQCMetaDataDto> boxQAQCMetaData)
+        public static CaptureDates GetBoxMaskQAQCDates(this IEnumerable<BoxQAQCMetaDataDto> boxQAQCMetaData)
         {
             // Null or empty input gives null rather than an empty CaptureDates, so callers must
             // check for null.
@@ -50,7 +50,7 @@ namespace IXTADOR.Shared.Services.General
         /// </summary>
         /// <param name="boxQAQCMetaData"></param>
         /// <returns><see cref="CaptureDates"/></returns>
-        public static CaptureDates GetCoreMaskQAQCDates(IEnumerable<BoxQAQCMetaDataDto> boxQAQCMetaData)
+        public static CaptureDates GetCoreMaskQAQCDates(this IEnumerable<BoxQAQCMetaDataDto> boxQAQCMetaData)
         {
             if (boxQAQCMetaData is null || !boxQAQCMetaData.Any())
             {

@@ -10,10 +10,10 @@ namespace IXTADOR.Shared.Services.ImageMaskProduct
     /// </summary>
     public interface IImageMaskProductHierarchyReadModel
     {
-        Task<Cachable<BoxMaskProductHierarchy>> GetBoxMaskProductHierarchy(string boxId, DateTime? modifiedDate);
+        Task<Cachable<BoxMaskProductHierarchy>> GetBoxMaskProductHierarchy(string boxId, DateTime? modifiedDate = null);
         /// <summary>
         /// Takes a box id like the box variant, yet returns the core-level hierarchy.
         /// </summary>
-        Task<Cachable<CoreMaskProductHierarchy>> GetCoreMaskProductHierarchy(string boxId, DateTime? modifiedDate);
+        Task<Cachable<CoreMaskProductHierarchy>> GetCoreMaskProductHierarchy(string boxId, DateTime? modifiedDate = null);
     }
 }

@@ -16,7 +16,7 @@ namespace IXTADOR.Shared.Services.ImageMaskProduct
         /// Whatever the request returns is passed on unchanged, with every image getting metadata
         /// stamped with the response's modified date so later downloads can be cached against it.
         /// </summary>
-        public async Task<Cachable<BoxMaskProductHierarchy>> GetBoxMaskProductHierarchy(string boxId, DateTime? modifiedDate)
+        public async Task<Cachable<BoxMaskProductHierarchy>> GetBoxMaskProductHierarchy(string boxId, DateTime? modifiedDate = null)
         {
             var url = $"filemanagement/v1/imageproduct/box/{boxId}/boxmask";
             var response = await _requestInterface.Request<BoxMaskProductHierarchy>(url, modifiedDate);
@@ -24,7 +24,7 @@ namespace IXTADOR.Shared.Services.ImageMaskProduct
             return response;
         }
 
-        public async Task<Cachable<CoreMaskProductHierarchy>> GetCoreMaskProductHierarchy(string boxId, DateTime? modifiedDate)
+        public async Task<Cachable<CoreMaskProductHierarchy>> GetCoreMaskProductHierarchy(string boxId, DateTime? modifiedDate = null)
         {
             var url = $"filemanagement/v1/imageproduct/box/{boxId}/coremask";
             var response = await _requestInterface.Request<CoreMaskProductHierarchy>(url, modifiedDate);

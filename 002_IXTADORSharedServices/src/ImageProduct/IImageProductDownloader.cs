@@ -26,7 +26,7 @@ namespace IXTADOR.Shared.Services.ImageProduct
         /// <summary>
         /// Refreshes the stored mosaic; it can be cancelled through the token.
         /// </summary>
-        Task UpdateMosaicImage(string boreholeId, ImageProductSubSection subSection, CancellationToken cancellationToken);
+        Task UpdateMosaicImage(string boreholeId, ImageProductSubSection subSection, CancellationToken cancellationToken = default);
         /// <summary>
         /// Local path where the mosaic of this borehole and subsection is kept.
         /// </summary>

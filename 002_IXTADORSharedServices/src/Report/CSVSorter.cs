@@ -10,7 +10,7 @@ namespace IXTADOR.Shared.Services.Report
         /// Sorts data rows ascending by the first listed column name that is found, ignoring case.
         /// If none is found, the input is returned unchanged.
         /// </summary>
-        public static string SortCsvByColumn(string csvData, string[] columnNames)
+        public static string SortCsvByColumn(string csvData, params string[] columnNames)
         {
             // Blank lines are dropped and CR and LF are both separators. Fields are split on plain
             // commas, so quoted commas shift columns.

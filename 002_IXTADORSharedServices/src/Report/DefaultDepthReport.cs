@@ -85,6 +85,19 @@ namespace IXTADOR.Shared.Services.Report
 	        _getLinkedLithology = getLinkedLithology;
 	    }
 
+        /// <summary>
+        /// Sets the depth interval every series is loaded at: the user's choice wins, then the
+        /// interval shown before, then the report's own interval.
+        /// </summary>
+        public void SetDepthsToLoad(int? reportInterval, int? previousDepth, int? userSelectedDepth)
+        {
+            var depthInterval = userSelectedDepth ?? previousDepth ?? reportInterval;
+            foreach (var series in _series)
+            {
+                series.DepthInterval = depthInterval;
+            }
+        }
+
         public void SetWorkspace(Func<WorkspaceDTO> getWorkspace)
         {
             _getWorkspace = getWorkspace;

@@ -374,6 +374,10 @@ namespace IXTADOR.Shared.Services.Report
     public IList<RangeReportPoint> ChipReportItems { get { return SelectedValue.ChipReportItems; } }
     public string SensorTitle { get; set; }
     public string ReportName { get; set; }
+    /// <summary>
+    /// The depth interval the series is loaded at; null until one is known.
+    /// </summary>
+    public int? DepthInterval { get; set; }
     public SeriesRange CalculateRange()
     {
       return SelectedValue.CalculateRange();

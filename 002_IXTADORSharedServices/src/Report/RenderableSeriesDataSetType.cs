@@ -12,6 +12,8 @@ namespace IXTADOR.Shared.Services.Report
         XyzData,
 
         XyyData,
-        AlignedXyData
+        AlignedXyData,
+        CT,
+        CB
     }
 }

@@ -74,7 +74,69 @@ namespace IXTADOR.Shared.Services.Report
         /// This is the newest value, so new members must take numbers above 16.
         /// </summary>
         [Display(Name = "Band Best Fit", Description = "Shows the best fit line for two series, to highlight when trends move together or apart")]
-        BandBestFit = 16
-        
+        BandBestFit = 16,
+
+        [Display(Name = "Graph", Description = "Plots the report's series as a graph whose look is set by the report settings")]
+        GRAPH = 17,
+
+        [Display(Name = "Vertical Bars", Description = "Displays each series as vertical bars, stacked when stacking is on")]
+        VerticalBar = 18,
+
+        [Display(Name = "Step", Description = "Draws each series as flat steps between its sample depths, stacked when stacking is on")]
+        Step = 19,
+
+        [Display(Name = "Line 2D", Description = "Displays the series as overlaid lines")]
+        Line2d = 20,
+
+        [Display(Name = "Step 2D", Description = "Displays the series as overlaid steps")]
+        Step2d = 21,
+
+        [Display(Name = "Stacked Step 2D", Description = "Displays the series as steps stacked on top of each other")]
+        StackedStep2d = 22,
+
+        [Display(Name = "Overlay Line 2D", Description = "Displays the series as lines that can be stacked or normalized")]
+        OverlayLine2d = 23,
+
+        [Display(Name = "Overlay Step 2D", Description = "Displays the series as steps that can be stacked or normalized")]
+        OverlayStep2d = 24,
+
+        [Display(Name = "Overlay Stacked Step 2D", Description = "Displays the series as stacked steps that can be normalized")]
+        OverlayStackedStep2d = 25,
+
+        [Display(Name = "Histogram", Description = "Shows how often the values of a series fall into each range")]
+        Histogram = 26,
+
+        [Display(Name = "Stratigraphy (Depth)", Description = "Shows the report as a stratigraphic column against depth")]
+        StratigraphyDepth = 27,
+
+        [Display(Name = "Stratigraphy (Elevation)", Description = "Shows the report as a stratigraphic column against elevation")]
+        StratigraphyElevation = 28,
+
+        [Display(Name = "Chip Line (Depth)", Description = "Shows chip report intervals as a line against depth")]
+        LineChipReportDepth = 29,
+
+        [Display(Name = "Chip Line (Elevation)", Description = "Shows chip report intervals as a line against elevation")]
+        LineChipReportElevation = 30,
+
+        [Display(Name = "Coloured Line", Description = "Displays a line coloured by its values")]
+        ColouredLine = 31,
+
+        [Display(Name = "Table", Description = "Lists the report values in a table")]
+        Table = 32,
+
+        [Display(Name = "Colon", Description = "Displays the values as a colon")]
+        Colon = 33,
+
+        [Display(Name = "Colon By Value", Description = "Displays the values as a colon coloured by value")]
+        ColonByValue = 34,
+
+        [Display(Name = "Colon By Error", Description = "Displays the values as a colon coloured by error")]
+        ColonByError = 35,
+
+        [Display(Name = "Double Shaded", Description = "Shades the areas on both sides of a line")]
+        DoubleShaded = 36,
+
+        [Display(Name = "Coloured Colon", Description = "Displays the values as a coloured colon")]
+        ColouredColon = 37
     }
 }

@@ -32,5 +32,10 @@ namespace IXTADOR.Shared.Services.Report
             Description =
                 "Series inside the report supports dynamic zooming. This allows users to interactively focus on specific portions of the data by zooming in and out.")]
         DynamicZoom = 4,
+
+        [Display(Name = "VisibleDataPoints",
+            Description =
+                "Series inside the report are drawn from the data points in the visible range, so the display follows the visible depths.")]
+        VisibleDataPoints = 5,
     }
 }

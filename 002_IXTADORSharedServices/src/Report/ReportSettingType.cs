@@ -33,6 +33,21 @@ namespace IXTADOR.Shared.Services.Report
         Heatmap = 7,
 
         [Display(Name = "Bubble Size", Description = "Report setting for bubble size")]
-        BubbleSize = 8
+        BubbleSize = 8,
+
+        [Display(Name = "Grid", Description = "Report setting for grid")]
+        Grid = 9,
+
+        [Display(Name = "Stacked", Description = "Report setting for stacking")]
+        Stacked = 10,
+
+        [Display(Name = "Single Y1 Common Scale", Description = "Report setting for a common scale on the first Y axis")]
+        SingleY1CommonScale = 11,
+
+        [Display(Name = "Single Y2 Common Scale", Description = "Report setting for a common scale on the second Y axis")]
+        SingleY2CommonScale = 12,
+
+        [Display(Name = "Equalize", Description = "Report setting for equalization")]
+        Equalize = 13
     }
 }

@@ -105,5 +105,10 @@ namespace IXTADOR.Shared.Services.SpectralOperations
         [Display(Description = "BH Domain V3")]
         BHDomainV3,
         //END- BH Domain
+
+        [Display(Description = "Combined")]
+        Combined,
+        [Display(Description = "ROI Class")]
+        RoiClass,
     }
 }

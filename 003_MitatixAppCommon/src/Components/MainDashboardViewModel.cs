@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using AutoMapper;
-using IXTADOR.Shared.Extensions;
 using IXTADOR.Shared.Services.Authentication;
 using IXTADOR.Shared.Services.Authentication.Events;
 using Mitatix.App.Common.Components.Login;

@@ -1,12 +1,10 @@
 using System;
-using IXTADOR.Shared.Redux.Middleware.Persistance;
 using Newtonsoft.Json;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Redux.Middleware;
 using Mitatix.Collections;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
-using IXTADOR.Shared.Redux;
 
 namespace Mitatix.App.Common.Redux
 {

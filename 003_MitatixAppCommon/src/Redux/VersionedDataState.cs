@@ -1,7 +1,6 @@
 using System;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
-using IXTADOR.Shared.Redux.Middleware.Persistance;
 
 namespace Mitatix.App.Common.Redux
 {

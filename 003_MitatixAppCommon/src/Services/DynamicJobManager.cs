@@ -205,7 +205,7 @@ namespace Mitatix.App.Common.Services
         private void AddWorkers()
         {
             // A worker is added only when every worker is busy with an unfinished job.
-            if (Workers.Any(x => x.Job == null || x.Job.Status == JobStatus.Completed))
+            if (Workers.Any(x => x.Job == null || x.Job.Status == JobStatus.Done))
                 return;
             if (Workers.Count() >= MaxWorkers)
                 return;

@@ -127,7 +127,7 @@ namespace Mitatix.App.Common.UserControls
                 {
                     switch (Mode)
                     {
-                        case CategorizationMode.Relative:
+                        case CategorizationMode.Percent:
                             return $"{FormatNumber(FromPercent * 100)}-{FormatNumber(ToPercent * 100)} %";
                         case CategorizationMode.Absolute:
                             return $"{FormatNumber(From)}-{FormatNumber(To)}";
@@ -166,11 +166,11 @@ namespace Mitatix.App.Common.UserControls
             {
                 if (foundMinerals[0].NormalizedDistance < foundLithologies[0].NormalizedDistance)
                 {
-                    SelectedTab = CustomColourSource.Mineral;
+                    SelectedTab = CustomColourSource.Minerals;
                 }
                 else
                 {
-                    SelectedTab = CustomColourSource.Lithology;
+                    SelectedTab = CustomColourSource.Lithologies;
                 }
                 RecommendedMineralSearchText = foundMinerals[0].ProcessedSearchString;
                 RecommendedLithologySearchText = foundLithologies[0].ProcessedSearchString;
@@ -179,13 +179,13 @@ namespace Mitatix.App.Common.UserControls
             {
                 RecommendedMineralSearchText = foundMinerals[0].ProcessedSearchString;
                 RecommendedLithologySearchText = null;
-                SelectedTab = CustomColourSource.Mineral;
+                SelectedTab = CustomColourSource.Minerals;
             }
             else if (foundLithologies.Count > 0)
             {
                 RecommendedLithologySearchText = foundLithologies[0].ProcessedSearchString;
                 RecommendedMineralSearchText = null;
-                SelectedTab = CustomColourSource.Lithology;
+                SelectedTab = CustomColourSource.Lithologies;
             }
             // When neither list matches, the earlier recommendations and the tab are left in
             // place, but the notifications are still raised.

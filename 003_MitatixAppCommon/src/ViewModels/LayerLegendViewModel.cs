@@ -205,7 +205,7 @@ namespace Mitatix.App.Common.ViewModels
 		/// </summary>
 		public void AddLegendForLayer(ConfiguredLayer layer)
 		{
-			if (layer.Type != ProductType.Mineral)
+			if (layer.Type != ProductType.MineralLegend)
 				return;
 			var newLayer = new LayerLegendDisplayModel
 			{

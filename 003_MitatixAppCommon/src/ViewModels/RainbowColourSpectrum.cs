@@ -26,49 +26,49 @@ namespace Mitatix.App.Common.ViewModels
 			// Each range type maps to the ColourRanges list with the matching name;
 			// Colours256Spectrum reads Colour256Spectrum.
 			switch (rangeType) {
-				case RangeType.RainbowColourSpectrum:
+				case RangeType.Rainbow:
 					Colours = ColourRanges.RainbowColourSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.RainbowColourHardSoftSpectrum:
+				case RangeType.RaindbowHardSoft:
 					Colours = ColourRanges.RainbowColourHardSoftSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.GreenRedColourSpectrum:
+				case RangeType.GreenRed:
 					Colours = ColourRanges.GreenRedColourSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.GreyscaleColourSpectrum:
+				case RangeType.Greyscale:
 					Colours = ColourRanges.GreyscaleColourSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.ColorsGradBlueSpectrum:
+				case RangeType.ColorsGradBlue:
 					Colours = ColourRanges.ColorsGradBlueSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.ColorsGradCyanSpectrum:
+				case RangeType.ColorsGradCyan:
 					Colours = ColourRanges.ColorsGradCyanSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.ColorsGradGreenSpectrum:
+				case RangeType.ColorsGradGreen:
 					Colours = ColourRanges.ColorsGradGreenSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.ColorsGradMagentaSpectrum:
+				case RangeType.ColorsGradMagenta:
 					Colours = ColourRanges.ColorsGradMagentaSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.ColorsGradRedSpectrum:
+				case RangeType.ColorsGradRed:
 					Colours = ColourRanges.ColorsGradRedSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.ColorsGradYellowSpectrum:
+				case RangeType.ColorsGradYellow:
 					Colours = ColourRanges.ColorsGradYellowSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.ColorsRainbowNoBlackSpectrum:
+				case RangeType.ColorsRainbowNoBlack:
 					Colours = ColourRanges.ColorsRainbowNoBlackSpectrum.Select(x=>new MyColour(x));
 					break;
-				case RangeType.ColorsRedGreenBlueSpectrum:
+				case RangeType.ColorsRedGreenBlue:
 					Colours = ColourRanges.ColorsRedGreenBlueSpectrum.Select(x => new MyColour(x));
 					break;
-				case RangeType.ColorsRedMagentaCyanSpectrum:
+				case RangeType.ColorsRedMagentaCyan:
 					Colours = ColourRanges.ColorsRedMagentaCyanSpectrum.Select(x=> new MyColour(x));
 					break;
-				case RangeType.ColorsRedYellowGreenSpectrum:
+				case RangeType.ColorsRedYellowGreen:
 					Colours = ColourRanges.ColorsRedYellowGreenSpectrum.Select(x=> new MyColour(x));
 					break;
-				case RangeType.Colours256Spectrum:
+				case RangeType.Colour256Spectrum:
 					Colours = ColourRanges.Colour256Spectrum.Select(x => new MyColour(x));
 					break;
 				case RangeType.ColourEarthySpectrum:

@@ -526,7 +526,7 @@ namespace Mitatix.App.Common.ViewModels
 
         private void AddPanelForLayer(ConfiguredLayer layer)
         {
-            if (layer.Type == ProductType.MineralMap)
+            if (layer.Type == ProductType.MineralLegend)
             {
                 AddMineralLegend(layer);
             }

@@ -30,5 +30,23 @@ namespace IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects
         public IPolymorphicColour PatternColour { get; set; }
 
         public int Order { get; set; }
+
+        /// <summary>
+        /// A copy for another group's schema: the same kind, look and order, without the id,
+        /// project and group that tie this definition to its own group.
+        /// </summary>
+        public AnnotationDefinition CopySchema()
+        {
+            return new AnnotationDefinition
+            {
+                AnnotationType = AnnotationType,
+                Name = Name,
+                ShortCode = ShortCode,
+                Colour = Colour,
+                Pattern = Pattern,
+                PatternColour = PatternColour,
+                Order = Order
+            };
+        }
     }
 }

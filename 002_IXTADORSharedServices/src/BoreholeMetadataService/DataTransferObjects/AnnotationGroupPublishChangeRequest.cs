@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects
 {
     /// <summary>
@@ -8,5 +10,7 @@ namespace IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects
         public string ProjectId { get; set; }
 
         public string AnnotationGroupId { get; set; }
+
+        public List<string> BoreholeIds { get; set; }
     }
 }

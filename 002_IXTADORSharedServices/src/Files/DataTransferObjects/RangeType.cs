@@ -28,6 +28,7 @@ namespace IXTADOR.Shared.Services.Files.DataTransferObjects
         ColourEarthySpectrum,
         ColourVGASpectrum,
         ColourMunsellFullSpectrum,
-        ColourMunsellLimitedSpectrum
+        ColourMunsellLimitedSpectrum,
+        Temperature
     }
 }

@@ -275,7 +275,7 @@ namespace IXTADOR.Shared.Services.General.Colour
         /// <param name="numberOfColoursToPick">The number of colours to pick.</param>
         /// <param name="colourSpectrum">The colour spectrum.</param>
         /// <returns></returns>
-        public static IEnumerable<T> ColoursFromRange<T>(int numberOfColoursToPick, IList<T> colourSpectrum)
+        public static IEnumerable<T> ColoursFromRange<T>(this int numberOfColoursToPick, IList<T> colourSpectrum)
             where T: IHaveColour
         {
             // The count is widened to double so that i / step is a fractional division and not an

@@ -12,7 +12,8 @@ namespace IXTADOR.Shared.Services.General.PlatformSpecific
         {
             Copy,
             Move,
-            Delete
+            Delete,
+            CopyMoveIndividualFilesAndFolders
         }
     }
 }

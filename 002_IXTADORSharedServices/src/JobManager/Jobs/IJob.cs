@@ -64,6 +64,7 @@ namespace IXTADOR.Shared.Services.JobManager.Jobs
     {
         Normal,
         LongRunning,
+        Pixel,
     }
 
     /// <summary>

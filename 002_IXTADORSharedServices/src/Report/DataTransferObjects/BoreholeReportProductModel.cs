@@ -160,6 +160,8 @@ namespace IXTADOR.Shared.Services.Report.DataTransferObjects {
         /// <summary>Interval for which the report was captured.</summary>
         [JsonConverter(typeof(Services.General.Parsing.NullStringDoubleConverter))]
         public double? Interval { get; set; }
+        /// <summary>True when Interval is an elevation step rather than a depth interval.</summary>
+        public bool IntervalIsElevation { get; set; }
         /// <summary>File information about the report itself.</summary>
         public IXTADOR.Shared.Services.Files.DataTransferObjects.File File { get; set; }
         /// <summary>Boolean to indicate whether the report can be generated to a csv file.</summary>

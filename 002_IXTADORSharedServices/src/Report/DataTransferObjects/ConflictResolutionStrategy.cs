@@ -10,5 +10,6 @@ namespace IXTADOR.Shared.Services.Report.DataTransferObjects
         None = 0,
         OverrideExisting = 1,
         KeepExisting = 2,
+        CreateNew = 3,
     }
 }

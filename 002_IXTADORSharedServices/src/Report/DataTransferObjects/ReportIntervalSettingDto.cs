@@ -61,6 +61,16 @@ namespace IXTADOR.Shared.Services.Report.DataTransferObjects
         /// The interval.
         /// </value>
         public double? Interval { get; set; } // we do not want to set a default value because the absence of an interval can mean something for the way the report are generated.
+
+        /// <summary>
+        /// A second standard interval of the same setting; null when there is none.
+        /// </summary>
+        public double? SecondaryInterval { get; set; }
+
+        /// <summary>
+        /// A third standard interval of the same setting; null when there is none.
+        /// </summary>
+        public double? ThirdInterval { get; set; }
         				
         /// <summary>
         /// Specific interval settings that apply to the

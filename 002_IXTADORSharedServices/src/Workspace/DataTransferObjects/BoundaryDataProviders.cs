@@ -7,6 +7,8 @@ namespace IXTADOR.Shared.Services.Workspace.DataTransferObjects
     {
         AnnotationZones = 0,
         CoreLog = 1,
-        BoundaryReport = 2
+        BoundaryReport = 2,
+        Geology = 3,
+        ScatterplotData = 4
     }
 }

@@ -69,6 +69,11 @@ namespace IXTADOR.Shared.Services.Workspace.DataTransferObjects
 
         public Dictionary<string, WorkspaceSeriesContainer> Series { get; set; }
 
+        /// <summary>
+        /// The depth interval the user chose for this workspace's reports; null or 0 when none.
+        /// </summary>
+        public int? Depth { get; set; }
+
         //clears the range of the selected series to default
         public void ClearSeriesRange(string seriesName)
         {

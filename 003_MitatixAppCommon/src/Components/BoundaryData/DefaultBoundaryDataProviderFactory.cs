@@ -51,11 +51,11 @@ namespace Mitatix.App.Common.Components.BoundaryData
             // they are looked up again on every call.
             switch (config.ProviderType)
             {
-                case BoundaryDataProviders.ManualAnnotationAnnotation:
+                case BoundaryDataProviders.AnnotationZones:
                     provider = new AnnotationBoundaryDataProvider(_store, config, _mineralColorResolverFactory, projectId, boreholeId);
                     break;
 
-                case BoundaryDataProviders.Report:
+                case BoundaryDataProviders.BoundaryReport:
                     provider = new BoundaryReportDataProvider(_store, config, projectId, boreholeId);
                     break;
             }

@@ -1,7 +1,6 @@
 using MvvmCross.Core.ViewModels;
 using System;
 using System.Linq;
-using IXTADOR.Shared.Services.Borehole;
 
 namespace Mitatix.App.Common.Components.PhotoUploads;
 

@@ -66,7 +66,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder
 				foreach (BoreholeAndModifiedDate modifiedBorehole in response.ModifiedBoreholes)
 				{
 					ImageProductHierarchy imageProducts = response.GetProductHierarchyForBorehole(modifiedBorehole.BoreholeId);
-					Cachable<ImageProductHierarchy> boreholeImageProductResponse = new Cachable<ImageProductHierarchy>(modifiedBorehole.ModifiedDate, imageProducts, apiPerformedNewCheck: true);
+					Cachable<ImageProductHierarchy> boreholeImageProductResponse = new Cachable<ImageProductHierarchy>(modifiedBorehole.ModifiedDate, imageProducts, didChange: true);
 					dispatch(new FetchImageProductsSuccess(modifiedBorehole.BoreholeId, boreholeImageProductResponse, DateTime.Now));
 				}
 				dispatch(new FetchProjectImageProductsSucceeded(_projectId, DateTime.Now));

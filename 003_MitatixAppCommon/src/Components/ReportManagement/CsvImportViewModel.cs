@@ -96,9 +96,9 @@ namespace Mitatix.App.Common.Components.ReportManagement
         
         private List<Tuple<string, ReportType>> _reportTypes = new List<Tuple<string, ReportType>>()
         {
-            new Tuple<string, ReportType>("Single Series", ReportType.SingleSeries),
-            new Tuple<string, ReportType>("Stacked Area", ReportType.StackedArea),
-            new Tuple<string, ReportType>("Boundary Report", ReportType.Lithology)
+            new Tuple<string, ReportType>("Single Series", ReportType.SingleSeriesSelection),
+            new Tuple<string, ReportType>("Stacked Area", ReportType.MultiSeriesSelection),
+            new Tuple<string, ReportType>("Boundary Report", ReportType.Boundary)
         };
 
 	    public List<Tuple<string, ReportType>> ReportTypes
@@ -137,7 +137,7 @@ namespace Mitatix.App.Common.Components.ReportManagement
 		        {
 		            DataColumnSelectionViewModel = null;
 		        }
-                else if (_selectedReportType.Item2 == ReportType.Lithology)
+                else if (_selectedReportType.Item2 == ReportType.Boundary)
                 {
                     var vm = _viewModelLoader.LoadViewModel(new MvxViewModelRequest<BoundaryDataSelectionViewModel>(bundle), null) 
                                            as BoundaryDataSelectionViewModel;

@@ -248,7 +248,7 @@ namespace Mitatix.App.Common.Components.ReportManagement
             // because that path ends at the schema step.
             StepsSource.Remove(_previewViewModel);
 
-            if (reportType == ReportType.BoundaryReport)
+            if (reportType == ReportType.Boundary)
             {
                 // The depth step's next link must change together with the step list, otherwise
                 // navigation would jump to a step that is no longer listed.
@@ -278,7 +278,7 @@ namespace Mitatix.App.Common.Components.ReportManagement
                 // finishes through the schema step's own done callback.
                 StepsSource.Add(_previewViewModel);
             }
-            else if (reportType == ReportType.CoreLogReport)
+            else if (reportType == ReportType.CoreLog)
             {
                 _depthVM.SetNextStep(_coreLogDataVM);
 
@@ -364,7 +364,7 @@ namespace Mitatix.App.Common.Components.ReportManagement
 
         private void DoneCoreLogHandler(ImportReportContext result)
         {
-            if (result.NameColumn != null && result.ReportType == ReportType.CoreLogReport)
+            if (result.NameColumn != null && result.ReportType == ReportType.CoreLog)
             {
                 _coreLogSchemaVM.Import(done =>
                 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.AuditTrail;
-using IXTADOR.Shared.Services.Core;
 using IXTADOR.Shared.Services.General.PlatformSpecific;
 using Mitatix.App.Common.Components.AuditTrail.Actions;
 using Mitatix.App.Common.Components.Settings.Action;
@@ -438,13 +437,13 @@ namespace Mitatix.App.Common.Components.Settings
             
                     switch(dataSymbol)
                     {
-                        case DataVolumeSymbolEnum.MegaBytes:
+                        case DataVolumeSymbolEnum.MB:
                             spaceRequired = string.Format("{0} MB", megaBytesRequired);
                             break;
-                        case DataVolumeSymbolEnum.GigaBytes:
+                        case DataVolumeSymbolEnum.GB:
                             spaceRequired = string.Format("{0} GB", gigaBytesRequired);
                             break;
-                        case DataVolumeSymbolEnum.TeraBytes:
+                        case DataVolumeSymbolEnum.TB:
                             spaceRequired = string.Format("{0} TB", terraBytesRequired);
                             break;
                     }

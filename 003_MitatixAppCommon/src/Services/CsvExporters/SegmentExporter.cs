@@ -13,7 +13,6 @@ using IXTADOR.Shared.Services.General.PlatformSpecific;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using MvvmCross.Plugins.File;
 using IXTADOR.Shared.Services.Files;
-using IXTADOR.Shared.Services.File;
 
 namespace Mitatix.App.Common.Services.CsvExporters
 {
@@ -92,7 +91,7 @@ namespace Mitatix.App.Common.Services.CsvExporters
             }
 
 
-            return CsvConverter.SerializeObjects(segmentCsvModels, ',', reportHeadings: true);
+            return CsvConverter.SerializeObjects(segmentCsvModels, ',', header: true);
         }
 
         private static double GetStartDepth(IEnumerable<SegmentState> segments)

@@ -5,7 +5,6 @@ using Mitatix.App.Common.Components.AppExceptions;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Ore;
 using Mitatix.App.Common.Redux;
-using IXTADOR.Shared.Services.File;
 using IXTADOR.Shared.Services.General.PlatformSpecific;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using MvvmCross.Plugins.File;

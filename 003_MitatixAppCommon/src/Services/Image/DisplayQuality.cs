@@ -1,5 +1,4 @@
 using IXTADOR.Shared.Services.Classification.DataTransferObjects;
-using IXTADOR.Shared.Services.General.Mineral;
 using IXTADOR.Shared.Services.ImageProduct.DataTransferObject;
 
 namespace Mitatix.App.Common.Services.Image

@@ -108,7 +108,7 @@ namespace Mitatix.App.Common.Services.Image
                 {
                     var job = new DownloadHdImage(product.Product, _imageFilePathProvider, box._id)
                     {
-                        JobPriority = JobPriority.Low
+                        JobPriority = JobPriority.Background
                     };
                     job.JobsDone += (s, e) =>
                     {
@@ -125,7 +125,7 @@ namespace Mitatix.App.Common.Services.Image
                 
                 var normalJob = new DownloadNormalImage(product.Product, _imageFilePathProvider, box._id)
                 {
-                    JobPriority = JobPriority.Low
+                    JobPriority = JobPriority.Background
                 };
                 normalJob.JobsDone += (s, e) =>
                 {

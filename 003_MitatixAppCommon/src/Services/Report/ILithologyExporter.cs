@@ -4,7 +4,6 @@ using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.Lithology;
 using IXTADOR.Shared.Services.Lithology.DataTransferObject;
 using IXTADOR.Shared.Services.Report;
-using IXTADOR.Shared.Services.Sample.DataTransferObject;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 
 namespace Mitatix.App.Common.Services.Report

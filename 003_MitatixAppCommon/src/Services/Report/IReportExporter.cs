@@ -5,9 +5,7 @@ using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.Lithology.DataTransferObject;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
-using IXTADOR.Shared.Services.Metadata;
 using IXTADOR.Shared.Services.Report.Settings;
-using IXTADOR.Shared.Services.Sample.DataTransferObject;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using IXTADOR.Shared.Services;
 

@@ -610,7 +610,7 @@ namespace Mitatix.App.Common.Services.Report
 
 			StringBuilder sb = new StringBuilder();
 
-			if (boundaryView.ProviderType == BoundaryDataProviders.Lithologies)
+			if (boundaryView.ProviderType == BoundaryDataProviders.CoreLog)
 			{
 				sb.Append("Borehole,From Depth,To Depth,Short Code,Lithology,Description");
 				sb.AppendLine();

@@ -125,7 +125,7 @@ namespace Mitatix.App.Common.Services.Spectral
         {
             // The user-initiated export priority lets this job be ordered ahead of background
             // downloads in the job manager.
-            var downloadClassMeanLibraryForClassGroup = new DownloadClassMeanLibraryForClassGroup(_spectralFileRetriever, boxState._id, classGroup) { JobPriority = JobPriority.UserInitiatedExport };
+            var downloadClassMeanLibraryForClassGroup = new DownloadClassMeanLibraryForClassGroup(_spectralFileRetriever, boxState._id, classGroup) { JobPriority = JobPriority.UserRequested };
 
             // The handler runs after the job finishes, so the files appear after Export has
             // already returned and opened the folder. A job that ends in any status other than

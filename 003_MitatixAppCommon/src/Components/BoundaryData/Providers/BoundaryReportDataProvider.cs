@@ -227,7 +227,7 @@ namespace Mitatix.App.Common.Components.BoundaryData.Providers
                         var defaultRequest = new DefaultRetrievalRequest()
                         {
                             FileKey = info,
-                            ReportType = ReportType.Cross
+                            ReportType = ReportType.Boundary
                         };
 
                         var options = new ReportDisplayOptions()

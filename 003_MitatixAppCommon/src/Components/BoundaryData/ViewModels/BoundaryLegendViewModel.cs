@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
-using IXTADOR.Shared.Services.Workspace.DataTransferObjects.Schema;
 using Mitatix.App.Common.Components.CrossSection;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Core.ViewModels;

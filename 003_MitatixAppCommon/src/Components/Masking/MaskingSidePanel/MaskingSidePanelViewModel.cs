@@ -183,7 +183,7 @@ namespace Mitatix.App.Common.Components.Masking.MaskingSidePanel
             ConfiguredLayer layer)
         {
             // Only MinMap and HeatMap layers get a panel; other product types are ignored.
-            if (layer.Type == IXTADOR.Shared.Services.ImageProduct.DataTransferObject.ProductType.MinMap)
+            if (layer.Type == IXTADOR.Shared.Services.ImageProduct.DataTransferObject.ProductType.MineralLegend)
             {
                 this.AddMineralLegend(layer);
             }

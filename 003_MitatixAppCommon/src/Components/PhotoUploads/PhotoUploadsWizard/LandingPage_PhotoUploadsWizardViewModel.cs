@@ -760,9 +760,9 @@ namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
                     this.Context.ProjectId = project._id;
                     this.Context.ClientId = project.ClientId;
 
-                    if (project.TrayType == IXTADOR.Shared.Services.ClientResources.DataTransferObjects.TrayTypeEnum.Core)
+                    if (project.TrayType == IXTADOR.Shared.Services.ClientResources.DataTransferObjects.TrayTypeEnum.CoreTray)
                         ProjectTypeString = "Core Trays";
-                    else if (project.TrayType == IXTADOR.Shared.Services.ClientResources.DataTransferObjects.TrayTypeEnum.Chip)
+                    else if (project.TrayType == IXTADOR.Shared.Services.ClientResources.DataTransferObjects.TrayTypeEnum.ChipTray)
                         ProjectTypeString = "Chip Trays";
 
                     ProjectTrayTypeWarning = "Please ensure that the trays you are importing are matches the Project tray type, Chip or Core.";

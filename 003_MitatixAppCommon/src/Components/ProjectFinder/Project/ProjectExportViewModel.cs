@@ -249,7 +249,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                 {
                     Id = reportGroup.Key,
                     DisplayName = reportGroupProducts.Name,
-                    ReportTypeDescription = reportGroupProducts.ReportType == ReportType.Mineral ? "Mineral Report" : reportGroupProducts.ReportType == ReportType.Boundary ? "Boundary Report" : "Spectral Report",
+                    ReportTypeDescription = reportGroupProducts.ReportType == ReportType.MultiSeriesSelection ? "Mineral Report" : reportGroupProducts.ReportType == ReportType.Boundary ? "Boundary Report" : "Spectral Report",
                     Intervals = new ExportableOption<KeyValuePair<string, IEnumerable<BoreholeReportInfo>>>
                     {
                         Name = "Interval"
@@ -564,7 +564,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                 var viewConfig = new BoundaryViewConfig
                 {
                     ProviderId = SelectedExportable.Id,
-                    ProviderType = BoundaryDataProviders.BoreholeLog,
+                    ProviderType = BoundaryDataProviders.AnnotationZones,
                     Title = SelectedExportable.DisplayName
                 };
 

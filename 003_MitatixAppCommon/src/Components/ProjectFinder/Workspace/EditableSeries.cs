@@ -265,7 +265,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
 				{
 					DisplayName = "All Series",
 					Description = "All series named " + originalName + " in this workspace",
-					ScopeId = WorkspaceSaveScope.All
+					ScopeId = WorkspaceSaveScope.AllSeries
 				},
 				new ScopeOption()
 				{

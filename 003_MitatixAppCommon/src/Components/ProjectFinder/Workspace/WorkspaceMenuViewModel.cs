@@ -16,14 +16,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
     using MvvmCross.Core.ViewModels;
     using MvvmCross.Platform;
 
-    using IXTADOR.Shared.Services.Data;
     using IXTADOR.Shared.Services.Workspace;
     using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 
     using System.Windows.Input;
-    using IXTADOR.Shared.Services.DataSource;
-    using IXTADOR.Shared.Services.Borehole.DataTransferObjects;
-    using IXTADOR.Shared.Services.Workspace.Commands;
 
     /// <summary>
     /// Menu component for one project's workspaces. It mirrors the project's workspace flags from

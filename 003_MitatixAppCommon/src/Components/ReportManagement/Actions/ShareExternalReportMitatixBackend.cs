@@ -51,7 +51,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Actions
         ExternalReportCollection externalReportCollectionReturned = await _boreholeMetadataService.CreateExternalReportCollection(ExternalReportCollection);
         //make sure it has a fileTypeId, if not error
 
-        if (!externalReportCollectionReturned.FileTypeId.HasValue)
+        if (string.IsNullOrWhiteSpace(externalReportCollectionReturned.FileTypeId))
         {
           // The action ends here: no Completed message is dispatched and the callback is not
           // invoked.

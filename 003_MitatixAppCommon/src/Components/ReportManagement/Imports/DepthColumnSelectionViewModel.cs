@@ -165,7 +165,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
 
             // Core logs and boundary reports describe intervals, so only the from/to layout is
             // offered for them.
-            CanSelectSingle = input.ReportType != ReportType.CoreLog && input.ReportType != ReportType.BoundaryReport;
+            CanSelectSingle = input.ReportType != ReportType.CoreLog && input.ReportType != ReportType.Boundary;
         
 
             // Applies the depth selection to the data columns and validates once before any
@@ -376,7 +376,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
         {
             // This step needs a name, a known report type, file contents, at least one borehole
             // and a clean parse.
-            return !string.IsNullOrWhiteSpace(result.ReportName) && result.ReportType != ReportType.Unknown && !string.IsNullOrWhiteSpace(result.FileData) &&
+            return !string.IsNullOrWhiteSpace(result.ReportName) && result.ReportType != ReportType.None && !string.IsNullOrWhiteSpace(result.FileData) &&
                 result.Boreholes.Count > 0 && result.Exception == null;
 
         }

@@ -201,8 +201,8 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
 
         private List<SelectableReportType> reportTypes = new List<SelectableReportType>
         {
-            new SelectableReportType(ReportType.Single),
-            new SelectableReportType(ReportType.Stacked),
+            new SelectableReportType(ReportType.SingleSeriesSelection),
+            new SelectableReportType(ReportType.MultiSeriesSelection),
             new SelectableReportType(ReportType.Boundary)
         };
 
@@ -404,13 +404,13 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
             // null check. Any type without a case, such as None, exports nothing.
             switch (SelectedReportType.ReportType)
             {
-                case ReportType.Lithology:
+                case ReportType.CoreLog:
                     _exampleExporter.ExportLithologyTemplate();
                     break;
-                case ReportType.Stacked:
+                case ReportType.MultiSeriesSelection:
                     _exampleExporter.ExportStackedSeriesTemplate();
                     break;
-                case ReportType.Single:
+                case ReportType.SingleSeriesSelection:
                     _exampleExporter.ExportSingleSeriesTemplate();
                     break;
                 case ReportType.Boundary:
@@ -428,13 +428,13 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
         {
             switch (SelectedReportType.ReportType)
             {
-                case ReportType.Lithology:
+                case ReportType.CoreLog:
                     _exampleExporter.ExportLithologyExample();
                     break;
-                case ReportType.Stacked:
+                case ReportType.MultiSeriesSelection:
                     _exampleExporter.ExportStackedSeriesExample();
                     break;
-                case ReportType.Single:
+                case ReportType.SingleSeriesSelection:
                     _exampleExporter.ExportSingleSeriesExample();
                     break;
                 case ReportType.Boundary:
@@ -480,7 +480,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
             {
                 // Lithology is offered only with annotate permission. After it is added,
                 // ReportTypes holds Single, Stacked, Boundary and Lithology.
-                ReportTypes.Add(new SelectableReportType(ReportType.Lithology));
+                ReportTypes.Add(new SelectableReportType(ReportType.CoreLog));
                 RaisePropertyChanged(() => ReportTypes);
                 _didCheckCorelogPermission = true;
                 // Annotation group names are listed ahead of the stored report collections in
@@ -491,7 +491,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
                     _annotationGroupNames.AddRange(projectAnnotationState.AnnotationGroupDefinitions.Select(x => x.Name));
                     foreach (string annotationGroupName in _annotationGroupNames)
                     {
-                        ExistingReportCategories.Add(new ExternalReportCollectionDisplay(annotationGroupName, ReportType.Lithology));
+                        ExistingReportCategories.Add(new ExternalReportCollectionDisplay(annotationGroupName, ReportType.CoreLog));
                     }
                 }
             }

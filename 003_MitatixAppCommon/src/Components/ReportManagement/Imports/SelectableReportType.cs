@@ -18,15 +18,15 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
                     DisplayName = "Core log (Lithology)";
                     ReportTypeDescription = "Lithology";
                     break;
-                case ReportType.StackedArea:
+                case ReportType.MultiSeriesSelection:
                     DisplayName = "Stacked Area";
                     ReportTypeDescription = "Mineral Report";
                     break;
-                case ReportType.SingleSeries:
+                case ReportType.SingleSeriesSelection:
                     DisplayName = "Single Series";
                     ReportTypeDescription = "Spectral Series";
                     break;
-                case ReportType.BoundaryReport:
+                case ReportType.Boundary:
                     DisplayName = "Boundary Report";
                     ReportTypeDescription = "Boundary Report";
                     break;

@@ -287,7 +287,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
         /// </summary>
         public bool OverrideExistingIntervals
         {
-            get => Context.ConflictResolution == ConflictResolutionStrategy.OverrideConflicting;
+            get => Context.ConflictResolution == ConflictResolutionStrategy.OverrideExisting;
 
             set
             {
@@ -298,7 +298,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
                 
                 if (value)
                 {
-                    Context.ConflictResolution = ConflictResolutionStrategy.OverrideConflicting;
+                    Context.ConflictResolution = ConflictResolutionStrategy.OverrideExisting;
                 }
                 
                 // Both notifications fire because the pair shares one context value.

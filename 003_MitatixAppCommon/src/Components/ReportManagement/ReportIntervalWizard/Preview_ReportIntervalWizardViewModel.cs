@@ -178,7 +178,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
                                 // Falls back to Interval when no report is selected.
                                 return Context.SelectedReport?.Type ?? ReportType.Interval;
                             case IntervalConfigurationType.Lithology:
-                                return ReportType.Lithology;
+                                return ReportType.CoreLog;
                         }
                         break;
                 }

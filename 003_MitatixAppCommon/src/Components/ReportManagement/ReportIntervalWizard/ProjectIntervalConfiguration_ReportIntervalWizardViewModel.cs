@@ -321,7 +321,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
 			if (sourceInfo.IsPrivate)
 			{
 				//if the report is a private lithology
-				if (sourceInfo.ReportType == ReportType.Lithology || sourceInfo.ReportType == ReportType.Undefined)
+				if (sourceInfo.ReportType == ReportType.CoreLog || sourceInfo.ReportType == ReportType.None)
 				{
 					// Names are matched case-insensitively, and the first match wins. An Undefined
 					// report type is treated as a lithology.
@@ -347,7 +347,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
 			else
 			{
 				//if the report is a lithology
-				if (sourceInfo.ReportType == ReportType.Lithology || sourceInfo.ReportType == ReportType.Undefined)
+				if (sourceInfo.ReportType == ReportType.CoreLog || sourceInfo.ReportType == ReportType.None)
 				{
 					foundReport = Lithologies.FirstOrDefault(x => x.Name.Equals(sourceInfo.ReportName, StringComparison.OrdinalIgnoreCase));
 					if (foundReport != null)
@@ -694,7 +694,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
 				Reports.Add(collection);
 			}
 
-			foreach (var collection in nonPrivateReportCollections.Where(x => x.Type == ReportType.Lithology).OrderBy(x => x.Name))
+			foreach (var collection in nonPrivateReportCollections.Where(x => x.Type == ReportType.CoreLog).OrderBy(x => x.Name))
 			{
 				Lithologies.Add(collection);
 			}
@@ -704,7 +704,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
 				PrivateReports.Add(collection);
 			}
 
-			foreach (var collection in privateReportCollections.Where(x => x.Type == ReportType.Lithology).OrderBy(x => x.Name))
+			foreach (var collection in privateReportCollections.Where(x => x.Type == ReportType.CoreLog).OrderBy(x => x.Name))
 			{
 				PrivateLithologies.Add(collection);
 			}

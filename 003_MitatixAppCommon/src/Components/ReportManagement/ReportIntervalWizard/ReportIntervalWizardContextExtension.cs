@@ -31,7 +31,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
             switch (report.Level)
             {
 
-                case ReportIntervalLevel.Base:
+                case ReportIntervalLevel.Project:
                     switch (report.IntervalType)
                     {
                         case IntervalConfigurationType.StaticInterval: return !AlreadyExists(report);
@@ -45,7 +45,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
                     }
 
                     return false;
-                case ReportIntervalLevel.Daily:
+                case ReportIntervalLevel.Borehole:
                     switch (report.IntervalType)
                     {
                         case IntervalConfigurationType.StaticInterval:
@@ -67,7 +67,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
         {
 
             // Only the Base level needs a conflict strategy; every other level always passes.
-            if (result.Level == ReportIntervalLevel.Base && result.ConflictResolution == ConflictResolutionStrategy.None)
+            if (result.Level == ReportIntervalLevel.Project && result.ConflictResolution == ConflictResolutionStrategy.None)
             {
                 return false;
             }

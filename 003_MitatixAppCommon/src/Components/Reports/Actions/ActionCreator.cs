@@ -1,5 +1,4 @@
 using System;
-using IXTADOR.Shared.Services.Responses;
 using Mitatix.App.Common.Redux;
 using IXTADOR.Shared.Services.ImageMaskProduct.Report;
 using Mitatix.App.Common.Components.ProjectFinder.SharedModels;

@@ -1,6 +1,5 @@
 using System.Net;
 using IXTADOR.Shared.Services.ImageMaskProduct.Report.DataTransferObjects;
-using IXTADOR.Shared.Services.Responses;
 using Mitatix.App.Common.Components.Reports.Actions;
 using Mitatix.App.Common.General;
 using Mitatix.App.Common.Redux;

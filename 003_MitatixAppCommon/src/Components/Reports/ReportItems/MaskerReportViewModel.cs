@@ -1,7 +1,6 @@
 using System;
 using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.ImageMaskProduct.Report.DataTransferObjects;
-using IXTADOR.Shared.Services.Responses;
 using Mitatix.App.Common.Components.Reports.Actions;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.ViewModels;

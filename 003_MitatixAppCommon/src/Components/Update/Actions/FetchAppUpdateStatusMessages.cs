@@ -1,5 +1,4 @@
 using System;
-using IXTADOR.Shared.Services.Responses.Entities.Application;
 using Mitatix.App.Common.Redux;
 
 namespace Mitatix.App.Common.Components.Update.Actions

@@ -9,7 +9,6 @@ using AutoMapper;
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using IXTADOR.Shared.Services.Files.DataTransferObjects;
 using IXTADOR.Shared.Services.ImageProduct.DataTransferObject;
-using IXTADOR.Shared.Services.Layer.DataTransferObjects;
 using IXTADOR.Shared.Services.MetaData;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
@@ -38,7 +37,6 @@ using Mitatix.App.Common.ViewModels.Actions;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
 using IXTADOR.Shared.Services.General.Extensions;
-using IXTADOR.Shared.Services.MetaData.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification;
 using IXTADOR.Shared.Services;
@@ -1121,7 +1119,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
                                 var boundaryViewConfig = new BoundaryViewConfig
                                 {
                                     ProviderId = annotGroupDef._id,
-                                    ProviderType = BoundaryDataProviders.Annotation,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     Title = annotGroupDef.Name
                                 };
                                 var barecoreReport = _reportViewModelFactory.BoundaryDataReportViewModel(boundaryViewConfig, BoreholeId);
@@ -1171,7 +1169,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
 
         private IBoreholeItem GetReportModel(string uniqueId, double? intervalValue, Sensor sensor, IEnumerable<ReportCategory> reportCategories, string selectedSeries, ReportType reportType)
         {
-            return reportType == ReportType.Segments
+            return reportType == ReportType.SegmentReport
                 ? GetReportModelForSegmentReport(uniqueId, intervalValue, sensor, reportCategories, selectedSeries)
                 : GetReportModelInCategories(uniqueId, intervalValue, sensor, reportCategories, selectedSeries);
         }
@@ -1181,7 +1179,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
             var segmentReportModel = new BoreholeReportModel
             {
                 ReportName = "Segment Report",
-                ReportType = ReportType.Segments,
+                ReportType = ReportType.SegmentReport,
                 BoreholeId = BoreholeId,
                 ProjectId = ProjectId,
                 Interval = 1,

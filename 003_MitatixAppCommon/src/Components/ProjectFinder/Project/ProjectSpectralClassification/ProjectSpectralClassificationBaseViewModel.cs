@@ -12,7 +12,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
   using Mitatix.App.Common.Components.Telemetry.Messages;
   using Mitatix.App.Common.Redux;
   using Mitatix.App.Common.ViewModels;
-  using IXTADOR.Shared.Services.Analytics.DataTransferObjects;
   using Messages = ProjectSpectralClassification.Messages;
   using MvvmCross.Core.ViewModels;
   

@@ -433,7 +433,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                             {
                                 Title = annotationGroup.Name,
                                 ProviderId = annotationGroup._id,
-                                ProviderType = BoundaryDataProviders.annotationGroup,
+                                ProviderType = BoundaryDataProviders.AnnotationZones,
                                 ReportTypeString = "Annotation"
                             });
                     }
@@ -771,7 +771,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                                     var config = new BoundaryViewConfig
                                     {
                                         ProviderId = annotationGroup._id,
-                                        ProviderType = BoundaryDataProviders.annotationGroup,
+                                        ProviderType = BoundaryDataProviders.AnnotationZones,
                                         Title = annotationGroup.Name,
                                         ProviderProps = new Dictionary<string, object>
                                         {
@@ -825,7 +825,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                                 var config = new BoundaryViewConfig
                                 {
                                     ProviderId = annotationGroup._id,
-                                    ProviderType = BoundaryDataProviders.annotationGroup,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     Title = annotationGroup.Name,
                                     ProviderProps = new Dictionary<string, object>
                                         {
@@ -969,7 +969,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                 BoundaryDataProviders providerType;
                 if (model.ReportType == ReportType.FingerPrint)
                 {
-                    providerType = BoundaryDataProviders.scatterplotData;
+                    providerType = BoundaryDataProviders.ScatterplotData;
                     if (model.IsImportedReport)
                     {
                         props["importedReport"] = true;
@@ -982,7 +982,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                 }
                 else
                 {
-                    providerType = BoundaryDataProviders.annotationGroup;
+                    providerType = BoundaryDataProviders.AnnotationZones;
                 }
 
                 return new SelectableCrossReportConfig

@@ -175,7 +175,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                         // Reads products.Name before the null check on reports below, so the
                         // product must exist in the dictionary when a sensor is set.
                         ReportType reportType = products.Name.Contains("Geozone") ?
-                            ReportType.Geozone : products.ReportType;
+                            ReportType.Class : products.ReportType;
                         //We preferably use the system given name for files by default.
                         string name = reportSelectionModel.OriginalName;
                         //We need to separate the events for when we zoom in to get spectral data
@@ -183,7 +183,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                         // Spectral reports share one legend per report name across all boreholes,
                         // so colours stay consistent; other report types get a private legend each
                         // time.
-                        if (reportType == ReportType.Spectral)
+                        if (reportType == ReportType.SingleSeriesSelection)
                         {
                             if (LegendViewModel == null)
                             {
@@ -328,7 +328,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                                     Title = reportSelectionModel.Name,
                                     ProjectId = projectId,
                                     BoreholeId = boreholeId,
-                                    MaxWidth = reportType == ReportType.Geozone ? 70 : 280
+                                    MaxWidth = reportType == ReportType.Class ? 70 : 280
                                 }, boreholeName, reportSelectionModel);
                         }
                     }
@@ -720,7 +720,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                             BoundaryViewConfig publishedConfig = new BoundaryViewConfig()
                             {
                                 ProviderId = foundGroupDefinition._id,
-                                ProviderType = BoundaryDataProviders.FormationAnnotations,
+                                ProviderType = BoundaryDataProviders.AnnotationZones,
                                 Title = foundGroupDefinition.Name,
                                 ProviderProps = new Dictionary<string, object> {{"version", "published"}}
                             };
@@ -764,7 +764,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                         Title = reportSelectionModel.Name,
                         ProjectId = _projectState._id,
                         BoreholeId = boreholeId,
-                        MaxWidth = reportSelectionModel.ReportType == ReportType.Geozone ? 70 : 280
+                        MaxWidth = reportSelectionModel.ReportType == ReportType.Class ? 70 : 280
                     }, boreholeName, reportSelectionModel);
             }
 

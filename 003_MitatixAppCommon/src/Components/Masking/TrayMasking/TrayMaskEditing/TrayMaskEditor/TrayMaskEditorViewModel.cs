@@ -18,12 +18,8 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing.Tray
    using ProjectFinder.Project.Mosaic.Boxes;
    using ProjectFinder.Project;
    using QualityAssurance;
-   using IXTADOR.Shared.Services.Color;
-   using IXTADOR.Shared.Services.ColoredCores.DataTransferObjects;
-   using IXTADOR.Shared.Services.UserRepresentation;
    using IXTADOR.Shared.Services.Quality;
    using IXTADOR.Shared.Services.Locks;
-   using IXTADOR.Shared.Services.ColoredCores.Mappers;
    using Services.WebApp;
    using Services.AutoSave;
 

@@ -451,7 +451,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                 {
                     Opacity = 0.5,
                     ProviderId = _group._id,
-                    ProviderType = BoundaryDataProviders.Annotation,
+                    ProviderType = BoundaryDataProviders.AnnotationZones,
                     Title = Name
                 }));
             }
@@ -483,7 +483,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                 {
                     Opacity = 0.5,
                     ProviderId = Id,
-                    ProviderType = BoundaryDataProviders.Annotation,
+                    ProviderType = BoundaryDataProviders.AnnotationZones,
                     Title = Name
                 }));
                 IsVisibleAsLayer = true;
@@ -544,7 +544,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
             viewModel.Config = new BoundaryViewConfig
             {
                 ProviderId = Id,
-                ProviderType = BoundaryDataProviders.Annotation,
+                ProviderType = BoundaryDataProviders.AnnotationZones,
                 Title = Name
             };
             _showDialog.Invoke(viewModel);
@@ -556,7 +556,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
             viewModel.Config = new BoundaryViewConfig
             {
                 ProviderId = Id,
-                ProviderType = BoundaryDataProviders.Annotation,
+                ProviderType = BoundaryDataProviders.AnnotationZones,
                 Title = Name
             };
             _showDialog.Invoke(viewModel);
@@ -569,7 +569,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
             var viewModel = new CopyBoundaryDataViewModel(_store, new BoundaryViewConfig
             {
                 ProviderId = Id,
-                ProviderType = BoundaryDataProviders.Annotation,
+                ProviderType = BoundaryDataProviders.AnnotationZones,
                 Title = Name
             }, ReportTypeString);
             // The report type string is passed so the copy dialog can show what kind of data is
@@ -582,7 +582,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
             var viewModel = new ShowBoundaryDataViewModel(_store, new BoundaryViewConfig
             {
                 ProviderId = Id,
-                ProviderType = BoundaryDataProviders.Annotation,
+                ProviderType = BoundaryDataProviders.AnnotationZones,
                 Title = Name
             });
             _showDialog.Invoke(viewModel);
@@ -592,7 +592,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
             Mvx.Resolve<IReportExporter>().Export(new BoundaryViewConfig
             {
                 ProviderId = Id,
-                ProviderType = BoundaryDataProviders.Annotation,
+                ProviderType = BoundaryDataProviders.AnnotationZones,
                 Title = Name
             });
         });

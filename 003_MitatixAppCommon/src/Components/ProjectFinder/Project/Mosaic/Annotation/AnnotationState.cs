@@ -1,5 +1,4 @@
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
-using IXTADOR.Shared.Services.BoreholeMetadataService.Responses;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
 using Mitatix.App.Common.Redux;

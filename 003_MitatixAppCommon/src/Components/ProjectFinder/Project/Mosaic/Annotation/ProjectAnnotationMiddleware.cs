@@ -117,7 +117,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                             {
                                 Title = annotationGroup.Group.Name,
                                 ProviderId = annotationGroup.Group._id,
-                                ProviderType = BoundaryDataProviders.CrossReport
+                                ProviderType = BoundaryDataProviders.AnnotationZones
                             }));
                         }
 
@@ -130,7 +130,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                                 Opacity = 0.5f,
                                 Title = annotationGroup.Group.Name,
                                 ProviderId = annotationGroup.Group._id,
-                                ProviderType = BoundaryDataProviders.CrossReport
+                                ProviderType = BoundaryDataProviders.AnnotationZones
                             }));
                         }
                     }

@@ -659,7 +659,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
             var boxProduct = ((boxState.BoxProducts?.ContainsKey(layerId) ?? false) ? boxState.BoxProducts[layerId] : default(BoxProduct));
             var holder = GetDownloadHolder(boreholeId);
 
-            if (product.Type == ProductType.Mosaic) //Mosaic Images
+            if (product.Type == ProductType.Image) //Mosaic Images
             {
                 // Either missing value counts as no HD file, so a half-recorded HD entry is
                 // fetched again.

@@ -37,7 +37,6 @@ using Mitatix.App.Common.Db.Be.Tables;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.ProductFinder;
 using Mitatix.App.Common.Db.Sqlite;
 using Mitatix.App.Common.Utils.ObservableCollectionUtil;
-using IXTADOR.Shared.Services.Borehole;
 using IXTADOR.Shared.Services;
 using static Mitatix.App.Common.Models.GaiaManifest;
 using Mitatix.App.Common.Services.Image.XrfElementRenderer;

@@ -1,4 +1,3 @@
-using IXTADOR.Shared.Services.Image;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
 {

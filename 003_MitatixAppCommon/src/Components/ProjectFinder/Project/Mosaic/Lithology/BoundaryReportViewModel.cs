@@ -1,4 +1,3 @@
-using IXTADOR.Shared.Exceptions;
 using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.Files.DataTransferObjects;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
@@ -439,7 +438,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
                     {
                         Title = Title,
                         ProviderId = ProductId,
-                        ProviderType = BoundaryDataProviders.DepthReport,
+                        ProviderType = BoundaryDataProviders.BoundaryReport,
                         Sensor = sensor,
                         ProviderProps = props
                     }));
@@ -488,7 +487,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
                                 {
                                     Title = Title,
                                     ProviderId = ProductId,
-                                    ProviderType = BoundaryDataProviders.DepthReport,
+                                    ProviderType = BoundaryDataProviders.BoundaryReport,
                                     Sensor = sensor,
                                     ProviderProps = props
                                 }, "Boundary Report"
@@ -535,7 +534,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
                         Opacity = 0.5,
                         Title = Title,
                         ProviderId = ProductId,
-                        ProviderType = BoundaryDataProviders.DepthReport,
+                        ProviderType = BoundaryDataProviders.BoundaryReport,
                         Sensor = sensor,
                         ProviderProps = props
                     }));
@@ -832,7 +831,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
 
             // Runs as a low-priority job; completion arrives later as a DownloadReportCompleted
             // message keyed by borehole id, not through a return value.
-            var retrievalJob = new DownloadReportJob(_csvReportRetriever, FileKey) { JobPriority = JobPriority.Low };
+            var retrievalJob = new DownloadReportJob(_csvReportRetriever, FileKey) { JobPriority = JobPriority.Background };
             var jobMessage = new ScheduleJobMessage(retrievalJob, doneJob => new DownloadReportCompleted(BoreholeId, doneJob));
 
             // The start message is dispatched before the job is scheduled, so the job is already

@@ -60,7 +60,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages
 
 		private async Task<Cachable<List<Segment>>> GetSegments(Action<Message> dispatch, DateTime? modifiedDate)
 		{
-			var cachable = await _segmentReadModel.GetSegmentsForBorehole(_boreholeId, modifiedDate, onlyLimed: true);
+			var cachable = await _segmentReadModel.GetSegmentsForBorehole(_boreholeId, modifiedDate, overrideSegments: true);
 
 			// When the data has not changed, no box messages are sent and the segments already in
 			// state are kept.

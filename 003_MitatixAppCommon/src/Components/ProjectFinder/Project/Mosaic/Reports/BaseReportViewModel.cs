@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Threading;
 using IXTADOR.Shared.Services;
-using IXTADOR.Shared.Services.Common;
 using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.General;
 using IXTADOR.Shared.Services.General.Colour;
@@ -525,12 +524,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 return (DepthReport.ShowVerticalLines &&
                         (GraphTypeMap.AllowsSetting(
  SelectedGraphType,
-                            ReportSettingType.VerticalLines,
+                            ReportSettingType.RangeLines,
                             DepthReport
                         ))) ||
                        (DepthReport.OverrideGraphColours && GraphTypeMap.AllowsSetting(
  SelectedGraphType,
-                            ReportSettingType.ChangeColours,
+                            ReportSettingType.OverrideGraphColors,
                             DepthReport
                         ));
             }
@@ -1423,7 +1422,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public bool CanFillReport =>
             GraphTypeMap.AllowsSetting(
                 SelectedGraphType,
-                ReportSettingType.FillReport,
+                ReportSettingType.Fill,
                 DepthReport
             );
 
@@ -1498,7 +1497,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             OverrideGraphColours &&
             GraphTypeMap.AllowsSetting(
                 SelectedGraphType,
-                ReportSettingType.ChangeColours,
+                ReportSettingType.OverrideGraphColors,
                 DepthReport
             );
 
@@ -1530,7 +1529,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public bool CanOverrideGraphColours =>
             GraphTypeMap.AllowsSetting(
                 SelectedGraphType,
-                ReportSettingType.ChangeColours,
+                ReportSettingType.OverrideGraphColors,
                 DepthReport
             );
 
@@ -1553,7 +1552,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public bool CanShowVerticalLines =>
             GraphTypeMap.AllowsSetting(
                 SelectedGraphType,
-                ReportSettingType.VerticalLines,
+                ReportSettingType.RangeLines,
                 DepthReport
             );
 
@@ -1580,7 +1579,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public bool CanShowRangeHeatmap =>
             GraphTypeMap.AllowsSetting(
                 SelectedGraphType,
-                ReportSettingType.ShowRangeHeatmap,
+                ReportSettingType.RangeColorBar,
                 DepthReport
             );
 

@@ -5,11 +5,6 @@ using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.JobManager.Jobs;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
-using IXTADOR.Shared.Services.Report.Exceptions;
-using IXTADOR.Shared.Services.Store;
-using IXTADOR.Shared.Services.Walkaway.Sync.FileKeyTransferObject;
-using IXTADOR.Shared.Services.Walkaway.Sync.RepositoryTransfer.Interface;
-using IXTADOR.Shared.Services.Walkaway.Sync.RepositoryTransferTransferObject;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 {

@@ -421,7 +421,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                         {
                             Title = addableItem.Name,
                             ProviderId = addableItem.ProductId,
-                            ProviderType = BoundaryDataProviders.Boundary,
+                            ProviderType = BoundaryDataProviders.BoundaryReport,
                             Sensor = sensor,
                             ProviderProps = providerProps
                         }));
@@ -446,7 +446,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                         {
                             Title = addableItem.Name,
                             ProviderId = addableItem.ProductId,
-                            ProviderType = BoundaryDataProviders.Boundary,
+                            ProviderType = BoundaryDataProviders.BoundaryReport,
                             Sensor = sensor,
                             ProviderProps = providerProps
                         }));
@@ -528,7 +528,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                         ReportType = allReports[0].ReportType,
                         Name = reportType.Name,
                         AliasName = reportAlias,
-                        Type = reportTypeDescrition == ReportType.Mineral ? "Mineral Reports" : reportTypeDescrition == ReportType.Boundary ? "Boundary Report" : "Spectral Report",
+                        Type = reportTypeDescrition == ReportType.MultiSeriesSelection ? "Mineral Reports" : reportTypeDescrition == ReportType.Boundary ? "Boundary Report" : "Spectral Report",
                         Sensors = allReports.Select(x => (Sensor)x.SensorType).Distinct(),
                         IsRgbReport = isRgb,
                         AddCommand = new MvxCommand(() =>
@@ -572,7 +572,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                     ReportType = importedReport.Type,
                     Name = importedReport.Name,
                     Type =
-                        importedReport.Type == ReportType.Mineral
+                        importedReport.Type == ReportType.MultiSeriesSelection
                             ? "Mineral Reports"
                             : (importedReport.Type == ReportType.Boundary
                                 ? "Boundary Report"
@@ -611,7 +611,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             var item = new AddableItem
             {
                 ProductId = "Segment Report",
-                ReportType = ReportType.Segment,
+                ReportType = ReportType.SegmentReport,
                 Name = "Segment Report",
                 Type = "Segment Report",
                 AliasName = "Segment Report",
@@ -622,7 +622,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                     var segmentReportModel = new BoreholeReportModel
                     {
                         ReportName = "Segment Report",
-                        ReportType = ReportType.Segment,
+                        ReportType = ReportType.SegmentReport,
                         BoreholeId = BoreholeId,
                         ProjectId = ProjectId,
                         Interval = 1,
@@ -635,7 +635,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                         segmentReportModel
                     };
 
-                    AddReport(allReports, ReportType.Segment);
+                    AddReport(allReports, ReportType.SegmentReport);
                 }) 
             };
             list.Add(item);
@@ -719,7 +719,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                                 var boundaryConfig = new BoundaryViewConfig
                                 {
                                     ProviderId = item._id,
-                                    ProviderType = BoundaryDataProviders.Annotation,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     Title = item.Name
                                 };
                                 var report = _reportViewModelFactory.BoundaryDataReportViewModel(boundaryConfig, BoreholeId);
@@ -737,7 +737,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                                 {
                                     Opacity = .5f,
                                     ProviderId = item2.ProductId,
-                                    ProviderType = BoundaryDataProviders.Annotation,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     Title = item2.Name
                                 }));
                             }
@@ -758,7 +758,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                                 {
                                     Opacity = .5f,
                                     ProviderId = item2.ProductId,
-                                    ProviderType = BoundaryDataProviders.Annotation,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     Title = item2.Name
                                 }));
                             }
@@ -800,7 +800,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                                 var boundaryConfig = new BoundaryViewConfig
                                 {
                                     ProviderId = item._id,
-                                    ProviderType = BoundaryDataProviders.Annotation,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     Title = item.Name,
                                     ProviderProps = providerProps
                                 };
@@ -819,7 +819,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                                 {
                                     Opacity = .5f,
                                     ProviderId = item2.ProductId,
-                                    ProviderType = BoundaryDataProviders.Annotation,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     Title = item2.Name,
                                     ProviderProps = providerProps
                                 }));
@@ -841,7 +841,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                                 {
                                     Opacity = .5f,
                                     ProviderId = item2.ProductId,
-                                    ProviderType = BoundaryDataProviders.Annotation,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     Title = item2.Name,
                                     ProviderProps = providerProps
                                 }));
@@ -872,7 +872,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             foreach (var report in addableReports.Where(x => x.ReportType == (ReportType)(-1) || x.ReportType == ReportType.Boundary))
             {
                 var viewConfigType = report.ReportType == (ReportType)(-1)
-                    ? BoundaryDataProviders.Segment : BoundaryDataProviders.Boundary;
+                    ? BoundaryDataProviders.CoreLog : BoundaryDataProviders.BoundaryReport;
 
                 var item = new SelectableCrossReportConfig
                 {
@@ -885,7 +885,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
                 // Only boundary configs carry the importedReport flag, which presumably takes part
                 // in IsSame matching against workspace configs.
-                if (item.ProviderType == BoundaryDataProviders.Boundary)
+                if (item.ProviderType == BoundaryDataProviders.BoundaryReport)
                 {
                     item.ProviderProps = new Dictionary<string, object>();
                     item.ProviderProps["importedReport"] = report.IsImported;
@@ -914,7 +914,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                                 {
                                     Title = $"{annotationGroupDefinition.Name} (unpublished)",
                                     ProviderId = annotationGroupDefinition._id,
-                                    ProviderType = BoundaryDataProviders.Annotation,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     ReportTypeString = annotationGroupDefinition.ReportTypeDescription()
                                 });
                             }
@@ -924,7 +924,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                                 {
                                     Title = annotationGroupDefinition.Name,
                                     ProviderId = annotationGroupDefinition._id,
-                                    ProviderType = BoundaryDataProviders.Annotation,
+                                    ProviderType = BoundaryDataProviders.AnnotationZones,
                                     ReportTypeString = annotationGroupDefinition.ReportTypeDescription()
                                 });
                             }
@@ -1143,7 +1143,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 var firstReport = reportModel.OrderBy(x => x.Interval).FirstOrDefault();
                 var reportViewModel = _reportViewModelFactory.GetViewModelForReport(firstReport, null, reportModels, null);
                 // Only mineral and spectral reports can open further series in new views.
-                if (reportType == ReportType.Mineral || reportType == ReportType.Spectral)
+                if (reportType == ReportType.MultiSeriesSelection || reportType == ReportType.SingleSeriesSelection)
                 {
                     reportViewModel.OpenSeriesCallback = GetOpenSeriesCallback(firstReport, reportModels);
                 }

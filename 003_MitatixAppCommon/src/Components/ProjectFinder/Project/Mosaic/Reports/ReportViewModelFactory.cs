@@ -122,16 +122,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             // when boreholeReportModel is null, so both being null throws here.
             switch (boreholeReportModel != null ? boreholeReportModel.GetCorrectReportType() : importedReport.Type)
             {
-                case ReportType.SpectralReport:
+                case ReportType.SingleSeriesSelection:
                     returnVm = SpectralReportViewModel(boreholeReportModel, importedReport, boreholeReportModels, selectedSeries);
                     break;
-                case ReportType.MineralReport:
+                case ReportType.MultiSeriesSelection:
                     returnVm = MineralReportViewModel(boreholeReportModel, importedReport, boreholeReportModels, selectedSeries);
                     break;
-                case ReportType.BoundaryReport:
+                case ReportType.Boundary:
                     returnVm = BoundaryReportViewModel(boreholeReportModel, importedReport, boreholeReportModels);
                     break;
-                case ReportType.ThreeBandReport:
+                case ReportType.ThreeBand:
                     returnVm = ThreeBandReportViewModel(boreholeReportModel, importedReport, boreholeReportModels);
                     break;
                 case ReportType.SegmentReport:
@@ -155,16 +155,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
             switch (reportOptions.Type)
             {
-                case ReportType.SpectralReport:
+                case ReportType.SingleSeriesSelection:
                     returnVm = _loader.LoadViewModel(new MvxViewModelRequest<DorbeRelReportViewModel>(), null) as DorbeRelReportViewModel;
                     break;
-                case ReportType.MineralReport:
+                case ReportType.MultiSeriesSelection:
                     returnVm = _loader.LoadViewModel(new MvxViewModelRequest<SciMineralReportViewModel>(), null) as SciMineralReportViewModel;
                     break;
-                case ReportType.BoundaryReport:
+                case ReportType.Boundary:
                     returnVm = _loader.LoadViewModel(new MvxViewModelRequest<BoundaryReportViewModel>(), null) as BoundaryReportViewModel;
                     break;
-                case ReportType.ThreeBandReport:
+                case ReportType.ThreeBand:
                     returnVm = _loader.LoadViewModel(new MvxViewModelRequest<ThreeBandReportViewModel>(), null) as ThreeBandReportViewModel;
                     break;
                 case ReportType.SegmentReport:

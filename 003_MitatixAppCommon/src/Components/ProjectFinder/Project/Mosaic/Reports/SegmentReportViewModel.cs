@@ -11,10 +11,8 @@ using IXTADOR.Shared.Services.Files.DataTransferObjects;
 using IXTADOR.Shared.Services.MetaData;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
-using IXTADOR.Shared.Services.Report.Imperial;
 using IXTADOR.Shared.Services.Report.SegmentReport;
 using IXTADOR.Shared.Services.Report.Settings;
-using IXTADOR.Shared.Services.Shapes;
 using IXTADOR.Shared.Services.Workspace;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
@@ -176,21 +174,21 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 				{
 					new SelectablePixelMode
 					{
-						Name = PixelMode.Width.GetName(),
-						PixelMode = PixelMode.Width,
+						Name = PixelMode.BoreholeAverage.GetName(),
+						PixelMode = PixelMode.BoreholeAverage,
 						Description =
-							PixelMode.Width.GetDescription(),
+							PixelMode.BoreholeAverage.GetDescription(),
 						CanUse =
 							displayModel => true
 					},
 					new SelectablePixelMode
 					{
 						Name =
-							PixelMode.Borehole.GetName(),
+							PixelMode.BoreholeCaptured.GetName(),
 						PixelMode =
-							PixelMode.Borehole,
+							PixelMode.BoreholeCaptured,
 						Description =
-							PixelMode.Borehole.GetDescription(),
+							PixelMode.BoreholeCaptured.GetDescription(),
 						CanUse =
 							displayModel =>
 								displayModel
@@ -200,22 +198,22 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 					new SelectablePixelMode
 					{
 						Name =
-							PixelMode.Top.GetName(),
+							PixelMode.ProjectAverage.GetName(),
 						PixelMode =
-							PixelMode.Top,
+							PixelMode.ProjectAverage,
 						Description =
-							PixelMode.Top.GetDescription(),
+							PixelMode.ProjectAverage.GetDescription(),
 						CanUse =
 							displayModel => false
 					},
 					new SelectablePixelMode
 					{
 						Name =
-							PixelMode.Bottom.GetName(),
+							PixelMode.ProjectCaptured.GetName(),
 						PixelMode =
-							PixelMode.Bottom,
+							PixelMode.ProjectCaptured,
 						Description =
-							PixelMode.Bottom.GetDescription(),
+							PixelMode.ProjectCaptured.GetDescription(),
 						CanUse =
 							displayModel => true
 					}

@@ -11,7 +11,6 @@ using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes;
 using IXTADOR.Shared.Services.General.Extensions;
-using IXTADOR.Shared.Services.ExtensionMethods;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using Mitatix.App.Common.Components.Common.Workspaces.Helpers;

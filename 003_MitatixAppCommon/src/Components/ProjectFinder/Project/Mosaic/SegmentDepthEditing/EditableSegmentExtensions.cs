@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
 using Mitatix.App.Common.Rendering.TileRendering.ViewTable;
-using IXTADOR.Shared.Common.Extensions;
-using IXTADOR.Shared.Maths.ComputationalGemotry;
 using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
 

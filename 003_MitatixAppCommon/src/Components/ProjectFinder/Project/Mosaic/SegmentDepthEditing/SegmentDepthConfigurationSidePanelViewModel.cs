@@ -1,6 +1,3 @@
-using IXTADOR.Shared.Common;
-using IXTADOR.Shared.Services.Interface;
-using IXTADOR.Shared.Services.MetaData.Domain;
 using Mitatix.App.Common.Interface.ViewModel.InstanceSpecific;
 using Mitatix.App.Common.Models;
 using Mitatix.App.Common.Redux;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using IXTADOR.Shared.Redux;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Classification;
 using IXTADOR.Shared.Services.Locks;
@@ -146,7 +145,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     // Each lock is fetched, written and paused one at a time, so writes never
                     // overlap.
                     var spectralClassificationBoreholeLock = await _lockRetriever.GetSpectralClassificationLock(existingLock.ProjectId, existingLock.BoreholeId);
-                    await spectralClassificationBoreholeLock.SetLockData(new IXTADOR.Shared.Services.Locks.DataTransferObjects.SpectralClassificationBoreholeLockDataSaveFormat { isBoreholeLocked = true, unlockReason = null, isComplete = borehole.IsComplete});
+                    await spectralClassificationBoreholeLock.SetLockData(new IXTADOR.Shared.Services.Locks.DataTransferObjects.SpectralClassificationBoreholeLockDataSaveFormat { isBoreholeLocked = true, unlockReason = null, isComplete = borehole.IsComplete}, System.Threading.CancellationToken.None);
                     await Task.Delay(200);    
                 }
             }
@@ -267,7 +266,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     .ToList();
 
                 var boreholeLocksForProject = await _lockRetriever.GetSpectralClassificationProjectLockData(_projectState._id);
-                LockData = await boreholeLocksForProject.GetLocksData();
+                LockData = await boreholeLocksForProject.GetLocksData(System.Threading.CancellationToken.None);
 
                 // The header row has no borehole, lock or product data; it uses only the column
                 // list.

@@ -2345,7 +2345,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             // completed job is replaced, so a retry downloads again.
             if (_jobs.TryGetValue(SelectedBoxMultiSom, out job))
             {
-                if (job.Status != IXTADOR.Shared.Services.JobManager.Jobs.JobStatus.Complete)
+                if (job.Status != IXTADOR.Shared.Services.JobManager.Jobs.JobStatus.Done)
                 {
                     return;
                 }

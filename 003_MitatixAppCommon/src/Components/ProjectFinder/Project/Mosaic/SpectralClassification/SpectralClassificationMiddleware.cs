@@ -109,7 +109,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     // Only completed spectral class-group downloads matter here. Other box jobs
                     // and failed jobs are ignored.
                     var downloadSpectralDataForClassGroup = boxDownloadCompletedMessage.Job as DownloadSpectralDataForClassGroup;
-                    if (downloadSpectralDataForClassGroup != null && downloadSpectralDataForClassGroup.Status == JobStatus.Completed)
+                    if (downloadSpectralDataForClassGroup != null && downloadSpectralDataForClassGroup.Status == JobStatus.Done)
                     {
                         var downloadBoreholeId = boxDownloadCompletedMessage.BoreholeId;
                         var project = boxDownloadCompletedMessage.ProjectId;

@@ -8,19 +8,14 @@ using IXTADOR.Shared.Services.Classification.DataTransferObjects;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using System.Threading;
-using IXTADOR.Shared.Services.Spectra.DataTransferObjects.Visualization;
-using IXTADOR.Shared.Services.Borehole.DataTransferObjects;
-using IXTADOR.Shared.Services.Visualization.Extensions.Presenters;
 using IXTADOR.Shared.Services.Mineral;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
-using IXTADOR.Shared.UnitSystem;
 using IXTADOR.Shared.Services.Locks;
 using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.JobManager.Jobs;
 using Mitatix.App.Common.General;
 using Mitatix.App.Common.General.Extensions;
 using Mitatix.App.Common.Redux;
-using IXTADOR.Shared.Services.Image.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
@@ -29,7 +24,6 @@ using IXTADOR.Shared.Services.SpectralOperations.DataTransferObjects;
 using IXTADOR.Shared.Services.SpectralOperations;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.Jobs;
-using IXTADOR.Shared.Services.SpectralOperations.LibraryManagement;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DataModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
@@ -348,7 +342,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                         // is.
                         switch (boxDownloadJobCompleted.Job.Status)
                         {
-                            case JobStatus.Success:
+                            case JobStatus.Done:
 
                                 BoxDownloadJobCompleted jobSuccessMessage = boxDownloadJobCompleted;
 
@@ -367,7 +361,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
 
                                 break;
 
-                            case JobStatus.Fail:
+                            case JobStatus.Failed:
 
                                 BoxDownloadJobCompleted jobFailMessage = boxDownloadJobCompleted;
                                 // A failure is recorded only when the job's exception is a

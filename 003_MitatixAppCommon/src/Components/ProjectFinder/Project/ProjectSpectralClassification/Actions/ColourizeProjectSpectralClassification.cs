@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using IXTADOR.Shared.Services;
-using IXTADOR.Shared.Services.Annotation.DataTransferObjects;
 using IXTADOR.Shared.Services.Classification;
-using IXTADOR.Shared.Services.Gis.DataTransferObjects;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 using Mitatix.App.Common.Architecture;
 using Mitatix.App.Common.Components.ProjectFinder.Format;

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.General.Parsing;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
-using IXTADOR.Shared.Services.Mineral.ProjectSpectralClassification.Models;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DataModels;
 using MvvmCross.Core.ViewModels;

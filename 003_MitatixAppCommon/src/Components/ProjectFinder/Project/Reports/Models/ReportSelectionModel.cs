@@ -40,7 +40,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.Models
         {
             // Graph type selection needs clustering enabled in settings and a Spectral or Mineral
             // report. For any other type this stays false even when clustering is on.
-            get => _canShowGraphTypeSelectDialog && ( ReportType == ReportType.Spectral || ReportType == ReportType.Mineral );
+            get => _canShowGraphTypeSelectDialog && ( ReportType == ReportType.SingleSeriesSelection || ReportType == ReportType.MultiSeriesSelection );
         }
 
         private ObservableCollection< ReportGraphTypeModel > _graphTypes;
@@ -347,7 +347,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.Models
 
             // An explicit ReportTypeString wins. Otherwise Mineral, Boundary and Lithology get
             // their own labels, and every other type falls back to "Spectral Report".
-            Type = options.ReportTypeString ?? ( ReportType == ReportType.Mineral ? "Mineral Reports" : ReportType == ReportType.Boundary ? "Boundary Report" : ReportType == ReportType.Lithology ? "Lithology" : "Spectral Report" );
+            Type = options.ReportTypeString ?? ( ReportType == ReportType.MultiSeriesSelection ? "Mineral Reports" : ReportType == ReportType.Boundary ? "Boundary Report" : ReportType == ReportType.CoreLog ? "Lithology" : "Spectral Report" );
 
             var sensorString = Sensor?.GetDescription();
             // The sensor description is appended only when the name does not already contain it.
@@ -371,7 +371,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.Models
             // The first interval is selected by default. A null or empty list leaves it null.
             SelectedIntervalName = Intervals?.FirstOrDefault();
 
-            _canShowConfig = ReportType == ReportType.Spectral;
+            _canShowConfig = ReportType == ReportType.SingleSeriesSelection;
             _canShowGraphTypeSelectDialog = options.Settings.ClusteringEnabled;
 
             // Only Mineral and Spectral reports get graph types, and for those only types without
@@ -379,10 +379,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.Models
             // GraphTypes stays null.
             switch( ReportType )
             {
-                case ReportType.Mineral:
+                case ReportType.MultiSeriesSelection:
                     GraphTypes = GraphTypeMap.MineralReportGraphTypes.Where( x => x.Requirements == null || !x.Requirements.Any() ).ToObservableCollection();
                     break;
-                case ReportType.Spectral:
+                case ReportType.SingleSeriesSelection:
                     GraphTypes = GraphTypeMap.SpectralReportGraphTypes.Where( x => x.Requirements == null || !x.Requirements.Any() || x.Type == ReportDisplayType.Histogram ).ToObservableCollection();
                     break;
             }

@@ -27,7 +27,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Actions
                     {
                         // A legacy HEATMAP type becomes a GRAPH with the Heatmap flag set, so the
                         // old type never survives past loading.
-                        if (graph?.Settings?.GraphType == ReportDisplayType.HEATMAP)
+                        if (graph?.Settings?.GraphType == ReportDisplayType.Heatmap)
                         {
                             graph.Settings.GraphType = ReportDisplayType.GRAPH;
                             graph.Settings.Heatmap = true;

@@ -89,15 +89,15 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
         {
             if (Colour is HaveColour)
             {
-                SelectedTab = CustomColourSource.Custom;
+                SelectedTab = CustomColourSource.ColourPicker;
             }
             else if (Colour is EvtaTiaLogItem)
             {
-                SelectedTab = CustomColourSource.Lithology;
+                SelectedTab = CustomColourSource.Lithologies;
             }
             else if (Colour is IMineralColour)
             {
-                SelectedTab = CustomColourSource.Mineral;
+                SelectedTab = CustomColourSource.Minerals;
             }
         }
 
@@ -346,11 +346,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
                 // returning its best match first.
                 if (mineralMatches[0].NormalizedDistance < lithologyMatches[0].NormalizedDistance)
                 {
-                    SelectedTab = CustomColourSource.Mineral;
+                    SelectedTab = CustomColourSource.Minerals;
                 }
                 else
                 {
-                    SelectedTab = CustomColourSource.Lithology;
+                    SelectedTab = CustomColourSource.Lithologies;
                 }
                 RecommendedMineralSearchText = mineralMatches[0].ProcessedSearchString;
                 RecommendedLithologySearchText = lithologyMatches[0].ProcessedSearchString;
@@ -359,13 +359,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
             {
                 RecommendedMineralSearchText = mineralMatches[0].ProcessedSearchString;
                 RecommendedLithologySearchText = null;
-                SelectedTab = CustomColourSource.Mineral;
+                SelectedTab = CustomColourSource.Minerals;
             }
             else if (lithologyMatches.Count > 0)
             {
                 RecommendedLithologySearchText = lithologyMatches[0].ProcessedSearchString;
                 RecommendedMineralSearchText = null;
-                SelectedTab = CustomColourSource.Lithology;
+                SelectedTab = CustomColourSource.Lithologies;
             }
         }
 

@@ -2,7 +2,6 @@ using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
-using IXTADOR.Shared.Services.Workspace.DataTransferObjects.LogPlot;
 using Mitatix.App.Common.Components.BoundaryData;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Platform;

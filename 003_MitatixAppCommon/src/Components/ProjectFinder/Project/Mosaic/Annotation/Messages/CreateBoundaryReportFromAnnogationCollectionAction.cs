@@ -122,7 +122,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
                     ProjectId = project._id,
                     _id = Guid.NewGuid().ToString(),
                     DisplayName = _name,
-                    ReportType = IXTADOR.Shared.Services.Report.ReportType.BOUNDARY
+                    ReportType = IXTADOR.Shared.Services.Report.ReportType.Boundary
                 };
             }
 

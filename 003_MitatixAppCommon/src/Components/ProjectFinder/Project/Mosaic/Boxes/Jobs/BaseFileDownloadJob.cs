@@ -51,12 +51,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Jobs
         /// </summary>
         public void ToVisible()
         {
-            JobPriority = JobPriority.Visible;
+            JobPriority = JobPriority.Normal;
         }
 
         public void ToActive()
         {
-            JobPriority = JobPriority.Active;
+            JobPriority = JobPriority.High;
         }
 
         public void ToBackground()

@@ -17,7 +17,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Jobs
         /// HD downloads start at Active priority and use the Pixel job type.
         /// </summary>
         public DownloadHdImage(ImageProductSubSection product, IImageProductDownloader fileProvider, string boxId)
-            : base(product, JobPriority.Active, JobType.Pixel)
+            : base(product, JobPriority.High, JobType.Pixel)
         {
             _fileProvider = fileProvider;
             _boxId = boxId;

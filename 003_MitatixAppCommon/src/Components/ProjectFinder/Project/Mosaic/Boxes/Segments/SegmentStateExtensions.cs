@@ -91,14 +91,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Segme
             // their millimetre settings to metres with the factor 0.001.
             switch (displayModel.PixelMode)
             {
-                case PixelMode.IndividualSegment:
+                case PixelMode.BoreholeAverage:
                     return segment.SegmentLengthInPixels * boreholeAveragePixelSize;
-                case PixelMode.PerProject:
+                case PixelMode.ProjectCaptured:
                     return segment.SegmentLengthInPixels * displayModel.ProjectPixelSize * .001;
                 case PixelMode.ProjectAverage:
                     // Choosing ProjectAverage throws, so callers must not select it.
                     throw new NotImplementedException("Still need to implement the Project Average");
-                case PixelMode.PerBorehole:
+                case PixelMode.BoreholeCaptured:
                     // A borehole pixel size is used when one is set. Otherwise the project pixel
                     // size is used.
                     return segment.SegmentLengthInPixels

@@ -49,7 +49,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Me
                     var config = new BoundaryViewConfig()
                     {
                         ProviderId = annotationGroupInstance.Instance.AnnotationGroupId,
-                        ProviderType = BoundaryDataProviders.Annotation,
+                        ProviderType = BoundaryDataProviders.AnnotationZones,
                     };
 
                     var provider = boundaryProviderFactory.GetProvider(config, ProjectId, BoreholeId);
@@ -73,7 +73,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Me
                         var publishedConfig = new BoundaryViewConfig()
                         {
                             ProviderId = annotationGroupInstance.Instance.AnnotationGroupId,
-                            ProviderType = BoundaryDataProviders.Annotation,
+                            ProviderType = BoundaryDataProviders.AnnotationZones,
                             ProviderProps = new Dictionary<string, object>()
                             {
                                 {"version", "published"}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using IXTADOR.Shared.Extensions;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.ImageProduct.DataTransferObject;
 using IXTADOR.Shared.Services.Report;
@@ -337,13 +336,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
             {
                 Opacity = 0.5,
                 ProviderId = Item.ProductId,
-                ProviderType = (int)Item.ReportType == -1 ? BoundaryDataProviders.QCPlugin : BoundaryDataProviders.PSV,
+                ProviderType = (int)Item.ReportType == -1 ? BoundaryDataProviders.CoreLog : BoundaryDataProviders.BoundaryReport,
                 Sensor = Item.Sensors?.FirstOrDefault(),
                 Title = Item.Name
             };
 
             // Only the PSV provider gets the importedReport property.
-            if (boundaryConfig.ProviderType == BoundaryDataProviders.PSV)
+            if (boundaryConfig.ProviderType == BoundaryDataProviders.BoundaryReport)
             {
                 boundaryConfig.ProviderProps = new Dictionary<string,object>{ ["importedReport"] = Item.IsImported };
             }

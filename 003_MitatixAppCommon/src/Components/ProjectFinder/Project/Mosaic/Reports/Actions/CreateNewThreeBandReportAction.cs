@@ -44,7 +44,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Act
             var reportDisplayOptions = new ReportDisplayOptions
             {
                 Name = "RGB Plot",
-                Type = ReportType.RgbPlot,
+                Type = ReportType.ThreeBand,
                 BoreholeId = boreholeId
             };
 

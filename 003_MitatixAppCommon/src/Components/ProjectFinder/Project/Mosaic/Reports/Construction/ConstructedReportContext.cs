@@ -55,13 +55,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Con
             [CsvOption]
             public string FromDepth { get; set; }
 
-            [CsvOption(position: 1)]
+            [CsvOption(order: 1)]
             public string ToDepth { get; set; }
 
-            [CsvOption(position: 2)]
+            [CsvOption(order: 2)]
             public string Lithology { get; set; }
 
-            [CsvOption(position: 3)]
+            [CsvOption(order: 3)]
             public string Colour { get; set; }
         }
     }

@@ -4,18 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using IXTADOR.Shared.DataTransferObjects.Projects.Lithology;
-using IXTADOR.Shared.Services.Cache;
 using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.General.Extensions;
-using IXTADOR.Shared.Services.ItemSources;
 using IXTADOR.Shared.Services.Lithology.DataTransferObject;
-using IXTADOR.Shared.Services.Services;
-using IXTADOR.Shared.Services.Services.Backup.Models;
 using IXTADOR.Shared.Services.Mineral;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.Settings;
-using IXTADOR.Shared.Services.Services.Properties.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Construction;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.BoundaryReportCreatorWizard;
@@ -505,11 +499,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dia
 
             // The whole list is treated as one mode, taken from its first item. An empty list
             // falls back to Percentage. Any other mode value throws.
-            var categorizationMode = items.FirstOrDefault()?.Mode ?? CategorizationMode.Percentage;
+            var categorizationMode = items.FirstOrDefault()?.Mode ?? CategorizationMode.Percent;
 
             switch (categorizationMode)
             {
-                case CategorizationMode.Percentage:
+                case CategorizationMode.Percent:
                     return CreatePercentageCategories(_absoluteRange, items, colorResolver);
 
                 case CategorizationMode.Absolute:
@@ -674,11 +668,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dia
             // from the first generated item.
             var items = series.CategorizationSettings.CreateDefaultCategories(_absoluteRange, numberOfBuckets);
 
-            var categorizationMode = items.FirstOrDefault()?.Mode ?? CategorizationMode.Percentage;
+            var categorizationMode = items.FirstOrDefault()?.Mode ?? CategorizationMode.Percent;
 
             switch (categorizationMode)
             {
-                case CategorizationMode.Percentage:
+                case CategorizationMode.Percent:
                     return CreatePercentageCategories(_absoluteRange, items, colorResolver);
 
                 case CategorizationMode.Absolute:

@@ -40,13 +40,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dis
         public DepthReportDisplayModel(DorbeRelReportViewModel report)
         {
             SpectralReport = report;
-            ReportType = ReportType.Spectral;
+            ReportType = ReportType.SingleSeriesSelection;
         }
 
         public DepthReportDisplayModel(SciMineralReportViewModel report)
         {
             MineralReport = report;
-            ReportType = ReportType.Mineral;
+            ReportType = ReportType.MultiSeriesSelection;
         }
 
         public DepthReportDisplayModel(IBoundaryItem boundaryItem)

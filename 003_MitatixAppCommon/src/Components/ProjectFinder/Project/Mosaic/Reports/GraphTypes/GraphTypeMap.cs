@@ -22,7 +22,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
             {
                 new ReportSettingModel(ReportSettingType.Grid),
                 new ReportSettingModel(ReportSettingType.Stacked),
-                new ReportSettingModel(ReportSettingType.FillStacked)
+                new ReportSettingModel(ReportSettingType.Fill)
             };
         }
 
@@ -77,19 +77,19 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
                             AvailableReportSettings = GetBubbleSpectralReportGraphTypeCommonSettings(),
                             Requirements = GetTwoSeriesVisibleRequirements()
                         },
-                        new ReportGraphTypeModel(ReportDisplayType.DepthPlot)
+                        new ReportGraphTypeModel(ReportDisplayType.Band)
                         {
                             AvailableReportSettings = GetBandGraphTypeCommonSettings(),
                             Requirements = GetTwoSeriesVisibleRequirements(),
                             Properties = GetOverlaySeriesProperties()
                         },
-                        new ReportGraphTypeModel(ReportDisplayType.Intersect)
+                        new ReportGraphTypeModel(ReportDisplayType.BandIntersect)
                         {
                             AvailableReportSettings = GetBandGraphTypeCommonSettings(),
                             Requirements = GetTwoSeriesVisibleRequirements(),
                             CustomBuilder = new BandIntersectGraphTypeBuilder()
                         },
-                        new ReportGraphTypeModel(ReportDisplayType.BestFit)
+                        new ReportGraphTypeModel(ReportDisplayType.BandBestFit)
                         {
                             AvailableReportSettings = GetBandGraphTypeCommonSettings(),
                             Requirements = GetTwoSeriesVisibleRequirements(),
@@ -143,7 +143,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
                         )
                     }
                 },
-                new ReportSettingModel(ReportSettingType.HeatmapNormalize)
+                new ReportSettingModel(ReportSettingType.Heatmap)
                 {
                     Requirements = new IReportRequirement[] { new TwoSeriesVisibleRequirement() }
                 }
@@ -156,7 +156,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
         private static ReportSettingModel[] GetBubbleSpectralReportGraphTypeCommonSettings()
         {
             var result = GetMultiSeriesSpectralReportGraphTypeCommonSettings().ToList();
-            result.Add(new ReportSettingModel(ReportSettingType.BubbleSettings));
+            result.Add(new ReportSettingModel(ReportSettingType.BubbleSize));
             return result.ToArray();
         }
 
@@ -170,7 +170,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
                 new ReportSettingModel(ReportSettingType.Grid),
                 new ReportSettingModel(ReportSettingType.Stacked),
                 new ReportSettingModel(ReportSettingType.Normalize),
-                new ReportSettingModel(ReportSettingType.FillStacked)
+                new ReportSettingModel(ReportSettingType.Fill)
             };
         }
 
@@ -224,7 +224,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
         {
             return new ReportPropertyModel[]{
                 new ReportPropertyModel(ReportPropertyType.Stackable),
-                new ReportPropertyModel(ReportPropertyType.StackedWithDynamicSeriesZoom)};
+                new ReportPropertyModel(ReportPropertyType.DynamicZoom)};
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
         private static ReportPropertyModel[] GetOverlaySeriesProperties()
         {
             return new ReportPropertyModel[]{
-                new ReportPropertyModel(ReportPropertyType.IsOverlay) };
+                new ReportPropertyModel(ReportPropertyType.Overlay) };
         }
 
         /// <summary>
@@ -272,19 +272,19 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
                     AvailableReportSettings = GetBubbleSpectralReportGraphTypeCommonSettings(),
                     Requirements = GetTwoSeriesVisibleRequirements()
                 },
-                new ReportGraphTypeModel(ReportDisplayType.DepthPlot)
+                new ReportGraphTypeModel(ReportDisplayType.Band)
                 {
                     AvailableReportSettings = GetBandGraphTypeCommonSettings(),
                     Requirements = GetTwoSeriesVisibleRequirements(),
                     Properties = GetOverlaySeriesProperties()
                 },
-                new ReportGraphTypeModel(ReportDisplayType.Intersect)
+                new ReportGraphTypeModel(ReportDisplayType.BandIntersect)
                 {
                     AvailableReportSettings = GetBandGraphTypeCommonSettings(),
                     Requirements = GetTwoSeriesVisibleRequirements(),
                     CustomBuilder = new BandIntersectGraphTypeBuilder()
                 },
-                new ReportGraphTypeModel(ReportDisplayType.BestFit)
+                new ReportGraphTypeModel(ReportDisplayType.BandBestFit)
                 {
                     AvailableReportSettings = GetBandGraphTypeCommonSettings(),
                     Requirements = GetTwoSeriesVisibleRequirements(),

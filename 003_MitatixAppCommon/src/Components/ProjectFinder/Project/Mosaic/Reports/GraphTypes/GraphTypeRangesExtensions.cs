@@ -57,7 +57,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
         /// </summary>
         private static bool AreSeriesOverlappingInRange(int totalSeries, DefaultDepthReport DepthReport, ReportGraphTypeModel SelectedGraphType)
         {
-            return !DepthReport.Normalize && totalSeries > 1 && SelectedGraphType.HasProperty(ReportPropertyType.IsOverlay) && (!DepthReport.Heatmap || !SelectedGraphType.AllowsSetting(ReportSettingType.HeatmapNormalize, DepthReport));
+            return !DepthReport.Normalize && totalSeries > 1 && SelectedGraphType.HasProperty(ReportPropertyType.Overlay) && (!DepthReport.Heatmap || !SelectedGraphType.AllowsSetting(ReportSettingType.Heatmap, DepthReport));
         }
 
         private static GraphTypeRanges UpdateSingleVisibleSeries(int totalSeries, DefaultDepthReport DepthReport, ReportGraphTypeModel SelectedGraphType)
@@ -137,8 +137,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
         /// </summary>
         private static bool ShouldSetRangeTo0and100(int totalSeries, DefaultDepthReport DepthReport, ReportGraphTypeModel SelectedGraphType)
         {
-            return (SelectedGraphType.HasProperty(ReportPropertyType.IsOverlay) && DepthReport.Normalize && SelectedGraphType.AllowsSetting(ReportSettingType.Normalize, DepthReport)) ||
-                   (SelectedGraphType.HasProperty(ReportPropertyType.Stackable) && DepthReport.FillReport && SelectedGraphType.AllowsSetting(ReportSettingType.FillStacked, DepthReport));
+            return (SelectedGraphType.HasProperty(ReportPropertyType.Overlay) && DepthReport.Normalize && SelectedGraphType.AllowsSetting(ReportSettingType.Normalize, DepthReport)) ||
+                   (SelectedGraphType.HasProperty(ReportPropertyType.Stackable) && DepthReport.FillReport && SelectedGraphType.AllowsSetting(ReportSettingType.Fill, DepthReport));
         }
 
         private static GraphTypeRanges SetRangeTo0and100(int totalSeries, DefaultDepthReport DepthReport, ReportGraphTypeModel SelectedGraphType)

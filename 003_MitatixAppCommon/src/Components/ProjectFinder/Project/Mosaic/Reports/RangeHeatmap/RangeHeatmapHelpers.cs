@@ -245,7 +245,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Ran
 
         private static IMultiSliderItem GetBucketForValue(ObservableCollection<MultiSliderItem> buckets, double value, double minValue, double maxValue) {
             // The first bucket decides the mode for the whole collection, which must not be empty.
-            if (buckets.First().Mode == CategorizationMode.Relative) {
+            if (buckets.First().Mode == CategorizationMode.Percent) {
                 return GetBucketForPercentValue(buckets, value, minValue, maxValue);
             } else {
                 return GetBucketForAbsoluteValue(buckets, value);

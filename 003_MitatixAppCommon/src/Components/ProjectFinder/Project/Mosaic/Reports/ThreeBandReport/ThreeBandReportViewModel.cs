@@ -803,7 +803,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
                             try
                             {
                                 var request = new RssReportRetrievalRequest(ProjectId, BoreholeId, ImportedReport.Id);
-                                var rssReport = _reportRetriever.ReportForRequest(request);
+                                var rssReport = await _reportRetriever.ReportForBorehole(request);
                                 LoadDepthReport(rssReport);
                                 ImportedReport.Updatable = true;
                             }
@@ -855,7 +855,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
             HasResults = false;
             ErrorMessage = null;
 
-            var job = new DownloadReportJob(_csvReportRetriever, FileKey) { JobPriority = JobPriority.Medium };
+            var job = new DownloadReportJob(_csvReportRetriever, FileKey) { JobPriority = JobPriority.Normal };
             var scheduler = new ScheduleJobMessage(job, doneJob =>
             new DownloadReportCompleted(BoreholeId, doneJob));
 

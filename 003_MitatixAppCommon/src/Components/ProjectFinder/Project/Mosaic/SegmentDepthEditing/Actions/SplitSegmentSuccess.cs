@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using IXTADOR.Shared.Services;
-using IXTADOR.Shared.Services.BoreholeAssets.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Boreholes;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Comparisons;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;

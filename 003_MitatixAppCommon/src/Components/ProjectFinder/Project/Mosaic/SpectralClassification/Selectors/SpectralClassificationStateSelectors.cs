@@ -60,9 +60,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
         {
             switch (level)
             {
-                case SomLevel.Box:
+                case SomLevel.BoxLevelSOM:
                 case SomLevel.Combined:
-                case SomLevel.ImageBox:
+                case SomLevel.BoxClassImage:
                 return true;
             }
 

@@ -4,7 +4,6 @@ using Mitatix.App.Common.UserControls;
 using System.Linq.Expressions;
 using System;
 using System.Linq;
-using IXTADOR.Shared.Services.Project;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Resampling = Mitatix.App.Common.General.DataCorrection.Resampling;
@@ -19,7 +18,6 @@ using Mitatix.App.Common.Interactors;
 using Mitatix.App.Redux.AppDomain.SelectedCoreSample;
 using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Construction;
-using IXTADOR.Shared.Data;
 using IXTADOR.Shared.Services.General;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.BoundaryReportCreatorWizard

@@ -20,14 +20,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dia
     {
         private string _projectId;
         private string _boreholeId;
-        private List<SelectableReportType> _reportTypes = new List<SelectableReportType> {new SelectableReportType(ReportType.AGS4)};
+        private List<SelectableReportType> _reportTypes = new List<SelectableReportType> {new SelectableReportType(ReportType.ClusteredCoreLog)};
         public override string Label => "Information";
         public override int Index => 1;
         public ObservableCollection<ExternalReportCollection> ExternalReportCollections { get; }
             = new ObservableCollection<ExternalReportCollection>();
 
         public SelectableReportType SelectedReportType { get; }
-            = new SelectableReportType(ReportType.AGS4);
+            = new SelectableReportType(ReportType.ClusteredCoreLog);
 
         private IExampleExporter _exampleExporter;
 
@@ -207,13 +207,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dia
                         ProjectId = _projectId,
                         _id = Guid.NewGuid().ToString(),
                         DisplayName = HasReportNameError ? null : ReportName,
-                        ReportType = ReportType.AGS4
+                        ReportType = ReportType.ClusteredCoreLog
                     };
                 }
             }
             // Only AGS4 categories are accepted. A matched or selected category of another type is
             // reported as incompatible, even though it is still kept in the context.
-            if (Context.ExternalReportCollection != null && Context.ExternalReportCollection.ReportType != ReportType.AGS4)
+            if (Context.ExternalReportCollection != null && Context.ExternalReportCollection.ReportType != ReportType.ClusteredCoreLog)
             {
                 ReportTypeValidation = $"Reports category '{Context.ExternalReportCollection.DisplayName}' already exist, but the report type {Context.ExternalReportCollection.ReportType} isn't compatible with RGB Reports.";
             }

@@ -18,11 +18,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
         {
             switch (inputType)
             {
-                case RenderableSeriesDataSetType.XY:
+                case RenderableSeriesDataSetType.XyData:
                 case RenderableSeriesDataSetType.CT:
                     BuildBandIntersectForXyData(arrays);
                     break;
-                case RenderableSeriesDataSetType.XYZ:
+                case RenderableSeriesDataSetType.XyzData:
                 case RenderableSeriesDataSetType.CB:
                     BandIntersectForXyzData(arrays);
                     break;

@@ -45,7 +45,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
                 NormalizeXyzData(arrays);
             }
 
-            Build(arrays, RenderableSeriesDataSetType.XYZ);
+            Build(arrays, RenderableSeriesDataSetType.XyzData);
 
             // A single range covers both value columns, so both series share one axis.
             ReportRange range = GetAxisRangeForXyz(arrays);

@@ -7,7 +7,6 @@ using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.General.Parsing;
 using IXTADOR.Shared.Services.General.SpatialDataAnalysis.Average;
-using IXTADOR.Shared.Services.Logging;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 using IXTADOR.Shared.Services.Report;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Construction;
@@ -83,7 +82,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
         /// </summary>
         public bool CanActivateSettings()
         {
-            if (ExternalReportCollection != null && ExternalReportCollection.ReportType == ReportType.RGBImportReport &&
+            if (ExternalReportCollection != null && ExternalReportCollection.ReportType == ReportType.ThreeBand &&
                 ExternalReportCollection._id != null && !string.IsNullOrWhiteSpace(ReportName))
             {
                 if (ExternalReportCollection?.IsPrivate ?? false)

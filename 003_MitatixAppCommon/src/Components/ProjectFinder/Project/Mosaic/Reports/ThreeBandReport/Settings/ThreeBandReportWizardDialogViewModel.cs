@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using IXTADOR.Shared.Services.BoreholeMetadataService;
-using IXTADOR.Shared.Services.FileProcessing.FileTypes;
 using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.Report;
@@ -231,7 +230,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
                     {
                         ProjectId = threeBandReportViewModel.ProjectId,
                         DisplayName = threeBandReportViewModel.ReportName,
-                        ReportType = ReportType.RGBImportReport
+                        ReportType = ReportType.ThreeBand
                     }
                 };
             }
