@@ -12,7 +12,6 @@ using Mitatix.App.Common.ViewModels;
 using MvvmCross.Core.ViewModels;
 using IXTADOR.Shared.Services.Report;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Report.Actions;
-using IXTADOR.Shared.Services.Borehole.DataTransferObjects;
 using Mitatix.App.Common.Reducers;
 using Mitatix.App.Common.Components.Settings.Action;
 using Borehole.Borehole.Boundaries;
