@@ -1,5 +1,6 @@
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.BoundaryData;
+using Mitatix.App.Common.Components.FeaturePermissions;
 using Mitatix.App.Common.Components.ProjectFinder;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation;
@@ -264,9 +265,9 @@ namespace Mitatix.App.Common
                     {
                         new AsyncMiddleware<Model>("UserSignOut")
                     };
-                    // This store starts from a null state and gets no dispatcher, unlike the
+                    // This store starts from a default state and gets no dispatcher, unlike the
                     // AppState store.
-                    return new Store<Model>(null, Model.Reduce, Mvx.Resolve<TaskScheduler>(), middlewares, null);
+                    return new Store<Model>(default(Model), Model.Reduce, Mvx.Resolve<TaskScheduler>(), middlewares, null);
                 });
 
             // IDispatcher resolves to the same singleton AppState store, so dispatching through

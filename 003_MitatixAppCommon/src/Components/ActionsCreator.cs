@@ -164,6 +164,14 @@ namespace Mitatix.App.Common.Components
             return new SelectTrayMaskEditing(projectId, boreholeId, NavigationState.EditingState.CoreMaskEditing);
         }
 
+        /// <summary>
+        /// Same message as the mosaic's ActionsCreator.LoadBoreholeDetails.
+        /// </summary>
+        public static Message LoadBoreholeDetails(string projectId, string boreholeId, System.Action doneCallback = null)
+        {
+            return ProjectFinder.Project.Mosaic.ActionsCreator.LoadBoreholeDetails(projectId, boreholeId, doneCallback);
+        }
+
         public static Message SelectSegmentDepthEditing(string projectId, string boreholeId)
         {
             return new ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages.SelectSegmentDepthEditing(projectId, boreholeId);
@@ -174,7 +182,7 @@ namespace Mitatix.App.Common.Components
         /// </summary>
         public static Message ViewAuditHistory<T>(MvxComponent<T> component, string boxId)
         {
-            return ActionCreator.ViewBoxAuditHistory<T>(component, boxId);
+            return AuditTrail.Messages.ActionCreator.ViewBoxAuditHistory<T>(component, boxId);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Mitatix.App.Common.Components.AuditTrail;
+using Mitatix.App.Common.Components.FeaturePermissions;
 using Mitatix.App.Common.Components.Lithology;
 using Mitatix.App.Common.Components.MyJobs;
 using Mitatix.App.Common.Components.Masking;
@@ -18,6 +19,7 @@ using Mitatix.App.Common.Components.Settings;
 using Mitatix.App.Common.Components.Update;
 using Mitatix.App.Common.Components.Website;
 using Mitatix.App.Common.Components.WebResources;
+using Mitatix.App.Common.Interfaces.Components;
 using Mitatix.App.Common.Redux;
 using Newtonsoft.Json;
 
@@ -28,7 +30,7 @@ namespace Mitatix.App.Common.Components
 	/// back as their initial values when state is deserialized. The rest, such as projects,
 	/// settings, masking and jobs, are included.
 	/// </summary>
-	public class AppState
+	public class AppState : IAppState
 	{
 		[JsonIgnore]
 		public ComponentState ComponentState { get; set; } = new ComponentState();

@@ -1,12 +1,5 @@
-using Mitatix.App.Common.Components.Plans.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Share;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Plan;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Plan.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Project.Reducers;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Project.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Requests;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Dashboard.Messages;
 
 namespace Mitatix.App.Common.Components
 {

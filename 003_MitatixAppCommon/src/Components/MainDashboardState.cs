@@ -1,4 +1,3 @@
-using Mitatix.App.Common.Extensions;
 using Mitatix.App.Common.Redux;
 using Newtonsoft.Json;
 

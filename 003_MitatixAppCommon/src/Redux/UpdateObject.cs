@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Redux.Middleware;
-using Mitatix.Collections;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 using IXTADOR.Shared.Redux;
 

@@ -6,7 +6,6 @@ using IXTADOR.Shared.Services.JobManagerService.DataTransferObjects;
 using Mitatix.App.Common.Components.MyJobs;
 using Mitatix.App.Common.Components.MyJobs.Messages;
 using Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard;
-using Mitatix.App.Common.Messaging;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.UserControls;
 using MvvmCross.Core.ViewModels;

@@ -442,7 +442,7 @@ namespace Mitatix.App.Common.Components.ReportManagement
 
                 // The new report is written and added before the old one is deleted, so the
                 // borehole always has a report, even if the delete fails.
-                if (result.ConflictResolution == ConflictResolutionOption.Replace)
+                if (result.ConflictResolution == ConflictResolutionOption.Overwrite)
                 {
                     // Only the first matching existing report is deleted. Any further duplicates
                     // for the same borehole stay.

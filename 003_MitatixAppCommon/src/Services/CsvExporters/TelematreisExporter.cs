@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Mitatix.App.Common.Components.AppExceptions;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Ore;
 using Mitatix.App.Common.Redux;
 using IXTADOR.Shared.Services.File;
 using IXTADOR.Shared.Services.General.PlatformSpecific;

@@ -13,6 +13,7 @@ namespace Mitatix.App.Common.Services.Image
         None = -1,
         Low = 150,
         Medium = 400,
-        High = 0
+        High = 0,
+        Hidden = -2
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects.Schema;
-using Mitatix.App.Common.Components.CrossSection;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Core.ViewModels;
 

@@ -8,7 +8,6 @@ using Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter.Filters;
 using Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter.Messages;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.ViewModels;
-using Mitatix.App.Common.ViewModels.HintPresentation;
 using MvvmCross.Core.ViewModels;
 
 namespace Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter

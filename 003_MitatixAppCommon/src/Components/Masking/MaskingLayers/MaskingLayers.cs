@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IXTADOR.Shared.Services.ImageProduct.DataTransferObject;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
-using Mitatix.App.Common.Model.Project;
 
 namespace Mitatix.App.Common.Components.Masking.MaskingLayers
 {

@@ -23,13 +23,4 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
         Overwrite,
         Skip
     }
-
-    /// <summary>
-    /// Whether a pattern is drawn over imported intervals.
-    /// </summary>
-    public enum ForegroundOptions
-    {
-        None,
-        Pattern
-    }
 }

@@ -37,13 +37,13 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
         }
 
         /// <summary>
-        /// On leaving the step, an access choice still Unknown defaults to Shared only when sharing
+        /// On leaving the step, an access choice still Default defaults to Shared only when sharing
         /// is allowed and the collection is not private. Otherwise it defaults to Private.
         /// </summary>
         public override void OnNavigateAway()
         {
             base.OnNavigateAway();
-            if (Context.StoredReportAccess == StoredReportAccessOption.Unknown)
+            if (Context.StoredReportAccess == StoredReportAccessOption.Default)
             {
                 // CanShareReports is compared with true, so a null value counts as not allowed.
                 if (Context.CanShareReports == true && Context.ExternalReportCollection.IsPrivate == false)

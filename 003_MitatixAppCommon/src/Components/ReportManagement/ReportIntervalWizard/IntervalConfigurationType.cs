@@ -10,6 +10,8 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
         ImportedReport,
         Lithology,
         PrivateImportedReport,
-        PrivateLithology
+        PrivateLithology,
+        Default,
+        CustomInterval
     }
 }

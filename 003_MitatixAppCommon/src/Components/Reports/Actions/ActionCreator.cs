@@ -2,9 +2,7 @@ using System;
 using IXTADOR.Shared.Services.Responses;
 using Mitatix.App.Common.Redux;
 using IXTADOR.Shared.Services.ImageMaskProduct.Report;
-using Mitatix.App.Common.Components.ProjectFinder.SharedModels;
 using Mitatix.App.Common.Components.Reports.Messages;
-using Mitatix.App.Common.Locals;
 using MvvmCross.Platform;
 
 namespace Mitatix.App.Common.Components.Reports.Actions

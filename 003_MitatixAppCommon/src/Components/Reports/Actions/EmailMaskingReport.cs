@@ -6,9 +6,7 @@ using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.ImageMaskProduct.DataTransferObject;
 using IXTADOR.Shared.Services.ImageMaskProduct.Report;
 using IXTADOR.Shared.Services.ImageMaskProduct.Report.DataTransferObjects;
-using Mitatix.App.Common.Components.ProjectFinder.SharedModels;
 using Mitatix.App.Common.General;
-using Mitatix.App.Common.Locals;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Platform;
 

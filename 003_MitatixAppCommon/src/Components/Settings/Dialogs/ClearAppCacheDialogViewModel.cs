@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Mitatix.App.Common.Behaviors;
 using Mitatix.App.Common.Components.Settings.Actions;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.ViewModels;

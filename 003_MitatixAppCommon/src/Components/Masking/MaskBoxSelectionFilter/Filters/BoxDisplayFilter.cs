@@ -1,6 +1,6 @@
 using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Components.ProjectFinder.Project.NavigationState;
+using static Mitatix.App.Common.Components.NavigationState;
 
 namespace Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter.Filters
 {

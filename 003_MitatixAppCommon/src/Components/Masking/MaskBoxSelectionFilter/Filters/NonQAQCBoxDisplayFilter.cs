@@ -2,7 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using IXTADOR.Shared.Services.Authentication;
 using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;
-using Mitatix.App.Common.Components.ProjectFinder.Project.NavigationState;
+using static Mitatix.App.Common.Components.NavigationState;
 
 namespace Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter.Filters
 {

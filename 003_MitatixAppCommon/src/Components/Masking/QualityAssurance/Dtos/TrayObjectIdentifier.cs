@@ -1,6 +1,4 @@
 using IXTADOR.Shared.Services;
-using Mitatix.App.Common.Components.Masking.Tray;
-using Mitatix.App.Common.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 

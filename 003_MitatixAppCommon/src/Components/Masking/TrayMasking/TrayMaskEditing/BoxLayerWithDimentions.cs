@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using Mitatix.App.Common.Annotations;
 using Mitatix.App.Common.Services.Image;
 
 namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing

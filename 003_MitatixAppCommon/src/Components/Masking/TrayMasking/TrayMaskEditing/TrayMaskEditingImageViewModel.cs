@@ -485,6 +485,21 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
             }
         }
 
+        /// <summary>
+        /// Stores the tray's container size so layers added later get it too, and passes it with
+        /// the current rotation to every layer shown.
+        /// </summary>
+        internal void UpdateImageContainerDimensions(double height, double width, double aspectRatio)
+        {
+            _containerHeight = height;
+            _containerWidth = width;
+            _containerAspectRatio = aspectRatio;
+            foreach (var layer in BoxLayers)
+            {
+                layer.UpdateContainerDimensions(_containerHeight, _containerWidth, _containerAspectRatio, _rotation);
+            }
+        }
+
         private void UpdateQaqcQuickPass(TrayMaskQaqcOverrideState trayMaskOverride)
         {
             foreach (var box in BoxLayers)

@@ -682,7 +682,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
             }
 
             // IF WE HAVE SELECTED A BOX TO EDIT
-            if (navState.BoxId != null && navState.CurrentlyEditing != NavigationState.EditingState.Unknown &&
+            if (navState.BoxId != null && navState.CurrentlyEditing != NavigationState.EditingState.None &&
                 navState.BoreholeId != null)
             {
                 ShowViewModel<TrayMaskEditorViewModel>();
@@ -778,6 +778,34 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
         {
             UpdateImageCount(state);
             UpdateDisplayHeight(heightRatio, false);
+        }
+
+        /// <summary>
+        /// The ratio is stored even before there is a width. The height is that of one layer
+        /// column (the image width shared among the layers when they are side by side); the trays
+        /// are resized when it changes, or always when forced after trays were added.
+        /// </summary>
+        private void UpdateDisplayHeight(double heightRatio, bool force)
+        {
+            _heightRatio = heightRatio;
+            if (Width <= 0)
+            {
+                return;
+            }
+
+            var imageWidth = ImageCount > 0 && IsNotOverlayed
+                ? ImageWidth / ImageCount
+                : ImageWidth;
+            var height = imageWidth * _heightRatio;
+            if (force || height != DisplayHeight)
+            {
+                DisplayHeight = height;
+                foreach (var box in Boxes)
+                {
+                    box.UpdateHeightForWidth(ImageWidth, IsNotOverlayed);
+                }
+                RaisePropertyChanged(() => DisplayHeight);
+            }
         }
 
         private double ImageWidth { get; set; }
@@ -985,9 +1013,9 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
                     _quality = DisplayQuality.High;
                 }
 
-                // A hidden tray is given the Hide quality, keeping the chosen quality for when it
+                // A hidden tray is given the Hidden quality, keeping the chosen quality for when it
                 // becomes visible again.
-                Image.SetImageQuality(IsVisible ? _quality : DisplayQuality.Hide);
+                Image.SetImageQuality(IsVisible ? _quality : DisplayQuality.Hidden);
             }
 
             private bool _isVisible;
@@ -1006,7 +1034,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
                     RaisePropertyChanged(() => IsVisible);
 
                     Image.IsVisible = _isVisible;
-                    Image.SetImageQuality(IsVisible ? _quality : DisplayQuality.Hide);
+                    Image.SetImageQuality(IsVisible ? _quality : DisplayQuality.Hidden);
                     RaisePropertyChanged(() => IsVisible);
                 }
             }

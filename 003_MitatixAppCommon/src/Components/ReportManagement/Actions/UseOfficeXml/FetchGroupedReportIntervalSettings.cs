@@ -5,7 +5,7 @@ using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Report;
 using Mitatix.App.Common.Redux;
 
-namespace Mitatix.App.Common.Components.ReportManagement.Actions.UseOfficeXml
+namespace Mitatix.App.Common.Components.ReportManagement.Actions
 {
     /// <summary>
     /// Loads a project's grouped report interval settings, skipping the fetch when cached data is

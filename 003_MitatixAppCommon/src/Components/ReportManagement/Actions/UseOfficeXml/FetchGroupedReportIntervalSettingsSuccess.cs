@@ -3,7 +3,7 @@ using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Redux;
 
-namespace Mitatix.App.Common.Components.ReportManagement.Actions.UseOfficeXml
+namespace Mitatix.App.Common.Components.ReportManagement.Actions
 {
     /// <summary>
     /// Carries the fetched interval settings for one project.
