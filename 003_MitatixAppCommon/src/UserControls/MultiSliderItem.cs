@@ -323,7 +323,7 @@ namespace Mitatix.App.Common.UserControls
         /// Custom takes priority over the base colour, which takes priority over the JSON colour;
         /// only CustomColour raises OnColourChanged.
         /// </summary>
-        public IHaveColour Colour => (IHaveColour)CustomColour ?? BaseColour ?? JsonColor;
+        public IHaveColour Colour => (IHaveColour)CustomColour ?? (IHaveColour)BaseColour ?? JsonColor;
         public HaveColour JsonColor
         {
             get => _jsonColor;

@@ -2,7 +2,6 @@ namespace Mitatix.App.Common.UserControls
 {
     using System;
     using System.Linq.Expressions;
-    using Mitatix.App.Common.Constants;
     using Mitatix.App.Common.Redux;
     using Mitatix.App.Common.ViewModels;
     using Mitatix.App.Common.Components;

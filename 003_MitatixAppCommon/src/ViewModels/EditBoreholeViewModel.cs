@@ -525,6 +525,42 @@ namespace Mitatix.App.Common.ViewModels
 
         #endregion
 
+        /// <summary>
+        /// True when the pixel size, the unit or the spatial groups differ from those last loaded
+        /// from the store.
+        /// </summary>
+        private bool AnythingChanged()
+        {
+            return PixelSize != _initialPixelSize ||
+                   SelectedMeasurementUnit?.InFeet != _initialIsInFeet ||
+                   SpatialGroups.AreUpdated(_originalSpatialGroups);
+        }
+
+        /// <summary>
+        /// Saves only what changed: the pixel size, the unit and the spatial groups each go
+        /// through their own action.
+        /// </summary>
+        private void SaveHandler()
+        {
+            if (PixelSize != _initialPixelSize)
+            {
+                Dispatch(Components.ActionsCreator.UpdateBoreholePixelSize(_projectId, _boreholeId, PixelSize));
+            }
+
+            if (SelectedMeasurementUnit != null && SelectedMeasurementUnit.InFeet != _initialIsInFeet)
+            {
+                Dispatch(Components.ActionsCreator.UpdateBoreholeIsInFeet(_projectId, _boreholeId, SelectedMeasurementUnit.InFeet));
+            }
+
+            if (SpatialGroups.AreUpdated(_originalSpatialGroups))
+            {
+                SpatialGroups.GetUpdated(_originalSpatialGroups, out var updatedGroups);
+                Dispatch(new SaveSpatialGroupsAction(_projectId, _boreholeId, updatedGroups, Mvx.Resolve<ISpatialGroupStore>()));
+            }
+
+            RaisePropertyChanged(() => IsBusy);
+        }
+
         private void LoadHandler()
         {
             // The spatial group store comes from the IoC container on every load.

@@ -1,8 +1,6 @@
 using System.Windows.Input;
 using Mitatix.App.Common.Components;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DataModels;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Services.Mapping;
 using MvvmCross.Core.ViewModels;
 
 namespace Mitatix.App.Common.ViewModels
@@ -67,8 +65,7 @@ namespace Mitatix.App.Common.ViewModels
         }
         
         /// <summary>
-        /// Both commands are rebuilt on each read. Accepted is defined in another part of this
-        /// partial class.
+        /// Both commands are rebuilt on each read.
         /// </summary>
         public ICommand CancelCommand => new MvxCommand(Canceled);
         public ICommand AcceptCommand => new MvxCommand(Accepted);
@@ -81,6 +78,54 @@ namespace Mitatix.App.Common.ViewModels
         void Canceled()
         {
             Close(this);
+        }
+
+        /// <summary>
+        /// Saves the pixel size of the project; an unchanged size just closes.
+        /// </summary>
+        void Accepted()
+        {
+            if (PixelSize == _initialPixelSize)
+            {
+                Close(this);
+                return;
+            }
+
+            Dispatch(ActionsCreator.UpdatePixelSize(_projectId, PixelSize));
+        }
+
+        /// <summary>
+        /// The selected project's pixel size is read once. After that the save is followed: busy
+        /// while it runs, its error shown, and the screen closed when it ends without one.
+        /// </summary>
+        protected override void Update(AppState state)
+        {
+            if (_projectId == null)
+            {
+                var selectedProject = state.GetProject(state.NavigationState.ProjectId);
+                if (selectedProject == null)
+                {
+                    return;
+                }
+
+                _projectId = selectedProject._id;
+                _initialPixelSize = selectedProject.PixelSize;
+                PixelSize = _initialPixelSize;
+            }
+
+            var project = state.GetProject(_projectId);
+            if (project == null)
+            {
+                return;
+            }
+
+            var wasUpdating = Updating;
+            Updating = project.IsUpdatingPixelSize;
+            ErrorMessage = project.PixelUpdateError;
+            if (wasUpdating && !Updating && !DidFail)
+            {
+                Close(this);
+            }
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Mitatix.App.Common.ViewModels
         /// <summary>
         /// A null retryAction makes Start rerun the last function passed to Load.
         /// </summary>
-        public LoaderViewModel(Action retryAction)
+        public LoaderViewModel(Action retryAction = null)
         {
             _retryAction = retryAction;
         }

@@ -9,8 +9,6 @@ using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.Login;
 using Mitatix.App.Common.Services;
-using Mitatix.App.Common.Setup.Apis;
-using Mitatix.App.Common.Utility;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
 using Action = System.Action;
@@ -35,7 +33,7 @@ namespace Mitatix.App.Common.ViewModels
         /// Skipping the update goes straight on to locating offline storage, the same action the
         /// CheckFiles step dispatches.
         /// </summary>
-        public ICommand SkipUpdateCommand => new MvxCommand(() => Dispatch(new Actions.LocateOfflineStorage(_environment)));
+        public ICommand SkipUpdateCommand => new MvxCommand(() => Dispatch(new Actions2.LocateOfflineStorage(_environment)));
 
         public ICommand ApplyUpdateCommand => new MvxCommand(ApplyUpdate);
 
@@ -90,7 +88,7 @@ namespace Mitatix.App.Common.ViewModels
             // failing lookup does not dispatch again on every state change.
             if ((state.Step == StartupStep.CheckFiles) && !FailedToLocateOfflineStorageRootPath)
             {
-                Dispatch(new Actions.LocateOfflineStorage(_environment));
+                Dispatch(new Actions2.LocateOfflineStorage(_environment));
             }
 
             // Copies matching state members onto this component by name, which is how the private

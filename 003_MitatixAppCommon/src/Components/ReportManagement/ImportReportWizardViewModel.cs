@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Requests;
 using Mitatix.App.Common.Components.ReportManagement.Actions;
 using Mitatix.App.Common.Components.ReportManagement.Imports;
 using Mitatix.App.Common.Components.ReportManagement.Messages;

@@ -9,25 +9,20 @@ using IXTADOR.Shared.Services.ExceptionHandler.CustomExceptions;
 using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.Report.Constants;
 using IXTADOR.Shared.Services.Serialization;
-using Mitatix.App.Common.Components.DocumentProperties;
 using Mitatix.App.Common.Components.ProjectFinder;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Generic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ReportManagement.Messages;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services;
-using Mitatix.App.Common.UserPermissionsService;
 using Mitatix.App.Common.ViewModels;
-using Mitatix.App.Common.Window;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.ClientResources.Messages;
 using Mitatix.App.Common.Components.ReportManagement.DisplayModels;
-using Mitatix.App.Common.Redux.Extensions;
-using Mitatix.App.Common.Wizards;
+using Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard;
 using IXTADOR.Shared.Services.ClientResources;
 using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;
 using IXTADOR.Shared.Services.Report;
@@ -592,7 +587,7 @@ namespace Mitatix.App.Common.Components.ReportManagement
 		/// </summary>
 		private bool DetermineCanShare( ExternalReportCollection collection, ProjectState projectState )
 		{
-			if( collection.ReportType != ExternalReportCollectionType.Custom )
+			if( collection.ReportType != ReportType.Custom )
 			{
 				return projectState.PermissionSet.CanShareReports;
 			}

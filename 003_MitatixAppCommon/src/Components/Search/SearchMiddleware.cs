@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
-using Mitatix.App.Common.Components.Projects.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.Search.Messages;
 using Mitatix.App.Common.Redux;
 

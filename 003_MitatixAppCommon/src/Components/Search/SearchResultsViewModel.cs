@@ -4,7 +4,6 @@ using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
-using Mitatix.App.Common.Components.Projects.Messages;
 using Mitatix.App.Common.Components.Search.Messages;
 using Mitatix.App.Common.Components.Website.Messages;
 using Mitatix.App.Common.Redux;

@@ -217,6 +217,14 @@ namespace Mitatix.App.Common.Components.Settings
             }
         }
 
+        /// <summary>
+        /// Shows the error through the loader, as a failed load is shown.
+        /// </summary>
+        private void HandleError(Exception exception)
+        {
+            Loader.ErrorMessage = exception.Message;
+        }
+
         private void Home()
         {
             Close(this);

@@ -1,6 +1,6 @@
 using IXTADOR.Shared.Services.Authentication;
 using IXTADOR.Shared.Services.General.PlatformSpecific;
-using Mitatix.App.Common.Components.Login.Actions;
+using Mitatix.App.Common.MvxMessages;
 using Mitatix.App.Common.Components.Settings.Messages;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services;

@@ -1,7 +1,8 @@
 using System;
 using Mitatix.App.Common.Components.Settings.Actions;
 using Mitatix.App.Common.Components.Settings.Messages;
-using Mitatix.App.Common.Crawler;
+using Mitatix.App.Common.Components.Login.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
 using Mitatix.App.Common.Redux;
 
 namespace Mitatix.App.Common.Components.Settings
@@ -63,7 +64,7 @@ namespace Mitatix.App.Common.Components.Settings
                     break;
                 // Sets false rather than null so the next user starts from a known non-preview
                 // state.
-                case UserSignOut.Type: //Reset preview context for the next user
+                case UserSignedOut.Type: //Reset preview context for the next user
                     state.ShowPreviewOptions = false;
                     break;
                 case ProjectStatisticsEnabledChangedMessage.Type:

@@ -10,7 +10,6 @@ using Mitatix.App.Common.Components.AuditTrail.Actions;
 using Mitatix.App.Common.Components.Settings.Action;
 using Mitatix.App.Common.Components.Settings.Actions;
 using Mitatix.App.Common.Components.Settings.Dialogs;
-using Mitatix.App.Common.Components.Settings.DTOs;
 using Mitatix.App.Common.Components.Settings.Messages;
 using Mitatix.App.Common.Components.Update;
 using Mitatix.App.Common.Redux;

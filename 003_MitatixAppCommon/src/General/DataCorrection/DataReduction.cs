@@ -162,5 +162,34 @@ namespace Mitatix.App.Common.General.DataCorrection
 			}
 			return convertedDataset;
 		}
+
+		/// <summary>
+		/// Slope from (x1, y1) to (x2, y2). Equal x values give NaN, so such a point is kept.
+		/// </summary>
+		private static double CalculateSlope(double x1, double y1, double x2, double y2)
+		{
+			if (x2 == x1)
+				return double.NaN;
+
+			return (y2 - y1) / (x2 - x1);
+		}
+
+		/// <summary>
+		/// True when both points have the same length and every value is equal; two NaN values
+		/// count as equal.
+		/// </summary>
+		private static bool ArePointsIdentical(double[] point1, double[] point2)
+		{
+			if (point1.Length != point2.Length)
+				return false;
+
+			for (int i = 0; i < point1.Length; i++)
+			{
+				if (!point1[i].Equals(point2[i]))
+					return false;
+			}
+
+			return true;
+		}
 	}
 }

@@ -47,5 +47,27 @@ namespace Mitatix.App.Common.General.DataCorrection
 
 			return result;
 		}
+
+		/// <summary>
+		/// The value of a depth-ordered series at the given depth: the item's own value at one of
+		/// its depths, otherwise a straight line between the two items around it. Outside the series
+		/// it is NaN, and a NaN neighbour gives NaN.
+		/// </summary>
+		private static double InterpolateValue(KeyValuePair<double, double>[] items, double depth)
+		{
+			if (items.Length == 0 || depth < items[0].Key || depth > items[items.Length - 1].Key)
+				return double.NaN;
+
+			for (int i = 0; i < items.Length; i++)
+			{
+				if (items[i].Key == depth)
+					return items[i].Value;
+
+				if (i < items.Length - 1 && depth > items[i].Key && depth < items[i + 1].Key)
+					return Resampling.GetYValue(items[i].Key, items[i].Value, items[i + 1].Key, items[i + 1].Value, depth);
+			}
+
+			return double.NaN;
+		}
 	}
 }

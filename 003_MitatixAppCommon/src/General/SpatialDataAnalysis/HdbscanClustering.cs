@@ -107,7 +107,7 @@ namespace Mitatix.App.Common.General.SpatialDataAnalysis
             // Integer division comes first, then the 10% factor, then truncation: 1000 rows and 5
             // clusters give (1000 / 5) * 0.1 = 20, while 40 rows and 5 clusters give 8 * 0.1 =
             // 0.8, truncated to 0.
-            var result = hdbscanClusteringService.Run(dataset, minPoints: (int)((dataset.Length / numberOfClusters) * 0.1), minClusterSize: numberOfClusters, selfLabelPoints: true, dimensionality: 1, distance: _selectedDistanceMethod.Value, initialization: _selectedInitializationMethod.Value);
+            var result = hdbscanClusteringService.Run(dataset, minPoints: (int)((dataset.Length / numberOfClusters) * 0.1), minClusterSize: numberOfClusters, cacheDistance: true, maxDegreeOfParallelism: 1, distanceFunction: _selectedDistanceMethod.Value, initializationMethod: _selectedInitializationMethod.Value);
 
             // Success is always true here; the labels come straight from the service.
             return new HdbscanClusteringResult

@@ -18,7 +18,7 @@ namespace Mitatix.App.Common.Services.Caching
         private readonly string _path;
         public DateTime? DateModified { get; }
 
-        public FileOnDisk(IMvxFileStore store, string path, DateTime? dateModified)
+        public FileOnDisk(IMvxFileStore store, string path, DateTime? dateModified = null)
         {
             if( path == null )
                 throw new ArgumentNullException( $"{nameof(FileOnDisk)} requires a non-null {nameof( path )} to read the file" );
@@ -41,7 +41,7 @@ namespace Mitatix.App.Common.Services.Caching
             return new MemoryStream(data);
         }
 
-        public async Task<string> ReadAsString(CancellationToken cancellationToken)
+        public async Task<string> ReadAsString(CancellationToken cancellationToken = default)
         {
             // Unlike ReadAsStream, a missing file is not an error here; the result comes from
             // whatever TryReadTextFile puts in its out value.
@@ -49,7 +49,7 @@ namespace Mitatix.App.Common.Services.Caching
             return str;
         }
 
-        public async Task<string> Path( CancellationToken cancellationToken )
+        public async Task<string> Path( CancellationToken cancellationToken = default )
         {
             // Converts the store-relative path to a platform path for APIs that need a real file
             // location.

@@ -102,7 +102,7 @@ namespace Mitatix.App.Common.Services.MaskProductUploader
             OverrideQaqcDataObject qaqcDataObject;
             // Core-mask products carry both QAQC and completion flags; any other product updates
             // only the box-mask QAQC flag.
-            if (qaqcStatus.productId.IsCoreMask())
+            if (BoxProductExtensions.IsCoreMask(qaqcStatus.productId))
             {
                 qaqcDataObject = new OverrideQaqcDataObject
                 {

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Mitatix.App.Common.Components.Masking.MaskQaqcSidePanelItem;
 using Mitatix.App.Common.Components.Masking.QualityAssurance;
 using Mitatix.App.Common.Components.Masking.QualityAssurance.Actions;
+using ActionCreator = Mitatix.App.Common.Components.Masking.QualityAssurance.Actions.ActionCreator;
 using Mitatix.App.Common.Components.Masking.QualityAssurance.Dtos;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
 using Mitatix.App.Common.Redux;
@@ -103,7 +103,7 @@ namespace Mitatix.App.Common.Components.Masking.MaskQuickPassQaqcSidePanelItem
             var state = appState.MaskingState.QualityAssurance.TrayMaskOverride;
 
             this.PassItems.Clear();
-            foreach (var value in Selectors.GetOverrideValues(state, _boreholeId).Where(x => x.EditingState == _editingState))
+            foreach (var value in QualityAssurance.Selectors.GetOverrideValues(state, _boreholeId).Where(x => x.EditingState == _editingState))
             {
                 var box = AppStateSelectors.GetBox(appState, value.BoxId);
                 var name = box != null ? box.Name : value.BoxId;

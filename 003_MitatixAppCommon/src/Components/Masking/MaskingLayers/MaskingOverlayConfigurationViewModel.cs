@@ -102,7 +102,7 @@ namespace Mitatix.App.Common.Components.Masking.MaskingLayers
                         () => { Dispatch(new OverlayLayersMessage()); }, "Overlay layers");
                     var withMaskActionButton = new OptionActionsViewModel.OptionAction("/Assets/Icons/coloumns_18dp.png",
                         () => { Dispatch(new HorizontalStackLayersMessage()); }, "View side by side");
-                    var actionButton = new OptionActionsViewModel(maskingOverlayState.NotOverlay ? withMaskActionButton : topActionButton, topActionButton, withMaskActionButton);
+                    var actionButton = new OptionActionsViewModel(maskingOverlayState.NotOverlay ? withMaskActionButton : topActionButton, new[] { topActionButton, withMaskActionButton });
 
                     MainActions.Add(actionButton);
                 }

@@ -100,7 +100,7 @@ namespace Mitatix.App.Common.Components.Masking.MaskingSidePanel
                 this._layerInfoPanel = null;
             }
 
-            var layers = Selectors.GetDefaultLayerConfig(maskingState);
+            var layers = Masking.Selectors.GetDefaultLayerConfig(maskingState);
 
             // Same layer date means the layer set is unchanged, so only the remembered expand
             // state is reapplied, and only when the side panel date has moved.

@@ -38,7 +38,7 @@ namespace Mitatix.App.Common.Components.Masking.QualityAssurance
             // in the chain see these changes.
             switch (message.MessageType)
             {
-                case FetchBoreholeQualityAssuranceStarted.TypeName:
+                case FetchBoreholeQualityAssuranceStarted.Type:
                     var startedMessage = message.To<FetchBoreholeQualityAssuranceStarted>();
 
                     // Get-or-create means a started message for an unseen project or borehole
@@ -46,34 +46,34 @@ namespace Mitatix.App.Common.Components.Masking.QualityAssurance
                     state.GetOrCreateBoreholeQAQCStateUpdateObject(startedMessage.ProjectId, startedMessage.BoreholeId).Start(UpdateActivity.Fetch);
                     break;
 
-                case FetchBoreholeQualityAssuranceSuccess.TypeName:
+                case FetchBoreholeQualityAssuranceSuccess.Type:
                     var successMessage = message.To<FetchBoreholeQualityAssuranceSuccess>();
                     // Convert uses Dictionary.Add keyed on the box id, so a payload with two
                     // entries for the same box throws here.
                     state.GetOrCreateBoreholeQAQCStateUpdateObject(successMessage.ProjectId, successMessage.BoreholeId).Success(Convert(successMessage.BoreholeMetaData));
                     break;
 
-                case FetchBoreholeQualityAssuranceFailed.TypeName:
+                case FetchBoreholeQualityAssuranceFailed.Type:
                     var failedMessage = message.To<FetchBoreholeQualityAssuranceFailed>();
                     state.GetOrCreateBoreholeQAQCStateUpdateObject(failedMessage.ProjectId, failedMessage.BoreholeId).Failure(failedMessage.Exception);
                     break;
 
-                case Actions.UpdateQualityAssuranceSuccess.TypeName:
+                case Actions.UpdateQualityAssuranceSuccess.Type:
                     var updateMessage = message.To<Actions.UpdateQualityAssuranceSuccess>();
                     state.SetSensorQAQCMetaDataForBox(updateMessage.ProjectId, updateMessage.BoreholeId, updateMessage.BoxId, updateMessage.Sensor, updateMessage.OverrideObject);
                     break;
 
-                case Actions.FetchProjectQualityAssuranceStarted.TypeName:
+                case Actions.FetchProjectQualityAssuranceStarted.Type:
                     var fetchProjectQAStarted = message.To<Actions.FetchProjectQualityAssuranceStarted>();
                     state.GetOrCreateProjectQAQCStateUpdateObject(fetchProjectQAStarted.ProjectId).Start(UpdateActivity.Fetch);
                     break;
 
-                case Actions.FetchProjectQualityAssuranceCompleted.TypeName:
+                case Actions.FetchProjectQualityAssuranceCompleted.Type:
                     var fetchProjectQACompleted = message.To<Actions.FetchProjectQualityAssuranceCompleted>();
                     state.GetOrCreateProjectQAQCStateUpdateObject(fetchProjectQACompleted.ProjectId).Stop();
                     break;
 
-                case Actions.FetchProjectQualityAssuranceSuccess.TypeName:
+                case Actions.FetchProjectQualityAssuranceSuccess.Type:
                     var fetchProjectQASucess = message.To<Actions.FetchProjectQualityAssuranceSuccess>();
                     // The project entry is replaced wholesale by ConvertToProject, so boreholes
                     // that are absent from this payload drop out of the project dictionary.
@@ -92,7 +92,7 @@ namespace Mitatix.App.Common.Components.Masking.QualityAssurance
 
                     break;
 
-                case Actions.FetchProjectQualityAssuranceFailed.TypeName:
+                case Actions.FetchProjectQualityAssuranceFailed.Type:
                     var fetchProjectQAFailed = message.To<Actions.FetchProjectQualityAssuranceFailed>();
                     state.GetOrCreateProjectQAQCStateUpdateObject(fetchProjectQAFailed.ProjectId).Failure(fetchProjectQAFailed.Exception);
                     break;

@@ -39,7 +39,7 @@ namespace Mitatix.App.Common.Components.Masking.QualityAssurance
             var currentState = state.TrayMaskOverride;
             switch (message.MessageType)
             {
-                case CreateQaqcOverrideItem.TypeName:
+                case CreateQaqcOverrideItem.Type:
                     var createMessage = message.To<CreateQaqcOverrideItem>();
                     if (message == null)
                     {
@@ -54,7 +54,7 @@ namespace Mitatix.App.Common.Components.Masking.QualityAssurance
                     // contents alone may not register as a change.
                     currentState.ChangedDate = DateTime.Now;
                     break;
-                case SubmitQaqcOverrideItemsSuccess.TypeName:
+                case SubmitQaqcOverrideItemsSuccess.Type:
                     var successMessage = message.To<SubmitQaqcOverrideItemsSuccess>();
                     // Only items that were submitted without an exception are cleared, so failed
                     // items stay staged and can be resubmitted.

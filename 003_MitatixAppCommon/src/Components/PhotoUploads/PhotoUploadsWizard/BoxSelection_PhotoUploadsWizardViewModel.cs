@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using MvvmCross.Core.ViewModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
-using Mitatix.App.Common.ImageCropper;
 
 namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
 {

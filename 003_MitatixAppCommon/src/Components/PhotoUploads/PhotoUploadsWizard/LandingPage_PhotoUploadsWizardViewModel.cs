@@ -4,7 +4,6 @@ namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
 
-    using Mitatix.App.Common.Reducers;
     using Mitatix.App.Common.Redux;
     using Mitatix.App.Common.UserControls;
     using Mitatix.App.Common.ViewModels;

@@ -13,7 +13,6 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Litholo
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.UserControls;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Platform.WeakSubscription;
 using AnnotationGroupInstance = IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects.AnnotationGroupInstance;
 
 namespace Mitatix.App.Common.Components.ReportManagement.Imports {
@@ -440,7 +439,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports {
         return;
       }
 
-      var globalItemTypes = state.CoreLogState.GetItemsFor("lithology").ToList();
+      var globalItemTypes = state.CoreLogState.GetItemsFor("lithology", null).ToList();
       GlobalItemTypes = globalItemTypes;
       GlobalEditableRockTypes = new List<EditableRockType>(GlobalItemTypes.Select(x => new EditableRockType(x) {
         AddToSchema = true,

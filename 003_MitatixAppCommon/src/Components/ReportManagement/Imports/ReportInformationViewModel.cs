@@ -248,6 +248,11 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
             }
         }
 
+        /// <summary>
+        /// True while the selected type is the core log (lithology) type.
+        /// </summary>
+        public bool IsCoreLog => SelectedReportType?.ReportType == ReportType.CoreLog;
+
         public Action<ReportType> SelectedReportTypeChanged
         {
             get { return _selectedReportTypeChanged; }

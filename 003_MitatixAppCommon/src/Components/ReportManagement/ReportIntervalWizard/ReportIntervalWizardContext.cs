@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Lithology.Logging;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Lithology.Logging.Mappers;
 using Mitatix.App.Common.Redux;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 

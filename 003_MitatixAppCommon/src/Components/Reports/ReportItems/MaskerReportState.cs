@@ -39,15 +39,15 @@ namespace Mitatix.App.Common.Components.Reports.ReportItems
                 case GetUserMaskingReportStarted.Type:
                     // The result is unused; only the message type matters for Start.
                     message.To<GetUserMaskingReportStarted>();
-                    return state.Start();
+                    return state.Start<NetworkItem<UserMaskingReport>>();
 
                 case GetUserMaskingReportSuccess.Type:
                     var respond = message.To<GetUserMaskingReportSuccess>();
-                    return state.Success(respond);
+                    return state.Success<NetworkItem<UserMaskingReport>>(respond);
 
                 case GetUserMaskingReportFailure.Type:
                     var fail = message.To<GetUserMaskingReportFailure>();
-                    return state.Failure(fail);
+                    return state.Failure<NetworkItem<UserMaskingReport>>(fail);
 
                 default:
                     return state;
@@ -59,21 +59,21 @@ namespace Mitatix.App.Common.Components.Reports.ReportItems
 	        switch (message.MessageType)
 	        {
 	            case EmailMaskingReportStarted.Type:
-	                return state.Start();
+	                return state.Start<NetworkItem<HttpStatusCode?>>();
 
 	            case EmailMaskingReportSuccess.Type:
 	                var respond = message.To<EmailMaskingReportSuccess>();
-	                return state.Success(respond);
+	                return state.Success<NetworkItem<HttpStatusCode?>>(respond);
 
 	            case EmailMaskingReportFailure.Type:
 	                // Uses a plain cast; if the message is not a FailureMessage, null is passed to
 	                // Failure.
-	                return state.Failure(message as FailureMessage);
+	                return state.Failure<NetworkItem<HttpStatusCode?>>(message as FailureMessage);
 
                 // Clearing is what lets the same result dialog not reappear, since
                 // UpdateEmailSending shows one whenever a status code or exception remains.
                 case Components.Reports.Messages.ClearEmailMaskingReport.Type:
-	                return state.Clear();
+	                return state.Clear<NetworkItem<HttpStatusCode?>>();
 	        }
 
 	        return state;

@@ -43,5 +43,27 @@ namespace Mitatix.App.Common.General.SpatialDataAnalysis.Normalization
 
             return scaledVectors;
         }
+
+        /// <summary>
+        /// Divides each component by the vector's length; a zero-length vector is returned as a
+        /// copy, unchanged.
+        /// </summary>
+        private static double[] NormalizeVector(double[] vector)
+        {
+            double length = 0;
+            foreach (var component in vector)
+            {
+                length += component * component;
+            }
+            length = System.Math.Sqrt(length);
+
+            var normalized = new double[vector.Length];
+            for (int i = 0; i < vector.Length; i++)
+            {
+                normalized[i] = length == 0 ? vector[i] : vector[i] / length;
+            }
+
+            return normalized;
+        }
     }
 }

@@ -1,11 +1,9 @@
 using System.Linq;
 using System.Linq.Expressions;
 using IXTADOR.Shared.Services.Quality;
-using Mitatix.App.Common.Annotations;
 using Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter.Filters;
 using Mitatix.App.Common.Components.Masking.QualityAssurance;
 using Mitatix.App.Common.Services.Image;
-using Mitatix.App.Common.Services.SessionPersistence;
 
 namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
 {
@@ -156,7 +154,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
         public bool GetQuickPassQaqc(TrayMaskQaqcOverrideState state, BoxLayerWithQaqcAndDimensions layer)
         {
             string boreholeId = _boxLayerActionContainer.BoreholeId;
-            if (Selectors.GetOverrideValues(state, boreholeId).FirstOrDefault(x => _boxLayerActionContainer.EqualsTray(x)) != null)
+            if (QualityAssurance.Selectors.GetOverrideValues(state, boreholeId).FirstOrDefault(x => _boxLayerActionContainer.EqualsTray(x)) != null)
                 return true;
             return false;
 

@@ -8,6 +8,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing.Tray
    using System.Linq.Expressions;
 
    using Messages;
+   using ActionCreator = Messages.ActionCreator;
 
    using MvvmCross.Core.ViewModels;
 
