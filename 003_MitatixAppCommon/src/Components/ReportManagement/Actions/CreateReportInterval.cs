@@ -69,7 +69,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Actions
             // Both timers fire once: a period of Timeout.Infinite stops them repeating. Intervals
             // are refetched after 30 s with the cache bypassed. Reports are refreshed after 5
             // minutes. The timers are kept in fields so they are not collected before they fire.
-            void scheduleReportIntervalRefresh(object _) => dispatch(ActionCreator.FetchReportIntervals(_projectId, _boreholeId, bypassCache: true));
+            void scheduleReportIntervalRefresh(object _) => dispatch(ActionCreator.FetchReportIntervals(_projectId, _boreholeId, force: true));
             _refreshReportIntervalsTimer = new Timer(scheduleReportIntervalRefresh, null, 30000, Timeout.Infinite);
 
             void scheduleReportRefresh(object _) => dispatch(new RefreshActiveBoreholeReportsMessage(_projectId, _boreholeId));

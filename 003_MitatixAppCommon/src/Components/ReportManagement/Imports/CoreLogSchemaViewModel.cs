@@ -583,6 +583,84 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports {
     }
 
     /// <summary>
+    /// Reads every data row into a log interval (from and to depth, the rock type chosen for the
+    /// row's name and code, the description) for the row's borehole, and offers the result for
+    /// confirmation. A row without a borehole, a depth or a chosen rock type is listed as failed.
+    /// Rows mapped to a type marked not used are named "N/A", which the import leaves out. Each
+    /// borehole's intervals are ordered by start depth and, with AutoMerge, merged. IsBusy stays
+    /// set until PerformImport.
+    /// </summary>
+    private void ImportCoreLogs(string typeKey, Action<bool> doneCallback) {
+      var result = new ImportResult {
+        Name = Context.ReportName,
+        OnDone = doneCallback
+      };
+      var logsByBorehole = new Dictionary<string, List<BoundaryLog>>();
+
+      for (var rowIndex = 1; rowIndex < Context.CsvParser.NumberOfRows; rowIndex++) {
+        var boreholeId = BoreholeFor(rowIndex);
+        if (boreholeId == null) {
+          result.Failures.Add($"Row {rowIndex}: no borehole matches this row.");
+          continue;
+        }
+
+        var fromDepth = Context.CsvParser.DoubleValueFor(Context.SelectedFromDepthColumn.Item1, rowIndex);
+        var toDepth = Context.CsvParser.DoubleValueFor(Context.SelectedEndDepthColumn.Item1, rowIndex);
+        if (!fromDepth.HasValue || !toDepth.HasValue) {
+          result.Failures.Add($"Row {rowIndex}: the from or to depth is not a number.");
+          continue;
+        }
+
+        var code = Context.ShortCodeColumn != null
+          ? Context.CsvParser.ValueFor(Context.ShortCodeColumn.Column.Item1, rowIndex) ?? string.Empty
+          : string.Empty;
+        var title = Context.NameColumn != null
+          ? Context.CsvParser.ValueFor(Context.NameColumn.Column.Item1, rowIndex) ?? string.Empty
+          : string.Empty;
+        var key = title.ToLowerInvariant() + code.ToLowerInvariant();
+        if (!_lookups.TryGetValue(key, out var rockType) ||
+            (rockType is EditableCsvRockType csvRockType && csvRockType.SelectedFromRockType == null)) {
+          result.Failures.Add($"Row {rowIndex}: no rock type is chosen for '{title}' ({code}).");
+          continue;
+        }
+
+        var notUsed = (rockType as EditableCsvRockType)?.SelectedFromRockType.NotUsed ?? rockType.NotUsed;
+        var coreLogItem = rockType.AsCoreLogItem();
+        var boundaryLog = new BoundaryLog {
+          Id = Guid.NewGuid().ToString(),
+          ManualStartDepth = fromDepth,
+          EndDepth = toDepth,
+          Name = notUsed ? "N/A" : coreLogItem.Title,
+          Description = Context.DescriptionColumn != null
+            ? Context.CsvParser.ValueFor(Context.DescriptionColumn.Column.Item1, rowIndex)
+            : null,
+          RockType = coreLogItem
+        };
+
+        if (!logsByBorehole.TryGetValue(boreholeId, out var logs)) {
+          logs = new List<BoundaryLog>();
+          logsByBorehole[boreholeId] = logs;
+        }
+        logs.Add(boundaryLog);
+        result.Count++;
+      }
+
+      foreach (var boreholeLogs in logsByBorehole) {
+        var coreLogState = new CoreLogState {
+          Id = Guid.NewGuid().ToString(),
+          Name = Context.ReportName,
+          Description = Context.ReportDescription,
+          TypeKey = typeKey,
+          LastUpdated = DateTime.Now,
+          BoundaryLogs = boreholeLogs.Value.OrderBy(x => x.ManualStartDepth).ToList()
+        };
+        result.CoreLogDictionary[boreholeLogs.Key] = Context.AutoMerge ? MergeLogs(coreLogState) : coreLogState;
+      }
+
+      PendingImportResult = result;
+    }
+
+    /// <summary>
     /// doneCallback is never invoked here, so callers waiting on a failure get no callback from
     /// this path.
     /// </summary>
