@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Redux.Middleware;
-using Mitatix.Collections;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 
 namespace Mitatix.App.Common.Redux

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Requests;
 using Mitatix.App.Common.Components.ReportManagement.Actions;
 using Mitatix.App.Common.Components.ReportManagement.Imports;
 using Mitatix.App.Common.Components.ReportManagement.Messages;
@@ -442,7 +441,7 @@ namespace Mitatix.App.Common.Components.ReportManagement
 
                 // The new report is written and added before the old one is deleted, so the
                 // borehole always has a report, even if the delete fails.
-                if (result.ConflictResolution == ConflictResolutionOption.Replace)
+                if (result.ConflictResolution == ConflictResolutionOption.Overwrite)
                 {
                     // Only the first matching existing report is deleted. Any further duplicates
                     // for the same borehole stay.
