@@ -1,5 +1,4 @@
 using Mitatix.App.Common.Components.ProjectFinder.Project;
-using Mitatix.App.Common.Components.ProjectFinder.Project.DownloadedBoreholes.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Messages;

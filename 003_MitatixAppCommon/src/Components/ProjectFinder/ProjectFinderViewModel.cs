@@ -6,7 +6,6 @@ using System.Windows.Input;
 using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Components.ProjectFinder.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
-using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectComposite;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DisplayModels;
 using Mitatix.App.Common.General.Extensions;
 using Mitatix.App.Common.General.Layout;

@@ -345,7 +345,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
             // Bound to the dispatcher of the thread that built the view model, so the tick runs on
             // that thread.
             this._timer = new DispatcherTimer(TimeSpan.FromSeconds(2),
-                DispatcherPriority.Normal, ToastDismiss, Dispatcher.CurrentDispatcher);
+                DispatcherPriority.Normal, ToastDismiss, System.Windows.Threading.Dispatcher.CurrentDispatcher);
         }
 
         #region Navigation Actions

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Mitatix.App.Common.Components.ProjectFinder.CoreLog.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
@@ -12,8 +11,6 @@ using IXTADOR.Shared.Services.ClientResources;
 using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.ImageProduct;
 using IXTADOR.Shared.Services.ImageProduct.DataTransferObject;
-using Mitatix.App.Common.Components.ProjectSettings.Scalebar;
-using Mitatix.App.Common.Components.ProjectSettings.WorkspaceSettings.Messages;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project 
 {

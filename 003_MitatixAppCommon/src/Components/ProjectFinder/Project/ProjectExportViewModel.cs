@@ -14,6 +14,7 @@ using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
+using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectReports;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project
 {

@@ -30,6 +30,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Helpers;
+using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectReports;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project
 {

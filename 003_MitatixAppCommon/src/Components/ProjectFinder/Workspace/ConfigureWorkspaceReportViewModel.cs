@@ -4,7 +4,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
     using Mitatix.App.Common.Components.ProjectFinder.Project;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
-    using Mitatix.App.Common.Components.ProjectFinder.Reports.Messages;
     using Mitatix.App.Common.Redux;
     using MvvmCross.Core.ViewModels;
     using IXTADOR.Shared.Services.Report;

@@ -57,8 +57,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 }
 
                 _selectedOption = value;
-                RaisePropertyChanged(vm => vm.CreateWorkspaceCommand);
-                RaisePropertyChanged(vm => vm.SelectedOption);
+                RaisePropertyChanged(() => CreateWorkspaceCommand);
+                RaisePropertyChanged(() => SelectedOption);
                 // Switching to New drops any selected source, which through the SelectedWorkspace
                 // setter resets the title, description and copied items.
                 if (_selectedOption == CreateWorkspaceOptions.New)
@@ -85,9 +85,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 }
 
                 _isBusy = value;
-                RaisePropertyChanged(vm => vm.CanAccept);
-                RaisePropertyChanged(vm => vm.CreateWorkspaceCommand);
-                RaisePropertyChanged(vm => vm.IsBusy);
+                RaisePropertyChanged(() => CanAccept);
+                RaisePropertyChanged(() => CreateWorkspaceCommand);
+                RaisePropertyChanged(() => IsBusy);
             }
         }
 
@@ -103,7 +103,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
 				}
 
                 _projects = value;
-                RaisePropertyChanged(vm => vm.Projects);
+                RaisePropertyChanged(() => Projects);
             }
         }
 
@@ -119,7 +119,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 }
 
                 _workspaces = value;
-                RaisePropertyChanged(vm => vm.Workspaces);
+                RaisePropertyChanged(() => Workspaces);
             }
         }
 
@@ -135,8 +135,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 }
 
                 _selectedProject = value;
-                RaisePropertyChanged(vm => vm.CreateWorkspaceCommand);
-                RaisePropertyChanged(vm => vm.SelectedProject);
+                RaisePropertyChanged(() => CreateWorkspaceCommand);
+                RaisePropertyChanged(() => SelectedProject);
 
                 Workspaces.Clear();
 
@@ -171,7 +171,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 }
 
                 _error = value;
-                RaisePropertyChanged(vm => vm.Error);
+                RaisePropertyChanged(() => Error);
             }
         }
 
@@ -187,9 +187,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 }
 
                 _title = value;
-                RaisePropertyChanged(vm => vm.CanAccept);
-                RaisePropertyChanged(vm => vm.CreateWorkspaceCommand);
-                RaisePropertyChanged(vm => vm.Title);
+                RaisePropertyChanged(() => CanAccept);
+                RaisePropertyChanged(() => CreateWorkspaceCommand);
+                RaisePropertyChanged(() => Title);
             }
         }
 
@@ -205,8 +205,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 }
 
                 _description = value;
-                RaisePropertyChanged(vm => vm.CreateWorkspaceCommand);
-                RaisePropertyChanged(vm => vm.Description);
+                RaisePropertyChanged(() => CreateWorkspaceCommand);
+                RaisePropertyChanged(() => Description);
             }
         }
 
@@ -227,8 +227,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 Error = null;
 
                 _selectedWorkspace = value;
-                RaisePropertyChanged(vm => vm.CreateWorkspaceCommand);
-                RaisePropertyChanged(vm => vm.SelectedWorkspace);
+                RaisePropertyChanged(() => CreateWorkspaceCommand);
+                RaisePropertyChanged(() => SelectedWorkspace);
 
                 if (value == null)
                 {
@@ -277,7 +277,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 }
 
                 _copyErrors = value;
-                RaisePropertyChanged(vm => vm.CopyErrors);
+                RaisePropertyChanged(() => CopyErrors);
             }
         }
 

@@ -3,10 +3,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
     using System;
     using Mitatix.App.Common.Components.ProjectFinder.Project;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
-    using Mitatix.App.Common.Components.ProjectFinder.Project.Microscope;
-    using Mitatix.App.Common.Components.ProjectFinder.Project.Live;
-    using Mitatix.App.Common.Components.ProjectFinder.Project.InsightSpectral;
-    using Mitatix.App.Common.Components.ProjectFinder.Project.InsightImaging;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
     using Mitatix.App.Common.Components.Settings.Messages;

@@ -4,7 +4,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
     using System.Collections.ObjectModel;
     using System.Linq;
     using Mitatix.App.Common.Components.ProjectFinder.Project;
-    using Mitatix.App.Common.Components.ProjectFinder.Project.Microscope.Messages;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
     using Mitatix.App.Common.Redux;
     using IXTADOR.Shared.Services.Workspace.DataTransferObjects;

@@ -3,7 +3,6 @@ using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.SearchResults;
 using MvvmCross.Platform;
 using IXTADOR.Shared.Services.ClientResources;
 using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;

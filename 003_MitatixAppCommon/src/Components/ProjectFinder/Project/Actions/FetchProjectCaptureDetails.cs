@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
-using Mitatix.App.Common.Components.Shared.MapState;
 using Mitatix.App.Common.Redux;
 using IXTADOR.Shared.Services.ClientResources;
 using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;

@@ -2,7 +2,6 @@ using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using Mitatix.App.Common.Redux;
 using System;
 using System.Collections.Generic;
-using Mitatix.App.Common.Components.ProjectFinder.ProjectReports.Messages;
 using Newtonsoft.Json;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectReports

@@ -22,7 +22,6 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassif
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Dialogs;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.SubComponents;
-using Mitatix.App.Common.Extensions;
 using Mitatix.App.Common.General;
 using Mitatix.App.Common.General.Extensions;
 using Mitatix.App.Common.MvxMessages;

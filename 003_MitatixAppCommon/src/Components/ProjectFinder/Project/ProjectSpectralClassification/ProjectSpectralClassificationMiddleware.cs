@@ -2,9 +2,13 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Chains;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Redux.SpectralClassificationMapping;
 using IXTADOR.Shared.Services.General.Extensions;
-using static Mitatix.App.Common.NavigationState;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
+using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Messages;
+using static Mitatix.App.Common.Components.NavigationState;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification
 {
@@ -21,30 +25,30 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                 // Saved, fetched and post-delete mineral groups all go through the same conversion
                 // to editable form, whose success message then refreshes conflicts, pending edits
                 // and colouring below.
-                case ProjectSpectralClassificationMessages.SaveProjectUsedMineralGroupsSuccess:
+                case nameof(SaveProjectUsedMineralGroupsSuccess):
                     var saveProjectUsedMineralGroupsSuccess = message.To<Actions.SaveProjectUsedMineralGroupsSuccess>();
                     store.Dispatch(new ConvertUsedMineralGroupsToEditable(
                         saveProjectUsedMineralGroupsSuccess.ProjectId,
                         saveProjectUsedMineralGroupsSuccess.MineralGroups));
                     break;     
-                case ProjectSpectralClassificationMessages.FetchProjectMineralGroupsSuccess:
+                case nameof(FetchProjectMineralGroupsSuccess):
                     var fmgs = message.To<Actions.FetchProjectMineralGroupsSuccess>();
                     store.Dispatch(new ConvertUsedMineralGroupsToEditable(
                         fmgs.ProjectId,
                         fmgs.MineralGroups));
                     break;
-                case ProjectSpectralClassificationMessages.DeleteEditedProjectMineralSpectralClassificationSuccess:
+                case nameof(DeleteEditedProjectMineralSpectralClassificationSuccess):
                     var delProjectMineralsSuccess = message.To<DeleteEditedProjectMineralSpectralClassificationSuccess>();
                     store.Dispatch(new ConvertUsedMineralGroupsToEditable(
                         delProjectMineralsSuccess.ProjectId,
                         delProjectMineralsSuccess.MineralGroups));
                     break;   
-                case ProjectSpectralClassificationMessages.DiscardLocalProjectSpectralClassificationSuccess:
-                case ProjectSpectralClassificationMessages.AutoAssignColoursSuccess:
-                case ProjectSpectralClassificationMessages.ConvertUsedMineralGroupsToEditableSuccess:
-                case ProjectSpectralClassificationMessages.UndoUsedMineralGroupsChangeMessage:
-                case ProjectSpectralClassificationMessages.RedoUsedMineralGroupsChangeMessage:
-                case ProjectSpectralClassificationMessages.GetUnsavedMineralClassMappingsSuccess:
+                case nameof(DiscardLocalProjectSpectralClassificationSuccess):
+                case nameof(AutoAssignColoursSuccess):
+                case nameof(ConvertUsedMineralGroupsToEditableSuccess):
+                case nameof(UndoUsedMineralGroupsChangeMessage):
+                case nameof(RedoUsedMineralGroupsChangeMessage):
+                case nameof(GetUnsavedMineralClassMappingsSuccess):
                     // All six messages must implement IProjectSpecific; the "as" cast gives null
                     // otherwise and reading ProjectId then throws.
                     var pid1 = message as IProjectSpecific;
@@ -54,21 +58,21 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                     store.Dispatch(ActionCreator.GetProjectSpectralClassificationPendingEdits(pid1.ProjectId));
                     store.Dispatch(ActionCreator.ColourizeProjectSpectralClassification(pid1.ProjectId));
                     break;
-                case ProjectSpectralClassificationMessages.ProjectMineralSpectralClassificationBoreholeLoadingDoneMessage:
+                case nameof(ProjectMineralSpectralClassificationBoreholeLoadingDoneMessage):
                     var projSpecificMessage = message as IProjectSpecific;
                     // The false here, unlike the true after a mass move or reassignment, sets the
                     // second argument to GetAvailableSpectralFiltersForSelectedBoreholes.
                     store.Dispatch(new GetAvailableSpectralFiltersForSelectedBoreholes(projSpecificMessage.ProjectId,false));
                     break;   
                 
-                case ProjectSpectralClassificationMessages.ApplyColourConflictsSuccess:
+                case nameof(ApplyColourConflictsSuccess):
                     var applyColourPayload = message as IProjectSpecific;
                     store.Dispatch(ActionCreator.ColourizeProjectSpectralClassification(applyColourPayload.ProjectId));
                     break;     
-                case BoxLibrarySpectralClassificationMessages.FetchAllBoxLibraryInfoForBoxSuccess:
-                case SelectionList.Actions.BoreholeSelectionListMessages.FetchBoreholeDetailsSuccess:
-                case BoxSpectralClassificationMessages.FetchBoxClassGroupsSuccess:
-                case ProjectSpectralClassificationMessages.FetchClassificationMappingsForBoreholeSuccess:
+                case nameof(FetchAllBoxLibraryInfoForBoxSuccess):
+                case nameof(FetchBoreholeDetailsSuccess):
+                case nameof(FetchBoxClassGroupsSuccess):
+                case nameof(FetchClassificationMappingsForBoreholeSuccess):
                     {
                         var state = store.State;
                         // Property values are read by name because the four success messages are
@@ -87,10 +91,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                         }
                     }
                     break;
-                case BoxLibrarySpectralClassificationMessages.FetchAllBoxLibraryInfoForBoxFailure:
-                case ProjectSpectralClassificationMessages.FetchClassificationMappingsForBoreholeFailure:
-                case BoxSpectralClassificationMessages.FetchBoxesFailed:
-                case BoxSpectralClassificationMessages.FetchBoxClassGroupsFailed:
+                case nameof(FetchAllBoxLibraryInfoForBoxFailure):
+                case nameof(FetchClassificationMappingsForBoreholeFailure):
+                case nameof(FetchBoxesFailed):
+                case nameof(FetchBoxClassGroupsFailed):
                     {
                         var state = store.State;
                         var projectId = message.GetPropertyValue<string>(nameof(FetchAllBoxLibraryInfoForBoxSuccess.ProjectId));
@@ -106,8 +110,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                         }
                     }
                     break;
-                case ProjectSpectralClassificationMessages.MassMoveMineralsSuccess:
-                case ProjectSpectralClassificationMessages.ReassignSelectedSeriesSuccess:
+                case nameof(MassMoveMineralsSuccess):
+                case nameof(ReassignSelectedSeriesSuccess):
                     var isSelSer = message as IProjectSpecific;
                     var psid = isSelSer.ProjectId;
                     // Project minerals are rebuilt from the edited boreholes before filters are
@@ -115,14 +119,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                     store.Dispatch(ActionCreator.UpdateProjectMineralsFromEditedBoreholes(psid));
                     store.Dispatch(new GetAvailableSpectralFiltersForSelectedBoreholes(isSelSer.ProjectId, true));
                 break;
-                case ProjectSpectralClassificationMessages.ProjectSaveMineralGroupSuccess:
+                case nameof(ProjectSaveMineralGroupSuccess):
                     var rssa = message.To<ProjectSaveMineralGroupSuccess>();
                     // A saved mineral group is reassigned to the selected series, whose success in
                     // turn updates minerals and filters above.
                     store.Dispatch(ActionCreator.ReassignSelectedSeries(rssa.ProjectId, rssa.MineralGroup));
                 break;
                 
-                case ProjectSpectralClassificationMessages.FetchProjectSpectralClassificationProductStatusSuccess:
+                case nameof(FetchProjectSpectralClassificationProductStatusSuccess):
                     var productStatusMessage = message.To<FetchProjectSpectralClassificationProductStatusSuccess>();
                     store.Dispatch(ActionCreator.FillEditableUsedMineralGroupModelWithProductInfo(productStatusMessage.ProjectId, productStatusMessage.ProductStatus));
                     break;

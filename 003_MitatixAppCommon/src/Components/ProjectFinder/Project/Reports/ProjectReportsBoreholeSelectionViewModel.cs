@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Mitatix.App.Common;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Reports.DepthStrategy;
 using MvvmCross.Core.ViewModels;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Display;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;

@@ -10,7 +10,6 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.CrossRe
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Factories;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Reports.Models;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Reports.Models.Factories;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
 using Mitatix.App.Common.Components.ReportManagement;
 using Mitatix.App.Common.Components.Settings;

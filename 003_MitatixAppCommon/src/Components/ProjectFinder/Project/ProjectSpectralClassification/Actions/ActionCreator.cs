@@ -26,7 +26,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
     using MvvmCross.Plugins.File;
     using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Chains;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
-    using Jobs = Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Job;
 
     /// <summary>
     /// A collection of factory methods that create Actions.

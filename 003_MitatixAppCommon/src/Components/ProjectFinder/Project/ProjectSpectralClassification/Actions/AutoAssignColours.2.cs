@@ -2,12 +2,12 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassif
 using Mitatix.App.Common.Redux;
 using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.Mineral;
+using DataTransferObjects = IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Mitatix.App.Common.Redux.Utilities;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions
 {

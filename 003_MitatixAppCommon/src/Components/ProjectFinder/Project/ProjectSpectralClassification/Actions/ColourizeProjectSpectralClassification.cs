@@ -5,20 +5,9 @@ using IXTADOR.Shared.Services.Annotation.DataTransferObjects;
 using IXTADOR.Shared.Services.Classification;
 using IXTADOR.Shared.Services.Gis.DataTransferObjects;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
-using Mitatix.App.Common.Architecture;
-using Mitatix.App.Common.Components.ProjectFinder.Format;
-using Mitatix.App.Common.Components.ProjectFinder.FormatState.Model;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Classification.Services;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Extensions;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Gis.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DataModels;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Services;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DisplayModels;
-using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Services;
-using Mitatix.App.Common.Components.ProjectFinder.TimeController.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.TimeController.Models;
-using Mitatix.App.Common.Platform;
 using Mitatix.App.Common.Redux;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions

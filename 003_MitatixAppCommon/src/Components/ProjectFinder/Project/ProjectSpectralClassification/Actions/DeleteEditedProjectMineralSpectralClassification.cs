@@ -6,7 +6,6 @@ using IXTADOR.Shared.Services.Classification;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DisplayModels;
-using Mitatix.App.Common.Platform;
 using Mitatix.App.Common.Redux;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions

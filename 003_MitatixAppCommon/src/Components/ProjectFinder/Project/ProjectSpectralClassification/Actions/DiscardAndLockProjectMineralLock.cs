@@ -26,7 +26,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
             this.isComplete = isComplete;
         }
 
-        public override async Task Execute(Dispatch dispatch, GetState<AppState> getState,
+        public override async Task Execute(System.Action<Message> dispatch, System.Func<AppState> getState,
             CancellationToken cancellationToken)
         {
             // Discard runs to completion before locking, so the lock is taken on the server state

@@ -38,8 +38,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         }
 
         public override Task Execute(
-            Dispatch dispatch,
-            GetState<AppState> getState,
+            System.Action<Message> dispatch,
+            System.Func<AppState> getState,
             CancellationToken cancellationToken)
         {
             return Run(dispatch, getState, cancellationToken, projectId,
@@ -50,7 +50,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         /// Static so other actions can reuse the same fetch without creating an instance;
         /// includeChanges is passed straight to the product model.
         /// </summary>
-        public static async Task Run(Dispatch dispatch, GetState<AppState> getState,
+        public static async Task Run(System.Action<Message> dispatch, System.Func<AppState> getState,
             CancellationToken cancellationToken, string projectId,
             IClassificationProductModel classificationProductModel,
             ILockRetriever lockRetriever, bool force, bool? includeChanges)

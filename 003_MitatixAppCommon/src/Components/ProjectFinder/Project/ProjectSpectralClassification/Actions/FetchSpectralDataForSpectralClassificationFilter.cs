@@ -46,7 +46,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
             this.connectivity = connectivity;
         }
 
-        public override Task Execute(Dispatch dispatch, GetState<AppState> getState,
+        public override Task Execute(System.Action<Message> dispatch, System.Func<AppState> getState,
             CancellationToken cancellationToken)
         {
             return
@@ -55,7 +55,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                     connectivity);
         }
 
-        public static async Task Run(Dispatch dispatch, GetState<AppState> getState,
+        public static async Task Run(System.Action<Message> dispatch, System.Func<AppState> getState,
             CancellationToken cancellationToken,
             string projectId, string boreholeId, SpectralClassificationFilter filter,
             ISpectralFileRetriever spectralFileRetriever,
@@ -138,7 +138,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 
         private static void DownloadSelectedMultiSomData(string projectId, string boreholeId,
             string boxId, ISpectralFileRetriever spectralFileRetriever,
-            SpectralClassificationState state, Dispatch dispatch,
+            SpectralClassificationState state, System.Action<Message> dispatch,
             MultiSomClassGroupState selectedMultiSom)
         {
             if (selectedMultiSom == null) return;

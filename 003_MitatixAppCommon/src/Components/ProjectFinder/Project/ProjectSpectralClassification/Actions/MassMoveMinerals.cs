@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mitatix.App.Common.Components.ProjectFinder.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DataModels;

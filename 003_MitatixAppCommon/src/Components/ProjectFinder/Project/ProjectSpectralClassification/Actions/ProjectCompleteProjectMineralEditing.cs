@@ -3,9 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using IXTADOR.Shared.Services.Classification;
 using IXTADOR.Shared.Services.Locks;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Classification.Services;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectLock.Services;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Messages;
 using Mitatix.App.Common.Redux;
 

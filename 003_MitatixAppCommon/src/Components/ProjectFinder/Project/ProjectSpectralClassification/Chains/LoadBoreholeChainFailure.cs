@@ -3,7 +3,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
     using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
     using System;
-    using Jobs = Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Job;
     using Mitatix.App.Common.Redux;
 
     /// <summary>

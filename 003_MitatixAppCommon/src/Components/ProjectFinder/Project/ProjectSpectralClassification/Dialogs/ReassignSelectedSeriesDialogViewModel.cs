@@ -7,7 +7,6 @@ using Mitatix.App.Common.Components.Minerals;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DisplayModels;
-using Mitatix.App.Common.Messages;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Core.ViewModels;
 using IXTADOR.Shared.Services.General.Extensions;

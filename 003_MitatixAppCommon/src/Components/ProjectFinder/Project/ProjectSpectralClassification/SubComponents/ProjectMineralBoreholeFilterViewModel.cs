@@ -1,8 +1,6 @@
 using IXTADOR.Shared.Services.General.Extensions;
-using Mitatix.App.Common.Components.ProjectFinder.Responsibilities;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Localization;
 using System.Windows.Input;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.SubComponents

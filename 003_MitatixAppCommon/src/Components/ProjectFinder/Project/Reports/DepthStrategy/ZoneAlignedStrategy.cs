@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Mitatix.App.Resources.Constants;
-using Mitatix.Framework.Shared.Helpers;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.DepthStrategy
 {
