@@ -485,8 +485,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 		private void LoadBoreholes()
 		{
-			Dispatch(ActionsCreator.LoadBoreholes(ProjectId));
-			Dispatch(ActionsCreator.LoadBoreholeGroups(ProjectId));
+			Dispatch(Components.ActionsCreator.LoadBoreholes(ProjectId));
+			Dispatch(Components.ActionsCreator.LoadBoreholeGroups(ProjectId));
 		}
 
 		private bool _initialized;
@@ -1451,7 +1451,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 		private void SelectBorehole(string projectId, string boreholeId)
 		{
-			Dispatch(ActionsCreator.SelectBorehole(projectId, boreholeId));
+			Dispatch(Components.ActionsCreator.SelectBorehole(projectId, boreholeId));
 		}
 
 		public ICommand RefreshCommand { get { return new MvxCommand(Refresh); } }

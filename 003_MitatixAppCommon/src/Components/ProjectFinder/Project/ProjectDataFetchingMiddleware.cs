@@ -48,13 +48,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
          
                     //Start loading  appropriate project data
                     
-                    store.Dispatch(ActionsCreator.LoadPermissions(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadPermissions(selectProject.ProjectId));
 
-                    store.Dispatch(ActionsCreator.LoadProjectReports(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadProjectReports(selectProject.ProjectId));
                     
-                    store.Dispatch(ActionsCreator.LoadPixelSize(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadPixelSize(selectProject.ProjectId));
 
-                    store.Dispatch(ActionsCreator.LoadWorkspaces(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadWorkspaces(selectProject.ProjectId));
 
                     store.Dispatch(new FetchProjectInformation(
                         selectProject.ProjectId, 
@@ -64,7 +64,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                         selectProject.ProjectId, 
                         Mvx.Resolve<IFileTypeAliasReadModel>()));
 
-                    store.Dispatch(ActionsCreator.LoadExternalReportCollections(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadExternalReportCollections(selectProject.ProjectId));
 
                     store.Dispatch(new FetchProjectAnnotationDefinitionsAction(selectProject.ProjectId));
                  
@@ -73,7 +73,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                     foreach (var coreLogState in store.State.CoreLogState.GetTypesFor(selectProject.ClientId))
                     {
                         //Get the core log schema
-                        store.Dispatch(ActionsCreator.FetchCoreLogSchemaFor(selectProject.ProjectId, coreLogState.Key, coreLogState.DateModified)); 
+                        store.Dispatch(Components.ActionsCreator.FetchCoreLogSchemaFor(selectProject.ProjectId, coreLogState.Key, coreLogState.DateModified)); 
                     }
 
                     break;

@@ -112,7 +112,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                 try
                 {
                     // No next here: the chain stops until the details have been loaded.
-                    dispatch(ActionsCreator.LoadBoreholeDetails(request.ProjectId, request.BoreholeId));
+                    dispatch(Mosaic.ActionsCreator.LoadBoreholeDetails(request.ProjectId, request.BoreholeId));
                 }
                 catch (Exception e)
                 {

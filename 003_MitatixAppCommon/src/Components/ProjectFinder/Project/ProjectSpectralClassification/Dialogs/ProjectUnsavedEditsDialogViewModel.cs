@@ -203,7 +203,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                     Dispatch(ActionsCreator.UnselectProject());
                     break;
                 case ProjectSpectralClassificationState.ProjectMineralDialog.PendingEditsAndContinueToBoreholeSelection:
-                    Dispatch(ActionsCreator.UnselectEditing());
+                    Dispatch(Components.ActionsCreator.UnselectEditing());
                     break;
             }
         }
