@@ -309,7 +309,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 				{ InterpretationCompletedHeader, new OrderByProperties<BoreholeDisplayModel>(x => x.InterpretationCompletedData.SortBy) },
 				{ MineralMapGeneratedHeader, new OrderByProperties<BoreholeDisplayModel>(x => x.MineralMapsData.SortBy) },
 				{ ProductStatusHeader,       new OrderByProperties<BoreholeDisplayModel>(x => x.ProductStatusData.SortBy) },
-				{ ActiveDaysHeader,          new OrderByProperties<BoreholeDisplayModel>(x => (DateTime?)x.CaptureDate) },
+				{ ActiveDaysHeader,          new OrderByProperties<BoreholeDisplayModel>(x => x.CaptureDate) },
 				{ DepthHeader,                new OrderByProperties<BoreholeDisplayModel>(x => x.DepthData.SortBy) },
 				{ ReportHeader,              new OrderByProperties<BoreholeDisplayModel>(x => x.ReportData.SortBy) },
 			};
@@ -1027,7 +1027,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 				needsUpdate = true;
 				// The comparer merges classifications that share a sensor title, so each sensor
 				// appears once in the list handed to every borehole.
-				var sensors = new HashSet<IXTADOR.Shared.Services.ISensorTitle>(EqualityComparers.SensorTitleEqualityComparer.Instance);
+				var sensors = new HashSet<IXTADOR.Shared.Services.ISensorTitle>(IXTADOR.Shared.Services.General.EqualityComparers.SensorTitleEqualityComparer.Instance);
 				foreach (var boreholeVm in _allBoreholes)
 				{
 					boreholeVm.HandleBoreholeQaqcStateChanged();
@@ -1257,6 +1257,50 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 			// retrigger project info fetch
 			Dispatch(new FetchProjectInformation(ProjectId, Mvx.Resolve<IProjectReadModel>()));
+		}
+
+		/// <summary>
+		/// Builds the statistics table: a header, one line per borehole (depths, length, boxes and
+		/// products) and a total line. Rows hold it line by line for display, Columns hold the same
+		/// cells column by column for export.
+		/// </summary>
+		private void BuildReport(ProjectState projectState)
+		{
+			var information = projectState.ProjectInfo.BoreholeInformation ?? Enumerable.Empty<BoreholeInformation>();
+			var rows = new List<Row>
+			{
+				new Row { Cells = new List<Cell> { new Cell("Borehole", true), new Cell("Start Depth", true), new Cell("End Depth", true), new Cell("Length", true), new Cell("Boxes", true), new Cell("Products", true) } }
+			};
+
+			double totalLength = 0;
+			int totalBoxes = 0;
+			int totalProducts = 0;
+			foreach (var borehole in (projectState.Boreholes?.Values ?? Enumerable.Empty<BoreholeState>()).OrderBy(x => x.Name))
+			{
+				var length = borehole.EndDepth - borehole.StartDepth;
+				var boxes = borehole.Boxes?.Count ?? 0;
+				var products = information.Where(x => x.BoreholeId == borehole._id)
+					.SelectMany(x => x.Sensor ?? Enumerable.Empty<SensorInfo>())
+					.SelectMany(x => x.Products ?? Enumerable.Empty<ProductInfo>())
+					.Sum(x => x.ProductCount);
+
+				totalLength += length ?? 0;
+				totalBoxes += boxes;
+				totalProducts += products;
+
+				// A borehole missing either depth has no length, which is shown in red.
+				rows.Add(new Row { Cells = new List<Cell> { new Cell(borehole.Name, true), new Cell(borehole.StartDepth?.ToString("0.##") ?? ""), new Cell(borehole.EndDepth?.ToString("0.##") ?? ""), new Cell(length?.ToString("0.##") ?? "", false, length == null), new Cell(boxes.ToString()), new Cell(products.ToString()) } });
+			}
+
+			rows.Add(new Row { Cells = new List<Cell> { new Cell("Total", true), new Cell(""), new Cell(""), new Cell(totalLength.ToString("0.##")), new Cell(totalBoxes.ToString()), new Cell(totalProducts.ToString()) } });
+
+			Rows = rows;
+			Columns = Enumerable.Range(0, rows[0].Cells.Count).Select(i => new Column { Cells = rows.Select(r => r.Cells[i]).ToList() }).ToList();
+
+			RaisePropertyChanged(() => Rows);
+			RaisePropertyChanged(() => Columns);
+			RaisePropertyChanged(() => ShowStats);
+			RaisePropertyChanged(() => CanExportStats);
 		}
 
 		private void ExportStats()

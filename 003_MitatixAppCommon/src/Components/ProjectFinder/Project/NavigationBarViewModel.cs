@@ -186,7 +186,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
         {
             // Copying is allowed in core editing mode even with no borehole. Outside that mode a
             // borehole id is needed.
-            get { return !_unsupportedUrl && (CurrentlyEditing == NavigationState.EditingState.Core || BoreholeId != null); }
+            get { return !_unsupportedUrl && (CurrentlyEditing == NavigationState.EditingState.CoreMaskEditing || BoreholeId != null); }
         }
 
         public bool CanShareView

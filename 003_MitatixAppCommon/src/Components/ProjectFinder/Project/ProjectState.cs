@@ -1447,7 +1447,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 					return state;
 
-				case (nameof(LimitToImageDisplayDepthMessage)):
+				case (nameof(Mosaic.Messages.LimitToImageDisplayDepthMessage)):
 					if (state.Selected)
 					{
 						if (state.SelectedWorkspace == null)
@@ -1455,7 +1455,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 							return state;
 						}
 
-						var limitToImageDisplayDepthMessage = message.To<LimitToImageDisplayDepthMessage>();
+						var limitToImageDisplayDepthMessage = message.To<Mosaic.Messages.LimitToImageDisplayDepthMessage>();
 
 						var options = state.SelectedWorkspace.Options ?? new WorkspaceOptionsDTO();
 						options.FocusImageDepth = limitToImageDisplayDepthMessage.LimitToImageData;

@@ -13,7 +13,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
   using Mitatix.App.Common.Redux;
   using Mitatix.App.Common.ViewModels;
   using IXTADOR.Shared.Services.Analytics.DataTransferObjects;
-  using Messages = ProjectSpectralClassification.Messages;
   using MvvmCross.Core.ViewModels;
   
   /// <summary>
@@ -677,7 +676,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         return;
       }
 
-      this.Dispatch(ActionsCreator.UnselectProject());
+      this.Dispatch(Components.ActionsCreator.UnselectProject());
     }
 
     /// <summary>
@@ -695,7 +694,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         return;
       }
 
-      this.Dispatch(ActionsCreator.UnselectEditing());
+      this.Dispatch(Components.ActionsCreator.UnselectEditing());
     }
 
     /// <summary>

@@ -625,7 +625,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
             // The mineral list is rebuilt only when the editable groups' LastUpdated changes.
             // DidChange keys each tracked value by the string given here, so that key must stay
             // unique within this view model.
-            if (DidChange(spectralClassificationState.EditableUsedMineralGroups.LastUpdated, $"{nameof(projectState)}.{nameof(projectState.UsedMineralGroups)}.LastUpdated")) PopulateMinerals(spectralClassificationState);
+            if (DidChange(spectralClassificationState.EditableUsedMineralGroups.LastUpdated, $"{nameof(projectState)}.UsedMineralGroups.LastUpdated")) PopulateMinerals(spectralClassificationState);
 
             if (DidChange(spectralClassificationState.MineralLock.LastUpdated, nameof(spectralClassificationState.MineralLock))) HandleMineralLockUpdated(spectralClassificationState);
 

@@ -417,7 +417,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
         }
 
         public bool ShowDatum => DatumDepth.HasValue;
-        public double? DatumDepth => _datumDepth;
+        public double? DatumDepth
+        {
+            get => _datumDepth;
+            set
+            {
+                _datumDepth = value;
+                RaisePropertyChanged(() => ShowDatum);
+                UpdateIndicatorPositions();
+            }
+        }
 
         private double? _datumDepth;
 

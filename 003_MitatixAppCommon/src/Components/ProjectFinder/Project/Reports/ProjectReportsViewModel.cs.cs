@@ -1065,6 +1065,23 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
             }
         }
 
+        /// <summary>
+        /// The column's new window becomes its borehole's window, and the alignment strategy
+        /// carries it to the other boreholes.
+        /// </summary>
+        public void UserChangedVisibleDepth(IBoreholeItem boreholeItem)
+        {
+            var changed = Items.FirstOrDefault(x => x.BoreholeId == boreholeItem.BoreholeId);
+            if (changed == null)
+            {
+                return;
+            }
+
+            changed.ChangeVisibleDepth(boreholeItem.VisibleStartDepth, boreholeItem.VisibleEndDepth);
+            _depthAlignmentStrategy.CascadeDepthChanges(changed, Items);
+            NotifyOfAvailableActionChanges();
+        }
+
         public void DepthSelected(IBoreholeItem item, double selectedDepth)
         {
         }

@@ -366,7 +366,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
             // The name filter text from the top bar search is passed through unchanged.
             return new UpdateProjectMineralSpectralClassificationBoreholeFilter(
                 projectId: projectId,
-                nameFilter: nameFilter);
+                boreholeName: nameFilter);
         }
 
         internal static Message FetchClassificationMappingsForAllBoreholes(string projectId)

@@ -71,7 +71,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                     {
                         // Each borehole change is its own dispatched action, so a failure partway
                         // leaves earlier boreholes already switched.
-                        dispatch(ActionCreator.ChangeSelectedMineralFilterAction(projectId, boreholeId, filter));
+                        dispatch(Mosaic.SpectralClassification.Messages.ActionCreator.ChangeSelectedMineralFilterAction(projectId, boreholeId, filter));
                     }
                 }
                 // Success is dispatched even when no borehole changed, so the project-level filter

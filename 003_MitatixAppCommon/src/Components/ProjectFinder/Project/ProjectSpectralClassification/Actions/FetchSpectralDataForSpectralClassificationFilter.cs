@@ -87,7 +87,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                 }
                 else
                 {
-                    dispatch(ActionCreator.ConfigureMineralClassMappingsLibraryData(projectId, boreholeId, filter));
+                    dispatch(Mosaic.SpectralClassification.Messages.ActionCreator.ConfigureMineralClassMappingsLibraryData(projectId, boreholeId, filter));
                 }
 
                 // Success only means the download was scheduled or the mappings configured, not

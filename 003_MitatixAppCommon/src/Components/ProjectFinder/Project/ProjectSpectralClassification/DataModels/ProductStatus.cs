@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Classification.DataTransferObjects;
 using IXTADOR.Shared.Services.Locks;
 

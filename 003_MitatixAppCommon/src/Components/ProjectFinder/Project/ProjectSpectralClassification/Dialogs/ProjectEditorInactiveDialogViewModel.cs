@@ -86,7 +86,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 
 			ProjectSpectralClassificationState currentState = project.SpectralClassification;
 
-			if (DidChange(currentState.MineralLock.LastStatusChange(nameof(ProjectSpectralClassificationState.MineralLockStatusChanged))))
+			if (DidChange(currentState.MineralLock.LastStatusChange("MineralLockStatusChanged")))
 			{
 				UpdateLockStatus(currentState);
 			}

@@ -168,7 +168,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 
 			// Lists are rebuilt only when the mappings-for-all-boreholes timestamp changes, which
 			// keeps a user's pending selections during other state updates.
-			if (DidChange(state.FilterDetails.LastUpdated(nameof(ProjectSpectralClassificationState.FilterDetail.ClassificationMappingsForAllBoreholes))))
+			if (DidChange(state.FilterDetails.LastUpdated("ClassificationMappingsForAllBoreholes")))
 			{
 				PopulateFilterSelections(projectState);
 			}

@@ -235,7 +235,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
             if (_shouldNotifyIsSelectedChanged)
             {
                 _shouldNotifyIsSelectedChanged = false;
-                Dispatch(ActionCreator.ChangeBoreholeSelection(ProjectId, this, selected));
+                Dispatch(Actions.ActionCreator.ChangeBoreholeSelection(ProjectId, this, selected));
             }
         }
 
@@ -264,7 +264,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         void LoadBorehole()
         {
             _loadStarted = true;
-            Dispatch(ActionCreator.LoadBoreholeChain(ProjectId, BoreholeId));
+            Dispatch(Actions.ActionCreator.LoadBoreholeChain(ProjectId, BoreholeId));
         }
 
         volatile bool _initialized;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.DepthStrategy
@@ -9,6 +10,28 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.DepthStrat
     /// </summary>
     public class DepthAlignedStrategy : IDepthAlignmentStrategy
     {
+        public void AlignBoreholes( ObservableCollection<BoreholeReportHolder> items )
+        {
+            var loaded = items.Where( x => x.HasData ).ToList();
+            if( !loaded.Any() )
+            {
+                return;
+            }
+
+            // All boreholes get the limits of the loaded ones and the window the first loaded one
+            // shows, kept inside those limits.
+            var start = loaded.Min( x => x.StartDepth );
+            var end = loaded.Max( x => x.EndDepth );
+            var visibleStart = loaded[0].VisibleStartDepth;
+            var visibleEnd = loaded[0].VisibleEndDepth;
+
+            foreach( var bh in items )
+            {
+                bh.ChangeDepthLimits( start, end );
+                bh.ChangeVisibleDepth( visibleStart, visibleEnd );
+            }
+        }
+
         public void Reset( IEnumerable<BoreholeReportHolder> items )
         {
             // Min and Max throw when items is empty.

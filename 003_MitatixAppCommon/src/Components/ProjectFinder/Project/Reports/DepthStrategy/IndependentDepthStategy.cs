@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.DepthStrategy
@@ -18,6 +19,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.DepthStrat
             }
 
             changed.ClearHighlight();
+        }
+
+        public void AlignBoreholes( ObservableCollection< BoreholeReportHolder > items )
+        {
+            // Each borehole takes its own start and end as limits and keeps its window inside them.
+            foreach( var bh in items )
+            {
+                bh.ChangeDepthLimits( bh.StartDepth, bh.EndDepth );
+                bh.ChangeVisibleDepth( bh.VisibleStartDepth, bh.VisibleEndDepth );
+            }
         }
 
         public void Reset( IEnumerable< BoreholeReportHolder > items )
