@@ -224,7 +224,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 {
                     // Resolves the read and write models at the moment the command runs rather
                     // than holding them in fields.
-                    Dispatch(new Project.Workspace.Actions.SaveWorkspace(Mvx.Resolve<IWorkspaceWriteModel>(), Mvx.Resolve<IWorkspaceReadModel>()));
+                    Dispatch(new Project.Workspace.Actions.SaveWorkspace(Mvx.Resolve<IWorkspaceWriteModel>(), Mvx.Resolve<IWorkspaceReadModel>(), null, false));
                 });
             }
         }

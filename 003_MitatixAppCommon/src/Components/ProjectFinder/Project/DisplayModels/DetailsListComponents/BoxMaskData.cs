@@ -19,7 +19,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
     /// denominator is the borehole's box count, and the warning lists boxes captured again after
     /// their box mask was saved.
     /// </summary>
-    public class BoxMaskData : IFractionData, INotifyPropertyChanged, INewerDependencyNotifier<BoxData>
+    public class BoxMaskData : IFractionData, INotifyPropertyChanged, INewerDependencyNotifier<BoxData>, INewerBaseDependency
     {
         CaptureDates _captureDates;
         private BoreholeState _borehole;

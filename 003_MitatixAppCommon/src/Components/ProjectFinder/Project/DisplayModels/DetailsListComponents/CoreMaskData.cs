@@ -23,7 +23,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
     /// </summary>
     public class CoreMaskData : IFractionData,
         INotifyPropertyChanged, 
-        INewerDependencyNotifier<BoxMaskData>
+        INewerDependencyNotifier<BoxMaskData>, INewerBaseDependency
     {
         CaptureDates _captureDates;
 

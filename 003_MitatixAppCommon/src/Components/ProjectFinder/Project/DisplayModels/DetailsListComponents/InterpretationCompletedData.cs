@@ -17,7 +17,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
     /// Shows completed spectral classifications over the number of non-null sensors, and reports
     /// whether the interpretation-edited data it depends on is newer.
     /// </summary>
-    public class InterpretationCompletedData : IFractionData, INotifyPropertyChanged, ISensorComponent, INewerDependencyNotifier<InterpretationEditedData>
+    public class InterpretationCompletedData : IFractionData, INotifyPropertyChanged, ISensorComponent, INewerDependencyNotifier<InterpretationEditedData>, INewerBaseDependency
     {
         public event PropertyChangedEventHandler PropertyChanged;
 

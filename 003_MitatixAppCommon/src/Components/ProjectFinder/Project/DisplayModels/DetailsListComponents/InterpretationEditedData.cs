@@ -16,7 +16,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
     /// Details-list row counting the borehole's edited classifications against the number of
     /// sensors; the fraction, sort key and completion flag are all derived from those two counts.
     /// </summary>
-    public class InterpretationEditedData : IFractionData, INotifyPropertyChanged, ISensorComponent, INewerDependencyNotifier<CoreMaskData>
+    public class InterpretationEditedData : IFractionData, INotifyPropertyChanged, ISensorComponent, INewerDependencyNotifier<CoreMaskData>, INewerBaseDependency
     {
 
         private CaptureDates captureDates;

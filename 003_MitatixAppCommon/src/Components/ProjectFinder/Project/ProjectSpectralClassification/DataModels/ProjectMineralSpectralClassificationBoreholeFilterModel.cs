@@ -79,7 +79,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                         filter.ClassificationGroup != mapping.ClassificationGroup)
                         include = false;
                     if (include && filter.State.HasValue &&
-                        filter.State != (mapping.ClassificationEdited ? BoreholeQAQCStates.Edited : BoreholeQAQCStates.Original))
+                        filter.State != (mapping.ClassificationEdited ? BoreholeQAQCStates.Edited : BoreholeQAQCStates.Unedited))
                         include = false;
                     if (include)
                         return true;
