@@ -11,11 +11,6 @@ public static partial class CapturedLengthHelpers
         /// </summary>
         public bool Equals(SegmentState x, SegmentState y)
         {
-            if (ReferenceEquals(x, y))
-                return true;
-            if (x == null || y == null)
-                return false;
-
             return x.StartDepth == y.StartDepth && x.EndDepth == y.EndDepth;
         }
     }

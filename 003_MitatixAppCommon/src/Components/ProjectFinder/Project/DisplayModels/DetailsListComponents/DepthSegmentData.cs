@@ -157,10 +157,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
         IBaseDependency IDependent.BaseDependency => BaseDependency;
 
         /// <summary>
-        /// The newer-than check is reached through the interface cast, so it uses the IDependent
-        /// view of BaseDependency.
+        /// The newer-than check is reached through the interface cast, so it uses the
+        /// INewerDependencyNotifier view of BaseDependency.
         /// </summary>
-        public bool IsBaseNewer => ((IDependent) this).IsBaseNewer();
+        public bool IsBaseNewer => ((INewerDependencyNotifier<CoreMaskData>) this).IsBaseNewer();
 
         #endregion
 

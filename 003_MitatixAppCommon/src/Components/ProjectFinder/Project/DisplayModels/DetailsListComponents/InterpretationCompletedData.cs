@@ -173,7 +173,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
 
         IBaseDependency IDependent.BaseDependency => BaseDependency;
 
-        public bool IsBaseNewer => ((IDependent) this).IsBaseNewer();
+        public bool IsBaseNewer => ((INewerDependencyNotifier<InterpretationEditedData>) this).IsBaseNewer();
 
         #endregion
 
