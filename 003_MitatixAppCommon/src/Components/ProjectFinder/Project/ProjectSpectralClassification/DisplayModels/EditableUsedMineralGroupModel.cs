@@ -15,7 +15,7 @@ using BoreholeState = Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DisplayModels
 {
-    public class EditableUsedMineralGroupModel : MvxNotifyPropertyChanged, IMineralColour, IPolymorphicJsonObject, IEditableColour
+    public class EditableUsedMineralGroupModel : MvxNotifyPropertyChanged, IMineralColour, IPolymorphicJsonObject, IEditableColour, IPolymorphicColour
     {
         public string ObjectType
         {
