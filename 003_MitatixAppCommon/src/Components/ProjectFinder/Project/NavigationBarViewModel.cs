@@ -186,7 +186,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
         {
             // Copying is allowed in core editing mode even with no borehole. Outside that mode a
             // borehole id is needed.
-            get { return !_unsupportedUrl && (CurrentlyEditing == NavigationState.EditingState.Core || BoreholeId != null); }
+            get { return !_unsupportedUrl && (CurrentlyEditing == NavigationState.EditingState.CoreMaskEditing || BoreholeId != null); }
         }
 
         public bool CanShareView
@@ -345,7 +345,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
             // Bound to the dispatcher of the thread that built the view model, so the tick runs on
             // that thread.
             this._timer = new DispatcherTimer(TimeSpan.FromSeconds(2),
-                DispatcherPriority.Normal, ToastDismiss, Dispatcher.CurrentDispatcher);
+                DispatcherPriority.Normal, ToastDismiss, System.Windows.Threading.Dispatcher.CurrentDispatcher);
         }
 
         #region Navigation Actions

@@ -30,6 +30,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Helpers;
+using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectReports;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project
 {
@@ -1446,7 +1447,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 					return state;
 
-				case (nameof(LimitToImageDisplayDepthMessage)):
+				case (nameof(Mosaic.Messages.LimitToImageDisplayDepthMessage)):
 					if (state.Selected)
 					{
 						if (state.SelectedWorkspace == null)
@@ -1454,7 +1455,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 							return state;
 						}
 
-						var limitToImageDisplayDepthMessage = message.To<LimitToImageDisplayDepthMessage>();
+						var limitToImageDisplayDepthMessage = message.To<Mosaic.Messages.LimitToImageDisplayDepthMessage>();
 
 						var options = state.SelectedWorkspace.Options ?? new WorkspaceOptionsDTO();
 						options.FocusImageDepth = limitToImageDisplayDepthMessage.LimitToImageData;

@@ -3,10 +3,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
     using System;
     using Mitatix.App.Common.Components.ProjectFinder.Project;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
-    using Mitatix.App.Common.Components.ProjectFinder.Project.Microscope;
-    using Mitatix.App.Common.Components.ProjectFinder.Project.Live;
-    using Mitatix.App.Common.Components.ProjectFinder.Project.InsightSpectral;
-    using Mitatix.App.Common.Components.ProjectFinder.Project.InsightImaging;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
     using Mitatix.App.Common.Components.Settings.Messages;
@@ -224,7 +220,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                 {
                     // Resolves the read and write models at the moment the command runs rather
                     // than holding them in fields.
-                    Dispatch(new Project.Workspace.Actions.SaveWorkspace(Mvx.Resolve<IWorkspaceWriteModel>(), Mvx.Resolve<IWorkspaceReadModel>()));
+                    Dispatch(new Project.Workspace.Actions.SaveWorkspace(Mvx.Resolve<IWorkspaceWriteModel>(), Mvx.Resolve<IWorkspaceReadModel>(), null, false));
                 });
             }
         }

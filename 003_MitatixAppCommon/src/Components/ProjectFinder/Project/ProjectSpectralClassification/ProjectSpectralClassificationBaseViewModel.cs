@@ -12,7 +12,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
   using Mitatix.App.Common.Components.Telemetry.Messages;
   using Mitatix.App.Common.Redux;
   using Mitatix.App.Common.ViewModels;
-  using Messages = ProjectSpectralClassification.Messages;
   using MvvmCross.Core.ViewModels;
   
   /// <summary>
@@ -676,7 +675,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         return;
       }
 
-      this.Dispatch(ActionsCreator.UnselectProject());
+      this.Dispatch(Components.ActionsCreator.UnselectProject());
     }
 
     /// <summary>
@@ -694,7 +693,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         return;
       }
 
-      this.Dispatch(ActionsCreator.UnselectEditing());
+      this.Dispatch(Components.ActionsCreator.UnselectEditing());
     }
 
     /// <summary>

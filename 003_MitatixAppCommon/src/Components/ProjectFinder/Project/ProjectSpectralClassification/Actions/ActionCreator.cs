@@ -26,7 +26,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
     using MvvmCross.Plugins.File;
     using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Chains;
     using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
-    using Jobs = Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Job;
 
     /// <summary>
     /// A collection of factory methods that create Actions.
@@ -367,7 +366,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
             // The name filter text from the top bar search is passed through unchanged.
             return new UpdateProjectMineralSpectralClassificationBoreholeFilter(
                 projectId: projectId,
-                nameFilter: nameFilter);
+                boreholeName: nameFilter);
         }
 
         internal static Message FetchClassificationMappingsForAllBoreholes(string projectId)
