@@ -1,10 +1,11 @@
 using System;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
 using Mitatix.App.Common.Redux;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions
 {
-    public interface ISegmentEditingBoreholeLockRetrievalFailed :
+    public partial interface ISegmentEditingBoreholeLockRetrievalFailed :
         IBoreholeLockRetrievalFailed
     {
     }

@@ -4,7 +4,7 @@ using Mitatix.App.Common.Redux;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions
 {
-    public interface ISegmentEditingBoreholeLockRetrievalSuccess :
+    public partial interface ISegmentEditingBoreholeLockRetrievalSuccess :
         IBoreholeLockRetrievalSuccess
     {
     }

@@ -9,7 +9,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
     /// Sent when the segment editing lock on a borehole cannot be obtained, with the error that
     /// caused it.
     /// </summary>
-    public interface ISegmentEditingBoreholeLockRetrievalFailed : IBoreholeSpecific, ISegmentDepthEditingMessage, IProjectSpecific
+    public partial interface ISegmentEditingBoreholeLockRetrievalFailed : IBoreholeSpecific, ISegmentDepthEditingMessage, IProjectSpecific
     {
         System.Exception Exception { get; }
     }

@@ -10,7 +10,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
     /// Sent when the segment editing lock is obtained; holds the lock data, so the receiver gets
     /// edit rights for that borehole.
     /// </summary>
-    public interface ISegmentEditingBoreholeLockRetrievalSuccess : IBoreholeSpecific, ISegmentDepthEditingMessage, IProjectSpecific
+    public partial interface ISegmentEditingBoreholeLockRetrievalSuccess : IBoreholeSpecific, ISegmentDepthEditingMessage, IProjectSpecific
     {
         IBoreholeLockData SegmentEditingLock { get; }
     }
