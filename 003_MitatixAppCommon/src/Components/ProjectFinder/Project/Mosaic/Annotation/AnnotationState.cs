@@ -1,7 +1,9 @@
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using IXTADOR.Shared.Services.BoreholeMetadataService.Responses;
+using Mitatix.App.Common.Components.ProjectFinder.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
 using Mitatix.App.Common.Redux;
 using Newtonsoft.Json;
 using System.Collections.Generic;
@@ -142,7 +144,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                 case nameof(AnnotationGroupPublishedInstancesChanged):
                 case nameof(AnnotationInstanceSavedMessage):
                 case nameof(AnnotationInstanceDeletedMessage):
-                case nameof(DeleteAnnotatingWithGroupMessage):
+                case DeleteAnnotationGroupDefinitionSucceededMessage.Type:
                     {
                         // Project Wide Annotation Actions
 

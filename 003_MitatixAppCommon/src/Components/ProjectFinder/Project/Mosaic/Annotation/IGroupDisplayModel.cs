@@ -1,6 +1,5 @@
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
-using Mitatix.App.Common.Properties;
 using Mitatix.App.Common.Services;
 using MvvmCross.Core.ViewModels;
 using System.Windows.Input;

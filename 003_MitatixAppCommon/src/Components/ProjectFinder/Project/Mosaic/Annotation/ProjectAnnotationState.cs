@@ -6,6 +6,7 @@ using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using Newtonsoft.Json;
 using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Redux;
 
@@ -127,7 +128,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                     state.LastUpdated = DateTime.Now;
                     break;
 
-                case nameof(DeleteAnnotatingWithGroupMessage):
+                case DeleteAnnotationGroupDefinitionSucceededMessage.Type:
                     var deleteAnnotatingWithGroupMessage = message.To<DeleteAnnotationGroupDefinitionSucceededMessage>();
 
                     // Drops the deleted group by _id while the other groups keep their name order.

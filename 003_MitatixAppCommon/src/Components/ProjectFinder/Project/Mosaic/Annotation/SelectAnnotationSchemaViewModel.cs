@@ -8,7 +8,6 @@ using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
-using Mitatix.App.Common.Extensions;
 using Mitatix.App.Common.General.Factories;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.ViewModels;

@@ -10,37 +10,20 @@ using IXTADOR.Shared.Services.Mars.DataTransferObject;
 using IXTADOR.Shared.Services.MetaData;
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
 using IXTADOR.Shared.Services.Workspace;
-using Mitatix.App.Common.Autofac;
 using Mitatix.App.Common.Components.BoundaryData;
-using Mitatix.App.Common.Components.DisplayModelCreator;
-using Mitatix.App.Common.Components.Projects;
-using Mitatix.App.Common.Components.Projects.Boreholes;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
-using Mitatix.App.Common.Messages.Boreholes;
-using Mitatix.App.Common.Messages.Projects;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Messages.Mars;
-using Mitatix.App.Common.RootApp.Database;
 using Mitatix.App.Common.Services;
-using Mitatix.App.Common.SqlServer.RPC;
 using Mitatix.App.Common.Utilities;
-using Mitatix.App.Common.ViewModel;
 using MvvmCross.Core.Navigation;
 using MvvmCross.Plugins.Messenger;
-using Mitatix.App.Common.Components.Colour;
-using Mitatix.App.Common.RootApp;
-using Mitatix.App.Common.RootApp.Components.Trays;
 using MvvmCross.Core.ViewModels;
 using Newtonsoft.Json;
 using IXTADOR.Shared.Services.Workspace.ServiceContract;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Boreholes.TrayPopup;
 using IXTADOR.Shared.Services.ServiceClients;
 using Point = System.Windows.Point;
-using MvvmCross.Plugins.Messenger.Interfaces;
 using AutoMapper;
-using Mitatix.App.Common.Redux.Actions.Input;
-using Mitatix.App.Common.RootApp.Navigation;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
 {
@@ -773,6 +756,63 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
                 {
                     _provider.HoverAtDepth(-1);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Listener of the shared drag state: while a line is moved it shows a line at the moving
+        /// depth, while a range is drawn it shows the part of the range inside this box.
+        /// </summary>
+        private void GetPreviewLogSegments()
+        {
+            PreviewBoundarySegments.Clear();
+            PreviewLine = null;
+            IsMoving = TrayBoundarySharedState.IsMoving;
+            BoundaryToDepthChanging = TrayBoundarySharedState.BoundaryToDepthChanging;
+            BoundaryFromDepthChanging = TrayBoundarySharedState.BoundaryFromDepthChanging;
+
+            if (!TrayBoundarySharedState.HasStarted() || _segments == null || !_segments.Any())
+                return;
+
+            if (IsMoving)
+            {
+                var depth = TrayBoundarySharedState.MovingDepth ?? 0;
+                if (depth < _boxStart || depth > _boxEnd)
+                    return;
+
+                var p = _depthCalculationService.GetClosestPoint(depth, _segments);
+                PreviewLine = new BoundaryLineDisplayModel
+                {
+                    Depth = depth,
+                    PercentStartY = p.PercY,
+                    PercentEndY = p.PercY,
+                    PercentStartX = p.PercX + p.PercWidth / 2,
+                    PercentEndX = p.PercX - p.PercWidth / 2
+                };
+                return;
+            }
+
+            var from = TrayBoundarySharedState.StartDepth();
+            var to = TrayBoundarySharedState.EndDepth();
+
+            foreach (var segment in _segments.OrderBy(x => x.StartDepth))
+            {
+                bool flip = segment.StartDepth > segment.EndDepth;
+                var startDepth = Math.Max(flip ? segment.EndDepth : segment.StartDepth, from);
+                var endDepth = Math.Min(flip ? segment.StartDepth : segment.EndDepth, to);
+
+                if (endDepth <= startDepth)
+                    continue;
+
+                var p = _depthCalculationService.GetClosestPointInSegment(startDepth, segment);
+                var p2 = _depthCalculationService.GetClosestPointInSegment(endDepth, segment);
+                PreviewBoundarySegments.Add(new BoundarySegmentDisplayModel(from, to)
+                {
+                    PercentStartX = segment.PercentStartX,
+                    PercentEndX = segment.PercentEndX,
+                    PercentStartY = flip ? p2.PercY : p.PercY,
+                    PercentEndY = flip ? p.PercY : p2.PercY
+                });
             }
         }
 

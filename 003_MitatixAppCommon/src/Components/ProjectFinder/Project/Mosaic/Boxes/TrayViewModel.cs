@@ -8,11 +8,7 @@ using MvvmCross.Core.ViewModels;
 using System;
 using System.Windows.Input;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.Dialogs;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.TransferTool;
-using Mitatix.App.Common.Components.ProjectFinder.Project.TransferSpectralData.Messages;
 using Mitatix.App.Common.Services;
-using Mitatix.App.Common.Services.Features;
 using Mitatix.App.Common.ViewModels;
 using MvvmCross.Plugins.Messenger;
 

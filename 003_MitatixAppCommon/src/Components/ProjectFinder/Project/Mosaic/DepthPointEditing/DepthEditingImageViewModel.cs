@@ -11,9 +11,7 @@ using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.Caching;
 using Mitatix.App.Common.Services.Image;
 using static Mitatix.App.Common.Annotations.PropertyExpressionConstants;
-using static Mitatix.App.Common.Contracts.Requires;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Platform.Trace;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DepthPointEditing.Messages;
 using Mitatix.App.Common.ViewModels;
 

@@ -178,7 +178,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DepthPointE
 
         private void CompleteStateDepthEditing()
         {
-            Dispatch(ActionCreator.CompleteBoreholeDepthPoints(_projectId, _boreholeState._id));
+            Dispatch(Messages.ActionCreator.CompleteBoreholeDepthPoints(_projectId, _boreholeState._id));
         }
 
         private void CompleteDepthEditing()

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.MetaData;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DepthPointEditing.Messages;
-using Mitatix.App.Common.Extensions;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Core.ViewModels;
 using static Mitatix.App.Common.Annotations.PropertyExpressionConstants;

@@ -139,7 +139,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages
         /// </summary>
         private async Task<Exception> FetchPixelSize(ProjectState projectState, string boreholeId)
         {
-            _pixelSize = await _boreholeMetadataService.GetBoreholePixelSize(projectState, boreholeId);
+            _pixelSize = await _boreholeMetadataService.GetBoreholePixelSize(projectState._id, boreholeId);
             return null;
         }
 

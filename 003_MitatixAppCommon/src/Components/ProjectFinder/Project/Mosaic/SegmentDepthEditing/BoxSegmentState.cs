@@ -8,7 +8,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEdi
 using Mitatix.App.Common.Redux;
 using Newtonsoft.Json;
 
-using static Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
-using Mitatix.App.Common.Rendering.TileRendering.ViewTable;
 using IXTADOR.Shared.Common.Extensions;
 using IXTADOR.Shared.Maths.ComputationalGemotry;
 using IXTADOR.Shared.Services.General.Extensions;

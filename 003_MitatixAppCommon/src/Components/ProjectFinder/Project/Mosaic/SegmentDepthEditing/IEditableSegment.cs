@@ -1,5 +1,4 @@
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
-using Mitatix.App.Common.Properties;
 using Mitatix.App.Common.Services;
 using IXTADOR.Shared.Services.General.Colour;
 using MvvmCross.Core.ViewModels;

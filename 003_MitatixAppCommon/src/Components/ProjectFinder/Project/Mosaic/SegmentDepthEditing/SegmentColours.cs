@@ -2,8 +2,6 @@ using IXTADOR.Shared.Services.General.Colour;
 using Mitatix.App.Common.ViewModels;
 using System;
 using System.Collections.Generic;
-using Mitatix.App.Common.Components.IntelliLog.Models.BoxGroups;
-using Mitatix.App.Common.Rendering.TileRendering.ViewTable;
 using IXTADOR.Shared.Services.General.Extensions;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing

@@ -1,14 +1,7 @@
 using IXTADOR.Shared.Common;
 using IXTADOR.Shared.Services.Interface;
 using IXTADOR.Shared.Services.MetaData.Domain;
-using Mitatix.App.Common.Interface.ViewModel.InstanceSpecific;
-using Mitatix.App.Common.Models;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Services.Interface;
-using Mitatix.App.Common.Services.Interface.Metadata;
-using Mitatix.App.Common.ViewModels.Base;
-using Mitatix.App.Common.ViewModels.Session;
-using Mitatix.App.Common.ViewModels.Tile;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.Messenger;

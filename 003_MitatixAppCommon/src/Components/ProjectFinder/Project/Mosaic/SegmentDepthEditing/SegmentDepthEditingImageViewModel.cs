@@ -11,7 +11,6 @@ using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.ViewModels;
 using MvvmCross.Core.ViewModels;
 using IXTADOR.Shared.Services;
-using Mitatix.App.Common.Services.Logging;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing
 {

@@ -4,7 +4,6 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Selectors;
 using Mitatix.App.Common.Redux;
 using Newtonsoft.Json;
 using System;
@@ -223,7 +222,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                         break;
                     }
 
-                case nameof(FetchBoreholeDepthInfoSucceeded):
+                case nameof(Mosaic.Messages.FetchBoreholeDepthInfoSucceeded):
                 case nameof(UpdateContinuousSegmentsSuccess):
                     {
                         ClearSelection(inputState);
@@ -281,7 +280,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                         
                         break;
                     }
-                case nameof(FetchBoxDepthInfoSucceeded):
+                case nameof(Mosaic.Messages.FetchBoxDepthInfoSucceeded):
                 case nameof(FetchBoxSegmentsSuccess):
                     {
                         // The box is reduced first. The selection is then refreshed from that
@@ -320,7 +319,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                 BoxSegmentState boxState;
                 if (!inputState.Boxes.TryGetValue(specific.BoxId, out boxState))
                 {
-                    var box = Selectors.AppStateSelectors.GetBoxState(appState,
+                    var box = AppStateSelectors.GetBoxState(appState,
                                                                       inputState.ProjectId,
                                                                       inputState.BoreholeId,
                                                                       specific.BoxId);
@@ -364,7 +363,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                 if (currentSelected != null)
                 {
                     result.SelectedSegments.Remove(currentSelected);
-                    result.SelectedSegments.Add(new Selectors.SelectedSegment(inputState.ProjectId,
+                    result.SelectedSegments.Add(new SelectedSegment(inputState.ProjectId,
                                                                                inputState.BoreholeId,
                                                                                segment.BoxId,
                                                                                segment));
@@ -388,7 +387,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
     public class SelectSegmentResult
     {
         public List<SelectedSegment> SelectedSegments { get; set; }
-        public Selectors.SegmentDepthPoint SelectedSegmentDeptPoint { get; set; }
+        public SegmentDepthPoint SelectedSegmentDeptPoint { get; set; }
     }
 
     public static class BoreholeSegmentStateExtensions
@@ -585,7 +584,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
         /// </summary>
         private static UnsavedSegment Compare(Boxes.Segments.SegmentState original, IEditableSegment editableSegment)
         {
-            var changedProps = editableSegment.ChangedProperties(original);
+            var changedProps = editableSegment.ChangedProperties((MetaData.DataTransferObject.ISegment)original);
             if (changedProps.Count == 0)
             {
                 return null;

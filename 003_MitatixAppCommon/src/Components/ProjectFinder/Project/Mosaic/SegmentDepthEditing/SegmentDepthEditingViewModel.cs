@@ -60,8 +60,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                 RaisePropertyChanged(() => Boxes);
             }
         }
-        private SpatialGroupDisplayModel _selectedSpatialGroup;
-        public SpatialGroupDisplayModel SelectedSpatialGroup
+        private DepthPointEditing.SpatialGroupDisplayModel _selectedSpatialGroup;
+        public DepthPointEditing.SpatialGroupDisplayModel SelectedSpatialGroup
         {
             get { return _selectedSpatialGroup; }
             set
@@ -75,7 +75,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
             }
         }
         public bool HasMultipleSpatialGroups => SpatialGroups.Count > 1;
-        public ObservableCollection<SpatialGroupDisplayModel> SpatialGroups { get; } = new ObservableCollection<SpatialGroupDisplayModel>();
+        public ObservableCollection<DepthPointEditing.SpatialGroupDisplayModel> SpatialGroups { get; } = new ObservableCollection<DepthPointEditing.SpatialGroupDisplayModel>();
         private SegmentDeptEditingBoxContainerViewModel _selectedBoxDisplayModel;
 
         public event EventHandler<SegmentDeptEditingBoxContainerViewModel> SelectedBoxChanged;
@@ -213,7 +213,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
             SpatialGroups.Clear();
             // The Base group is always first and has null Sensors. A null filter is what
             // UpdateSensorFilter passes to the boxes for "no filter".
-            SpatialGroups.Add(new SpatialGroupDisplayModel { Name = "Base", IsBaseGroup = true, Sensors = null });
+            SpatialGroups.Add(new DepthPointEditing.SpatialGroupDisplayModel { Name = "Base", IsBaseGroup = true, Sensors = null });
 
             if (spatialGroups != null)
             {
@@ -221,7 +221,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                 {
                     if (group.Sensors != null && group.Sensors.Any(s => sensorsWithSegments.Contains(s)))
                     {
-                        SpatialGroups.Add(new SpatialGroupDisplayModel { Name = group.Name, Sensors = group.Sensors });
+                        SpatialGroups.Add(new DepthPointEditing.SpatialGroupDisplayModel { Name = group.Name, Sensors = group.Sensors });
 
                     }
                 }
@@ -375,7 +375,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
             // Clearing the borehole messages after the dispatch hides any stale popup text from an
             // earlier load.
             Dispatch(
-                ActionCreator.FetchBoreholeSegments(_projectId, _boreholeId)
+                Project.Actions.ActionCreator.FetchBoreholeSegments(_projectId, _boreholeId)
                 );
             BoreholeMessage = null;
             BoreholeExceptionMessage = null;

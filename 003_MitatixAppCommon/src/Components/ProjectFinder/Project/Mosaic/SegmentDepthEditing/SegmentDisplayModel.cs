@@ -8,7 +8,6 @@ using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.Locks;
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Registration.Wafer;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Core.ViewModels;
@@ -136,6 +135,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
         /// it.
         /// </summary>
         public bool CanConfirmIsCoreCommand => _isCore == Segment.IsExcluded;
+
+        /// <summary>
+        /// Changed when the depth text differs from the segment's depth, written as in the constructor.
+        /// </summary>
+        public bool CanConfirmStartDepthCommand => _startDepth != Segment.ActualStartDepth.ToString("0.#####");
+
+        public bool CanConfirmEndDepthCommand => _endDepth != Segment.ActualEndDepth.ToString("0.#####");
 
         public string StartDepth
         {

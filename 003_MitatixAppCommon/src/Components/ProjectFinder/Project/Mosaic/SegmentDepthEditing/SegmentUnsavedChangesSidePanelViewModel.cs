@@ -144,7 +144,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
         private void SaveSegments()
         {
             // SaveSegments may yield several actions; each is dispatched in turn.
-            foreach (var msg in ActionCreator.SaveSegments(_projectId, _boreholeId, UnsavedBoxes))
+            foreach (var msg in Messages.ActionCreator.SaveSegments(_projectId, _boreholeId, UnsavedBoxes))
             {
                 Dispatch(msg);
             }
@@ -152,17 +152,17 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
 
         private void CompleteBorehole()
         {
-            Dispatch(ActionCreator.CompleteBorehole(_projectId, _boreholeId));
+            Dispatch(Messages.ActionCreator.CompleteBorehole(_projectId, _boreholeId));
         }
 
         private void UnlockBorehole()
         {
-            Dispatch(ActionCreator.UnlockBorehole(_projectId, _boreholeId, Reason));
+            Dispatch(Messages.ActionCreator.UnlockBorehole(_projectId, _boreholeId, Reason));
         }
 
         private void FetchBoreholeLock()
         {
-            Dispatch(ActionCreator.FetchBoreholeLock(_projectId, _boreholeId, false));
+            Dispatch(Messages.ActionCreator.FetchBoreholeLock(_projectId, _boreholeId, false));
         }
 
         public string UnlockTimeMessage

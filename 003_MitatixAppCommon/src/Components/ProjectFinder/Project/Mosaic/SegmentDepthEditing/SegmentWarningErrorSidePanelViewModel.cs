@@ -2,12 +2,8 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Linq.Expressions;
-using Mitatix.App.Common.Communications;
-using Mitatix.App.Common.Communications.Api;
-using Mitatix.App.Common.Communications.Models.Services.IXTADOR.Mitatix.App.API.DataTransferModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Redux.ActionLogger;
 using Mitatix.App.Wpf.Telemetries;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing

@@ -365,7 +365,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
         /// </summary>
         void FetchSegments()
         {
-            Dispatch(ActionCreator.FetchBoxSegments(_projectId, _boreholeId, BoxId));
+            Dispatch(Messages.ActionCreator.FetchBoxSegments(_projectId, _boreholeId, BoxId));
         }
 
         public LoaderViewModel Loader { get; }

@@ -345,9 +345,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
             Initialize(appState);
             var borehole = appState.SegmentDepthEditingState.GetBoreholeSegmentState(_boreholeId);
             // Update when the selected segments change
-            if (DidChange(borehole.SelectedSegments.LastUpdated().AsPair("SelectedSegmentsSidePanelViewModel.SegmentDepthEditingState"))
+            if (DidChange(borehole.SelectedSegments.LastUpdated("SelectedSegmentsSidePanelViewModel.SegmentDepthEditingState"))
                 // Or when the editing lock changes
-                || DidChange(borehole.SegmentEditingLockLastUpdated.AsPair("SelectedSegmentsSidePanelViewModel.SegmentEditingLockLastUpdated"))
+                || DidChange(borehole.SegmentEditingLockLastUpdated, "SelectedSegmentsSidePanelViewModel.SegmentEditingLockLastUpdated")
                 ) {
                 //Clear any exisiting segments
                 SelectedSegmentsClear();

@@ -134,7 +134,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
                     // Only a single result is added to the workspace; zero or several results, or
                     // any error, add nothing.
                     if (ex == null && results.Count() == 1) {
-                        var reportViewModel = vmFactory.GetViewModelForReport(null, results.First(), null);
+                        var reportViewModel = vmFactory.GetViewModelForReport(null, results.First(), null, null);
                         reportViewModel.IsImportedReport = true;
                         dispatch(new Components.ProjectFinder.Project.Workspace.Messages.AddImportedReportToWorkspaceMessage(project._id, this._name));
                         // The view model is added on the main thread because the callback may run

@@ -1,7 +1,6 @@
 using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Redux.Actions;
 using MvvmCross.Platform;
 using System;
 using System.Threading;

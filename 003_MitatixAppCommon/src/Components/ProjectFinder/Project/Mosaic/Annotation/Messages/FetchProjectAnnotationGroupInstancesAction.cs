@@ -1,6 +1,5 @@
 using IXTADOR.Shared.Services.BoreholeMetadataService;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Redux.Actions;
 using MvvmCross.Platform;
 using System;
 using System.Threading;

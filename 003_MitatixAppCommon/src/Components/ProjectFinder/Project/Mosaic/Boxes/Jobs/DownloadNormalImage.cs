@@ -16,7 +16,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Jobs
 		private readonly IImageProductDownloader _fileProvider;
 		private readonly string _boxId;
 
-		public DownloadNormalImage(ImageProductSubSection product, IImageProductDownloader fileProvider, string boxId) : base(product, JobPriority.High)
+		public DownloadNormalImage(ImageProductSubSection product, IImageProductDownloader fileProvider, string boxId) : base(product, JobPriority.High, JobType.Normal)
 		{
 			_fileProvider = fileProvider;
 			_boxId = boxId;

@@ -709,7 +709,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
         {
             get
             {
-                if (_visibleRange == null || !_visibleRange.IsEqual(VisibleStartX, VisibleEndX))
+                if (_visibleRange == null || !(_visibleRange.From == VisibleStartX && _visibleRange.To == VisibleEndX))
                 {
 
                     _visibleRange = new ReportRange

@@ -8,7 +8,7 @@ using Mitatix.App.Common.Components.Website.Messages;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.Image;
 using Mitatix.App.Common.Utilities;
-using Microsoft.Threading.Tasks;
+using System.Threading.Tasks;
 using MvvmCross.Core.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -369,7 +369,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
                     {
                         // After 200 ms the selection is reset on the main thread. The reset passes
                         // null, so it skips the filter logic above.
-                        TaskEx.Delay(200)
+                        Task.Delay(200)
                             .ContinueWith((task) =>
                             {
                                 Dispatcher.RequestMainThreadAction(() =>
@@ -451,7 +451,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
 
                     if (_selectedCategoryFilter != null)
                     {
-                        TaskEx.Delay(200)
+                        Task.Delay(200)
                             .ContinueWith((task) =>
                             {
                                 Dispatcher.RequestMainThreadAction(() =>
@@ -513,7 +513,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
                         _selectedProduct.ShowCommand.Execute(null);
                     }
 
-                    TaskEx.Delay(200)
+                    Task.Delay(200)
                         .ContinueWith((task) =>
                         {
                             Dispatcher.RequestMainThreadAction(() =>
@@ -683,7 +683,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
             {
                 categoryFilter.ShowResults = true;
             }
-            TaskEx.Delay(200).ContinueWith((task) =>
+            Task.Delay(200).ContinueWith((task) =>
             {
                 Dispatcher.RequestMainThreadAction(() =>
                 {

@@ -1,16 +1,12 @@
 using System;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.BoreholeAssets.DataTransferObjects;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Boreholes;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Comparisons;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.ViewModels;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.SegmentProperties;
-using Mitatix.App.Common.Components.Services.Api;
 using Mitatix.App.Common.Redux;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions

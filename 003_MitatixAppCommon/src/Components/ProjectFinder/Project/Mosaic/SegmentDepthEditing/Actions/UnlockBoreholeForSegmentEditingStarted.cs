@@ -1,7 +1,5 @@
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Locks;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Boreholes;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Comparisons;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
@@ -9,9 +7,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.SegmentProperties;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.ViewModels;
-using Mitatix.App.Common.Components.Services.Api;
 using Mitatix.App.Common.Redux;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IXTADOR.Shared.Services;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Boreholes;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Comparisons;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
@@ -13,8 +11,6 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEdi
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Extensions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.ViewModels;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.SegmentProperties;
-using Mitatix.App.Common.Components.Services.Api;
 using Mitatix.App.Common.Redux;
 using Math = System.Math;
 

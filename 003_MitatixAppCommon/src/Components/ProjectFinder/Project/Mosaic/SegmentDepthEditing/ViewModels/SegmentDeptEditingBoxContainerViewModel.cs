@@ -141,7 +141,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
             }
         }
 
-        public double AspectRatio => _aspectRatio;
+        public double AspectRatio { get => _aspectRatio; set => _aspectRatio = value; }
         public BoxState State => _box;
 
         public LoaderViewModel ResetSegmentsLoader { get; }
@@ -357,7 +357,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
         /// </summary>
         private void ResetSegmentsAction()
         {
-            Dispatch(ActionCreator
+            Dispatch(Messages.ActionCreator
                 .ResetBoxSegmentsToOriginal(_projectId, _boreholeId, Id)
             );
 
@@ -380,7 +380,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
 
         private void ResetBoxDimensionsAction()
         {
-            Dispatch(ActionCreator.ResetBoxDimensions(_projectId, _boreholeId, Id));
+            Dispatch(Messages.ActionCreator.ResetBoxDimensions(_projectId, _boreholeId, Id));
 
             RaisePropertyChanged(() => DoesLoaderHaveInfo);
             RaisePropertyChanged(() => CanToggleBoxActionsMenu);

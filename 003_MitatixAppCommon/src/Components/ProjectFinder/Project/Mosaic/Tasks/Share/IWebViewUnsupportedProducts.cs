@@ -1,4 +1,3 @@
-using Mitatix.App.Common.Properties;
 using System.Collections.Generic;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Share

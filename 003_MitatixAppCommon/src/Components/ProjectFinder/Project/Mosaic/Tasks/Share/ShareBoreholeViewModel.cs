@@ -5,18 +5,12 @@ using System.Linq;
 using System.Windows.Input;
 using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
-using Mitatix.App.Common.Dialog.Actions;
-using Mitatix.App.Common.Dialog.Reducers;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.ViewModels;
 using MvvmCross.Core.ViewModels;
 using IXTADOR.Shared.Services.Report;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Report.Actions;
 using IXTADOR.Shared.Services.Borehole.DataTransferObjects;
-using Mitatix.App.Common.Reducers;
 using Mitatix.App.Common.Components.Settings.Action;
-using Borehole.Borehole.Boundaries;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.ShowLegacyReports.Actions;
 using IXTADOR.Shared.Services.Clipboard;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Share

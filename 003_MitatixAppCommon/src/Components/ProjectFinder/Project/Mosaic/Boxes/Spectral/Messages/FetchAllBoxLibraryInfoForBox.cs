@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Service;
 
 using IXTADOR.Shared.Services.MetaData;
 
