@@ -31,13 +31,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
 
         public ICommand AddCommand => new MvxCommand(AddSpectralViewer);
 
-        public ICommand BackCommand => new MvxCommand(() => Dispatch(ActionsCreator.UnselectBox()));
+        public ICommand BackCommand => new MvxCommand(() => Dispatch(Components.ActionsCreator.UnselectBox()));
 
-        public ICommand BackToBoreholesCommand => new MvxCommand(() => Dispatch(ActionsCreator.UnselectBorehole()));
+        public ICommand BackToBoreholesCommand => new MvxCommand(() => Dispatch(Components.ActionsCreator.UnselectBorehole()));
 
-        public ICommand GoToProjectEditCommand => new MvxCommand(() => Dispatch(ActionsCreator.UnselectBoreholeKeepCurrentlyEdited()));
+        public ICommand GoToProjectEditCommand => new MvxCommand(() => Dispatch(Components.ActionsCreator.UnselectBoreholeKeepCurrentlyEdited()));
 
-        public ICommand BackToRootCommand => new MvxCommand(() => Dispatch(ActionsCreator.UnselectProject()));
+        public ICommand BackToRootCommand => new MvxCommand(() => Dispatch(Components.ActionsCreator.UnselectProject()));
 
         public ICommand LoadNextCommand => new MvxCommand(LoadNext);
         public ICommand LoadPreviousCommand => new MvxCommand(LoadPrevious);
@@ -200,7 +200,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
         {
             if (_nextBoxId != null)
             {
-                Dispatch(ActionsCreator.SelectBox(_nextBoxId));
+                Dispatch(Components.ActionsCreator.SelectBox(_nextBoxId));
             }
         }
 
@@ -208,7 +208,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
         {
             if (_previousBoxId != null)
             {
-                Dispatch(ActionsCreator.SelectBox(_previousBoxId));
+                Dispatch(Components.ActionsCreator.SelectBox(_previousBoxId));
             }
         }
 
@@ -217,7 +217,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
 
         public void ViewAuditHistory()
         {
-            Dispatch(ActionsCreator.ViewAuditHistory<AppState>(this, _boxId));
+            Dispatch(Components.ActionsCreator.ViewAuditHistory<AppState>(this, _boxId));
         }
 
         protected override void Update(AppState appState)

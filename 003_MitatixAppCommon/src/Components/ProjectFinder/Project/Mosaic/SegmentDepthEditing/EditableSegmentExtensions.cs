@@ -47,9 +47,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
 
       public static void SetSegmentAsEdited(this IEditableSegment editableSegment)
       {
-         // Only the first edit moves the state from Initial to Changed; any other state is kept,
+         // Only the first edit moves the state from Unedited to Changed; any other state is kept,
          // but a render is requested every time.
-         if (editableSegment.Edited == EditState.Initial)
+         if (editableSegment.Edited == EditState.Unedited)
          {
             editableSegment.Edited = EditState.Changed;
          }

@@ -7,6 +7,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Messa
     {
         Thumb,
         Normal,
-        High
+        High,
+        Thermal
     }
 }
