@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 
 namespace Mitatix.App.Common.General
 {
@@ -14,6 +15,12 @@ namespace Mitatix.App.Common.General
         /// Constructs a thread-safe dictionary.
         /// </summary>
         public SafeDictionary() : base()
+        { }
+
+        /// <summary>
+        /// Constructs a thread-safe dictionary holding a copy of the given entries.
+        /// </summary>
+        public SafeDictionary(IEnumerable<KeyValuePair<TKey, TValue>> collection) : base(collection)
         { }
 
         /// <summary>

@@ -10,11 +10,9 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Display
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Extensions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.MosaicColumnsV2;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Workspace;
-using Mitatix.App.Common.Components.ProjectFinder.Workspace.DTOs.Extensions;
 using Mitatix.App.Common.Components.Settings.Messages;
 using Mitatix.App.Common.MvxMessages;
 using Mitatix.App.Common.Redux;

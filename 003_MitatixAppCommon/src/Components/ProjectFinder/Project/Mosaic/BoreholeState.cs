@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification;
@@ -478,7 +479,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
                     state.QaqcState.Failure(failureMessage.Exception);
                     break;
                 }
-                case nameof(RefreshActiveBoreholeReports):
+                case Mosaic.Reports.Messages.RefreshActiveBoreholeReportsMessage.Type:
                     state.UserReportRefreshRequested = DateTime.Now;
                     break;
                 case nameof(FetchSpatialGroupsSuccess):

@@ -228,7 +228,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
                     return state;
                 }
 
-                case nameof(Lithology.Boxes.Messages.SelectBoreholeMessage):
+                case nameof(Project.Messages.SelectBoreholeMessage):
                 {
                     // Only fills the map when it is empty, so existing download state is never
                     // reset by selecting a borehole.

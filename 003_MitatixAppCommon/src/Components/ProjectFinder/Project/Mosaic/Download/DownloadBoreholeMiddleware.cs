@@ -131,7 +131,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download
                 confirmVm.ConfigureAsMessageBox(
                     headerText,
                     messageText,
-                    dialogConfiguration: new DialogConfiguration
+                    configuration: new DialogConfiguration
                     {
                         AcceptText = "STAY SIGNED IN",
                         RejectText = "CANCEL",

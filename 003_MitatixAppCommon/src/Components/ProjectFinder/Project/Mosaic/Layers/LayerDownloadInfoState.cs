@@ -5,7 +5,7 @@ using IXTADOR.Shared.Services.ImageProduct.DataTransferObject;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Jobs;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
 using Mitatix.App.Common.Redux;
-using static Mitatix.App.Common.Components.ProjectFinder.Project.ProjectMessages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
 {

@@ -11,14 +11,11 @@ using MvvmCross.Plugins.Messenger;
 using IXTADOR.Shared.Services.ImageProduct.DataTransferObject;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 
-using Mitatix.App.Common.Be.Messages;
-using Mitatix.App.Common.Services.Api;
 using Mitatix.App.Common.ViewModels.Actions;
 using Mitatix.App.Common.Services.Image;
 
 using Newtonsoft.Json;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Redux.MvvmCross;
 using System.Windows.Input;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers;
@@ -29,18 +26,9 @@ using Mitatix.App.Common.Components.Telemetry.Messages;
 using Mitatix.App.Common.Components.Website;
 using Mitatix.App.Common.Components.ProjectFinder.Workspace;
 using System.Windows;
-using Mitatix.App.Common.Services.Account;
-using Mitatix.App.Common.Models;
-using Mitatix.App.Common.Services.Box;
-using Mitatix.App.Common.Services.Workspace;
-using Mitatix.App.Common.Db.Be.Tables;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.ProductFinder;
-using Mitatix.App.Common.Db.Sqlite;
-using Mitatix.App.Common.Utils.ObservableCollectionUtil;
 using IXTADOR.Shared.Services.Borehole;
 using IXTADOR.Shared.Services;
-using static Mitatix.App.Common.Models.GaiaManifest;
-using Mitatix.App.Common.Services.Image.XrfElementRenderer;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using IXTADOR.Shared.Services.ImageProduct.DataTransferObject;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.Image;

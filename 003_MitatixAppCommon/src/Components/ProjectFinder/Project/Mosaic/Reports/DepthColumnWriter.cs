@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
@@ -43,6 +44,22 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         {
             StringBuilder.Clear();
             StringBuilder.Append(ColumnName);
+        }
+
+        /// <summary>
+        /// Appends the row's depth (the from depth when two columns were given); returns false and
+        /// writes nothing when the row has no depth (-9999).
+        /// </summary>
+        public bool WriteValuesForRow(int row)
+        {
+            var values = _useSingleDepthColumn ? _depthValues : _fromDepthValues;
+            var depth = values != null && row < values.Length ? values[row] : -9999d;
+
+            if (depth == -9999d)
+                return false;
+
+            StringBuilder.Append(depth.ToString(CultureInfo.InvariantCulture));
+            return true;
         }
 
         /// <summary>

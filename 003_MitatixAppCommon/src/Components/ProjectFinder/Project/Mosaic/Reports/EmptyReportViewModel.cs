@@ -1,7 +1,6 @@
 using System;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.Settings;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Interface;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Models;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.SidePanels;
 using MvvmCross.Core.ViewModels;

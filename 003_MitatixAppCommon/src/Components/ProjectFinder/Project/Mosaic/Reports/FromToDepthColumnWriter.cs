@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
@@ -75,6 +76,38 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             }
 
             return -9999d;
+        }
+
+        /// <summary>
+        /// Appends the row's from and to depths. From two columns they are taken as given; from a
+        /// single column the row covers from halfway to the depth before it to halfway to the
+        /// depth after it (its own depth at either end). Returns false and writes nothing when a
+        /// needed depth is missing (-9999).
+        /// </summary>
+        public bool WriteValuesForRow(int row)
+        {
+            double from, to;
+            if (_useSingleDepthColumn)
+            {
+                var depth = _depthValues[row];
+                if (depth == -9999d)
+                    return false;
+
+                var before = ValueBefore(row);
+                var after = ValueAfter(row);
+                from = before == -9999d ? depth : (before + depth) / 2;
+                to = after == -9999d ? depth : (depth + after) / 2;
+            }
+            else
+            {
+                from = row < _fromDepthValues.Length ? _fromDepthValues[row] : -9999d;
+                to = _toDepthValues != null && row < _toDepthValues.Length ? _toDepthValues[row] : -9999d;
+                if (from == -9999d || to == -9999d)
+                    return false;
+            }
+
+            StringBuilder.Append(from.ToString(CultureInfo.InvariantCulture) + "," + to.ToString(CultureInfo.InvariantCulture));
+            return true;
         }
 
         /// <summary>

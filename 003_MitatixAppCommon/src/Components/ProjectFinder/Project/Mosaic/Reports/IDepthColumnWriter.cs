@@ -1,7 +1,6 @@
 using Mitatix.App.Common.Components.BoundaryData.ViewModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.CrossReport;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing;
-using Mitatix.App.Common.Properties;
 using System.Text;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Mitatix.App.Common.Components.Dialog;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.Report;
 using MvvmCross.Core.ViewModels;

@@ -23,16 +23,9 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Models;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.SelectedData;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.SidePanels;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Selected;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Selected.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Settings;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Settings.SelectedVerticalLines;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Models;
 using Mitatix.App.Common.Components.ReportManagement;
-using Mitatix.App.Common.Events;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.UserControls;
 using MvvmCross.Core.ViewModels;
@@ -1849,7 +1842,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 				RaisePropertyChanged(() => Heatmap);
 			}
 		}
-		public SegmentReport.SegmentDepthReport DepthReport { get; } = new SegmentReport.SegmentDepthReport();
+		public SegmentDepthReport DepthReport { get; } = new SegmentDepthReport();
 		const int _minimumGraphPointsToPlot = 30;
 
 		public ICommand RemoveCommand => new MvxCommand(Remove);

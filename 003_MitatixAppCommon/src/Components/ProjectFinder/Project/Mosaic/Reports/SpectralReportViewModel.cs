@@ -14,7 +14,6 @@ using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.ExtensionMethods;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using Mitatix.App.Common.Components.Common.Workspaces.Helpers;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 {

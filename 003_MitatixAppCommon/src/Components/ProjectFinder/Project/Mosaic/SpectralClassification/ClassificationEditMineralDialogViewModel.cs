@@ -114,7 +114,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
 
         private void Load()
         {
-            Dispatch(ActionCreator.FetchProjectMineralGroups(_projectId, false));
+            Dispatch(ProjectSpectralClassification.Actions.ActionCreator.FetchProjectMineralGroups(_projectId, false));
         }
 
         protected override void Update(AppState appState)

@@ -6,7 +6,6 @@ using Mitatix.App.Common.Redux;
 using MvvmCross.Core.ViewModels;
 using System.Collections.Generic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DataModels;
-using Mitatix.App.Common.Extensions;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification
 {

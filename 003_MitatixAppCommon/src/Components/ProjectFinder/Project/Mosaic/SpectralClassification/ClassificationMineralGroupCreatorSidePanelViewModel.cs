@@ -9,7 +9,6 @@ using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DisplayModels;
-using Mitatix.App.Common.Extensions;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Core.ViewModels;
 

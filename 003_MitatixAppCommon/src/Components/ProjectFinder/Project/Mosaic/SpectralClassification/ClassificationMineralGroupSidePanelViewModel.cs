@@ -226,7 +226,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                 updateMineralGroupsCollection = true;
             }
 
-            if (DidChange(state.EditableMineralClassMappings.LastUpdated, $"{nameof(state)}.{nameof(state.MineralLegendsLastUpdated)}"))
+            if (DidChange(state.EditableMineralClassMappings.LastUpdated, $"{nameof(state)}.MineralLegendsLastUpdated"))
             {
                 UpdateExistingMinerals(state, projectState);
                 _allClassificationMappings = GenerateAllClassificationMappings(state);

@@ -10,7 +10,6 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassif
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Selectors;
 using Mitatix.App.Common.General;
-using Mitatix.App.Common.Navigation;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.ViewModels;
 

@@ -9,7 +9,6 @@ using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Classification;
 using IXTADOR.Shared.Services.Locks;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DisplayModels;
-using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Tabs;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DataModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
 using Mitatix.App.Common.Redux;

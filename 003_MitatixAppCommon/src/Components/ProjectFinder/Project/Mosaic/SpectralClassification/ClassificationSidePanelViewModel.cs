@@ -16,7 +16,6 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.Jobs;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.SideBar;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DataModels;

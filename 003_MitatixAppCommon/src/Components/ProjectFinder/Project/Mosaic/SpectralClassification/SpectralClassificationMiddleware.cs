@@ -43,8 +43,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             next(message);
             switch (message.MessageType)
             {
-                case UnselectBoreholeMessage.TypeName:
-                case Actions.UnselectProject.TypeName:
+                case UnselectBoreholeMessage.Type:
+                case ProjectFinder.Messages.UnselectProject.Type:
                     // The ids come from navigation state after reduction, not from the message. If
                     // the reducer has already cleared them, nothing is deselected.
                     var unselectBoreholeProjectId = store.State.NavigationState.ProjectId;
@@ -57,7 +57,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
 
                     break;
 
-                case ShowSpectralClassificationMessage.TypeName:
+                case ShowSpectralClassificationMessage.Type:
                     var showSpectralClassificationMessage = message.To<ShowSpectralClassificationMessage>();
                     var boreholeId = showSpectralClassificationMessage.BoreholeId;
                     var projectId = showSpectralClassificationMessage.ProjectId;
@@ -104,7 +104,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     store.Dispatch(ActionCreator.DeselectAllMineralGroups(projectId, boreholeId));
                     break;
 
-                case BoxDownloadJobCompleted.TypeName:
+                case BoxDownloadJobCompleted.Type:
                     var boxDownloadCompletedMessage = message.To<BoxDownloadJobCompleted>();
                     // Only completed spectral class-group downloads matter here. Other box jobs
                     // and failed jobs are ignored.
@@ -124,7 +124,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
 
                     break;
 
-                case FetchClassificationMappingsForBoreholeSuccess.TypeName:
+                case FetchClassificationMappingsForBoreholeSuccess.Type:
                     var fetchClassificationMappingsForBoreholeSuccess =
                         message.To<FetchClassificationMappingsForBoreholeSuccess>();
                     // A successful fetch and an applied mapping set both rebuild the editable
@@ -136,7 +136,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                             fetchClassificationMappingsForBoreholeSuccess.ClassificationMappings));
                     break;
 
-                case ApplyClassificationMappingsMessage.TypeName:
+                case ApplyClassificationMappingsMessage.Type:
                     var applyClassificationMappingsMessage = message.To<ApplyClassificationMappingsMessage>();
                     store.Dispatch(
                         ActionCreator.CreateEditableMineralClassMappings(
@@ -145,8 +145,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                             applyClassificationMappingsMessage.ClassificationMappings));
                     break;
 
-                case SelecteMineralFilterIfEditableMineralIsCreatedAndSelectedMineralIsNull.TypeName:
-                case CreateEditableMineralClassMappingsSuccess.TypeName:
+                case SelecteMineralFilterIfEditableMineralIsCreatedAndSelectedMineralIsNull.Type:
+                case CreateEditableMineralClassMappingsSuccess.Type:
                     // Both message types handled here must implement IProjectSpecific and
                     // IBoreholeSpecific, because the ids are read without a null check.
                     var projectSpecific = message as IProjectSpecific;
@@ -193,7 +193,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     store.Dispatch(ActionCreator.UpdateEditableMineralClassMappingsFromProjectMinerals(projectIdForSelecteMineralFilterIfEditableMineralIsCreated, boreholeIdForSelecteMineralFilterIfEditableMineralIsCreated));
                     break;
 
-                case ColourizeProjectSpectralClassificationSuccess.TypeName:
+                case ColourizeProjectSpectralClassificationSuccess.Type:
                     var colourizeProjectSpectralClassificationSuccess = message.To<ColourizeProjectSpectralClassificationSuccess>();
                     var projectIdForColourProjectSpectralClassificationSuccess = colourizeProjectSpectralClassificationSuccess.ProjectId;
                     var projectForColourProjectSpectralClassificationSuccess = AppStateSelectors.GetProject(store.State, projectIdForColourProjectSpectralClassificationSuccess);
@@ -205,7 +205,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     }
 
                     break;
-                case SaveProjectUsedMineralGroupsSuccess.TypeName:
+                case SaveProjectUsedMineralGroupsSuccess.Type:
                     var saveProjectUsedMineralGroupsSuccess = message.To<SaveProjectUsedMineralGroupsSuccess>();
                     var projectIdForSaveProjectUsedMineralGroupsSuccess = saveProjectUsedMineralGroupsSuccess.ProjectId;
                     var projectForSaveProjectUsedMineralGroupsSuccess = AppStateSelectors.GetProject(store.State, projectIdForSaveProjectUsedMineralGroupsSuccess);
@@ -216,7 +216,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     }
                     break;
 
-                case DeleteEditedProjectMineralSpectralClassificationSuccess.TypeName:
+                case DeleteEditedProjectMineralSpectralClassificationSuccess.Type:
                     // This reuses variables declared in an earlier case, since all sections of one
                     // switch share a scope.
                     projectIdForColourProjectSpectralClassificationSuccess = ((IProjectSpecific)message).ProjectId;
@@ -227,7 +227,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     }
 
                     break;
-                case FetchProjectMineralGroupsSuccess.TypeName:
+                case FetchProjectMineralGroupsSuccess.Type:
                     // Fetched project mineral groups are pushed into every borehole of the
                     // project.
                     projectIdForColourProjectSpectralClassificationSuccess = ((IProjectSpecific)message).ProjectId;
@@ -238,16 +238,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     }
 
                     break;
-                case SaveMineralGroupSuccess.TypeName:
-                case UserChangedMineralGroup.TypeName:
-                case MoveMineralGroupsToClassification.TypeName:
-                case SaveClassificationMappingChangesSuccess.TypeName:
-                case MoveSelectedClassNumbersToMineralLegend.TypeName:
-                case RemoveFromMineralLegends.TypeName:
-                case UpdateEditableMineralClassMappingsFromProjectMineralsSuccess.TypeName:
-                case RemoveEmptyMineralGroupsMessage.TypeName:
-                case MoveHyperspectralSeriesToMineralGroupSuccess.TypeName:
-                case TransferAllClassesInMineralGroupsIntoMineralGroupSuccess.TypeName:
+                case SaveMineralGroupSuccess.Type:
+                case UserChangedMineralGroup.Type:
+                case MoveMineralGroupsToClassification.Type:
+                case SaveClassificationMappingChangesSuccess.Type:
+                case MoveSelectedClassNumbersToMineralLegend.Type:
+                case RemoveMineralGroupFromClassification.Type:
+                case UpdateEditableMineralClassMappingsFromProjectMineralsSuccess.Type:
+                case RemoveEmptyMineralGroupsMessage.Type:
+                case MoveHyperspectralSeriesToMineralGroupSuccess.Type:
+                case TransferAllClassesInMineralGroupsIntoMineralGroupSuccess.Type:
                     // Any of these messages may lack a project or borehole id. Without both,
                     // nothing is done.
                     var projectIdForSaveMineralGroupSuccess = (message as IProjectSpecific)?.ProjectId;
@@ -273,7 +273,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     HandleClassificationSave(store, next, message);
                     break;
 
-                case SelectBoreholeMessage.TypeName:
+                case SelectBoreholeMessage.Type:
 
                     var state = store.State;
                     // Only while the project classification is being edited are the project's
@@ -314,7 +314,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
         {
             switch (message.MessageType)
             {
-                case SaveClassificationMappingChangesSuccess.TypeName:
+                case SaveClassificationMappingChangesSuccess.Type:
                     var projectId = (message as IProjectSpecific)?.ProjectId;
                     if (projectId != null)
                     {

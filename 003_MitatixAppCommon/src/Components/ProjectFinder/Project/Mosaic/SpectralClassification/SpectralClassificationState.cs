@@ -24,7 +24,6 @@ using IXTADOR.Shared.Services.Image.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Services;
 using IXTADOR.Shared.Services.SpectralOperations.DataTransferObjects;
 using IXTADOR.Shared.Services.SpectralOperations;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.Messages;
@@ -541,9 +540,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                 
                 #region remove mineral group actions
                 
-                // The case label is RemoveFromMineralLegends, but the message is cast to
-                // RemoveMineralGroupFromClassification. If the cast fails, the as produces null.
-                case nameof(RemoveFromMineralLegends):
+                case RemoveMineralGroupFromClassification.Type:
                     RemoveMineralGroupFromClassification removeFromMineralLegendsMessage =
                         message as RemoveMineralGroupFromClassification;
 

@@ -1,5 +1,4 @@
 using IXTADOR.Shared.Services;
-using Mitatix.App.Common.Properties;
 using System.Collections.Generic;
 using System.Windows.Input;
 

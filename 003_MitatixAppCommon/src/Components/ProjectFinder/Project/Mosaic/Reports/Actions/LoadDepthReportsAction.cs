@@ -2,7 +2,6 @@ using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Construction;
-using Mitatix.App.Common.Components.ReportManagement.Reports;
 using System;
 using System.Collections.Generic;
 using System.Threading;

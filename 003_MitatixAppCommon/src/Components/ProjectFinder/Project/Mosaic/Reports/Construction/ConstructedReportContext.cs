@@ -1,7 +1,6 @@
 using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.Report;
-using Mitatix.App.Common.BoreholeEditor;
 using Mitatix.App.Common.Components.ReportManagement.Imports;
 using System.Collections.Generic;
 using System.Globalization;

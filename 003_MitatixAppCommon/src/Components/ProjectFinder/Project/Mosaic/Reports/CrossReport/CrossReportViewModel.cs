@@ -1,7 +1,5 @@
 using Mitatix.App.Common.Components.BoundaryData;
-using Mitatix.App.Common.Extensions;
 using Mitatix.App.Common.Redux;
-using Mitatix.App.Common.Redux.Selectors;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +8,6 @@ using MvvmCross.Core.ViewModels;
 using System.Collections.ObjectModel;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
-using Mitatix.App.Common.Redux.MvvX;
 
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.CrossReport

@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Windows.Input;
 using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Messages;
-using Mitatix.App.Common.Components.UserProfiles;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.ViewModels;
 using MvvmCross.Core.ViewModels;

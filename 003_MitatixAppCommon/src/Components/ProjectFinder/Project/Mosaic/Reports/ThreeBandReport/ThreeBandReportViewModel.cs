@@ -19,19 +19,11 @@ using Mitatix.App.Common.Components.Jobs;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.MineralComposition;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ReportSetting;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.RGB;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.SidePanels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport.Settings;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Workspaces;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Workspaces.Reports;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Reports;
-using Mitatix.App.Common.Components.ProjectFinder.Startup;
-using Mitatix.App.Common.Components.Query;
 using Mitatix.App.Common.General.Factories;
-using Mitatix.App.Common.Mappings.Suppliers;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.Caching;
 using Mitatix.App.Common.Services.Report;
@@ -41,9 +33,7 @@ using MvvmCross.Platform.IoC;
 using MvvmCross.Plugins.File;
 using IXTADOR.Shared.Services.Mineral;
 using System.Windows.Threading;
-using Mitatix.App.Common.Components.Reports.RboltRss;
 using Mitatix.App.Common.Components.ReportManagement;
-using Mitatix.App.Common.Redux.CommonStates;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport
 {

@@ -106,7 +106,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
 				         }
 				         else
 				         {
-					            dispatch(ActionCreator.ConfigureMineralClassMappingsLibraryData(_projectId, _boreholeId, _filter));
+					            dispatch(Messages.ActionCreator.ConfigureMineralClassMappingsLibraryData(_projectId, _boreholeId, _filter));
 				         }
 
 				         dispatch(new ChangeSelectedMineralFilterSuccessMessage(_boreholeId, _filter));

@@ -154,7 +154,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
     /// Carries the whole edited mapping copy for every filter, not only the one that changed.
     /// </summary>
     public class TransferAllClassesInMineralGroupsIntoMineralGroupSuccess
-        : Message, Messages.IBoreholeSpecific
+        : Message, Mosaic.Messages.IBoreholeSpecific
     {
         public new const string Type = "TransferAllClassesInMineralGroupsIntoMineralGroupSuccess";
 
@@ -174,7 +174,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
     }
 
     public class TransferAllClassesInMineralGroupsIntoMineralGroupStarted
-        : Message, Messages.IBoreholeSpecific
+        : Message, Mosaic.Messages.IBoreholeSpecific
     {
         public new const string Type = "TransferAllClassesInMineralGroupsIntoMineralGroupStarted";
 
@@ -194,7 +194,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
     /// Carries the exception thrown during the transfer, including cancellation.
     /// </summary>
     public class TransferAllClassesInMineralGroupsIntoMineralGroupFailure
-        : Message,  Messages.IBoreholeSpecific
+        : Message,  Mosaic.Messages.IBoreholeSpecific
     {
         public new const string Type = "TransferAllClassesInMineralGroupsIntoMineralGroupFailure";
 

@@ -6,7 +6,6 @@ using MvvmCross.Core.ViewModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DataModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
 using Mitatix.App.Common.General;
-using Mitatix.App.Common.Navigation;
 using Mitatix.App.Common.Redux;
 using static System.String;
 

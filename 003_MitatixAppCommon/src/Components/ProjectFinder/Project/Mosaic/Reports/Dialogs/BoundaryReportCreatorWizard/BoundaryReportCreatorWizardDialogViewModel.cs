@@ -13,15 +13,9 @@ using MvvmCross.Plugins.File;
 
 using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Components.ReportManagement.Imports;
-using Mitatix.App.Common.Enums;
 using Mitatix.App.Common.General;
 using Mitatix.App.Common.General.Extensions;
-using Mitatix.App.Common.Infrastructure.Analytics;
-using Mitatix.App.Common.Infrastructure.Analytics.Events;
-using Mitatix.App.Common.Services.AppAnalytics;
 using Mitatix.App.Common.Services.CsvExporters;
-using Mitatix.App.Redux.AppDomain.SelectedCoreSample;
-using Boundaries = Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Construction.DisplayInstructions.Boundaries;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.BoundaryReportCreatorWizard
 {

@@ -1,5 +1,4 @@
 using Mitatix.App.Common.Components.BoundaryData.ViewModels;
-using Mitatix.App.Common.Properties;
 using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;

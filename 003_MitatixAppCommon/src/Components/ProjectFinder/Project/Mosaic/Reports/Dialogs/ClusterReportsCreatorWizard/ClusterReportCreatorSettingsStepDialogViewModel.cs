@@ -9,7 +9,6 @@ using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.General.SpatialDataAnalysis.Average;
 using IXTADOR.Shared.Services.Report;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Charts.Depth;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.DialogHelpers;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.DisplayModels;
 using Mitatix.App.Common.General.SpatialDataAnalysis;

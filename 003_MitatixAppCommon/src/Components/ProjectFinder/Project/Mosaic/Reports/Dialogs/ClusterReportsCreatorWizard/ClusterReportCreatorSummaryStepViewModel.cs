@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Mitatix.App.Common.Components.ProjectFinder.Boundary;
 using Mitatix.App.Common.General.Extensions;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.UserControls;

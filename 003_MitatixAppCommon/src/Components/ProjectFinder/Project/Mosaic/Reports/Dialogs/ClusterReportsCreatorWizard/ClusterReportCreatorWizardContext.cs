@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.General.SpatialDataAnalysis.Average;
 using IXTADOR.Shared.Services.Report;
-using Mitatix.App.Common.Components.ProjectFinder.Boundary;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Construction;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.DisplayModels;
 using Mitatix.App.Common.General.SpatialDataAnalysis;

@@ -1,4 +1,3 @@
-using Mitatix.App.Common.Properties;
 using IXTADOR.Shared.Services.BoreholeMetadataService;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.ClusterReportsCreatorWizard

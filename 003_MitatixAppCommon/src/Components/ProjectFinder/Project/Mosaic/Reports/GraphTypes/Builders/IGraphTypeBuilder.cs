@@ -1,5 +1,4 @@
 using IXTADOR.Shared.Services.Report;
-using Mitatix.App.Common.Properties;
 using System.Collections.Generic;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes.Builders

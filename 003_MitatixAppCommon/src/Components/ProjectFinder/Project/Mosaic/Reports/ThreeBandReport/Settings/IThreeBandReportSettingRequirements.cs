@@ -1,5 +1,4 @@
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.DisplayModels;
-using Mitatix.App.Common.Properties;
 using IXTADOR.Shared.Services.General.Colour;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
