@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Mitatix.App.Common.Components.ProjectFinder.CoreLog.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
@@ -12,8 +11,6 @@ using IXTADOR.Shared.Services.ClientResources;
 using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.ImageProduct;
 using IXTADOR.Shared.Services.ImageProduct.DataTransferObject;
-using Mitatix.App.Common.Components.ProjectSettings.Scalebar;
-using Mitatix.App.Common.Components.ProjectSettings.WorkspaceSettings.Messages;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project 
 {
@@ -51,13 +48,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
          
                     //Start loading  appropriate project data
                     
-                    store.Dispatch(ActionsCreator.LoadPermissions(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadPermissions(selectProject.ProjectId));
 
-                    store.Dispatch(ActionsCreator.LoadProjectReports(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadProjectReports(selectProject.ProjectId));
                     
-                    store.Dispatch(ActionsCreator.LoadPixelSize(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadPixelSize(selectProject.ProjectId));
 
-                    store.Dispatch(ActionsCreator.LoadWorkspaces(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadWorkspaces(selectProject.ProjectId));
 
                     store.Dispatch(new FetchProjectInformation(
                         selectProject.ProjectId, 
@@ -67,7 +64,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                         selectProject.ProjectId, 
                         Mvx.Resolve<IFileTypeAliasReadModel>()));
 
-                    store.Dispatch(ActionsCreator.LoadExternalReportCollections(selectProject.ProjectId));
+                    store.Dispatch(Components.ActionsCreator.LoadExternalReportCollections(selectProject.ProjectId));
 
                     store.Dispatch(new FetchProjectAnnotationDefinitionsAction(selectProject.ProjectId));
                  
@@ -76,7 +73,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                     foreach (var coreLogState in store.State.CoreLogState.GetTypesFor(selectProject.ClientId))
                     {
                         //Get the core log schema
-                        store.Dispatch(ActionsCreator.FetchCoreLogSchemaFor(selectProject.ProjectId, coreLogState.Key, coreLogState.DateModified)); 
+                        store.Dispatch(Components.ActionsCreator.FetchCoreLogSchemaFor(selectProject.ProjectId, coreLogState.Key, coreLogState.DateModified)); 
                     }
 
                     break;
