@@ -13,7 +13,6 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTy
 using IXTADOR.Shared.Services.General.Extensions;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using Mitatix.App.Common.Components.Common.Workspaces.Helpers;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 {
