@@ -38,12 +38,12 @@ namespace MvvmCross.Core.ViewModels
         /// <summary>
         /// Loads TViewModel and shows it. The parameters are an MvxBundle, or an object whose
         /// public properties become the bundle's entries; they reach the new view model's Init
-        /// methods.
+        /// methods. A presentation bundle goes to the presenter with the request.
         /// </summary>
-        protected void ShowViewModel<TViewModel>(object parameterValuesObject = null) where TViewModel : IMvxViewModel
+        protected void ShowViewModel<TViewModel>(object parameterValuesObject = null, MvxBundle presentationBundle = null) where TViewModel : IMvxViewModel
         {
             var parameters = MvxBundleConversion.ToBundle(parameterValuesObject);
-            Mvx.Resolve<IMvxNavigationService>().Navigate(new MvxViewModelRequest(typeof(TViewModel), parameters, null));
+            Mvx.Resolve<IMvxNavigationService>().Navigate(new MvxViewModelRequest(typeof(TViewModel), parameters, presentationBundle));
         }
 
         protected void Close(IMvxViewModel viewModel)

@@ -36,7 +36,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
         private TrayOverlayImageViewModel _image;
         private bool _overlay;
 
-        public double AspectRatio => _aspectRatio;
+        public double AspectRatio { get => _aspectRatio; set => _aspectRatio = value; }
 
         /// <summary>
         /// Height is the width times AspectRatio, so the ratio is height over width: width 200 with

@@ -1147,6 +1147,15 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             }
         }
 
+        /// <summary>
+        /// Only stores the limits; the visible window is moved by ChangeVisibleDepth or ResetZoom.
+        /// </summary>
+        public void ChangeDepthLimits(double min, double max)
+        {
+            _maxDepth = max;
+            _minDepth = min;
+        }
+
         public void ChangeVisibleDepth(double start, double end)
         {
             // Visibility-change notifications raised while the range is set here are marked as not

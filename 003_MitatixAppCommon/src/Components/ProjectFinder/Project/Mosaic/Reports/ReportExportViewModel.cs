@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectReports;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.Report;
 using MvvmCross.Core.ViewModels;
@@ -255,7 +256,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             if (_projectReportStatus == null)
             {
                 _exportOnSuccess = true;
-                Dispatch(ActionsCreator.LoadProjectReports(_projectId));
+                Dispatch(Components.ActionsCreator.LoadProjectReports(_projectId));
                 return;
             }
 

@@ -120,6 +120,48 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public override SelectableSeries SelectedSeries
         {
             get => _selectedSeries;
+            // One series is shown at a time: the old selection is hidden before the new one is
+            // made visible, and only a user's choice is dispatched to the store.
+            set
+            {
+                if (_selectedSeries != null)
+                {
+                    _selectedSeries.Selected = false;
+                    if (_selectedSeries.Series != null)
+                    {
+                        _selectedSeries.Series.Visible = false;
+                        _selectedSeries.Series.IsSelected = false;
+                    }
+                }
+
+                _selectedSeries = value;
+
+                if (_selectedSeries != null)
+                {
+                    if (_selectedByUser)
+                    {
+                        Dispatch(new ChangeSelectedSeriesForReportMessage(InstanceId, _selectedSeries.Name));
+                    }
+
+                    _selectedSeries.Selected = true;
+                    if (_selectedSeries.Series != null)
+                    {
+                        _selectedSeries.Series.Visible = true;
+                        _selectedSeries.Series.IsSelected = true;
+                    }
+                }
+
+                RaisePropertyChanged(() => SelectedSeries);
+                RefreshGraphDisplay();
+
+                if (_selectedSeries != null)
+                {
+                    Delegate?.SeriesSelected(this, _selectedSeries.OriginalName);
+                    NotifySeriesVisibilityChanged(_selectedSeries);
+                }
+
+                RaisePropertyChanged(() => DisplayModel);
+            }
         }
 
         /// <summary>

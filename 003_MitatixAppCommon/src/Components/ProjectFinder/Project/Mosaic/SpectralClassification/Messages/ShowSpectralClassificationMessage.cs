@@ -14,7 +14,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
         public string BoreholeId { get; }
         public string ProjectId { get; }
 
-        public ShowSpectralClassificationMessage(string projectId, string boreholeId, bool isVisible)
+        public ShowSpectralClassificationMessage(string projectId, string boreholeId, bool isVisible = false)
             : base(Type)
         {
             ProjectId = projectId;
