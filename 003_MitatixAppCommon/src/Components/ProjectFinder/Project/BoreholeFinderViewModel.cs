@@ -5,9 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
-using Mitatix.App.Common.Components.ProjectFinder.Datamodels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Actions;
-using Mitatix.App.Common.Components.ProjectFinder.Project.DataModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
@@ -15,7 +13,6 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Messages;
 using Mitatix.App.Common.Components.Telemetry.Messages;
-using Mitatix.App.Common.Components.Workspace;
 using Mitatix.App.Common.General.Extensions;
 using Mitatix.App.Common.General.Layout;
 using Mitatix.App.Common.Redux;
@@ -37,11 +34,8 @@ using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using static IXTADOR.Shared.Services.Report.DataTransferObjects.ReportAvailabilityModelExtensions;
 using Mitatix.App.Common.Components.Masking.QualityAssurance;
-using Mitatix.App.Common.Components.Masking.ViewModels;
 using Mitatix.App.Common.Components.Masking;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DataModels;
-using Mitatix.App.Common.Redux.Extensions;
-using Mitatix.App.Common.Redux.Selectors;
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects.Exceptions;
 using IXTADOR.Shared.Services.General;
 using IXTADOR.Shared.Services.General.PlatformSpecific;
@@ -491,8 +485,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 		private void LoadBoreholes()
 		{
-			Dispatch(ActionsCreator.LoadBoreholes(ProjectId));
-			Dispatch(ActionsCreator.LoadBoreholeGroups(ProjectId));
+			Dispatch(Components.ActionsCreator.LoadBoreholes(ProjectId));
+			Dispatch(Components.ActionsCreator.LoadBoreholeGroups(ProjectId));
 		}
 
 		private bool _initialized;
@@ -1457,7 +1451,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 		private void SelectBorehole(string projectId, string boreholeId)
 		{
-			Dispatch(ActionsCreator.SelectBorehole(projectId, boreholeId));
+			Dispatch(Components.ActionsCreator.SelectBorehole(projectId, boreholeId));
 		}
 
 		public ICommand RefreshCommand { get { return new MvxCommand(Refresh); } }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
-using Mitatix.App.Common.Rendering.TileRendering.ViewTable;
 using IXTADOR.Shared.Common.Extensions;
 using IXTADOR.Shared.Maths.ComputationalGemotry;
 using IXTADOR.Shared.Services.General.Extensions;
@@ -48,9 +47,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
 
       public static void SetSegmentAsEdited(this IEditableSegment editableSegment)
       {
-         // Only the first edit moves the state from Initial to Changed; any other state is kept,
+         // Only the first edit moves the state from Unedited to Changed; any other state is kept,
          // but a render is requested every time.
-         if (editableSegment.Edited == EditState.Initial)
+         if (editableSegment.Edited == EditState.Unedited)
          {
             editableSegment.Edited = EditState.Changed;
          }
