@@ -14,7 +14,7 @@ namespace Mitatix.App.Common.ViewModels.Actions
 	{
 		private OptionAction _selectedOption;
 
-		public OptionActionsViewModel(OptionAction selectedAction, IEnumerable<OptionAction> options)
+		public OptionActionsViewModel(OptionAction selectedAction, params OptionAction[] options)
 		{
 			_selectedOption = selectedAction;
 			Options = options;

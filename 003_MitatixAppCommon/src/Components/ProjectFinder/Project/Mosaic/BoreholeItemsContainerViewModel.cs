@@ -140,6 +140,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
         public bool HasDepthActions => IsZoomed || CanFocus;
 
         public bool HasDepthIndicators => ShowDepth && DepthIndicators.Count > 0;
+        /// <summary>
+        /// True while there is a primary marker, i.e. DepthIndicatorPercentage is not NaN.
+        /// </summary>
+        public bool HasDepthIndicator => !double.IsNaN(DepthIndicatorPercentage);
         public bool HasMultipleDepthIndicators => DepthIndicators.Count > 1;
 
         public ObservableCollection<DepthIndicatorDisplayModel> DepthIndicators { get; } = new ObservableCollection<DepthIndicatorDisplayModel>();
@@ -854,6 +858,38 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
         }
 
         /// <summary>
+        /// Works out the full data range from the borehole's imaging range and the depths of every
+        /// chart that has data, then sets the depth limits to it (to the imaging range while
+        /// focused). A window that was not zoomed follows the new limits.
+        /// </summary>
+        private void UpdateAllDataDepth()
+        {
+            var wasZoomed = IsZoomed;
+            var depthItems = Items.Cast<IBoreholeDepthItem>().Concat(BoundaryItems)
+                .Where(x => x.EndDepth > x.StartDepth).ToList();
+
+            var starts = depthItems.Select(x => x.StartDepth).ToList();
+            var ends = depthItems.Select(x => x.EndDepth).ToList();
+            // The unbounded sentinels mean the borehole has no imaging depth of its own.
+            if (_imagingStartDepth != double.MinValue)
+                starts.Add(_imagingStartDepth);
+            if (_imagingEndDepth != double.MaxValue)
+                ends.Add(_imagingEndDepth);
+
+            _allStartDepth = starts.Any() ? starts.Min() : double.MinValue;
+            _allEndDepth = ends.Any() ? ends.Max() : double.MaxValue;
+
+            MinDepth = _depthIsFocused ? _imagingStartDepth : _allStartDepth;
+            MaxDepth = _depthIsFocused ? _imagingEndDepth : _allEndDepth;
+
+            if (!wasZoomed)
+            {
+                VisibleStartDepth = MinDepth;
+                VisibleEndDepth = MaxDepth;
+            }
+        }
+
+        /// <summary>
         /// Depth limits are always pushed. The visible window is pushed only to children whose
         /// window differs, which avoids extra redraws for children already in step.
         /// </summary>
@@ -1265,6 +1301,20 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
         #endregion
 
         #region Message propagation
+        /// <summary>
+        /// Takes the window the user moved on one chart as the container's window and passes it on
+        /// to the other charts.
+        /// </summary>
+        public void UserChangedVisibleDepth(IBoreholeItem boreholeItem)
+        {
+            VisibleStartDepth = boreholeItem.VisibleStartDepth;
+            VisibleEndDepth = boreholeItem.VisibleEndDepth;
+
+            UpdateSubviewsDepths();
+            UpdateIndicatorPositions();
+            NotifyOfAvailableActionChanges();
+        }
+
         /// <summary>
         /// The cross report may handle the selection itself. Otherwise it is sent to other
         /// listeners for this borehole.

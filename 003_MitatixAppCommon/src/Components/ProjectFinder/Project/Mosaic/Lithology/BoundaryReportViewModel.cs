@@ -794,6 +794,159 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
             UpdateAsync(state);
         }
 
+        private bool _isReadingReport;
+
+        /// <summary>
+        /// Runs on every store change. It follows the selected workspace (shown as zones, shown on
+        /// the core, unique colours for this report) and reads the report once: an imported report
+        /// from its data or file, a server report once its download has finished; the download is
+        /// started when there is none yet, and a failed one shows its error.
+        /// </summary>
+        private async void UpdateAsync(AppState state)
+        {
+            _projectId = state.NavigationState.ProjectId ?? _projectId;
+
+            var workspace = state.GetProject(_projectId)?.SelectedWorkspace;
+            IsBackground = ProductId != null && workspace?.CrossReport?.ProviderId == ProductId;
+            IsOnCore = ProductId != null && workspace?.BoundaryLayerConfig?.ProviderId == ProductId;
+            var workspaceReport = workspace?.Graphs?.FirstOrDefault(x => x.UniqueId == InstanceId);
+            if (workspaceReport != null && workspaceReport.UseUniqueColours != _useUniqueColours)
+            {
+                _useUniqueColours = workspaceReport.UseUniqueColours;
+                _updateColoursAction?.Invoke(_useUniqueColours);
+                RaisePropertyChanged(() => UseUniqueColours);
+            }
+
+            if (DataLoaded || _isReadingReport)
+            {
+                return;
+            }
+
+            DefaultDepthReport depthReport;
+            try
+            {
+                if (ImportedReport != null)
+                {
+                    _isReadingReport = true;
+                    depthReport = await LoadImportedReport();
+                }
+                else if (FileKey != null)
+                {
+                    var reports = state.GetBoreholeState(_projectId, BoreholeId)?.Reports;
+                    var status = default(ReportFileStatus);
+                    if (reports?.DownloadStatuses == null || !reports.DownloadStatuses.TryGetValue(FileKey.FileId, out status))
+                    {
+                        if (!IsLoading)
+                        {
+                            LoadReport();
+                        }
+                        return;
+                    }
+
+                    if (status.Downloading)
+                    {
+                        return;
+                    }
+
+                    if (status.Exception != null)
+                    {
+                        ErrorMessage = status.ErrorMessage;
+                        return;
+                    }
+
+                    _isReadingReport = true;
+                    depthReport = await _reportRetriever.ReportForBorehole(RetrievalRequest);
+                }
+                else
+                {
+                    return;
+                }
+            }
+            catch (Exception e)
+            {
+                ErrorMessage = e.Message;
+                return;
+            }
+            finally
+            {
+                _isReadingReport = false;
+            }
+
+            if (depthReport == null)
+            {
+                return;
+            }
+
+            // Kept so a later change of unique colours can recolour this report's series.
+            _updateColoursAction = unique =>
+            {
+                LegendHolder.SetUseUniqueColours(unique, depthReport.SeriesIncludingNoValues.Count());
+                UpdateLegendColours(Model, depthReport, state.MineralState.Minerals, state.MineralState.MineralGroups);
+                UpdateLogAndLabelLayout();
+            };
+            UpdateLegendColours(Model, depthReport, state.MineralState.Minerals, state.MineralState.MineralGroups);
+            LoadDepthReport(depthReport);
+        }
+
+        /// <summary>
+        /// One boundary per interval of each series, titled and coloured by that series, in depth
+        /// order: a from/to series gives its intervals with a value above zero; any other series
+        /// holds each interval as a start point followed by an end point. The depth range is the
+        /// boundaries' extent.
+        /// </summary>
+        private void LoadDepthReport(DefaultDepthReport depthReport)
+        {
+            var boundaries = new List<BoundaryDisplay>();
+            foreach (var series in depthReport.Series)
+            {
+                var intervals = series.IsChipReport
+                    ? series.ChipReportItems
+                        .Where(x => x.Value > 0 && x.FromDepth.HasValue && x.ToDepth.HasValue)
+                        .Select(x => Tuple.Create(x.FromDepth.Value, x.ToDepth.Value))
+                    : series.ItemsGapsAsNaN
+                        .Where(x => !double.IsNaN(x.Value))
+                        .Select((x, i) => new { x.Key, Pair = i / 2 })
+                        .GroupBy(x => x.Pair)
+                        .Where(x => x.Count() == 2)
+                        .Select(x => Tuple.Create(x.First().Key, x.Last().Key));
+
+                boundaries.AddRange(intervals.Select(x => new BoundaryDisplay(x.Item1, x.Item2)
+                {
+                    Title = series.Title,
+                    BackgroundColour = series
+                }));
+            }
+
+            Boundaries = boundaries.OrderBy(x => x.From).ToList();
+
+            if (Boundaries.Any())
+            {
+                StartDepth = Boundaries.Min(x => x.From);
+                EndDepth = Boundaries.Max(x => x.To);
+            }
+
+            IsLoading = false;
+            HasResults = Boundaries.Any();
+            UpdateLogAndLabelLayout();
+            DataLoaded = true;
+            Delegate?.DataLoaded(this);
+        }
+
+        /// <summary>
+        /// A boundary report has no named data to select, hide or categorise; these do nothing.
+        /// </summary>
+        public void SelectNamedData(string dataName)
+        {
+        }
+
+        public void ChangeNamedDataVisibility(string dataName, bool isVisible)
+        {
+        }
+
+        public void ChangeCategorizationSettings(string dataName, CategorizationSettings settings)
+        {
+        }
+
         /// <summary>
         /// Reads the file at the imported report's path only when no data was given through
         /// InitWithData; supplied data always takes precedence over the file on disk.

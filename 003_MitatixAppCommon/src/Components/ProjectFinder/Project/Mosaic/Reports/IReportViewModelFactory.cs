@@ -18,7 +18,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         /// Picks the view model type from the report model; the related models and selected series
         /// are passed so links and the initial series can be set.
         /// </summary>
-        IBoreholeItem GetViewModelForReport(BoreholeReportModel boreholeReportModel, ImportedReport importedReport, IEnumerable<BoreholeReportModel> boreholeReportModels, string selectedSeries);
+        IBoreholeItem GetViewModelForReport(BoreholeReportModel boreholeReportModel, ImportedReport importedReport, IEnumerable<BoreholeReportModel> boreholeReportModels = null, string selectedSeries = null);
 
         /// <summary>
         /// Builds a view model from stored display options, such as when a saved layout is

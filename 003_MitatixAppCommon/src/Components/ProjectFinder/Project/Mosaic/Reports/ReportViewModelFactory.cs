@@ -113,7 +113,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         /// <summary>
         /// Returns null when the resolved type matches none of the five cases.
         /// </summary>
-        public IBoreholeItem GetViewModelForReport(BoreholeReportModel boreholeReportModel, ImportedReport importedReport, IEnumerable<BoreholeReportModel> boreholeReportModels, string selectedSeries)
+        public IBoreholeItem GetViewModelForReport(BoreholeReportModel boreholeReportModel, ImportedReport importedReport, IEnumerable<BoreholeReportModel> boreholeReportModels = null, string selectedSeries = null)
         {
             IBoreholeItem returnVm = null;
 

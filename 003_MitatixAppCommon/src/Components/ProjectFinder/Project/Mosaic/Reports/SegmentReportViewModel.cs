@@ -1577,6 +1577,15 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
 		public double SmallestZoomDepth => _smallestZoomDepth;
 
+		/// <summary>
+		/// Only stores the limits; the visible window is moved by ChangeVisibleDepth.
+		/// </summary>
+		public void ChangeDepthLimits(double min, double max)
+		{
+			_maxDepth = max;
+			_minDepth = min;
+		}
+
 		public void ChangeVisibleDepth(double start, double end)
 		{
 			// The flag is cleared while the setters below run, so the range change can be told

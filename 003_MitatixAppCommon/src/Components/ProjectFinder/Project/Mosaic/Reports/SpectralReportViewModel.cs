@@ -10,6 +10,7 @@ using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
 using IXTADOR.Shared.Services.General.Extensions;
 using IXTADOR.Shared.Services.ExtensionMethods;
 using System.ComponentModel;

@@ -14,7 +14,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
         /// </summary>
         bool ShowOpacity { get; }
 
-        double Opacity { get; set; }
+        double Opacity { get; }
 
         string Category { get; }
         string CategoryDescription { get; }

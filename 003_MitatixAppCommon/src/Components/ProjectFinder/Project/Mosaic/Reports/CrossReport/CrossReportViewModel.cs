@@ -218,11 +218,26 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Cro
                 return _visibleEndDepth;
             }
         }
+        /// <summary>
+        /// While a zone is being drawn, the hovered depth (not -1) moves its free end.
+        /// </summary>
         public double HoverDepth
         {
             get
             {
                 return _hoverDepth;
+            }
+            set
+            {
+                if (_hoverDepth == value)
+                    return;
+
+                _hoverDepth = value;
+                if (_hoverDepth != -1 && ItemBeingDefined != null)
+                {
+                    TrayBoundarySharedState.UpdateDepth(ClosestAvailableDepth(_hoverDepth));
+                }
+                RaisePropertyChanged(() => HoverDepth);
             }
         }
 
@@ -599,6 +614,80 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Cro
         public void Cancel()
         {
             StopInProgressAnnotating();
+        }
+
+        /// <summary>
+        /// While annotating, the first selected depth starts a new zone (snapped to a nearby zone
+        /// edge) and the next one ends it, limited to the free space next to the start; the
+        /// provider then creates the zone. Returns false when the selection is not used here.
+        /// </summary>
+        public bool HandleDepthSelection(double selectedDepth)
+        {
+            if (!IsAnnotating || _provider == null || _isSaving || TrayBoundarySharedState.IsMoving)
+                return false;
+
+            if (ItemBeingDefined == null)
+            {
+                StartZoneDepth = GetStartDepth(selectedDepth);
+                TrayBoundarySharedState.Start(StartZoneDepth.Value, _minDepth, _maxDepth, ZoneDefinitionDone);
+            }
+            else
+            {
+                TrayBoundarySharedState.UpdateDepth(ClosestAvailableDepth(selectedDepth));
+                TrayBoundarySharedState.Complete();
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Runs when the shared drawing state stops; a completed range of non-zero length is
+        /// handed to the provider, and any zone split for the preview is put back.
+        /// </summary>
+        private void ZoneDefinitionDone(bool completed)
+        {
+            var zone = ItemBeingDefined;
+            if (completed && zone != null && _provider != null)
+            {
+                var from = zone.TempFrom ?? zone.From;
+                var to = zone.TempTo ?? zone.To;
+                if (to > from)
+                {
+                    _isSaving = true;
+                    _provider.CreateZone(from, to, created => _isSaving = false);
+                }
+            }
+
+            StartZoneDepth = null;
+        }
+
+        /// <summary>
+        /// Listener of the shared drawing state: shows the range being drawn as a zone, and drops
+        /// it when drawing stops. Boundary moves are shown by the tray, not here.
+        /// </summary>
+        private void GetPreviewLogSegments()
+        {
+            if (!TrayBoundarySharedState.HasStarted() || TrayBoundarySharedState.IsMoving)
+            {
+                if (ItemBeingDefined != null)
+                {
+                    Zones.Remove(ItemBeingDefined);
+                    ItemBeingDefined = null;
+                }
+                return;
+            }
+
+            var from = TrayBoundarySharedState.StartDepth();
+            var to = TrayBoundarySharedState.EndDepth();
+            if (ItemBeingDefined == null)
+            {
+                ItemBeingDefined = new CrossReportDisplayItem(from, to);
+                Zones.Add(ItemBeingDefined);
+            }
+
+            ItemBeingDefined.TempFrom = from;
+            ItemBeingDefined.TempTo = to;
+            UpdateDepthPercentages(ItemBeingDefined);
         }
 
         private class ZoneBoundary

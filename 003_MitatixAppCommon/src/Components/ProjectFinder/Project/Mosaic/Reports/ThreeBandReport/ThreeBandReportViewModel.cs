@@ -1499,6 +1499,37 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
             RaisePropertyChanged(() => IsMouseOverInReportSettingsOpen);
         }
 
+        private Action<string> _openSeriesCallback;
+        public Action<string> OpenSeriesCallback
+        {
+            get => _openSeriesCallback;
+            set
+            {
+                if (Equals(_openSeriesCallback, value))
+                {
+                    return;
+                }
+
+                _openSeriesCallback = value;
+                RaisePropertyChanged(() => OpenSeriesCallback);
+            }
+        }
+
+        /// <summary>
+        /// An RGB plot has no named data to select, hide or categorise; these do nothing.
+        /// </summary>
+        public void SelectNamedData(string dataName)
+        {
+        }
+
+        public void ChangeNamedDataVisibility(string dataName, bool isVisible)
+        {
+        }
+
+        public void ChangeCategorizationSettings(string dataName, CategorizationSettings settings)
+        {
+        }
+
         /// <summary>
         /// True when the side panel currently open is hovering over a depth report that belongs to
         /// this view model.
