@@ -1007,18 +1007,17 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 				new ObservableCollection<
 					SelectableSegmentReportDisplayModel>
 					(AllSeries);
-			// Only reacts when the store's selected-series slice for segment reports has changed
-			// since the last update, so user picks are not overwritten on every state tick.
+			// Only reacts when the selected workspace (where each report's selected series is
+			// stored) has changed since the last update, so user picks are not overwritten on
+			// every state tick.
+			var project = state.GetProject(ProjectId);
 			if (DidChange(
-				state.Projects
-					 .CurrentSelectedSegmentReportSeries)
+				project?.WorkspacesChanged, "WorkspacesChanged")
 				)
 			{
 				var instance =
-					state.Projects
-						 .CurrentSelectedSegmentReportSeries
-						 .Instances.SafeValue(
-							 InstanceId);
+					project?.SelectedWorkspace?.Graphs?.FirstOrDefault(
+							 x => x.UniqueId == InstanceId);
 				if (instance != null)
 				{
 					var seriesToSelect =
@@ -1099,10 +1098,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
 			// Falls back to order 0 when the workspace, its reports or this instance's entry is
 			// missing.
-			DisplayOrder = state.Projects
-							.WorkspaceState
-							.Workspaces.SafeValue(ProjectId)
-							?.Value?.Reports?.FirstOrDefault(x => x.UniqueId == InstanceId)
+			DisplayOrder = project?.SelectedWorkspace
+							?.Graphs?.FirstOrDefault(x => x.UniqueId == InstanceId)
 							?.Order ?? 0;
 
 			// Export is allowed only in the Workspaces section, on one of the three mosaic pages,
