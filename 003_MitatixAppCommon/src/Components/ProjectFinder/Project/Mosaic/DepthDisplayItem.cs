@@ -17,7 +17,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
         }
        
         public double From { get; }
-        public double To { get; }
+        public double To { get; set; }
 
         public double StartPercentage
         {

@@ -800,9 +800,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
         /// Runs on every store change. It follows the selected workspace (shown as zones, shown on
         /// the core, unique colours for this report) and reads the report once: an imported report
         /// from its data or file, a server report once its download has finished; the download is
-        /// started when there is none yet, and a failed one shows its error.
+        /// started when there is none yet, and a failed one shows its error. The task ends once
+        /// this pass is done, so a caller can wait for the boundaries it filled.
         /// </summary>
-        private async void UpdateAsync(AppState state)
+        public async Task UpdateAsync(AppState state)
         {
             _projectId = state.NavigationState.ProjectId ?? _projectId;
 

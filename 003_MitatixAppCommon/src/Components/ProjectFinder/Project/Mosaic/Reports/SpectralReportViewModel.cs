@@ -61,6 +61,27 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             set { }
         }
         public override ReportRange SeriesAbsoluteRange { get; set; }
+
+        /// <summary>
+        /// Sets the range shared across boreholes; while set it wins in XRange. Null clears it.
+        /// </summary>
+        public void SetGlobalXRange(ReportRange range)
+        {
+            _globalXRange = range;
+            RaisePropertyChanged(() => XRange);
+            RaisePropertyChanged(() => DisplayModel);
+        }
+
+        /// <summary>
+        /// Sets the project's range; it is used in XRange when no global range is set. Null
+        /// clears it.
+        /// </summary>
+        public void SetProjectXRange(ReportRange range)
+        {
+            _projectRange = range;
+            RaisePropertyChanged(() => XRange);
+            RaisePropertyChanged(() => DisplayModel);
+        }
         public double XStep { get; set; }
 
         protected override void HandleOverrideLegendChanged(bool value)

@@ -77,6 +77,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
         public AverageMethodDto AveragingMethod { get; set; }
 
         /// <summary>
+        /// Id of the imported report holding the generated set, the path of its data on disk, and
+        /// that data once read.
+        /// </summary>
+        public string SetReportId { get; set; }
+        public string SetDataPath { get; set; }
+        public string Data { get; set; }
+
+        /// <summary>
         /// Settings can only open once there is an RGB import collection that has an id and a
         /// non-blank report name. Private collections pass straight through. Shared ones must
         /// already hold a three-band construction.
