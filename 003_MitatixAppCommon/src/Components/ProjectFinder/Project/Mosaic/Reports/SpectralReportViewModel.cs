@@ -10,6 +10,7 @@ using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
 using IXTADOR.Shared.Services.General.Extensions;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
@@ -59,6 +60,27 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             set { }
         }
         public override ReportRange SeriesAbsoluteRange { get; set; }
+
+        /// <summary>
+        /// Sets the range shared across boreholes; while set it wins in XRange. Null clears it.
+        /// </summary>
+        public void SetGlobalXRange(ReportRange range)
+        {
+            _globalXRange = range;
+            RaisePropertyChanged(() => XRange);
+            RaisePropertyChanged(() => DisplayModel);
+        }
+
+        /// <summary>
+        /// Sets the project's range; it is used in XRange when no global range is set. Null
+        /// clears it.
+        /// </summary>
+        public void SetProjectXRange(ReportRange range)
+        {
+            _projectRange = range;
+            RaisePropertyChanged(() => XRange);
+            RaisePropertyChanged(() => DisplayModel);
+        }
         public double XStep { get; set; }
 
         protected override void HandleOverrideLegendChanged(bool value)
@@ -119,6 +141,48 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public override SelectableSeries SelectedSeries
         {
             get => _selectedSeries;
+            // One series is shown at a time: the old selection is hidden before the new one is
+            // made visible, and only a user's choice is dispatched to the store.
+            set
+            {
+                if (_selectedSeries != null)
+                {
+                    _selectedSeries.Selected = false;
+                    if (_selectedSeries.Series != null)
+                    {
+                        _selectedSeries.Series.Visible = false;
+                        _selectedSeries.Series.IsSelected = false;
+                    }
+                }
+
+                _selectedSeries = value;
+
+                if (_selectedSeries != null)
+                {
+                    if (_selectedByUser)
+                    {
+                        Dispatch(new ChangeSelectedSeriesForReportMessage(InstanceId, _selectedSeries.Name));
+                    }
+
+                    _selectedSeries.Selected = true;
+                    if (_selectedSeries.Series != null)
+                    {
+                        _selectedSeries.Series.Visible = true;
+                        _selectedSeries.Series.IsSelected = true;
+                    }
+                }
+
+                RaisePropertyChanged(() => SelectedSeries);
+                RefreshGraphDisplay();
+
+                if (_selectedSeries != null)
+                {
+                    Delegate?.SeriesSelected(this, _selectedSeries.OriginalName);
+                    NotifySeriesVisibilityChanged(_selectedSeries);
+                }
+
+                RaisePropertyChanged(() => DisplayModel);
+            }
         }
 
         /// <summary>
