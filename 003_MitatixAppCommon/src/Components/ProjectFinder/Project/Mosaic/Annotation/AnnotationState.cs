@@ -1,4 +1,5 @@
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
+using Mitatix.App.Common.Components.ProjectFinder.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
