@@ -84,6 +84,15 @@ namespace Mitatix.App.Common.Components
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// The selected depth when it was selected on this borehole; null otherwise.
+		/// </summary>
+		public static (string Object, double Depth)? GetSelectedDepthForBorehole(this AppState state, string boreholeId)
+		{
+			var selectedDepth = state.NavigationState.SelectedDepth;
+			return selectedDepth?.Object == boreholeId ? selectedDepth : null;
+		}
 		#endregion
 
 		#region Box State

@@ -44,6 +44,9 @@ namespace Mitatix.App.Common.Components
 		public MineralLookupState MineralState { get; set; } = new MineralLookupState();
 
 		[JsonIgnore]
+		public BoreholeLookupState BoreholeState { get; set; } = new BoreholeLookupState();
+
+		[JsonIgnore]
 		public NavigationState NavigationState { get; set; } = new NavigationState(null, null, null, null, NavigationState.EditingState.None);
 
 		public OverlayState OverlayState { get; set; } = new OverlayState();

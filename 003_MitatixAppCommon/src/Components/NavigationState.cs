@@ -54,6 +54,18 @@ namespace Mitatix.App.Common.Components
 		[JsonIgnore]
 		public bool TrayMasking { get; }
 
+		[JsonIgnore]
+		public NavigationOptions CurrentNavigationOption { get; set; }
+
+		[JsonIgnore]
+		public string PageName { get; set; }
+
+		/// <summary>
+		/// The depth last selected on a report and the borehole it was selected on.
+		/// </summary>
+		[JsonIgnore]
+		public (string Object, double Depth)? SelectedDepth { get; set; }
+
 		public static NavigationState Reduce(NavigationState input, Message message)
 		{
 			switch (message.MessageType)

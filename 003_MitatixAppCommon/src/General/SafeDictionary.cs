@@ -49,5 +49,13 @@ namespace Mitatix.App.Common.General
             // The removed value is discarded; the result is false when the key was absent.
             return TryRemove(key, out var value);
         }
+
+        /// <summary>
+        /// The value held for the key, or the type's default when the key is absent or null.
+        /// </summary>
+        public TValue SafeValue(TKey key)
+        {
+            return key != null && TryGetValue(key, out var value) ? value : default(TValue);
+        }
     }
 }

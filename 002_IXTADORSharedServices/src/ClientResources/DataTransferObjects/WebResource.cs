@@ -20,6 +20,11 @@ namespace IXTADOR.Shared.Services.ClientResources.DataTransferObjects
         public string ResourceType { get; set; }
 
         /// <summary>
+        /// Address of the server the resource is served from.
+        /// </summary>
+        public string BaseServerUrl { get; set; }
+
+        /// <summary>
         /// Feature roles the resource is aimed at.
         /// </summary>
         public List<string> TargetedRoles { get; set; } = new List<string>();

@@ -83,6 +83,20 @@ namespace IXTADOR.Shared.Services.Report.DataTransferObjects {
     /// UniqueId.
     /// </summary>
     public class BoreholeReportModel : IXTADOR.Shared.Services.Files.DataTransferObjects.FileGroup {
+        public BoreholeReportModel() {
+        }
+
+        /// <summary>
+        /// A model for a report read from data rather than listed by the service: its name and
+        /// type come from the report, its project and borehole from the borehole record.
+        /// </summary>
+        public BoreholeReportModel(DefaultDepthReport report, ClientResources.DataTransferObjects.Borehole borehole) {
+            ReportName = report.ReportName;
+            ReportType = report.ReportType;
+            ProjectId = borehole.ProjectId;
+            BoreholeId = borehole._id;
+        }
+
         [JsonIgnore]
         public string UniqueId {
             get {

@@ -5,6 +5,7 @@ using IXTADOR.Shared.Services.General.Extensions;
 using Mitatix.App.Common.Components.ProjectFinder.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Redux;
+using Newtonsoft.Json;
 
 namespace Mitatix.App.Common.Components.ProjectFinder
 {
@@ -18,6 +19,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder
         public bool IsFetching { get; set; }
         public DateTime? LastUpdated { get; set; }
         public Dictionary<string, ProjectState> ProjectsById { get; set; } = new Dictionary<string, ProjectState>();
+
+        [JsonIgnore]
+        public CallbackReportsState CallbackReports { get; } = new CallbackReportsState();
 
         /// <summary>
         /// Tracks the project list fetch and builds one ProjectState per fetched project, keeping

@@ -28,5 +28,11 @@ namespace Mitatix.App.Common.Components.ReportManagement
         public string BoreholeId { get; set; }
 
         public ReportType Type { get; set; }
+
+        /// <summary>
+        /// True once the report's data has been read again from its set-data file or from the
+        /// report service, so that it can be read that way again.
+        /// </summary>
+        public bool Updatable { get; set; }
     }
 }

@@ -43,6 +43,15 @@ namespace Mitatix.App.Common.Components.Settings
 
         public bool AcceleratedSpectralLoadingEnabled { get; set; }
 
+        public AppEnvironment CurrentEnvironment { get; set; }
+
+        public bool UseTelerikFonts { get; set; }
+
+        /// <summary>
+        /// How the web reports list is sourced; compared with the AppConfig.AppControl values.
+        /// </summary>
+        public string WebReportsType { get; set; }
+
         /// <summary>
         /// Tracks progress of a cache clear: started and failed messages drive it, and nothing in
         /// this reducer marks it complete.

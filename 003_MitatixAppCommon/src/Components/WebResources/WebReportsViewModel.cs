@@ -36,14 +36,14 @@ namespace Mitatix.App.Common.Components.WebResources
         /// </summary>
         protected override void Update(AppState state)
         {
-            if (WebReports.Count != state.WebResourcesState.WebReportsList.Count)
+            if (WebReports.Count != state.WebResourcesState.WebResourcesList.Count())
             {
                 _webReportsLoaded = false;
             }
 
-            if (WebReports.Count > 0 && state.WebResourcesState.WebReportsList.Count > 0)
+            if (WebReports.Count > 0 && state.WebResourcesState.WebResourcesList.Count() > 0)
             {
-                var orderedStateWebReportsList = state.WebResourcesState.WebReportsList.OrderBy(x => x.DisplayOrder);
+                var orderedStateWebReportsList = state.WebResourcesState.WebResourcesList.OrderBy(x => x.DisplayOrder);
                 // Every item is cast to WebResourceReport, which holds because only that type is
                 // added below.
                 var orderedWebReports = WebReports.Cast<WebResourceReport>().OrderBy(x => x.DisplayOrder);
@@ -84,7 +84,7 @@ namespace Mitatix.App.Common.Components.WebResources
                 WebReports.Clear();
 
                 // Check for role permission
-                foreach (var webReport in state.WebResourcesState.WebReportsList.OrderBy(x => x.DisplayOrder))
+                foreach (var webReport in state.WebResourcesState.WebResourcesList.OrderBy(x => x.DisplayOrder))
                 {
                     var rolesIntersected = state.FeaturePermissionSet.FeatureUserRoles.Intersect(webReport.TargetedRoles);
                     // True when the report shares no role with the user. For example, user roles
@@ -108,7 +108,7 @@ namespace Mitatix.App.Common.Components.WebResources
                 }
 
                 // Stop further download if web resources is location based
-                if(state.AppStateConfiguration.WebReportsType == AppConfig.AppControl.WEB_RESOURCES_TYPE_FROM_ACTIVE_PROJECT_LOCATION && state.WebResourcesState.WebReportsList.Count > 0)
+                if(state.SettingsState.WebReportsType == AppConfig.AppControl.WEB_RESOURCES_TYPE_FROM_ACTIVE_PROJECT_LOCATION && state.WebResourcesState.WebResourcesList.Count() > 0)
                 {
                     _webReportsLoaded = true;
                 }
@@ -143,7 +143,7 @@ namespace Mitatix.App.Common.Components.WebResources
 
         public static Message FetchWebReports()
         {
-            return new Messages.FetchWebReports();
+            return new Messages.FetchWebResources();
         }
 
         #region Fields

@@ -31,6 +31,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Helpers;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectReports;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport.Settings;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project
 {
@@ -98,6 +99,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 		[JsonIgnore] 
 		public WorkspaceDTO SelectedWorkspace { get; set; }
+
+		/// <summary>
+		/// Saved RGB plots of this project, each under the instance id of its plot.
+		/// </summary>
+		[JsonIgnore]
+		public List<ThreeBandReportWizardContext> ThreeBandReports { get; set; } = new List<ThreeBandReportWizardContext>();
 
 		[JsonIgnore]
 		private WorkspaceDTO OriginalSelectedWorkspace { get; set; }

@@ -889,12 +889,31 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
         }
 
         /// <summary>
-        /// One boundary per interval of each series, titled and coloured by that series, in depth
-        /// order: a from/to series gives its intervals with a value above zero; any other series
-        /// holds each interval as a start point followed by an end point. The depth range is the
-        /// boundaries' extent.
+        /// Shows the report's boundaries (see BoundariesOf); the depth range is their extent.
         /// </summary>
         private void LoadDepthReport(DefaultDepthReport depthReport)
+        {
+            Boundaries = BoundariesOf(depthReport);
+
+            if (Boundaries.Any())
+            {
+                StartDepth = Boundaries.Min(x => x.From);
+                EndDepth = Boundaries.Max(x => x.To);
+            }
+
+            IsLoading = false;
+            HasResults = Boundaries.Any();
+            UpdateLogAndLabelLayout();
+            DataLoaded = true;
+            Delegate?.DataLoaded(this);
+        }
+
+        /// <summary>
+        /// One boundary per interval of each series, titled and coloured by that series, in depth
+        /// order: a from/to series gives its intervals with a value above zero; any other series
+        /// holds each interval as a start point followed by an end point.
+        /// </summary>
+        internal static List<BoundaryDisplay> BoundariesOf(DefaultDepthReport depthReport)
         {
             var boundaries = new List<BoundaryDisplay>();
             foreach (var series in depthReport.Series)
@@ -917,19 +936,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
                 }));
             }
 
-            Boundaries = boundaries.OrderBy(x => x.From).ToList();
-
-            if (Boundaries.Any())
-            {
-                StartDepth = Boundaries.Min(x => x.From);
-                EndDepth = Boundaries.Max(x => x.To);
-            }
-
-            IsLoading = false;
-            HasResults = Boundaries.Any();
-            UpdateLogAndLabelLayout();
-            DataLoaded = true;
-            Delegate?.DataLoaded(this);
+            return boundaries.OrderBy(x => x.From).ToList();
         }
 
         /// <summary>

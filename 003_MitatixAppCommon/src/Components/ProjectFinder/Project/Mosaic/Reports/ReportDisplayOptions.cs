@@ -1,6 +1,7 @@
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.Report;
+using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.GraphTypes;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
@@ -24,5 +25,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public IReportRetrievalRequest RetrievalRequest { get; set; }
         public Sensor SensorId { get; set; }
         public ReportGraphTypeModel SelectedGraphType { get; set; }        
+
+        /// <summary>
+        /// The workspace entry the report is opened from, whose settings the report takes on.
+        /// </summary>
+        public WorkspaceReport OriginalReport { get; set; }
     }
 }

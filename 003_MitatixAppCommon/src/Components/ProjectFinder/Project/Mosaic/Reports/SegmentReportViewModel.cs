@@ -1111,8 +1111,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 				  NamedPages.MosaicGuide.Name ||
 				  state.NavigationState.PageName ==
 				  NamedPages.MosaicReport.Name) &&
-				 state.AppSettingsState.CurrentEnvironment.Equals(AppEnvironment.CoreLog))
-				 && state.UserSettingState.Value.UseTelerikFonts)
+				 state.SettingsState.CurrentEnvironment.Equals(AppEnvironment.CoreLog))
+				 && state.SettingsState.UseTelerikFonts)
 			{
 				UserCanExportReport = true;
 			}

@@ -671,7 +671,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
             ProjectId = reportOptions.ProjectId;
             RaisePropertyChanged(() => CanBeExported);
             RaisePropertyChanged(() => HasProjectView);
-            Mapper.Map(reportOptions.OriginalReport.Options, this);
+            Mapper.Map(reportOptions.OriginalReport.Settings, this);
         }
 
         public virtual void InitWithData(ImportedReport importedReport, string data)
@@ -703,7 +703,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
 
         /// <summary>
         /// Runs on every store change, so each step must hold up when repeated. Nothing happens
-        /// while the workspace is still the default instance, or when no ProjectData entry matches
+        /// while the project has no selected workspace, or when no project in the state matches
         /// ProjectId. Result is looked up again on each pass, and it is null when no saved entry
         /// carries this InstanceId. DataLoaded is only ever set to true here, once Boundaries holds
         /// at least one item.
@@ -711,15 +711,15 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
         protected override async void Update(AppState state)
         {
             // initialize
-            if (!Equals(state.ProjectFinder.Workspace, DefaultWorkspaceState.Instance))
+            if (!Equals(state.GetProject(ProjectId)?.SelectedWorkspace, null))
             {
-                var data = state.ProjectFinder.Workspace.Data.ProjectData.FirstOrDefault(y =>
-                    y.ProjectId == ProjectId);
+                var data = state.Projects.ProjectsById.Values.FirstOrDefault(y =>
+                    y._id == ProjectId);
                 if (data == null)
                 {
                     return;
                 }
-                Result = data.Workspaces.Reports.ThreeBandReports.FirstOrDefault(x => x.UniqueId == InstanceId);
+                Result = data.ThreeBandReports.FirstOrDefault(x => x.UniqueId == InstanceId);
                 if (Result != null)
                 {
                     (ImportedReport, FileKey) = await ReportHelper.LoadReport(_fileStore, state, ProjectId, Result.SetReportId);
@@ -824,6 +824,42 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
                 return _reportRetriever.ReportForData(str, ImportedReport.Type);
             }
             return _reportRetriever.ReportForData(_setData, ImportedReport.Type);
+        }
+
+        /// <summary>
+        /// Shows the report's boundaries, read as a boundary report reads its own, over their
+        /// depth range. DataLoaded is left to Update.
+        /// </summary>
+        private void LoadDepthReport(DefaultDepthReport depthReport)
+        {
+            Boundaries = Mosaic.Lithology.BoundaryReportViewModel.BoundariesOf(depthReport);
+
+            if (Boundaries.Any())
+            {
+                StartDepth = Boundaries.Min(x => x.From);
+                EndDepth = Boundaries.Max(x => x.To);
+            }
+
+            IsLoading = false;
+            HasResults = Boundaries.Any();
+            UpdateLogAndLabelLayout();
+            Delegate?.DataLoaded(this);
+        }
+
+        /// <summary>
+        /// Copies from the saved entry what a property-name mapping cannot: the band choices are
+        /// copied field by field, since the band objects belong to this panel, and the palette.
+        /// The boundaries come from the report's data instead.
+        /// </summary>
+        private void MapInconsistentProperties()
+        {
+            Red.SelectedLinkableDepthReport = Result.Red.SelectedLinkableDepthReport;
+            Red.SelectedSeries = Result.Red.SelectedSeries;
+            Green.SelectedLinkableDepthReport = Result.Green.SelectedLinkableDepthReport;
+            Green.SelectedSeries = Result.Green.SelectedSeries;
+            Blue.SelectedLinkableDepthReport = Result.Blue.SelectedLinkableDepthReport;
+            Blue.SelectedSeries = Result.Blue.SelectedSeries;
+            SelectedColorPalette = Result.SelectedColorPalette;
         }
 
 

@@ -80,6 +80,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
         /// that data once read.
         /// </summary>
         public string SetReportId { get; set; }
+        /// <summary>
+        /// Instance id of the RGB plot this saved entry belongs to.
+        /// </summary>
+        public string UniqueId { get; set; }
         public string SetDataPath { get; set; }
         public string Data { get; set; }
 
