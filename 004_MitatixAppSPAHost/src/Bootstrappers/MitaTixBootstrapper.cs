@@ -88,7 +88,7 @@ namespace Mitatix.App.SPA.Host.Bootstrappers
             container.Register<IDocumentExecuter>(new DocumentExecuter());
             // Root-level fields such as the box and the command list hang off MitaTixRoot,
             // while lock, transform, sensors and permissions resolve beneath a Box.
-            container.Register<IResolver<ResolveFieldContext<MitaTixRoot>, Task<Box>>, BoxResolver>();
+            container.Register<IResolver<ResolveFieldContext<MitaTixRoot>, Task<Box>>, Modules.GraphQLModules.Resolvers.BoxResolver>();
             container.Register<IResolver<ResolveFieldContext<Box>, Task<Lock>>, LockResolver>();
             container.Register<IResolver<ResolveFieldContext<MitaTixRoot>, Task<IEnumerable<Command>>>, CommandResolver>();
             container.Register<IResolver<ResolveFieldContext<Box>, Task<Transform>>, TransformResolver>();
