@@ -39,7 +39,7 @@ namespace Mitatix.Tests.Common
         public ErrorNotifierDouble Errors { get; } = new ErrorNotifierDouble();
 
         /// <summary>The shell's registrations, then the app's Initialize on this thread.</summary>
-        public Shell(string dataFolder = null, bool holdUpdateLock = true)
+        public Shell(string dataFolder = null, bool holdUpdateLock = true, string endpoint = "http://127.0.0.1:9")
         {
             if (dataFolder != null) Root = dataFolder;
             Directory.CreateDirectory(Root);
@@ -57,7 +57,7 @@ namespace Mitatix.Tests.Common
             Register<ICacher>(new Cacher());
             Register<ICredentialStore>(new Credentials());
             Register<IErrorNotifier>(Errors);
-            Register(new MicroServiceEndpoint("http://127.0.0.1:9"));
+            Register(new MicroServiceEndpoint(endpoint));
             Register<IMvxMessenger>(new MvxMessengerHub());
             Register<IMvxViewModelLoader>(new MvxViewModelLoader());
             // AutoMapper's static Mapper takes one Initialize a process; each shell is a new start.

@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.Login.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Share;
+using Mitatix.App.Common.Components.Update.Actions;
+using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Components.Settings.Messages;
 using Mitatix.App.Common.Components.Update.Messages;
 using Xunit;
@@ -51,6 +55,69 @@ namespace Mitatix.Tests.Common
                 Assert.NotNull(state.LoadException);
                 Assert.Contains(shell.Analytics.Exceptions, e => e.Item2 == "AppState Load Failed" && e.Item1 == state.LoadException);
             }
+        }
+    
+        [Fact]
+        public void A_message_named_as_a_success_also_saves_the_state()
+        {
+            using (var shell = new Shell())
+            {
+                shell.Store.Dispatch(new FetchAppUpdateStatusSuccess("notes", false));
+                Assert.True(Shell.PumpUntil(() => shell.Saved("AppState") != null, 15));
+            }
+        }
+
+        [Fact]
+        public void Signing_out_deletes_the_saved_state_and_starts_afresh()
+        {
+            using (var shell = new Shell())
+            {
+                var store = shell.Store;
+                store.Dispatch(new PhotoUploadsEnabledChangedMessage(true));
+                Assert.True(Shell.PumpUntil(() => shell.Saved("AppState")?.Contains("\"PhotoUploadsEnabled\":true") == true, 15));
+
+                store.Dispatch(new UserSignedOut());
+
+                Assert.True(Shell.PumpUntil(() => !File.Exists(shell.CacheFile("AppState"))));
+                Assert.False(store.State.SettingsState.PhotoUploadsEnabled);
+            }
+        }
+
+        public static TheoryData<Message> SignInOrOut => new TheoryData<Message>
+        {
+            new UserSignedOut(),
+            new UserSignedIn("user@company.example", false, false, false)
+        };
+
+        [Theory, MemberData(nameof(SignInOrOut))]
+        public void Reducing_a_sign_in_or_out_drops_the_previous_users_state(Message message)
+        {
+            var previous = new AppState(new IOException("load"));
+            previous.SettingsState.PhotoUploadsEnabled = true;
+
+            var next = AppState.Reduce(previous, message);
+
+            Assert.NotSame(previous, next);
+            Assert.Null(next.LoadException);
+            Assert.False(next.SettingsState.PhotoUploadsEnabled);
+        }
+
+        [Fact]
+        public void A_component_message_reaches_only_the_component_state()
+        {
+            var state = new AppState();
+
+            AppState.Reduce(state, new ComponentPhotoUploadsMessage());
+            AppState.Reduce(state, new ShareBoreholeViewStarted());
+
+            Assert.False(state.SettingsState.PhotoUploadsEnabled);
+            Assert.True(state.ComponentState.ShareBoreholeState.IsBusy);
+        }
+
+        /// <summary>A settings message that is also marked for the component state only.</summary>
+        private class ComponentPhotoUploadsMessage : PhotoUploadsEnabledChangedMessage, IComponentMessage
+        {
+            public ComponentPhotoUploadsMessage() : base(true) { }
         }
     }
 }

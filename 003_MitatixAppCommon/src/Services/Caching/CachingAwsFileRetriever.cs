@@ -111,9 +111,8 @@ namespace Mitatix.App.Common.Services.Caching
             {
                 if (!response.IsSuccessStatusCode && response.StatusCode != System.Net.HttpStatusCode.NotModified)
                     return null;
-                // The path is built from the date already on disk, so a 200 response saves the new
-                // content under the old date's path while the returned file carries the server's
-                // new date.
+                // The path is built from the date already on disk; a 200 response with a new date
+                // saves the new content under that new date's path instead.
                 var localFileName = GetPath(url, dateModified);
                 // 304 means the copy on disk matching the stored date is still current; no body is
                 // read.
@@ -125,6 +124,7 @@ namespace Mitatix.App.Common.Services.Caching
                 var value = values?.FirstOrDefault();
                 if (value != null)
                     dateModified = UnixDateTimeConverter.DateFromString(value);
+                localFileName = GetPath(url, dateModified);
                 var result = new RemoteFile(await response.Content.ReadAsStringAsync(), _authenticationContext);
                 await SaveToDisk(localFileName, result);
                 if (value != null)
