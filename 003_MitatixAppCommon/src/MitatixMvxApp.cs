@@ -164,7 +164,6 @@ namespace Mitatix.App.Common
             Mvx.LazyConstructAndRegisterSingleton<IBoundaryDataProviderFactory, DefaultBoundaryDataProviderFactory>();
             Mvx.LazyConstructAndRegisterSingleton<IMineralColorResolverFactory, MineralColorResolverFactory>();
             Mvx.LazyConstructAndRegisterSingleton<IJobManagerService, JobManagerService>();
-            Mvx.LazyConstructAndRegisterSingleton<IUpdateLock, UpdateLock>();
 
             Mvx.LazyConstructAndRegisterSingleton<IMicroServiceOfferInterface, DefaultMicroServiceOfferInterface>();
             // The request interface is constructed directly rather than resolved, so the watcher

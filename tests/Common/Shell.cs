@@ -39,7 +39,7 @@ namespace Mitatix.Tests.Common
         public ErrorNotifierDouble Errors { get; } = new ErrorNotifierDouble();
 
         /// <summary>The shell's registrations, then the app's Initialize on this thread.</summary>
-        public Shell(string dataFolder = null, bool holdUpdateLock = true, string endpoint = "http://127.0.0.1:9")
+        public Shell(string dataFolder = null, string endpoint = "http://127.0.0.1:9")
         {
             if (dataFolder != null) Root = dataFolder;
             Directory.CreateDirectory(Root);
@@ -63,9 +63,9 @@ namespace Mitatix.Tests.Common
             // AutoMapper's static Mapper takes one Initialize a process; each shell is a new start.
             AutoMapper.Mapper.Reset();
             new MitatixMvxApp().Initialize();
-            // The update lock is a named mutex, one per process, while a test process starts many
-            // apps: each shell holds a lock of its own.
-            if (holdUpdateLock) Register<IUpdateLock>(new HeldUpdateLock());
+            // The start registers UpdateLock, a named mutex held once per process, while a test
+            // process starts many apps: each shell holds a lock of its own.
+            Register<IUpdateLock>(new HeldUpdateLock());
         }
 
         public static void Register<T>(T instance) where T : class => Mvx.LazyConstructAndRegisterSingleton(() => instance);

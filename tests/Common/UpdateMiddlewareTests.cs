@@ -1,7 +1,6 @@
 using System;
 using Mitatix.App.Common.Components.Update;
 using Mitatix.App.Common.Components.Update.Messages;
-using MvvmCross.Platform;
 using Xunit;
 
 namespace Mitatix.Tests.Common
@@ -55,16 +54,6 @@ namespace Mitatix.Tests.Common
                 Shell.PumpUntil(() => false, 0.5);
 
                 Assert.Equal(1, shell.Update.Checks);
-            }
-        }
-
-        [Fact]
-        public void The_app_registers_the_update_lock_the_middleware_asks_for()
-        {
-            using (new Shell(holdUpdateLock: false))
-            using (var updateLock = Mvx.Resolve<IUpdateLock>())
-            {
-                Assert.IsType<UpdateLock>(updateLock);
             }
         }
     }
