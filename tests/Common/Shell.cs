@@ -12,6 +12,8 @@ using IXTADOR.Shared.Services.General.Colour;
 using IXTADOR.Shared.Services.General.PlatformSpecific;
 using Mitatix.App.Common;
 using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.ProjectFinder.Project;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
 using Mitatix.App.Common.Components.Update;
 using Mitatix.App.Common.Redux;
@@ -71,6 +73,17 @@ namespace Mitatix.Tests.Common
         public static void Register<T>(T instance) where T : class => Mvx.LazyConstructAndRegisterSingleton(() => instance);
 
         public IStore<AppState> Store => Mvx.Resolve<IStore<AppState>>();
+
+        /// <summary>A project holding one borehole, put straight into the store's state.</summary>
+        public BoreholeState AddBorehole(string projectName, string boreholeName, string projectId = "p1", string boreholeId = "bh1")
+        {
+            var projects = Store.State.Projects.ProjectsById;
+            if (!projects.TryGetValue(projectId, out var project))
+                projects[projectId] = project = new ProjectState { _id = projectId, Name = projectName };
+            var borehole = new BoreholeState { _id = boreholeId, Name = boreholeName, Boxes = new Dictionary<string, BoxState>() };
+            project.Boreholes[boreholeId] = borehole;
+            return borehole;
+        }
 
         /// <summary>
         /// Runs this thread's dispatcher (the store's and the persistence timers') until the

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Linq;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.Login.Messages;
@@ -20,9 +23,14 @@ namespace Mitatix.Tests.Common
             using (var shell = new Shell())
             {
                 var store = shell.Store;
+                var published = new List<DateTimeOffset?>();
+                store.Subscribe(state => published.Add(state.UpdateState.NextUpdateTime));
                 var time = DateTimeOffset.Now.AddHours(1);
+
                 store.Dispatch(new SetNextUpdateTimeMessage(time));
-                Assert.True(Shell.PumpUntil(() => store.State.UpdateState.NextUpdateTime == time));
+
+                Assert.True(Shell.PumpUntil(() => published.Count == 2));
+                Assert.Equal(new DateTimeOffset?[] { null, time }, published);
             }
         }
 
@@ -80,6 +88,38 @@ namespace Mitatix.Tests.Common
 
                 Assert.True(Shell.PumpUntil(() => !File.Exists(shell.CacheFile("AppState"))));
                 Assert.False(store.State.SettingsState.PhotoUploadsEnabled);
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void What_an_async_action_dispatches_after_a_sign_out_is_dropped(bool signOut)
+        {
+            using (var shell = new Shell())
+            {
+                var store = shell.Store;
+                var action = new LateAction();
+                store.Dispatch(action);
+                if (signOut) store.Dispatch(new UserSignedOut());
+                Shell.PumpUntil(() => false, 0.3);
+
+                action.Gate.SetResult(true);
+
+                Assert.Equal(!signOut, Shell.PumpUntil(() => store.State.SettingsState.PhotoUploadsEnabled, 1));
+            }
+        }
+
+        /// <summary>Waits for its gate, then turns photo uploads on.</summary>
+        private class LateAction : AsyncAction<AppState>
+        {
+            public TaskCompletionSource<bool> Gate { get; } = new TaskCompletionSource<bool>();
+            public LateAction() : base(nameof(LateAction)) { }
+
+            public override async Task Execute(Action<Message> dispatch, Func<AppState> getState, CancellationToken cancellationToken)
+            {
+                await Gate.Task;
+                dispatch(new PhotoUploadsEnabledChangedMessage(true));
             }
         }
 

@@ -20,6 +20,7 @@ namespace Mitatix.App.Common.Services.Report
             ReportFormatterPipeLine formatterPipeline = new ReportFormatterPipeLine();
             formatterPipeline.RegisterFormatter(new LineEndingNormalizerFormatter(null));
             formatterPipeline.RegisterFormatter(new NullToEmptyStringReportFormatter(true));
+            FormatterPipeLine = formatterPipeline;
 
             // The legend starts empty and the interval name starts as an empty string rather than
             // null.

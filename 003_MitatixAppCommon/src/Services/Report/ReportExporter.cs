@@ -65,7 +65,7 @@ namespace Mitatix.App.Common.Services.Report
 			ReportFormatterPipeLine pipeLine)
 		{
 			var boreholeInfo = AppStateSelectors.GetProjectIdAndBoreholeState(_store.State, boreholeReportModel.BoreholeId);
-			var borehole = boreholeInfo.Item2;
+			var borehole = boreholeInfo?.Item2;
 
 			if (borehole == null)
 			{
@@ -113,7 +113,7 @@ namespace Mitatix.App.Common.Services.Report
 		public async Task<string> Export(ReportExportRequestParams exportParams)
 		{
 			var boreholeInfo = AppStateSelectors.GetProjectIdAndBoreholeState(_store.State, exportParams.BoreholeId);
-			var borehole = boreholeInfo.Item2;
+			var borehole = boreholeInfo?.Item2;
 			
 			if (borehole == null)
 			{
@@ -183,7 +183,7 @@ namespace Mitatix.App.Common.Services.Report
 			List<IMineralColour> legendItems)
 		{
 			var boreholeInfo = AppStateSelectors.GetProjectIdAndBoreholeState(_store.State, importedReport.BoreholeId);
-			var borehole = boreholeInfo.Item2;
+			var borehole = boreholeInfo?.Item2;
 
 			if (borehole == null)
 			{
@@ -263,7 +263,7 @@ namespace Mitatix.App.Common.Services.Report
 			foreach (var importedReport in importedReports)
 			{
 				var boreholeInfo = AppStateSelectors.GetProjectIdAndBoreholeState(_store.State, importedReport.BoreholeId);
-				var borehole = boreholeInfo.Item2;
+				var borehole = boreholeInfo?.Item2;
 
 				// A report whose borehole, project or file cannot be resolved is skipped, and the
 				// rest of the batch continues.
