@@ -47,11 +47,11 @@ namespace Mitatix.Tests.Common
             Directory.CreateDirectory(Root);
             FileStore = new MvxFileStore(Root);
             Environment = new TestEnvironment(Path.Combine(Root, "Exports"));
-            var scheduler = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
             JsonPersistor.ClearingCacheDoNotSave = false;
 
             Register<IMvxFileStore>(FileStore);
-            Register(scheduler);
+            // As the start does: each resolve gives a scheduler of its own that runs one task at a time.
+            Mvx.RegisterType<TaskScheduler, OneAtATimeScheduler>();
             Register<IExternalAnalytics>(Analytics);
             Register<IUpdateService>(Update);
             Register<IEnvironment>(Environment);
@@ -186,6 +186,16 @@ namespace Mitatix.Tests.Common
                 Legends.Add(fileName);
                 return true;
             }
+        }
+
+        /// <summary>Runs its tasks one at a time, in order, on the thread pool.</summary>
+        internal sealed class OneAtATimeScheduler : TaskScheduler
+        {
+            private readonly TaskScheduler _lane = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
+            protected override void QueueTask(Task task) =>
+                Task.Factory.StartNew(() => TryExecuteTask(task), CancellationToken.None, TaskCreationOptions.None, _lane);
+            protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => false;
+            protected override IEnumerable<Task> GetScheduledTasks() => new Task[0];
         }
 
         private sealed class HeldUpdateLock : IUpdateLock

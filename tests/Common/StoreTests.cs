@@ -123,6 +123,42 @@ namespace Mitatix.Tests.Common
             }
         }
 
+        [Fact]
+        public void Queued_actions_of_one_queue_run_one_after_another_while_the_store_goes_on()
+        {
+            using (var shell = new Shell())
+            {
+                var store = shell.Store;
+                var first = new QueuedStep();
+                var second = new QueuedStep();
+                store.Dispatch(first);
+                store.Dispatch(second);
+                Assert.True(Shell.PumpUntil(() => first.Started.Task.IsCompleted));
+
+                var time = DateTimeOffset.Now.AddHours(1);
+                store.Dispatch(new SetNextUpdateTimeMessage(time));
+                Assert.True(Shell.PumpUntil(() => store.State.UpdateState.NextUpdateTime == time));
+                Assert.False(second.Started.Task.IsCompleted);
+
+                first.Gate.SetResult(true);
+                Assert.True(Shell.PumpUntil(() => second.Started.Task.IsCompleted));
+            }
+        }
+
+        /// <summary>A step of one queue: tells when it starts, then waits for its gate.</summary>
+        private class QueuedStep : QueuedAsyncAction<AppState>
+        {
+            public TaskCompletionSource<bool> Started { get; } = new TaskCompletionSource<bool>();
+            public TaskCompletionSource<bool> Gate { get; } = new TaskCompletionSource<bool>();
+            public QueuedStep() : base(nameof(QueuedStep), "steps") { }
+
+            public override async Task Execute(Action<Message> dispatch, Func<AppState> getState, CancellationToken cancellationToken)
+            {
+                Started.SetResult(true);
+                await Gate.Task;
+            }
+        }
+
         public static TheoryData<Message> SignInOrOut => new TheoryData<Message>
         {
             new UserSignedOut(),
