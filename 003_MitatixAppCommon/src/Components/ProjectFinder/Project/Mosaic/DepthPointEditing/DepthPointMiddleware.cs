@@ -20,12 +20,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DepthPointE
             {
                 case AddDepthPointMessage.Type:
                     // Cancelling before storing the new message means the earlier pending point
-                    // gets its own Cancel dispatch.
-                    CancelCurrentlyPoint(store);
+                    // gets its own Cancel, passed on ahead of the new message.
+                    CancelCurrentlyPoint(next);
                     _lastAddMessage = message.To<AddDepthPointMessage>();
                     break;
                 case EditDepthPointMessage.Type:
-                    CancelCurrentlyPoint(store);
+                    CancelCurrentlyPoint(next);
                     _lastEditMessage = message.To<EditDepthPointMessage>();
                     break;
                 // Success or cancel only forgets the pending point; it dispatches nothing, which
@@ -44,31 +44,30 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DepthPointE
                     break;
             }
 
-            // Runs on every message, including the cancel this method dispatches. That is harmless
-            // because both fields are already null by then.
+            // Runs on every message; the cancel goes on ahead of the message.
             if (store.State.NavigationState.CurrentlyEditing != NavigationState.EditingState.DepthPointEditing)
             {
-                CancelCurrentlyPoint(store);
+                CancelCurrentlyPoint(next);
             }
 
             next(message);
         }
 
         /// <summary>
-        /// Each Dispatch re-enters Handle; both fields are set to null after the dispatch, so
-        /// re-entry still sees the old value.
+        /// The cancel is passed on down the chain rather than dispatched, since a dispatch is
+        /// reduced only after the current message and would then cancel the new point.
         /// </summary>
-        private void CancelCurrentlyPoint(IStore<AppState> store)
+        private void CancelCurrentlyPoint(Action<Message> next)
         {
             if (_lastAddMessage != null)
             {
-                store.Dispatch(new CancelDepthPointSpecification(_lastAddMessage.ProjectId, _lastAddMessage.BoreholeId,
+                next(new CancelDepthPointSpecification(_lastAddMessage.ProjectId, _lastAddMessage.BoreholeId,
                     _lastAddMessage.BoxId));
                 _lastAddMessage = null;
             }
             if (_lastEditMessage != null)
             {
-                store.Dispatch(new CancelDepthPointSpecification(_lastEditMessage.ProjectId, _lastEditMessage.BoreholeId,
+                next(new CancelDepthPointSpecification(_lastEditMessage.ProjectId, _lastEditMessage.BoreholeId,
                     _lastEditMessage.BoxId));
                 _lastEditMessage = null;
             }

@@ -51,12 +51,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Jobs
         /// </summary>
         public void ToVisible()
         {
-            JobPriority = JobPriority.Normal;
+            JobPriority = JobPriority.High;
         }
 
         public void ToActive()
         {
-            JobPriority = JobPriority.High;
+            JobPriority = JobPriority.Normal;
         }
 
         public void ToBackground()

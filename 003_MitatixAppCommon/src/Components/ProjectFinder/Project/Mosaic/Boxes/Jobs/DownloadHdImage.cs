@@ -14,7 +14,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Jobs
         private readonly string _boxId;
 
         /// <summary>
-        /// HD downloads start at Active priority and use the Pixel job type.
+        /// HD downloads start at High priority and use the Pixel job type.
         /// </summary>
         public DownloadHdImage(ImageProductSubSection product, IImageProductDownloader fileProvider, string boxId)
             : base(product, JobPriority.High, JobType.Pixel)
