@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
@@ -56,7 +57,7 @@ namespace Mitatix.Tests.Mosaic
                 }
                 TryExecuteTask(task);
                 if (task.IsFaulted)
-                    throw task.Exception.InnerException;
+                    ExceptionDispatchInfo.Capture(task.Exception.InnerException).Throw();
             }
         }
     }
@@ -183,7 +184,7 @@ namespace Mitatix.Tests.Mosaic
             {
                 borehole.Boxes[boxId] = new BoxState
                 {
-                    _id = boxId, BoreholeId = borehole._id, ProjectId = ProjectId, BoxStart = start, BoxEnd = start + 1,
+                    _id = boxId, Name = boxId, BoreholeId = borehole._id, ProjectId = ProjectId, BoxStart = start, BoxEnd = start + 1,
                 };
                 start++;
             }

@@ -1,0 +1,92 @@
+using System.Linq;
+using IXTADOR.Shared.Services.MetaData.DataTransferObject;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
+using Xunit;
+using static Mitatix.Tests.Mosaic.MosaicState;
+
+namespace Mitatix.Tests.Mosaic
+{
+    /// <summary>
+    /// The checks the segment depth editing middleware runs on a borehole's segments once they
+    /// are loaded or changed.
+    /// </summary>
+    public class SegmentDepthEditingTests
+    {
+        /// <summary>A segment of 1000 pixel rows, 1 mm a pixel per metre of depth.</summary>
+        private static Segment Seg(string id, string boxId, double start, double end, bool excluded = false,
+            int pixelStartX = 0, int pixelEndX = 100, int pixelStartY = 0, double? pixelSizeMm = null) =>
+            new Segment
+            {
+                _id = id, BoxId = boxId, BoreholeId = BoreholeId, ProjectId = ProjectId,
+                StartDepth = start, EndDepth = end, IsExcluded = excluded,
+                PixelStartX = pixelStartX, PixelEndX = pixelEndX, PixelStartY = pixelStartY, PixelEndY = pixelStartY + 999,
+                PercentStartX = 0, PercentEndX = 1, PercentStartY = 0, PercentEndY = 1,
+                PixelSizeMm = pixelSizeMm ?? System.Math.Abs(end - start),
+            };
+
+        private static MosaicStore Loaded(params Segment[] segments)
+        {
+            var store = new MosaicStore(With(Borehole().WithBoxes("x1", "x2")).Navigated(), new SegmentDepthEditingMiddleware());
+            foreach (var box in segments.GroupBy(x => x.BoxId))
+                store.Dispatch(new FetchBoxSegmentsSuccess(ProjectId, BoreholeId, box.Key, box.ToList()));
+            return store;
+        }
+
+        private static EditableSegment Editable(MosaicStore store, string id) =>
+            store.State.SegmentDepthEditingState.BoreholeSegmentState[BoreholeId].Boxes.Values
+                .SelectMany(x => x.EditableSegments.Object).Single(x => x._id == id);
+
+        [Fact]
+        public void LoadedSegmentsAreCheckedAgainstEachOther()
+        {
+            var store = Loaded(Seg("s1", "x1", 0, 1), Seg("s2", "x2", 0.5, 1.5), Seg("s3", "x2", 2, 3, pixelStartY: 1000));
+
+            Assert.Equal("Depth overlap x2_1", Editable(store, "s1").Errors[SegmentError.DepthOverlap]);
+            Assert.Equal("Depth overlap x1_1", Editable(store, "s2").Errors[SegmentError.DepthOverlap]);
+            Assert.Empty(Editable(store, "s3").Errors);
+            Assert.Equal(1.0, store.State.SegmentDepthEditingState.BoreholeSegmentState[BoreholeId].AveragePixelSize, 6);
+        }
+
+        /// <summary>
+        /// Depths overlap only strictly; a reversed segment is checked over its swapped range and
+        /// an excluded segment overlaps nothing.
+        /// </summary>
+        [Theory]
+        [InlineData(0, 1, 1, 2, false, false)]
+        [InlineData(0, 1, 0.5, 1.5, false, true)]
+        [InlineData(1, 0, 0.5, 1.5, false, true)]
+        [InlineData(0, 1, 0.5, 1.5, true, false)]
+        public void DepthsOverlapStrictly(double start, double end, double otherStart, double otherEnd, bool otherExcluded, bool overlap)
+        {
+            var store = Loaded(Seg("s1", "x1", start, end), Seg("s2", "x2", otherStart, otherEnd, otherExcluded));
+
+            Assert.Equal(overlap, Editable(store, "s1").Errors.ContainsKey(SegmentError.DepthOverlap));
+        }
+
+        /// <summary>A segment drawn wholly inside another is an error only within one box.</summary>
+        [Theory]
+        [InlineData("x1", true)]
+        [InlineData("x2", false)]
+        public void ASegmentInsideAnotherOfItsBoxIsEncapsulated(string otherBox, bool encapsulated)
+        {
+            var store = Loaded(Seg("s1", "x1", 0, 1, pixelStartX: 10, pixelEndX: 20),
+                Seg("s2", otherBox, 5, 6, pixelStartX: 0, pixelEndX: 100, pixelStartY: 0));
+
+            Assert.Equal(encapsulated, Editable(store, "s1").Errors.ContainsKey(SegmentError.Encapsulated));
+        }
+
+        /// <summary>
+        /// A segment whose pixel size lies more than two deviations from the borehole's average is
+        /// flagged; the others are not.
+        /// </summary>
+        [Fact]
+        public void AnOutlyingPixelSizeIsWarned()
+        {
+            var store = Loaded(Seg("s1", "x1", 0, 1), Seg("s2", "x1", 1, 2), Seg("s3", "x2", 2, 3),
+                Seg("s4", "x2", 3, 5), Seg("s5", "x2", 5, 6, pixelSizeMm: 5));
+
+            Assert.Equal(new[] { "s5" }, new[] { "s1", "s2", "s3", "s4", "s5" }.Where(x => Editable(store, x).Warnings.ContainsKey(SegmentWarning.PixelSize)));
+        }
+    }
+}
