@@ -1,0 +1,80 @@
+using System.Linq;
+using System.Threading.Tasks;
+using IXTADOR.Shared.Services;
+using IXTADOR.Shared.Services.Classification;
+using IXTADOR.Shared.Services.Files;
+using IXTADOR.Shared.Services.SpectralOperations;
+using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
+using Mitatix.App.Common.Redux.Middleware;
+using Mitatix.App.Common.Services;
+using Mitatix.Tests.SharedServices;
+using MvvmCross.Platform;
+using Xunit;
+using static Mitatix.Tests.Mosaic.MosaicState;
+
+namespace Mitatix.Tests.Mosaic
+{
+    public class SpectralClassificationTests
+    {
+        private static AppState Classifiable()
+        {
+            var state = With(Borehole()).Navigated();
+            state.Projects.ProjectsById[ProjectId].PermissionSet = new IXTADOR.Shared.Services.ClientResources.DataTransferObjects.ProjectPermissionSet();
+            return state;
+        }
+
+        /// <summary>
+        /// Turning classification on fetches the borehole's mappings from the service, makes them
+        /// editable and selects the first filter.
+        /// </summary>
+        [Fact]
+        public void ShowingClassificationFetchesTheMappingsAndSelectsAFilter()
+        {
+            using (var service = new LoopbackService())
+            {
+                service.Reply(200, "[{\"_id\":\"m1\",\"ProjectId\":\"p1\",\"BoreholeId\":\"b1\",\"SensorId\":2," +
+                                   "\"ClassificationGroup\":{\"GROUPTITLE\":\"Dominant\",\"DISPLAYRANK\":1}," +
+                                   "\"MineralGroup\":[{\"Title\":\"Kaolinite\",\"ClassNumber\":[1,2]}]}]");
+                Mvx.LazyConstructAndRegisterSingleton<IClassificationReadModel>(() => new MicroServiceClassificationReadModel(service.Client()));
+                Mvx.LazyConstructAndRegisterSingleton<ISpectralFileRetriever>(() => new NoSpectralFiles());
+                Mvx.LazyConstructAndRegisterSingleton<IConnectivityWatcher>(() => new NoSpectralFiles());
+                var store = new MosaicStore(Classifiable(), new AsyncMiddleware<AppState>("UserSignOut"), new SpectralClassificationMiddleware());
+
+                store.Dispatch(new ShowSpectralClassificationMessage(ProjectId, BoreholeId, true));
+                store.PumpUntil(() => store.Dispatched<ChangeSelectedMineralFilterAction>().Any());
+
+                Assert.True(service.Requests.TryDequeue(out var request));
+                Assert.Equal("GET /minerallookup/v1/mineralClassification/projectId/p1/boreholeId/b1", request.Item1);
+                var filter = Assert.Single(store.State.Projects.ProjectsById[ProjectId].Boreholes[BoreholeId]
+                    .SpectralClassification.EditableMineralClassMappings.Object.Keys);
+                Assert.Equal(IXTADOR.Shared.Services.Sensor.Swir, filter.Sensor);
+                Assert.Equal("Dominant", filter.ClassificationGroup.GROUPTITLE);
+                Assert.Single(store.Dispatched<ChangeSelectedMineralFilterAction>());
+            }
+        }
+
+        [Fact]
+        public void HidingClassificationDeselectsTheMineralGroups()
+        {
+            var store = new MosaicStore(Classifiable(), new SpectralClassificationMiddleware());
+
+            store.Dispatch(new ShowSpectralClassificationMessage(ProjectId, BoreholeId, false));
+
+            var deselected = Assert.Single(store.Dispatched<DeselectAllMineralGroupsMessage>());
+            Assert.Equal(BoreholeId, deselected.BoreholeId);
+        }
+
+        private sealed class NoSpectralFiles : ISpectralFileRetriever, IConnectivityWatcher
+        {
+            public Task<IFile> SomHeader(string boxId, IXTADOR.Shared.Services.SpectralOperations.DataTransferObjects.MultiSomClassGroup group) => Task.FromResult<IFile>(null);
+            public Task<IFile> SomData(string boxId, IXTADOR.Shared.Services.SpectralOperations.DataTransferObjects.MultiSomClassGroup group) => Task.FromResult<IFile>(null);
+            public Task<IFile> LibraryHeader(string boxId, IXTADOR.Shared.Services.SpectralOperations.DataTransferObjects.MultiSomClassGroup group) => Task.FromResult<IFile>(null);
+            public Task<IFile> LibraryData(string boxId, IXTADOR.Shared.Services.SpectralOperations.DataTransferObjects.MultiSomClassGroup group) => Task.FromResult<IFile>(null);
+            public bool IsOnline => true;
+            public bool CanRetryConnection => false;
+        }
+    }
+}
