@@ -1,8 +1,10 @@
 // Part of the stand-in for MvvmCross (not served by any registry here): turns ShowViewModel's
 // parameter object into a bundle, and a bundle back into the arguments of a view model's Init.
 // A string, number, bool or enum parameter is read from the entry of its own name (a missing entry
-// gives the parameter's default); any other parameter is a new object whose writable properties
-// are read from the entries of their names. Values are written and read in the invariant culture.
+// gives the parameter's default); any other parameter of an Init that takes only it is a new object
+// whose writable properties are read from the entries of their names, and of an Init that takes
+// several is null (such an Init is also called by its view model's factory, with its own values).
+// Values are written and read in the invariant culture.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,6 +40,11 @@ namespace MvvmCross.Core.ViewModels
                 return values.TryGetValue(parameter.Name, out var text)
                     ? FromText(text, parameter.ParameterType)
                     : parameter.HasDefaultValue ? parameter.DefaultValue : DefaultOf(parameter.ParameterType);
+            }
+
+            if (((MethodBase)parameter.Member).GetParameters().Length > 1)
+            {
+                return parameter.HasDefaultValue ? parameter.DefaultValue : null;
             }
 
             var result = Activator.CreateInstance(parameter.ParameterType);

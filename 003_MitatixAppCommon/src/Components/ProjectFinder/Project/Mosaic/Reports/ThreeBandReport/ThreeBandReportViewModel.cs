@@ -662,7 +662,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
 
         /// <summary>
         /// Copies the stored report options onto this view model through the configured mapping.
-        /// OriginalReport.Options must not be null.
+        /// A new plot has no original report, and then nothing is copied.
         /// </summary>
         public virtual void ManualInit(ReportDisplayOptions reportOptions)
         {
@@ -671,7 +671,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
             ProjectId = reportOptions.ProjectId;
             RaisePropertyChanged(() => CanBeExported);
             RaisePropertyChanged(() => HasProjectView);
-            Mapper.Map(reportOptions.OriginalReport.Settings, this);
+            Mapper.Map(reportOptions.OriginalReport?.Settings, this);
         }
 
         public virtual void InitWithData(ImportedReport importedReport, string data)
