@@ -69,6 +69,7 @@ namespace Mitatix.Tests.Mosaic
         [Fact]
         public void TheRgbPlotCommandAddsAThreeBandReport()
         {
+            Mapper.Reset();
             Mapper.Initialize(cfg => cfg.CreateMissingTypeMaps = true);
             var store = new MosaicStore(With(Borehole()).Navigated(), new AsyncMiddleware<AppState>("UserSignOut"));
             var panel = ReportPanel(store);
