@@ -63,11 +63,11 @@ namespace Mitatix.App.Common.Components.Search
                 default:
                     // The middleware sees state before the reducer decrements the counter, hence
                     // the "- 1": with one fetch outstanding, this success or failure is the last
-                    // one.
+                    // one. The search is dispatched rather than run here, so it filters the state
+                    // after this fetch result has been reduced and lists its boreholes.
                     if ((message.MessageType == FetchBoreholesSuccess.Type || message.MessageType == FetchBoreholesFailed.Type) && state.SearchState.OutstandingBoreholeFetches - 1 <=0 && !string.IsNullOrEmpty(state.SearchState.SearchText))
                     {
-                        var results = FilterBoreholes(state, state.Projects.ProjectsById.Values, state.SearchState.SearchText);
-                        store.Dispatch(new SearchResultsChanged(results));
+                        store.Dispatch(new Searching(state.SearchState.SearchText));
                     }
                     break;
             }
