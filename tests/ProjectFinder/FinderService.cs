@@ -57,12 +57,12 @@ namespace Mitatix.Tests.ProjectFinder
         }
 
         /// <summary>The program's request interface against this service, signed in anonymously.</summary>
-        public IMicroServiceRequestInterface Client()
-        {
-            var authenticator = new MicroServiceAuthenticator(new MicroServiceEndpoint(Url), new TokenStore(), new CredentialStore(), null);
-            return new DefaultMicroServiceRequestInterface(new MicroServiceEndpoint(Url), authenticator, null,
-                new JsonResponseParser(), new AdaptiveHttpClient());
-        }
+        public IMicroServiceRequestInterface Client() =>
+            new DefaultMicroServiceRequestInterface(new MicroServiceEndpoint(Url), Authentication, null, new JsonResponseParser(), new AdaptiveHttpClient());
+
+        /// <summary>The sign-in against this service (no one signed in).</summary>
+        public MicroServiceAuthenticator Authentication =>
+            new MicroServiceAuthenticator(new MicroServiceEndpoint(Url), new TokenStore(), new CredentialStore(), null);
 
         /// <summary>Registers the read and write models that MitatixMvxApp's scans find, over this service.</summary>
         public FinderService Register()

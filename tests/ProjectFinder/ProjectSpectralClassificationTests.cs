@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using IXTADOR.Shared.Services;
+using IXTADOR.Shared.Services.Classification.DataTransferObjects;
+using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
+using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
+using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Dialogs;
+using Xunit;
+
+namespace Mitatix.Tests.ProjectFinder
+{
+    /// <summary>The project's editable mineral groups (ProjectSpectralClassificationMiddleware) and their automatic colours.</summary>
+    public class ProjectSpectralClassificationTests
+    {
+        private static ProjectMineralGroup Group(string title, int r, int g, int b, bool locked = false) => new ProjectMineralGroup
+        {
+            _id = title, Title = title, R = r, G = g, B = b, Locked = locked,
+            UsedBy = new List<ClassificationIdentifier>
+            {
+                new ClassificationIdentifier { ProjectId = "P1", BoreholeId = "B1", SensorId = Sensor.Swir, ClassificationGroup = new ClassificationGroup { IMG_FILETYPEID = 7 } }
+            }
+        };
+
+        /// <summary>The pipeline with P1's mineral groups loaded and made editable.</summary>
+        private static AppStore Loaded(params ProjectMineralGroup[] groups)
+        {
+            new FinderService().Register().Dispose();
+            var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") })));
+            store.Dispatch(new FetchProjectMineralGroupsSuccess("P1", groups.ToList(), DateTime.Now));
+            store.WaitFor(s => s.GetProject("P1").SpectralClassification.PendingEdits.LastUpdated != null
+                && store.SeenOf<ApplyColourConflictsSuccess>().Any(), "the groups to be editable");
+            return store;
+        }
+
+        [Fact]
+        public void LoadedMineralGroupsBecomeEditableWithTheirColourConflicts()
+        {
+            var store = Loaded(Group("Quartz", 100, 100, 100), Group("Illite", 110, 100, 90), Group("Kaolinite", 0, 200, 0));
+
+            var classification = store.State.GetProject("P1").SpectralClassification;
+            var editable = classification.EditableUsedMineralGroups.Object;
+            Assert.Equal(new[] { "Quartz", "Illite", "Kaolinite" }, editable.Select(g => g.Title));
+            Assert.Equal(new[] { "Illite" }, editable[0].Conflicts.Select(c => c.Title));
+            Assert.Equal(new[] { "Quartz" }, editable[1].Conflicts.Select(c => c.Title));
+            Assert.Empty(editable[2].Conflicts);
+            Assert.Equal("DH-1", editable[0].Conflicts[0].Identifiers.Single().BoreholeName);
+            Assert.Empty(classification.PendingEdits.Object.EditedMinerals);
+        }
+
+        [Fact]
+        public void AutoAssigningRecoloursTheUnlockedGroupsKeepsTheLockedOnesAndCloses()
+        {
+            var store = Loaded(Group("Quartz", 10, 20, 30, locked: true), Group("Illite", 0, 0, 0), Group("Kaolinite", 0, 0, 0), Group("Illite-Kaolinite", 0, 0, 0));
+            store.State.MineralState.Minerals = new[] { "Quartz", "Illite", "Kaolinite" }.Select(t => new Mineral { Title = t }).ToList();
+            var navigation = Navigation.Register();
+            var dialog = new AutoAssignColoursViewModel(store.Store);
+            dialog.Init("P1");
+
+            dialog.StartCommand.Execute(null);
+
+            store.WaitFor(s => store.SeenOf<AutoAssignColoursSuccess>().Any() && store.SeenOf<ApplyColourConflictsSuccess>().Count() == 2, "the new colours");
+            Assert.Contains(dialog, navigation.Closed);
+            var editable = store.State.GetProject("P1").SpectralClassification.EditableUsedMineralGroups.Object;
+            Assert.Equal("Quartz", editable[0].Title);
+            Assert.Equal((10, 20, 30), (editable[0].Colour.R, editable[0].Colour.G, editable[0].Colour.B));
+            var colours = editable.Select(g => (g.Colour.R, g.Colour.G, g.Colour.B)).ToList();
+            Assert.Equal(4, colours.Distinct().Count());
+            Assert.Equal(new[] { "Illite", "Illite-Kaolinite", "Kaolinite" }, store.State.GetProject("P1").SpectralClassification.PendingEdits.Object.EditedMinerals.Select(g => g.Title).OrderBy(t => t));
+        }
+
+        [Fact]
+        public void AutoAssigningWithNoGroupsLoadedReportsTheFailure()
+        {
+            new FinderService().Register().Dispose();
+            var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") })));
+
+            store.Dispatch(ActionCreator.AutoAssignColours("P1"));
+
+            store.WaitFor(s => s.GetProject("P1").SpectralClassification.EditableUsedMineralGroups.Exception != null, "the failure");
+            Assert.False(store.State.GetProject("P1").SpectralClassification.EditableUsedMineralGroups.IsBusy);
+            Assert.Empty(store.SeenOf<ApplyColourConflictsSuccess>());
+        }
+    }
+}
