@@ -793,11 +793,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 	                                    if (projectProducts.Intervals.ContainsKey(currentKey))
 	                                    {
-	                                        // ToList makes a detached copy of the stored entries.
-	                                        // New BoreholeReportInfo items added to that copy are
-	                                        // not written back, though changes to matching items
-	                                        // do reach the shared objects.
+	                                        // The stored entries are copied into a list that takes
+	                                        // their place, so the entries added below are kept.
 	                                        reportInfoForThisInterval = projectProducts.Intervals[currentKey].ToList();
+	                                        projectProducts.Intervals[currentKey] = reportInfoForThisInterval;
 	                                    }
 	                                    else
 	                                    {
