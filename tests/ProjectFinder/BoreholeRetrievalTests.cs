@@ -4,10 +4,7 @@ using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Actions;
 using Mitatix.App.Common.Components;
-using Mitatix.App.Common.Components.ProjectFinder;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
-using Mitatix.App.Common.Components.ProjectFinder.Project.Middlewares;
-using Mitatix.App.Common.Components.Search;
 using Xunit;
 
 namespace Mitatix.Tests.ProjectFinder
@@ -110,6 +107,20 @@ namespace Mitatix.Tests.ProjectFinder
             var state = Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1", inFeet: inFeet, infeet: infeet) }));
 
             Assert.Equal(expected, state.GetProject("P1").Boreholes["B1"].IsInFeet);
+        }
+
+        [Fact]
+        public void ARefetchedProjectListKeepsEachProjectsStateAndDropsProjectsNoLongerListed()
+        {
+            var state = Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") }),
+                (Data.Project("P2", "Beta"), new[] { Data.Borehole("B2", "P2", "DH-2") }));
+            var kept = state.GetProject("P1");
+
+            state = AppState.Reduce(state, new FetchProjectsSucceeded(new[] { Data.Project("P1", "Alpha renamed") }));
+
+            Assert.Same(kept, Assert.Single(state.Projects.ProjectsById.Values));
+            Assert.Equal("Alpha renamed", kept.Name);
+            Assert.Equal("DH-1", kept.Boreholes["B1"].Name);
         }
     }
 }

@@ -70,5 +70,25 @@ namespace Mitatix.Tests.ProjectFinder
                 Assert.Equal(opened ? "B1" : null, navigation.Shown.SingleOrDefault()?.ParameterValues["BoreholeId"]);
             }
         }
+
+        /// <summary>Selecting another project unselects the first and drops its workspace and edit.</summary>
+        [Fact]
+        public void OnlyTheLastSelectedProjectStaysSelected()
+        {
+            var state = Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") }),
+                (Data.Project("P2", "Beta"), new[] { Data.Borehole("B2", "P2", "DH-2") }));
+            state = AppState.Reduce(state, new SelectProject("P1", "C1"));
+            state = AppState.Reduce(state, new SelectBoreholeMessage("P1", "B1"));
+            state.GetProject("P1").IsEditingWorkspace = true;
+
+            state = AppState.Reduce(state, new SelectProject("P2", "C1"));
+
+            var (first, second) = (state.GetProject("P1"), state.GetProject("P2"));
+            Assert.Equal((false, true), (first.Selected, second.Selected));
+            Assert.Null(first.SelectedWorkspace);
+            Assert.False(first.IsEditingWorkspace);
+            Assert.Empty(second.SelectedWorkspace.Layers);
+            Assert.Equal(("P2", null), (state.NavigationState.ProjectId, state.NavigationState.BoreholeId));
+        }
     }
 }

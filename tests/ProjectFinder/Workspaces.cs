@@ -24,8 +24,6 @@ namespace Mitatix.Tests.ProjectFinder
     {
         public static ImageProductSubSection Product(string id) => new ImageProductSubSection { ProductId = id, Name = id, Sensor = Sensor.Swir };
 
-        public static string Uid(string id) => Product(id).UniqueId;
-
         public static WorkspaceLayer Layer(string id, int order, bool visible = true) =>
             new WorkspaceLayer { ProductId = id, Sensor = Sensor.Swir, Order = order, Visible = visible };
 
