@@ -18,6 +18,7 @@ namespace Mitatix.Tests.ProjectFinder
             var folder = Path.Combine(Path.GetTempPath(), "mitatix-tests-projectfinder");
             Directory.CreateDirectory(folder);
             Mvx.LazyConstructAndRegisterSingleton<IMvxFileStore>(() => new MvxFileStore(folder));
+            AutoMapper.Mapper.Reset();
             new MitatixMvxApp().Initialize();
             return true;
         });
