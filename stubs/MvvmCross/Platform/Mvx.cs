@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's static Mvx service locator (MvvmCross is not served by any registry
-// here): the IoC calls that 003 makes, over one process-wide container (see MvxIoCContainer for
+// here): the IoC calls that 003 and the start make, over one process-wide container (see MvxIoCContainer for
 // its rules).
 using System;
 using MvvmCross.Platform.IoC;
@@ -48,6 +48,13 @@ namespace MvvmCross.Platform
             where TTo : class, TFrom
         {
             Container.Register(typeof(TFrom), () => Container.Construct(typeof(TTo)));
+        }
+
+        /// <summary>The constructor's result, made anew on every resolve of TInterface.</summary>
+        public static void RegisterType<TInterface>(Func<TInterface> constructor)
+            where TInterface : class
+        {
+            Container.Register(typeof(TInterface), () => constructor());
         }
     }
 }
