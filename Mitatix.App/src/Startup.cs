@@ -49,8 +49,8 @@ namespace Mitatix.App
             var mainThreadDispatcher = new MvxMainThreadDispatcher(Dispatcher.CurrentDispatcher);
             Mvx.LazyConstructAndRegisterSingleton<IMvxMainThreadDispatcher>(() => mainThreadDispatcher);
             Mvx.LazyConstructAndRegisterSingleton<IMvxViewModelLoader, MvxViewModelLoader>();
-            var presenter = new MvxViewPresenter();
-            Mvx.LazyConstructAndRegisterSingleton(() => presenter);
+            var presenter = new ShellPresenter();
+            Mvx.LazyConstructAndRegisterSingleton<MvxViewPresenter>(() => presenter);
             Mvx.LazyConstructAndRegisterSingleton<IMvxNavigationService, MvxNavigationService>();
 
             // What the shell registered and no part creates.
