@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Threading;
 using Mitatix.App.SPA.Host;
 
@@ -8,7 +9,8 @@ namespace Mitatix.App
     /// <summary>
     /// The program's start: reads its settings, runs the start-up (MvvmCross, registrations, the
     /// app start), starts the web host and pumps the main thread's dispatcher until stopped by
-    /// Ctrl+C (or by the program itself: close or restart), then disposes the web host.
+    /// Ctrl+C, by the end of its input (Ctrl+D) or by the program itself (close or restart), then
+    /// disposes the web host.
     /// Usage: Mitatix.exe [launch link]
     /// </summary>
     public static class Program
@@ -26,6 +28,13 @@ namespace Mitatix.App
                 e.Cancel = true;
                 stop();
             };
+            new Thread(() =>
+            {
+                while (Console.In.ReadLine() != null)
+                {
+                }
+                stop();
+            }) { IsBackground = true }.Start();
 
             Startup.Run(settings, launchUrl, stop);
             using (var website = new Website(new WebsiteDependencies()))

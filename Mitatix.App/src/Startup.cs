@@ -9,7 +9,12 @@ using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.General.PlatformSpecific;
 using IXTADOR.Shared.Services.Telemetries;
 using Mitatix.App.Common;
+using IXTADOR.Shared.Services.ImageMaskProduct;
+using IXTADOR.Shared.Services.SpatialGroups;
+using Mitatix.App.Common.Components.Update;
 using Mitatix.App.Common.Redux;
+using Mitatix.App.Common.Services.AutoSave;
+using Mitatix.App.Common.Services.MaskProductUploader;
 using Mitatix.App.Common.Services.ApplicationLauncher;
 using Mitatix.App.Common.Services.Caching;
 using Mitatix.App.Common.Services.Image;
@@ -75,6 +80,17 @@ namespace Mitatix.App
                 Path.Combine(programFolder, "Mitatix.App.Registration.exe"), typeof(Startup).Assembly.Location));
             Mvx.LazyConstructAndRegisterSingleton<IImageTypeConverter, ImageTypeConverter>();
             Mvx.LazyConstructAndRegisterSingleton<ICommandHandler, CommandHandler>();
+            // Classes of the parts that their callers resolve but nothing registers.
+            Mvx.LazyConstructAndRegisterSingleton<IUpdateLock, UpdateLock>();
+            Mvx.LazyConstructAndRegisterSingleton<IAutoSaveFileSaver, LocalStorageAutoSaveFileSaver>();
+            Mvx.LazyConstructAndRegisterSingleton<IAutoSaveFileLoader, LocalStorageAutoSaveFileLoader>();
+            Mvx.LazyConstructAndRegisterSingleton<IAutoSaveFolderDeleter, LocalStorageAutoSaveFolderDeleter>();
+            Mvx.LazyConstructAndRegisterSingleton<IImageMaskProductUploader, ImageMaskProductUploader>();
+            Mvx.LazyConstructAndRegisterSingleton<IImageMaskProductDownloader, MicroserviceImageMaskProductDownloader>();
+            Mvx.LazyConstructAndRegisterSingleton<IBoxResolver, BoxResolver>();
+            Mvx.LazyConstructAndRegisterSingleton<IBoreholeResolver, BoreholeResolver>();
+            Mvx.LazyConstructAndRegisterSingleton<IProjectResolver, ProjectResolver>();
+            Mvx.LazyConstructAndRegisterSingleton<ISpatialGroupStore, SpatialGroupStore>();
             // IImageProductDownloader and IImageProductHierarchyReadModel: MitatixMvxApp's ReadModel
             // scan registers MicroserviceImageProductHierarchyReadModel under both.
 

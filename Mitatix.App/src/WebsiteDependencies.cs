@@ -15,8 +15,7 @@ using MvvmCross.Platform;
 namespace Mitatix.App
 {
     /// <summary>
-    /// The web host's dependencies from the program's container: what it registers is resolved, and
-    /// the classes of the parts that nothing registers are built through it.
+    /// The web host's dependencies, resolved from the program's container.
     /// </summary>
     public class WebsiteDependencies : IWebsiteDependencies
     {
@@ -24,22 +23,22 @@ namespace Mitatix.App
         {
             WebAppHostResolver = Mvx.Resolve<IWebAppHostResolver>();
             ImageMaskProductHierarchyReadModel = Mvx.Resolve<IImageMaskProductHierarchyReadModel>();
-            ImageMaskProductDownloader = Mvx.IocConstruct<MicroserviceImageMaskProductDownloader>();
-            ImageMaskProductUploader = Mvx.IocConstruct<ImageMaskProductUploader>();
-            ImageMaskProductSaver = Mvx.IocConstruct<LocalStorageAutoSaveFileSaver>();
-            ImageMaskProductLoader = Mvx.IocConstruct<LocalStorageAutoSaveFileLoader>();
+            ImageMaskProductDownloader = Mvx.Resolve<IImageMaskProductDownloader>();
+            ImageMaskProductUploader = Mvx.Resolve<IImageMaskProductUploader>();
+            ImageMaskProductSaver = Mvx.Resolve<IAutoSaveFileSaver>();
+            ImageMaskProductLoader = Mvx.Resolve<IAutoSaveFileLoader>();
             ImageTypeConverter = Mvx.Resolve<IImageTypeConverter>();
             LockRetriever = Mvx.Resolve<ILockRetriever>();
             CommandHandler = Mvx.Resolve<ICommandHandler>();
-            BoxResolver = Mvx.IocConstruct<BoxResolver>();
-            BoreholeResolver = Mvx.IocConstruct<BoreholeResolver>();
-            ProjectResolver = Mvx.IocConstruct<ProjectResolver>();
+            BoxResolver = Mvx.Resolve<IBoxResolver>();
+            BoreholeResolver = Mvx.Resolve<IBoreholeResolver>();
+            ProjectResolver = Mvx.Resolve<IProjectResolver>();
             QualityStore = Mvx.Resolve<IQualityStore>();
             ProductOverride = Mvx.Resolve<IProductOverride>();
             AuditTrailRetriever = Mvx.Resolve<IAuditTrailRetriever<BoxAuditTrail>>();
             TelemetricService = Mvx.Resolve<ITelemetricService>();
             QaqcStateUpdateService = Mvx.Resolve<IQaqcStateUpdateService>();
-            SensorGroupStore = Mvx.IocConstruct<SpatialGroupStore>();
+            SensorGroupStore = Mvx.Resolve<ISpatialGroupStore>();
         }
 
         public IWebAppHostResolver WebAppHostResolver { get; }
