@@ -41,6 +41,7 @@ namespace Mitatix.Tests.Start
                 var frame = new DispatcherFrame();
                 var timer = new DispatcherTimer(TimeSpan.FromMilliseconds(100), DispatcherPriority.Normal,
                     (s, e) => frame.Continue = presenter.Shown.Count < 2 && DateTime.Now < deadline, Dispatcher.CurrentDispatcher);
+                timer.Start();
                 Dispatcher.PushFrame(frame);
                 timer.Stop();
                 Assert.IsType<LoginViewModel>(presenter.Shown[1].Key);
