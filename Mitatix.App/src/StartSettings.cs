@@ -7,13 +7,15 @@ namespace Mitatix.App
 {
     /// <summary>
     /// The start's settings, from the appSettings of Mitatix.exe.config (App.config): the
-    /// micro-service endpoint, the web host's address, the data folder and the update on offer.
+    /// micro-service endpoint, the spectral library's host, the web host's address, the data folder and the update on offer.
     /// </summary>
     public class StartSettings
     {
         public string MicroServiceEndpoint { get; set; }
 
         public string WebAppHost { get; set; }
+
+        public string SpectralLibraryUrl { get; set; }
 
         /// <summary>Full path of the folder that holds the program's data.</summary>
         public string DataFolder { get; set; }
@@ -44,6 +46,7 @@ namespace Mitatix.App
             {
                 MicroServiceEndpoint = appSettings["MicroServiceEndpoint"],
                 WebAppHost = appSettings["WebAppHost"],
+                SpectralLibraryUrl = appSettings["SpectralLibraryUrl"],
                 DataFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dataFolder)),
                 UpdateVersion = appSettings["UpdateVersion"],
                 ReleaseNotesUrl = appSettings["ReleaseNotesUrl"],

@@ -11,6 +11,7 @@ using IXTADOR.Shared.Services.Telemetries;
 using Mitatix.App.Common;
 using IXTADOR.Shared.Services.ImageMaskProduct;
 using IXTADOR.Shared.Services.SpatialGroups;
+using IXTADOR.Shared.Services.Mineral;
 using Mitatix.App.Common.Components.Update;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.AutoSave;
@@ -64,6 +65,7 @@ namespace Mitatix.App
             var storageRoot = environment.FailedToLocateOfflineStorageRootPath ? environment.InterimOffLineStorageRootPath : environment.OffLineStorageRootPath;
             Mvx.LazyConstructAndRegisterSingleton<IMvxFileStore>(() => new MvxFileStore(storageRoot));
             Mvx.LazyConstructAndRegisterSingleton(() => new MicroServiceEndpoint(settings.MicroServiceEndpoint));
+            S3GlobalLibraryFileDownloader.PathToStaticFiles = settings.SpectralLibraryUrl;
             // Each resolve gives a scheduler of its own that runs one task at a time.
             Mvx.RegisterType<TaskScheduler>(() => new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler);
             Mvx.LazyConstructAndRegisterSingleton<IPrintView, FilePrintView>();

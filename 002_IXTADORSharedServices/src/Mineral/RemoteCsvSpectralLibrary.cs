@@ -13,7 +13,8 @@ namespace IXTADOR.Shared.Services.Mineral
     public class S3GlobalLibraryFileDownloader : IGlobalLibraryFileDownloader
     {
         private readonly Authentication.IAuthenticationContext _authenticationContext;
-        private const string PathToStaticFiles = "https://static-resources.example/spectral-library";
+        /// <summary>The shared spectral library host; the program's start sets it from its settings.</summary>
+        public static string PathToStaticFiles { get; set; } = "https://static-resources.example/spectral-library";
 
         public S3GlobalLibraryFileDownloader(Authentication.IAuthenticationContext authenticationContext)
         {
