@@ -6,6 +6,7 @@ using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Authentication;
 using IXTADOR.Shared.Services.Clipboard;
 using IXTADOR.Shared.Services.Files;
+using IXTADOR.Shared.Services.General;
 using IXTADOR.Shared.Services.General.PlatformSpecific;
 using IXTADOR.Shared.Services.Telemetries;
 using Mitatix.App.Common;
@@ -82,6 +83,8 @@ namespace Mitatix.App
                 Path.Combine(programFolder, "Mitatix.App.Registration.exe"), typeof(Startup).Assembly.Location));
             Mvx.LazyConstructAndRegisterSingleton<IImageTypeConverter, ImageTypeConverter>();
             Mvx.LazyConstructAndRegisterSingleton<ICommandHandler, CommandHandler>();
+            Mvx.LazyConstructAndRegisterSingleton<IImageFileHandler, ImageFileHandler>();
+            Mvx.LazyConstructAndRegisterSingleton<IErrorNotifier, ConsoleErrorNotifier>();
             // Classes of the parts that their callers resolve but nothing registers.
             Mvx.LazyConstructAndRegisterSingleton<IUpdateLock, UpdateLock>();
             Mvx.LazyConstructAndRegisterSingleton<IAutoSaveFileSaver, LocalStorageAutoSaveFileSaver>();
