@@ -33,6 +33,8 @@ namespace Mitatix.Tests.Start
                     { "DataFolder", Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid()) },
                 });
 
+                // The program sets the process-wide mapper up once; other tests of this process already have.
+                AutoMapper.Mapper.Reset();
                 var presenter = Startup.Run(settings, null, () => { });
                 Assert.IsType<UpdateServiceReduxComponent>(presenter.Shown[0].Key);
 
