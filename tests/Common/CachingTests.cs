@@ -29,7 +29,7 @@ namespace Mitatix.Tests.Common
         private static readonly DateTime Day1 = UnixDateTimeConverter.DateFromString(Date1).Value;
         private static readonly DateTime Day2 = UnixDateTimeConverter.DateFromString(Date2).Value;
 
-        private static int Asked(Loopback service) => service.Requests.Count(r => r.Item1 == "/" + Url);
+        private static int Asked(Loopback service) => service.Requests.Count(r => r.Item1 == "GET /" + Url);
 
         private static Task<string> Read(IFile file) => file.ReadAsString(CancellationToken.None);
 
@@ -64,7 +64,7 @@ namespace Mitatix.Tests.Common
                 var latest = await retriever.GetLatestFile(Url);
 
                 Assert.Equal("v1", await Read(latest));
-                Assert.Equal(Date1, service.Requests.Last(r => r.Item1 == "/" + Url).Item2["X-Date-Modified"]);
+                Assert.Equal(Date1, service.Requests.Last(r => r.Item1 == "GET /" + Url).Item2["X-Date-Modified"]);
             }
         }
 
@@ -138,7 +138,7 @@ namespace Mitatix.Tests.Common
                 Assert.Equal(Day2, updated);
                 Assert.False(File.Exists(stale));
                 Assert.Equal("v2", File.ReadAllText(shell.FileStore.NativePath(FileOnDisk.GetPath(Url, Day2))));
-                Assert.Equal(Date1, service.Requests.Single(r => r.Item1 == "/" + Url).Item2["X-Date-Modified"]);
+                Assert.Equal(Date1, service.Requests.Single(r => r.Item1 == "GET /" + Url).Item2["X-Date-Modified"]);
             }
         }
 

@@ -57,7 +57,7 @@ namespace Mitatix.Tests.Common
             Register<IEnvironment>(Environment);
             Register<IPrintView>(Print);
             Register<ICacher>(new Cacher());
-            Register<ICredentialStore>(new Credentials());
+            Register<ICredentialStore>(new Loopback.Credentials());
             Register<IErrorNotifier>(Errors);
             Register(new MicroServiceEndpoint(endpoint));
             Register<IMvxMessenger>(new MvxMessengerHub());
@@ -210,14 +210,6 @@ namespace Mitatix.Tests.Common
             public void ClearHdCache() { }
             public bool CacheItem(string boxId, string productId, BoxProduct boxProduct) => false;
             public bool CacheHdItem(string boxId, string productId, BoxProduct boxProduct) => false;
-        }
-
-        private sealed class Credentials : ICredentialStore
-        {
-            public string Username { get; set; }
-            public string Password { get; set; }
-            public string ProxyUsername { get; set; }
-            public string ProxyPassword { get; set; }
         }
 
         internal sealed class ErrorNotifierDouble : IErrorNotifier

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Threading;
-using IXTADOR.Shared.Services.Authentication.Jwt;
 using IXTADOR.Shared.Services.ImageProduct;
 using IXTADOR.Shared.Services.JobManager.Jobs;
 using Mitatix.App.Common;
@@ -24,7 +23,7 @@ namespace Mitatix.Tests.Mosaic
     public class DownloadBoreholeTests
     {
         private readonly RecordingJobManager _jobs = new RecordingJobManager();
-        private readonly Tokens _tokens = new Tokens();
+        private readonly Loopback.Tokens _tokens = new Loopback.Tokens();
         private readonly MvxViewPresenter _presenter = new MvxViewPresenter();
         private readonly MemoryImageDownloader _downloader = new MemoryImageDownloader();
 
@@ -86,12 +85,6 @@ namespace Mitatix.Tests.Mosaic
             Assert.Equal(_jobs.Jobs.Select(x => x.Id).OrderBy(x => x), _jobs.Cancelled.OrderBy(x => x));
             Assert.Empty(store.State.DownloadState.BoreholeDownloads);
             Assert.Equal(BoreholeStatus.None, Hole(store).Status);
-        }
-
-        private sealed class Tokens : ITokenStore
-        {
-            public JwtToken Token { get; set; }
-            public bool PersistToken { get; set; }
         }
 
         /// <summary>The screen the download is started from.</summary>

@@ -33,7 +33,7 @@ namespace Mitatix.Tests.Mosaic
         [Fact]
         public void ShowingClassificationFetchesTheMappingsAndSelectsAFilter()
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 service.Reply(200, "[{\"_id\":\"m1\",\"ProjectId\":\"p1\",\"BoreholeId\":\"b1\",\"SensorId\":2," +
                                    "\"ClassificationGroup\":{\"GROUPTITLE\":\"Dominant\",\"DISPLAYRANK\":1}," +

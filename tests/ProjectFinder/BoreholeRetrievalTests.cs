@@ -15,7 +15,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void LoadingTheProjectsLoadsTheBoreholesAndGroupsOfEachProject()
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route("GET /clientresources/v1/project", Data.Array(Data.ProjectJson("P1", "Alpha"), Data.ProjectJson("P2", "Beta")))
                     .Route("GET /clientresources/v1/project/P1/borehole", Data.Array(
@@ -47,7 +47,7 @@ namespace Mitatix.Tests.ProjectFinder
         [InlineData(8, true)]
         public void OnlyProjectsWithStaleBoreholesAreFetchedAgain(int daysSinceFetch, bool fetched)
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route("GET /clientresources/v1/project/P1/borehole", Data.Array(Data.BoreholeJson("B1", "P1", "DH-1")))
                     .Route("GET /clientresources/v1/project/P1/grouping", "[]");
@@ -67,7 +67,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void AFailingBoreholeFetchIsTriedFourTimesAndThenGivenUp()
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route("GET /clientresources/v1/project/P1/grouping", "[]");
                 var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new Borehole[0])));

@@ -1,5 +1,12 @@
 using System;
 using System.IO;
+using IXTADOR.Shared.Services;
+using IXTADOR.Shared.Services.BoreholeMetadataService;
+using IXTADOR.Shared.Services.Classification;
+using IXTADOR.Shared.Services.ClientResources;
+using IXTADOR.Shared.Services.Files;
+using IXTADOR.Shared.Services.ImageProduct;
+using IXTADOR.Shared.Services.Workspace;
 using Mitatix.App.Common;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.File;
@@ -9,7 +16,7 @@ namespace Mitatix.Tests.ProjectFinder
     /// <summary>
     /// The program's registrations (MitatixMvxApp.Initialize), made once for the process, with the
     /// file store the start supplies in a temporary folder. Tests then register their own
-    /// micro-services over these (FinderService.Register).
+    /// micro-services over these (Register).
     /// </summary>
     internal static class Program
     {
@@ -24,5 +31,24 @@ namespace Mitatix.Tests.ProjectFinder
         });
 
         public static void Join() => _ = Joined.Value;
+
+        /// <summary>Registers the read and write models that MitatixMvxApp's scans find, over the service.</summary>
+        public static Loopback Register(this Loopback service)
+        {
+            Join();
+            IMicroServiceRequestInterface client = service.Client();
+            Mvx.LazyConstructAndRegisterSingleton(() => client);
+            Mvx.LazyConstructAndRegisterSingleton<IProjectReadModel>(() => new MicroServiceProjectReadModel(client));
+            Mvx.LazyConstructAndRegisterSingleton<IBoreholeReadModel>(() => new IXTADOR.Shared.Services.ClientResources.MicroserviceBoreholeReadModel(client));
+            Mvx.LazyConstructAndRegisterSingleton<IBoreholeGroupReadModel>(() => new MicroserviceBoreholeGroupReadWriteModel(client));
+            Mvx.LazyConstructAndRegisterSingleton<IBoreholeProductReadModel>(() => new IXTADOR.Shared.Services.Files.MicroserviceBoreholeReadModel(client));
+            Mvx.LazyConstructAndRegisterSingleton<IBoreholeMetadataService>(() => new Service(client));
+            Mvx.LazyConstructAndRegisterSingleton<IWorkspaceReadModel>(() => new MicroserviceWorkspaceReadModel(client));
+            Mvx.LazyConstructAndRegisterSingleton<IWorkspaceWriteModel>(() => new MicroserviceWorkspaceWriteModel(client));
+            Mvx.LazyConstructAndRegisterSingleton<IFileTypeAliasReadModel>(() => new MicroservicesFileTypeAliasReadModel(client));
+            Mvx.LazyConstructAndRegisterSingleton<IImageProductHierarchyReadModel>(() => new MicroserviceImageProductHierarchyReadModel(client, null));
+            Mvx.LazyConstructAndRegisterSingleton<IProjectMineralGroupReadModel>(() => new MicroServiceProjectMineralGroupReadModel(client));
+            return service;
+        }
     }
 }

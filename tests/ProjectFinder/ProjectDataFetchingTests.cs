@@ -16,7 +16,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void SelectingAProjectSelectsItAndLoadsItsData()
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route("GET /clientresources/v1/project/P1/permissionset", Permissions(true))
                     .Route("GET /boreholemetadata/v1/boreholepixelsize/project/P1", "{\"pixelSize\":2.5}")
@@ -53,7 +53,7 @@ namespace Mitatix.Tests.ProjectFinder
         [InlineData(false)]
         public void PermissionsDecideWhetherAnnotationValuesAreLoaded(bool canExportData)
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") })));
 
@@ -75,7 +75,7 @@ namespace Mitatix.Tests.ProjectFinder
         [InlineData("P2", true, false)]
         public void AnEndedBoreholeFetchOfTheProjectOnScreenLoadsItsImageProducts(string fetchedProject, bool succeeded, bool loaded)
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 var state = Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") }),
                     (Data.Project("P2", "Beta"), new[] { Data.Borehole("B2", "P2", "DH-2") }));

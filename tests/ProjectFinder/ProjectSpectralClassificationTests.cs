@@ -26,7 +26,7 @@ namespace Mitatix.Tests.ProjectFinder
         /// <summary>The pipeline with P1's mineral groups loaded and made editable.</summary>
         private static AppStore Loaded(params ProjectMineralGroup[] groups)
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") })));
             store.Dispatch(new FetchProjectMineralGroupsSuccess("P1", groups.ToList(), DateTime.Now));
             store.WaitFor(s => s.GetProject("P1").SpectralClassification.PendingEdits.LastUpdated != null
@@ -73,7 +73,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void AutoAssigningWithNoGroupsLoadedReportsTheFailure()
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") })));
 
             store.Dispatch(ActionCreator.AutoAssignColours("P1"));

@@ -44,7 +44,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void PickingReportsAddsThemToTheWorkspaceInTurnAndUnpickingRemovesThem()
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var store = AppStore.Finder(WithReports());
             var selection = new ProjectReportsSelectionViewModel(store.Store);
             selection.OnResume();
@@ -64,7 +64,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void AWorkspacesSavedReportShowsPickedWithoutBeingAddedAgain()
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var workspace = Workspaces.Workspace("W1", "Logging");
             workspace.Graphs.Add(new WorkspaceReport("G1", "17", Sensor.Swir, 1, ReportType.None));
             var store = AppStore.Finder(AppState.Reduce(WithReports(), new FetchWorkspacesSuccess("P1", new[] { workspace }, DateTime.Now)));
@@ -119,7 +119,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void AReportFetchIsNotStartedWhileOneIsRunning()
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 var store = AppStore.Finder(AppState.Reduce(WithReports(), new FetchProjectReportsStarted("P1")));
 
@@ -134,7 +134,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void AFailedReportFetchEndsWithItsError()
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route("GET /boreholemetadata/v1/project/P1/reports", "{\"title\":\"Forbidden\"}", 403);
                 var store = AppStore.Finder(WithReports());
@@ -154,7 +154,7 @@ namespace Mitatix.Tests.ProjectFinder
         [InlineData("report", 403, "POST /boreholemetadata/v1/export/project/P1/generateReport", "\"FileTypeId\":\"17\"")]
         public void ACombinedExportIsRequestedAndItsOutcomeReported(string kind, int status, string request, string body)
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route(request, "{}", status);
                 var store = AppStore.Finder(WithReports());
@@ -169,8 +169,8 @@ namespace Mitatix.Tests.ProjectFinder
                 Assert.True(called.Wait(TimeSpan.FromSeconds(15)));
                 Assert.Equal(status == 200, outcome == null);
                 var sent = service.Requests.Single();
-                Assert.Equal(request, sent.Key);
-                Assert.Contains(body, sent.Value);
+                Assert.Equal(request, sent.Item1);
+                Assert.Contains(body, sent.Item3);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void TypingSearchesOnceTheUserStopsTyping()
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var store = AppStore.Finder(TwoProjects());
 
             store.Dispatch(new SearchTextChanged("d"));
@@ -49,7 +49,7 @@ namespace Mitatix.Tests.ProjectFinder
         [InlineData("", "")]
         public void MatchesAreListedUnderTheirProjectGroupOrInitial(string text, string expected)
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var store = AppStore.Finder(TwoProjects());
 
             store.Dispatch(new Searching(text));
@@ -65,7 +65,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void TheSearchRunsAgainWhenTheLastBoreholeFetchEnds()
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var state = TwoProjects();
             state = AppState.Reduce(state, new FetchBoreholesStarted("P2"));
             state = AppState.Reduce(state, new SearchTextChanged("-"));

@@ -26,7 +26,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void TappingAProjectSelectsItOnceAndOpensItsBoreholes()
         {
-            using (new FinderService().Register())
+            using (new Loopback().Register())
             {
                 var navigation = Navigation.Register();
                 var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") }),
@@ -52,7 +52,7 @@ namespace Mitatix.Tests.ProjectFinder
         [InlineData("B2", false)]
         public void TappingABoreholeWithProductsOpensItsMosaic(string borehole, bool opened)
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 var boreholes = Data.Array(Data.BoreholeJson("B1", "P1", "DH-1"), Data.BoreholeJson("B2", "P1", "DH-2", hasProducts: false));
                 service.Route("GET /clientresources/v1/project/P1/borehole", boreholes).Route("GET /clientresources/v1/project/P1/grouping", "[]");

@@ -27,7 +27,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void CreatingAWorkspaceSavesTheShownLayersUnderTheNewTitleAndCloses()
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route("POST /clientresources/v1/project/P1/workspace", Saved);
                 var navigation = Navigation.Register();
@@ -39,7 +39,7 @@ namespace Mitatix.Tests.ProjectFinder
                 dialog.CreateWorkspaceCommand.Execute(null);
 
                 store.WaitFor(s => navigation.Closed.Contains(dialog), "the dialog to close");
-                var posted = service.Requests.Single(r => r.Key.StartsWith("POST")).Value;
+                var posted = service.Requests.Single(r => r.Item1.StartsWith("POST")).Item3;
                 Assert.Contains("\"title\":\"Mine\"", posted);
                 Assert.Contains("\"productId\":\"b\"", posted);
                 var project = store.State.GetProject("P1");
@@ -55,7 +55,7 @@ namespace Mitatix.Tests.ProjectFinder
         [InlineData("Mine", CreateWorkspaceOptions.Copy, "Please select a workspace to copy.")]
         public void ANewWorkspaceNeedsAnUnusedTitleAndACopyASource(string title, CreateWorkspaceOptions option, string error)
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 Navigation.Register();
                 var store = Selected();
@@ -78,7 +78,7 @@ namespace Mitatix.Tests.ProjectFinder
         [InlineData(true, true)]
         public void EditingAWorkspaceSavesItsDetails(bool makeDefault, bool reloaded)
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route("PUT /clientresources/v1/project/P1/workspace/W1", Saved.Replace("W9", "W1").Replace("Mine", "Renamed"));
                 var navigation = Navigation.Register();
@@ -93,7 +93,7 @@ namespace Mitatix.Tests.ProjectFinder
                 dialog.AcceptCommand.Execute(null);
 
                 store.WaitFor(s => navigation.Closed.Contains(dialog), "the dialog to close");
-                var put = service.Requests.Single(r => r.Key.StartsWith("PUT")).Value;
+                var put = service.Requests.Single(r => r.Item1.StartsWith("PUT")).Item3;
                 Assert.Contains("\"Title\":\"Renamed\"", put);
                 Assert.Contains(makeDefault ? "\"Everyone\":\"None\"" : "\"Everyone\":\"View\"", put);
                 Assert.Contains("\"IsDefault\":" + (makeDefault ? "true" : "false"), put);
@@ -105,7 +105,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void ABlankTitleIsNotSaved()
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 Navigation.Register();
                 var store = Selected();
@@ -124,7 +124,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void AFailedSaveIsShownInTheDialog()
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route("PUT /clientresources/v1/project/P1/workspace/W1", "{\"title\":\"Not allowed\"}", 403);
                 var navigation = Navigation.Register();
@@ -144,7 +144,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void CancellingTheEditEndsIt()
         {
-            using (new FinderService().Register())
+            using (new Loopback().Register())
             {
                 var navigation = Navigation.Register();
                 var store = Selected();
@@ -162,7 +162,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void DeletingTheSelectedWorkspaceFallsBackToTheDefaultOne()
         {
-            using (var service = new FinderService().Register())
+            using (var service = new Loopback().Register())
             {
                 service.Route("DELETE /clientresources/v1/project/P1/workspace/W1", "{}");
                 Navigation.Register();

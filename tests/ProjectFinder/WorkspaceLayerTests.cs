@@ -16,7 +16,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void SelectingAWorkspaceOnAnOpenBoreholeShowsItsVisibleLayersInOrder()
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var workspace = Workspace("W1", "Logging", Layer("c", 2), Layer("b", 1), Layer("a", 3, visible: false), Layer("z", 4));
             workspace.Options.ImagesSideBySide = true;
             var store = AppStore.Finder(OpenBorehole(workspace).Showing("base", "a"));
@@ -33,7 +33,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void SelectingAWorkspaceWithNoBoreholeOpenShowsNoLayers()
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var workspace = Workspace("W1", "Logging", Layer("b", 1));
             var store = AppStore.Finder(AppState.Reduce(OpenBorehole(workspace), new Mitatix.App.Common.Components.ProjectFinder.Project.Messages.UnselectBoreholeMessage()));
 
@@ -50,7 +50,7 @@ namespace Mitatix.Tests.ProjectFinder
         [InlineData(false, "base")]
         public void ConfiguredLayersAreKeptIfBaseOrInTheSelectedWorkspace(bool workspaceSelected, string kept)
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var workspace = Workspace("W1", "Logging", Layer("b", 1));
             var store = AppStore.Finder(OpenBorehole(workspace));
             if (workspaceSelected)
@@ -69,7 +69,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void SavingAWorkspaceHidesTheLayersItLacksAndLinksTheRestToIt()
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var store = AppStore.Finder(OpenBorehole().Showing("base", "b", "q"));
 
             store.Dispatch(new SaveWorkspaceSuccess(Workspace("W1", "Logging", Layer("b", 1)), DateTime.Now, true));
@@ -82,7 +82,7 @@ namespace Mitatix.Tests.ProjectFinder
         [Fact]
         public void LeavingTheProjectHidesEveryLayer()
         {
-            new FinderService().Register().Dispose();
+            new Loopback().Register().Dispose();
             var store = AppStore.Finder(OpenBorehole().Showing("base", "b"));
 
             store.Dispatch(new UnselectProject());

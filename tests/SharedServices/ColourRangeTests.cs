@@ -45,7 +45,7 @@ namespace Mitatix.Tests.SharedServices
         [InlineData(Sensor.Swir, "p2", null)]
         public async Task ABoreholeRangeMatchesItsProductAndSensor(Sensor sensor, string productId, string expectedTitle)
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 service.Reply(200, "[{\"RangeTitle\":\"lwir p1\",\"Sensor\":\"Lwir_Owl\",\"HeatMapProductId\":\"p1\"}," +
                                    "{\"RangeTitle\":\"swir p1\",\"Sensor\":\"Swir\",\"HeatMapProductId\":\"p1\"}," +

@@ -24,7 +24,7 @@ namespace Mitatix.Tests.SharedServices
         [InlineData(201, -1, false, 2)]
         public async Task AMaskingLockIsReusedUntilCloseToItsExpiry(int status, double minutesLeft, bool mine, int requests)
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 var body = "{\"BoxId\":\"box1\",\"LockedBy\":\"ann\",\"LockExpires\":" + UnixIn(minutesLeft) + "}";
                 service.Reply(status, body);
@@ -44,7 +44,7 @@ namespace Mitatix.Tests.SharedServices
         [Fact]
         public async Task AReleasedMaskingLockIsAskedForAgain()
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 var body = "{\"LockExpires\":" + UnixIn(60) + "}";
                 service.Reply(201, body);
@@ -69,7 +69,7 @@ namespace Mitatix.Tests.SharedServices
         [InlineData(false, null, null, false, false)]
         public async Task ABoreholeLockCanBeUnlockedOnceItsTimeHasPassed(bool locked, double? minutesToUnlockable, bool? mine, bool canUnlock, bool canLock)
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 service.Reply(200, "{\"IsBoreholeLocked\":" + locked.ToString().ToLower() +
                                    (minutesToUnlockable == null ? "" : ",\"LockInaccessibleTime\":" + UnixIn(minutesToUnlockable.Value)) +
@@ -90,7 +90,7 @@ namespace Mitatix.Tests.SharedServices
         [Fact]
         public async Task BoreholeLockDataIsKeptForAMinuteUnlessForcedOrSaved()
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 service.Reply(200, "{\"IsBoreholeLocked\":false,\"IsMine\":true}");
                 service.Reply(200, "{\"IsBoreholeLocked\":false,\"IsMine\":true}");

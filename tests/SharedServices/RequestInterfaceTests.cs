@@ -23,7 +23,7 @@ namespace Mitatix.Tests.SharedServices
         [InlineData("/clientresources//v1/client", "/clientresources/v1/client")]
         public async Task RelativePathsAreJoinedToTheEndpoint(string relativePath, string expectedPath)
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 service.Reply(200, "[\"a\",\"b\"]");
                 var result = await service.Client().Request<List<string>>(relativePath);
@@ -38,7 +38,7 @@ namespace Mitatix.Tests.SharedServices
         [Fact]
         public async Task ASignedInRequestCarriesTheTokenAndTheModifiedDateAndAcceptsNotModified()
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 var token = Jwt(DateTime.UtcNow.AddHours(1));
                 var since = new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc);
@@ -63,7 +63,7 @@ namespace Mitatix.Tests.SharedServices
         [InlineData(new[] { 404 }, 1, typeof(HttpNotFound))]
         public async Task ServerErrorsAreRetriedOnce(int[] statuses, int expectedRequests, Type expectedException)
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 foreach (var status in statuses)
                     service.Reply(status, "\"done\"");

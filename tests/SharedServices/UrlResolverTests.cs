@@ -41,7 +41,7 @@ namespace Mitatix.Tests.SharedServices
         [MemberData(nameof(Calls))]
         public async Task EachModelAsksForItsResource(string expected, Func<IMicroServiceRequestInterface, Task> call)
         {
-            using (var service = new LoopbackService())
+            using (var service = new Loopback())
             {
                 service.Reply(200, expected.StartsWith("POST") ? "[\"started\"]" : "[]");
 

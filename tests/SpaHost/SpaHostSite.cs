@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using IXTADOR.Shared.Services.AuditTrail;
@@ -48,10 +47,7 @@ namespace Mitatix.Tests.SpaHost
 
         public SpaHostSite()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Host = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
-            probe.Stop();
+            Host = new Uri(Loopback.FreeUrl() + "/");
 
             // A borehole's state takes its class-mean library (unused here), and the QAQC update
             // action its quality store, from the program's IoC.

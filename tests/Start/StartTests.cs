@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Windows.Threading;
 using MicroServices;
 using Mitatix.App;
@@ -18,10 +16,7 @@ namespace Mitatix.Tests.Start
         public void TheStartShowsTheStartupScreenAndThenTheLogin()
         {
             var data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/MicroServices/data"));
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
-            probe.Stop();
+            var url = Loopback.FreeUrl();
 
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(data), SignInService.Load(data)))
             {
@@ -33,6 +28,8 @@ namespace Mitatix.Tests.Start
                     { "DataFolder", Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid()) },
                 });
 
+                // AutoMapper's static Mapper takes one Initialize a process; other tests' apps ran before.
+                AutoMapper.Mapper.Reset();
                 var presenter = Startup.Run(settings, null, () => { });
                 Assert.IsType<UpdateServiceReduxComponent>(presenter.Shown[0].Key);
 
