@@ -1,14 +1,16 @@
 // Stand-in for the program's REST micro-services: the documents they hold, kept in memory by path.
-// The rules (a path is the request path below the server's address, compared ignoring case):
+// The rules (a path is the request path below the server's address, compared ignoring case; the rules of
+// particular services are in ServiceRules.cs):
 // - A path holds one document. A document that is a JSON array is a collection: its elements are items,
-//   addressed as "<collection path>/<their _id>".
+//   addressed as "<collection path>/<their _id>" (also when the collection is itself an item's field).
 // - GET answers the document at the path, or the item of the collection one level up. On a collection,
 //   "$filter=eq(a.b,value)" (also ne, and, or, not) and plain "name=value" parameters pick the items
 //   (a plain parameter only tests items that have that field). 304 when the caller's X-Date-Modified
 //   is not older than the document.
-// - POST to a collection adds the body as an item (given a new _id when it has none) and answers it;
-//   POST or PUT to an item merges the body's fields into it; to a path holding nothing stores the body
-//   there (as an item of the collection one level up when there is one). An empty POST stores nothing.
+// - POST to a collection adds the body as an item (given a new _id when it has none; merged into the item
+//   with its _id when there is one) and answers it; POST or PUT to an item merges the body's fields into
+//   it; to a path holding nothing stores the body there (as an item of the collection one level up when
+//   there is one). An empty POST (start a job, generate a product) stores nothing and answers [].
 // - POST or PUT to ".../lock" takes the lock for the caller (lockedBy, lockExpires in Unix seconds, an
 //   hour ahead): 201, or 403 with the lock while another user holds it; POST ".../lock/release" drops it.
 // - DELETE removes the document or the item; with a JSON body on a collection it removes the items that
@@ -47,7 +49,7 @@ namespace MicroServices
         }
     }
 
-    public class DocumentStore
+    public partial class DocumentStore
     {
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         private static readonly TimeSpan LockLifetime = TimeSpan.FromHours(1);
@@ -108,10 +110,12 @@ namespace MicroServices
 
         public static long UnixMilliseconds(DateTime utc) => (long)(utc - Epoch).TotalMilliseconds;
 
-        public Reply Get(string path, string query, double? callerModifiedMs)
+        public Reply Get(string path, string query, double? callerModifiedMs, JObject user)
         {
             lock (_gate)
             {
+                var byRule = GetByRule(path, DateTime.UtcNow);
+                if (byRule != null) return byRule;
                 var found = Find(path);
                 if (found == null) return NotFound(path);
                 if (callerModifiedMs.HasValue && callerModifiedMs.Value + 0.5 >= UnixMilliseconds(found.Document.Modified))
@@ -119,19 +123,30 @@ namespace MicroServices
                     return new Reply(304, null, found.Document.Modified);
                 }
                 if (found.Document.Raw != null) return new Reply(200, null, found.Document.Modified) { Raw = found.Document };
-                return new Reply(200, Select(found.Item, query), found.Document.Modified);
+                return new Reply(200, View(Select(found.Item, query), user), found.Document.Modified);
             }
         }
 
-        public Reply Put(string path, Document body, string user) => Save(path, body, user, isPost: false);
+        /// <summary>Whether the path holds a file that is not JSON (e.g. an image below storage/).</summary>
+        public bool HoldsFile(string path)
+        {
+            lock (_gate)
+            {
+                return _documents.TryGetValue(NormalizePath(path), out var document) && document.Raw != null;
+            }
+        }
 
-        public Reply Post(string path, Document body, string user) => Save(path, body, user, isPost: true);
+        public Reply Put(string path, Document body, JObject user) => Save(path, body, user, isPost: false);
 
-        private Reply Save(string path, Document body, string user, bool isPost)
+        public Reply Post(string path, Document body, JObject user) => Save(path, body, user, isPost: true);
+
+        private Reply Save(string path, Document body, JObject user, bool isPost)
         {
             lock (_gate)
             {
                 var now = DateTime.UtcNow;
+                var byRule = SaveByRule(path, body, user, isPost, now);
+                if (byRule != null) return byRule;
                 var segments = path.Split('/');
                 var last = segments[segments.Length - 1];
 
@@ -146,12 +161,13 @@ namespace MicroServices
 
                 if (last.Equals("lock", StringComparison.OrdinalIgnoreCase))
                 {
-                    return TakeLock(path, body, user, now, isPost);
+                    return TakeLock(path, body, (string)user["username"], now, isPost);
                 }
 
                 if (body.Raw != null)
                 {
                     _documents[path] = new Document { Raw = body.Raw, ContentType = body.ContentType, Modified = now };
+                    Uploaded(path, now);
                     return new Reply(200, new JObject(), now);
                 }
 
@@ -159,7 +175,7 @@ namespace MicroServices
                 if (body.Json == null)
                 {
                     // An empty POST (start a job, generate a product) stores nothing.
-                    return new Reply(200, found?.Item?.DeepClone() ?? new JArray(), found?.Document.Modified ?? now);
+                    return new Reply(200, new JArray(), now);
                 }
 
                 if (isPost && found != null && found.Collection == null && found.Item is JArray collection)
@@ -167,13 +183,10 @@ namespace MicroServices
                     var added = new JArray();
                     foreach (var item in body.Json is JArray many ? many.ToList() : new List<JToken> { body.Json })
                     {
-                        var copy = item.DeepClone();
-                        if (copy is JObject o && string.IsNullOrEmpty((string)o["_id"])) o["_id"] = NewId();
-                        collection.Add(copy);
-                        added.Add(copy);
+                        added.Add(Add(path, collection, item, user));
                     }
                     found.Document.Modified = now;
-                    return new Reply(200, body.Json is JArray ? added.DeepClone() : added[0].DeepClone(), now);
+                    return new Reply(200, body.Json is JArray || AnswersList(path) ? added.DeepClone() : added[0].DeepClone(), now);
                 }
 
                 return new Reply(200, Store(path, found, body.Json, now).DeepClone(), now);
@@ -194,6 +207,7 @@ namespace MicroServices
             update = (JObject)update.DeepClone();
             SetField(update, "lockedBy", user);
             SetField(update, "lockExpires", (long)(now + LockLifetime - Epoch).TotalSeconds);
+            IdsOf(path, update);
             return new Reply(isPost ? 201 : 200, Store(path, found, update, now).DeepClone(), now);
         }
 
@@ -202,6 +216,8 @@ namespace MicroServices
             lock (_gate)
             {
                 var now = DateTime.UtcNow;
+                var byRule = DeleteByRule(path, body, now);
+                if (byRule != null) return byRule;
                 var found = Find(path);
                 if (found == null) return NotFound(path);
 
@@ -235,19 +251,45 @@ namespace MicroServices
                 return new Found { Key = path, Document = document, Item = document.Json };
             }
             var cut = path.LastIndexOf('/');
-            if (cut > 0 && _documents.TryGetValue(path.Substring(0, cut), out var parent) && parent.Json is JArray collection)
+            var parent = cut > 0 ? Find(path.Substring(0, cut)) : null;
+            var field = parent?.Item is JObject owner ? FieldOfPath(owner, path.Substring(cut + 1)) : null;
+            if (field != null) return new Found { Key = path, Document = parent.Document, Item = field };
+            if (parent?.Item is JArray collection)
             {
                 var id = path.Substring(cut + 1);
                 var item = collection.FirstOrDefault(i => i is JObject o && string.Equals((string)o["_id"], id, StringComparison.OrdinalIgnoreCase));
-                if (item != null) return new Found { Key = path, Document = parent, Collection = collection, Item = item };
+                if (item != null) return new Found { Key = path, Document = parent.Document, Collection = collection, Item = item };
             }
             return null;
+        }
+
+        /// <summary>Adds an item to a collection (or merges it into the item with its _id); returns what is held.</summary>
+        private JToken Add(string path, JArray collection, JToken item, JObject user)
+        {
+            var copy = item.DeepClone();
+            if (!(copy is JObject o))
+            {
+                collection.Add(copy);
+                return copy;
+            }
+            var id = (string)o["_id"];
+            if (collection.FirstOrDefault(i => i is JObject e && !string.IsNullOrEmpty(id) && string.Equals((string)e["_id"], id, StringComparison.OrdinalIgnoreCase)) is JObject existing)
+            {
+                Identify(o);
+                existing.Merge(o, MergeSettings);
+                return existing;
+            }
+            Complete(path, o, user);
+            if (string.IsNullOrEmpty((string)o["_id"])) o["_id"] = NewId();
+            collection.Add(o);
+            return o;
         }
 
         /// <summary>Merges into what the path names, or stores the body there; returns what is stored.</summary>
         private JToken Store(string path, Found found, JToken body, DateTime now)
         {
             body = body.DeepClone();
+            if (body is JObject identified) Identify(identified);
             if (found != null && found.Item is JObject existing && body is JObject fields)
             {
                 existing.Merge(fields, MergeSettings);
@@ -405,7 +447,7 @@ namespace MicroServices
 
         #endregion
 
-        private static string ContentTypeOf(string file)
+        public static string ContentTypeOf(string file)
         {
             switch (Path.GetExtension(file).ToLowerInvariant())
             {

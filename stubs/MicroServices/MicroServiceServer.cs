@@ -13,9 +13,19 @@
 // Paths compare ignoring case; empty segments and a trailing "/" are dropped; the query string only
 // filters (see DocumentStore). Files that are not JSON are served under their own name. The files are
 // read once at start; what is written afterwards is kept in memory only. data/security/v1/account.json
-// is the sign-in account and is never served.
+// holds the sign-in accounts and is never served (see SignInService).
 //
-// Every request but the sign-in needs "Authorization: Bearer <token from the sign-in>" (else 401).
+// Every request but the sign-in service's (security/...) and storage links needs
+// "Authorization: Bearer <token from the sign-in>" (else 401); the new-password call takes the token
+// that the one-time code was answered with.
+// Storage: files below data/storage/ are reached without a token, through links signed by this server
+// (as a storage service's pre-signed links are): "<url>storage/...?expires=<Unix seconds>&signature=..."
+// for one method (GET or PUT), valid for an hour; anything else there is 403.
+// - A GET of a document whose whole content is a JSON string naming a stored file ("storage/images/a.png",
+//   relative to --data) answers, as text/plain, a GET link to that file (how image products are fetched).
+// - A PUT to "jobmanager/v1/import/.../boreholejob/{job}/boxjob/{boxJob}/url" answers {"uploadUrl": a PUT
+//   link to storage/uploads/{job}/{boxJob}.<type from the body's contentType>, "s3Key", "expiresInSeconds"};
+//   the link takes the file's bytes (see DocumentStore's job rules for what that does to the job).
 // Answers are JSON (application/json) and carry X-Date-Modified (Unix milliseconds of the document's last
 // change); a GET whose X-Date-Modified (Unix seconds or milliseconds) is not older gets 304 without a body.
 // Failures answer 4xx/5xx with {"code", "status", "title", "detail"}, the shape of ProblemDetailsDTO.
@@ -23,7 +33,9 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -36,7 +48,10 @@ namespace MicroServices
         private readonly string _basePath;
         private readonly DocumentStore _store;
         private readonly SignInService _signIn;
+        private readonly byte[] _linkKey = Guid.NewGuid().ToByteArray();
         private Thread _loop;
+        private static readonly TimeSpan LinkLifetime = TimeSpan.FromHours(1);
+        private static readonly Regex UploadUrl = new Regex("^jobmanager/v1/import/.+/boreholejob/([^/]+)/boxjob/([^/]+)/url$", RegexOptions.IgnoreCase);
 
         public MicroServiceServer(string prefix, DocumentStore store, SignInService signIn)
         {
@@ -106,17 +121,13 @@ namespace MicroServices
 
         private Reply Answer(HttpListenerRequest request, string path)
         {
-            if (path.Equals(SignInService.SignInPath, StringComparison.OrdinalIgnoreCase))
-            {
-                if (request.HttpMethod != "POST") return Refuse(405, "Method Not Allowed", "sign in with POST");
-                var answer = _signIn.SignIn(ReadBody(request).Json);
-                return answer == null
-                    ? Refuse(401, "Unauthorized", "unknown username or wrong password")
-                    : new Reply(200, answer, DateTime.UtcNow);
-            }
             if (path.StartsWith("security/", StringComparison.OrdinalIgnoreCase))
             {
-                return Refuse(404, "Not Found", "the sign-in stand-in only offers " + SignInService.SignInPath);
+                return AnswerSignIn(request, path);
+            }
+            if (path.StartsWith("storage/", StringComparison.OrdinalIgnoreCase))
+            {
+                return AnswerStorage(request, path);
             }
 
             var user = _signIn.VerifyBearer(request.Headers["Authorization"]);
@@ -125,15 +136,90 @@ namespace MicroServices
             switch (request.HttpMethod)
             {
                 case "GET":
-                    return _store.Get(path, request.Url.Query, ModifiedMilliseconds(request.Headers["X-Date-Modified"]));
+                    var reply = _store.Get(path, request.Url.Query, ModifiedMilliseconds(request.Headers["X-Date-Modified"]), user);
+                    var file = (reply.Json as JValue)?.Value as string;
+                    if (file == null || !_store.HoldsFile(file)) return reply;
+                    return new Reply(200, null, reply.Modified) { Raw = new Document { ContentType = "text/plain; charset=utf-8", Raw = Encoding.UTF8.GetBytes(Link(request, file, "GET")) } };
                 case "PUT":
-                    return _store.Put(path, ReadBody(request), user);
+                    var uploadUrl = UploadUrl.Match(path);
+                    if (!uploadUrl.Success) return _store.Put(path, ReadBody(request), user);
+                    var key = _store.UploadKey(uploadUrl.Groups[1].Value, uploadUrl.Groups[2].Value, (string)ReadBody(request).Json?["contentType"]);
+                    return key == null
+                        ? Refuse(404, "Not Found", "no such box job: " + path)
+                        : new Reply(200, new JObject { ["uploadUrl"] = Link(request, key, "PUT"), ["s3Key"] = key, ["expiresInSeconds"] = (int)LinkLifetime.TotalSeconds }, DateTime.UtcNow);
                 case "POST":
                     return _store.Post(path, ReadBody(request), user);
                 case "DELETE":
                     return _store.Delete(path, ReadBody(request));
                 default:
                     return Refuse(405, "Method Not Allowed", request.HttpMethod + " is not offered");
+            }
+        }
+
+        private Reply AnswerSignIn(HttpListenerRequest request, string path)
+        {
+            if (request.HttpMethod != "POST") return Refuse(405, "Method Not Allowed", "the sign-in service takes POST");
+            var body = ReadBody(request).Json;
+            if (path.Equals(SignInService.SignInPath, StringComparison.OrdinalIgnoreCase))
+            {
+                var answer = _signIn.SignIn(body);
+                return answer == null
+                    ? Refuse(401, "Unauthorized", "unknown username or wrong password")
+                    : new Reply(200, answer, DateTime.UtcNow);
+            }
+            if (path.Equals(SignInService.ResetRequestPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return _signIn.RequestReset(body)
+                    ? new Reply(200, new JObject(), DateTime.UtcNow)
+                    : Refuse(404, "Not Found", "no account has that e-mail");
+            }
+            if (path.Equals(SignInService.ResetCodePath, StringComparison.OrdinalIgnoreCase))
+            {
+                var answer = _signIn.ConfirmCode(body);
+                return answer == null
+                    ? Refuse(401, "Unauthorized", "wrong or used one-time code")
+                    : new Reply(200, answer, DateTime.UtcNow);
+            }
+            if (path.Equals(SignInService.NewPasswordPath, StringComparison.OrdinalIgnoreCase))
+            {
+                var user = _signIn.VerifyBearer(request.Headers["Authorization"]);
+                if (user == null) return Refuse(401, "Unauthorized", "confirm the one-time code first");
+                return _signIn.SetPassword(user, body)
+                    ? new Reply(200, new JObject(), DateTime.UtcNow)
+                    : Refuse(400, "Bad Request", "the new password is empty or not confirmed");
+            }
+            return Refuse(404, "Not Found", "the sign-in stand-in offers no " + path);
+        }
+
+        /// <summary>A storage file through a signed link: GET answers its bytes, PUT stores them.</summary>
+        private Reply AnswerStorage(HttpListenerRequest request, string path)
+        {
+            var expires = request.QueryString["expires"] ?? "";
+            if (!long.TryParse(expires, out var until) || until < DateTimeOffset.UtcNow.ToUnixTimeSeconds()
+                || request.QueryString["signature"] != Signature(request.HttpMethod, path, expires))
+            {
+                return Refuse(403, "Forbidden", "not a valid signed link for " + request.HttpMethod);
+            }
+            if (request.HttpMethod == "GET") return _store.Get(path, null, null, null);
+            var body = ReadBody(request, raw: true);
+            body.ContentType = body.ContentType ?? DocumentStore.ContentTypeOf(path);
+            return _store.Put(path, body, null);
+        }
+
+        /// <summary>A link on the address the caller used, signed for one method.</summary>
+        private string Link(HttpListenerRequest request, string file, string method)
+        {
+            var expires = (DateTimeOffset.UtcNow + LinkLifetime).ToUnixTimeSeconds().ToString(CultureInfo.InvariantCulture);
+            return request.Url.GetLeftPart(UriPartial.Authority) + _basePath + file
+                + "?expires=" + expires + "&signature=" + Signature(method, DocumentStore.NormalizePath(file), expires);
+        }
+
+        private string Signature(string method, string path, string expires)
+        {
+            using (var hmac = new HMACSHA256(_linkKey))
+            {
+                return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(method + " " + path.ToLowerInvariant() + " " + expires)))
+                    .TrimEnd('=').Replace('+', '-').Replace('/', '_');
             }
         }
 
@@ -151,8 +237,8 @@ namespace MicroServices
             return value > 1.0e12 ? value : value * 1000;
         }
 
-        /// <summary>The request body: JSON when it reads as JSON, else kept as it came; empty gives neither.</summary>
-        private static Document ReadBody(HttpListenerRequest request)
+        /// <summary>The request body: JSON when it reads as JSON (unless raw), else kept as it came; empty gives neither.</summary>
+        private static Document ReadBody(HttpListenerRequest request, bool raw = false)
         {
             byte[] bytes;
             using (var buffer = new MemoryStream())
@@ -162,9 +248,9 @@ namespace MicroServices
             }
             var body = new Document { ContentType = request.ContentType, Modified = DateTime.UtcNow };
             var text = Encoding.UTF8.GetString(bytes);
-            if (text.Trim().Length == 0) return body;
+            if (!raw && text.Trim().Length == 0) return body;
             var contentType = request.ContentType ?? "";
-            if (contentType.Length == 0 || contentType.Contains("json") || contentType.StartsWith("text/"))
+            if (!raw && (contentType.Length == 0 || contentType.Contains("json") || contentType.StartsWith("text/")))
             {
                 try
                 {

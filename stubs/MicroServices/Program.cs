@@ -44,7 +44,7 @@ namespace MicroServices
                 Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
                 server.Start();
                 Console.WriteLine($"micro-services stand-in listening on {url} with {store.Count} documents from {Path.GetFullPath(data)}");
-                Console.WriteLine($"sign-in account: {signIn.Username}; stop with Ctrl+C");
+                Console.WriteLine($"sign-in accounts: {string.Join(", ", signIn.Usernames)}; stop with Ctrl+C");
                 stop.WaitOne();
             }
             return 0;

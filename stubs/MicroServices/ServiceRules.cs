@@ -1,0 +1,300 @@
+// Stand-in for the program's REST micro-services: the rules of particular services, by the shape of the
+// path ({p} is any one segment), on top of the general ones in DocumentStore.cs. Each answers a call the
+// way its caller in the program reads it.
+// Writes answered as their callers read them
+// - POST to ".../boxDepthPoint" (a box's depth points) or ".../grouping" (a project's borehole groups)
+//   answers a list holding the saved item.
+// - A report interval list, read at "<p>/all-intervals", is written at "<p>" (a borehole's:
+//   filemanagement/v1/reportInterval/projectId/{p}/boreholeId/{b}; the project's: .../projectId/{p}):
+//   POST adds the body to it, DELETE with a body removes the matching items; both answer the whole list.
+// Locks
+// - A lock (".../lock") carries the ids its path names: "box/{id}" as boxId, "borehole/{id}" as
+//   boreholeId, "project/{id}" as projectId.
+// - Editing rights: a POST whose body has isProjectLocked or isBoreholeLocked sets such a lock (the
+//   project's mineral lock boreholemetadata/v1/lock/mineral/project/{p}, the spectral-classification
+//   locks below boreholemetadata/v1/lock/spectralClassification/project/{p}, a borehole's segment editing
+//   .../boreholeEditComplete/project/{p}/borehole/{b}/segments): false gives the caller the editing rights
+//   (unlockedBy, automaticLockTime an hour ahead), true gives them up (lockedBy); isComplete and
+//   unlockReason are kept. 201 with the lock, or 403 with it while another account has the rights.
+//   Rights not given up end at automaticLockTime: the lock reads locked again.
+//   A lock at "<p>/borehole/{b}" is also the item for boreholeId {b} of the list of locks at "<p>".
+// - Such a lock, read or written (also as an item of a list), answers isMine: whether the caller has its
+//   editing rights.
+// What the service fills in
+// - POST clientresources/v1/shares: shareUrl (the program's launch link for the project and borehole,
+//   com.ralletec.mitatix://projectId/{p}/boreholeId/{b}), createdBy {_id, email} (the caller),
+//   projectName and boreholeName (from clientresources/v1/project/{p} and .../project/{p}/borehole/{b}).
+// - POST ".../workspace": accessControl.owner is the caller {_id, email, firstName, lastName}.
+// - PUT ".../borehole/{b}/units" sets the body's fields (inFeet) on that borehole, in every spelling it
+//   carries them (the boreholes hold inFeet and infeet).
+// - An object stored by POST or PUT gives the annotation definitions (annotationDefinitions) and the
+//   annotations (annotations) it lists an _id where they have none.
+// Annotation group instances (boreholemetadata/v1/annotation/project/{p}/borehole/{b}/annotationgroups/{g})
+// - are keyed by their annotationGroupId: one POSTed without an _id is given it;
+// - a group {g} defined at .../project/{p}/annotationgroups has an instance on every borehole: reading,
+//   writing or deleting it adds it, without annotations, where the borehole holds none;
+// - ".../annotationgroups/{g}/instances" is the instance's annotations (their items by _id).
+// Photo upload jobs (jobmanager)
+// - POST jobmanager/v1/import/client/{c}/project/{p}/sensor/{s}/filetype/{f}/boreholejob with the import
+//   request creates job {j} (held at jobmanager/v1/job/{j}) and answers it: _id and boreholeJobId {j},
+//   status "pending", createdBy, dateCreated, and for each box of the request a sub-job (_id and boxJobId
+//   the box's boxJobId) with status "pending".
+// - GET jobmanager/v1/job/client/{c}/project/{p}/boreholejob/{j} answers [that job].
+// - The bytes PUT at a sub-job's upload link (storage/uploads/{j}/{boxJob}.{ext}, see MicroServiceServer)
+//   make it "complete" (completedDate); a pending job is "complete" once none of its sub-jobs is pending.
+// - DELETE jobmanager/v1/job/{id} cancels that job or sub-job ("cancelled"; a job's sub-jobs with it,
+//   but those complete) and answers the job.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+
+namespace MicroServices
+{
+    public partial class DocumentStore
+    {
+        private const string LaunchLink = "com.ralletec.mitatix://";
+        private const string JobPath = "jobmanager/v1/job/";
+        private static readonly Regex IntervalList = new Regex("^filemanagement/v1/reportInterval/projectId/[^/]+(/boreholeId/[^/]+)?$", RegexOptions.IgnoreCase);
+        private static readonly Regex Units = new Regex("^(.+/borehole/[^/]+)/units$", RegexOptions.IgnoreCase);
+        private static readonly Regex GroupInstances = new Regex("/project/[^/]+/borehole/[^/]+/annotationgroups$", RegexOptions.IgnoreCase);
+        private static readonly Regex GroupInstance = new Regex("^(.+/project/([^/]+))/borehole/([^/]+)/annotationgroups/([^/]+)", RegexOptions.IgnoreCase);
+        private static readonly Regex ImportJob = new Regex("^jobmanager/v1/import/client/([^/]+)/project/([^/]+)/sensor/([^/]+)/filetype/([^/]+)/boreholejob$", RegexOptions.IgnoreCase);
+        private static readonly Regex ImportStatus = new Regex("^jobmanager/v1/job/client/[^/]+/project/[^/]+/boreholejob/([^/]+)$", RegexOptions.IgnoreCase);
+        private static readonly Regex Upload = new Regex("^storage/uploads/([^/]+)/([^/.]+)", RegexOptions.IgnoreCase);
+        private static readonly Regex ListedLock = new Regex("^(.+)/borehole/([^/]+)$", RegexOptions.IgnoreCase);
+        private static readonly string[] RightsFields = { "isProjectLocked", "isBoreholeLocked" };
+
+        private Reply GetByRule(string path, DateTime now)
+        {
+            AddGroupInstance(path, now);
+            var status = ImportStatus.Match(path);
+            if (!status.Success) return null;
+            var job = Find(JobPath + status.Groups[1].Value);
+            return job == null ? NotFound(path) : new Reply(200, new JArray(job.Item.DeepClone()), job.Document.Modified);
+        }
+
+        private Reply SaveByRule(string path, Document body, JObject user, bool isPost, DateTime now)
+        {
+            AddGroupInstance(path, now);
+            var request = body.Json as JObject;
+            var rights = request == null ? null : RightsFields.FirstOrDefault(f => request.GetValue(f, StringComparison.OrdinalIgnoreCase) != null);
+            if (isPost && rights != null) return SetRights(path, request, rights, user, now);
+            if (isPost && request != null && IntervalList.IsMatch(path))
+            {
+                if (!(Find(path + "/all-intervals")?.Item is JArray)) _documents[path + "/all-intervals"] = new Document { Json = new JArray() };
+                var list = Find(path + "/all-intervals");
+                Add(path, (JArray)list.Item, request, user);
+                list.Document.Modified = now;
+                return new Reply(200, list.Item.DeepClone(), now);
+            }
+            var units = Units.Match(path);
+            if (!isPost && request != null && units.Success)
+            {
+                if (!(Find(units.Groups[1].Value)?.Item is JObject borehole)) return NotFound(units.Groups[1].Value);
+                foreach (var field in request.Properties())
+                {
+                    var spellings = borehole.Properties().Where(p => p.Name.Equals(field.Name, StringComparison.OrdinalIgnoreCase)).ToList();
+                    if (spellings.Count == 0) borehole[field.Name] = field.Value.DeepClone();
+                    foreach (var spelling in spellings) spelling.Value = field.Value.DeepClone();
+                }
+                Find(units.Groups[1].Value).Document.Modified = now;
+                return new Reply(200, borehole.DeepClone(), now);
+            }
+            var import = ImportJob.Match(path);
+            if (!isPost || request == null || !import.Success) return null;
+
+            var id = NewId();
+            var job = new JObject
+            {
+                ["_id"] = id, ["boreholeJobId"] = id, ["clientId"] = import.Groups[1].Value, ["projectId"] = import.Groups[2].Value,
+                ["sensorId"] = int.Parse(import.Groups[3].Value), ["fileTypeId"] = int.Parse(import.Groups[4].Value), ["importType"] = "interactive",
+                ["status"] = "pending", ["createdBy"] = user["username"], ["dateCreated"] = (long)(now - Epoch).TotalSeconds,
+                ["boreholeId"] = FieldOf(request, "boreholeId"),
+            };
+            job["boxes"] = new JArray(((FieldOf(request, "boxes") as JArray) ?? new JArray()).Select(box =>
+            {
+                var subJob = (JObject)job.DeepClone();
+                subJob.Remove("boxes");
+                subJob.Remove("boreholeId");
+                subJob["_id"] = subJob["boxJobId"] = (string)FieldOf(box, "boxJobId") ?? NewId();
+                foreach (var name in new[] { "boxId", "boxNumber", "boxName", "boxStart", "boxEnd" }) subJob[name] = FieldOf(box, name);
+                return subJob;
+            }));
+            _documents[JobPath + id] = new Document { Json = job, Modified = now };
+            return new Reply(200, job.DeepClone(), now);
+        }
+
+        private Reply DeleteByRule(string path, Document body, DateTime now)
+        {
+            AddGroupInstance(path, now);
+            if (body.Json is JObject pattern && IntervalList.IsMatch(path))
+            {
+                var list = Find(path + "/all-intervals");
+                if (!(list?.Item is JArray intervals)) return new Reply(200, new JArray(), now);
+                foreach (var item in intervals.Where(i => Matches(i, pattern)).ToList()) item.Remove();
+                list.Document.Modified = now;
+                return new Reply(200, intervals.DeepClone(), now);
+            }
+            if (!path.StartsWith(JobPath, StringComparison.OrdinalIgnoreCase) || path.IndexOf('/', JobPath.Length) >= 0) return null;
+
+            var id = path.Substring(JobPath.Length);
+            var job = Jobs().FirstOrDefault(j => string.Equals((string)j.Json["_id"], id, StringComparison.OrdinalIgnoreCase)
+                                                 || j.Json["boxes"]?.Any(b => string.Equals((string)b["_id"], id, StringComparison.OrdinalIgnoreCase)) == true);
+            if (job == null) return NotFound(path);
+            var whole = string.Equals((string)job.Json["_id"], id, StringComparison.OrdinalIgnoreCase);
+            if (whole) job.Json["status"] = "cancelled";
+            foreach (var box in job.Json["boxes"].Where(b => whole ? (string)b["status"] != "complete" : string.Equals((string)b["_id"], id, StringComparison.OrdinalIgnoreCase)))
+            {
+                box["status"] = "cancelled";
+            }
+            job.Modified = now;
+            return new Reply(200, job.Json.DeepClone(), now);
+        }
+
+        /// <summary>The storage key a sub-job's file is uploaded to, or null when there is no such sub-job.</summary>
+        public string UploadKey(string jobId, string boxJobId, string contentType)
+        {
+            lock (_gate)
+            {
+                var job = Find(JobPath + jobId)?.Item;
+                if (job?["boxes"]?.Any(b => string.Equals((string)b["_id"], boxJobId, StringComparison.OrdinalIgnoreCase)) != true) return null;
+                return $"storage/uploads/{jobId}/{boxJobId}.{(contentType ?? "image/jpeg").Split('/').Last()}";
+            }
+        }
+
+        private void Uploaded(string path, DateTime now)
+        {
+            var upload = Upload.Match(path);
+            var job = upload.Success ? Find(JobPath + upload.Groups[1].Value) : null;
+            var box = job?.Item["boxes"]?.FirstOrDefault(b => string.Equals((string)b["_id"], upload.Groups[2].Value, StringComparison.OrdinalIgnoreCase));
+            if (box == null) return;
+            box["status"] = "complete";
+            box["completedDate"] = (long)(now - Epoch).TotalSeconds;
+            if ((string)job.Item["status"] == "pending" && job.Item["boxes"].All(b => (string)b["status"] != "pending")) job.Item["status"] = "complete";
+            job.Document.Modified = now;
+        }
+
+        private IEnumerable<Document> Jobs()
+            => _documents.Where(d => d.Key.StartsWith(JobPath, StringComparison.OrdinalIgnoreCase) && d.Value.Json is JObject).Select(d => d.Value);
+
+        private Reply SetRights(string path, JObject request, string field, JObject user, DateTime now)
+        {
+            var name = (string)user["username"];
+            var found = Find(path);
+            var current = View(found?.Item, null) as JObject;
+            var holder = (bool?)current?.GetValue(field, StringComparison.OrdinalIgnoreCase) == false ? (string)current.GetValue("unlockedBy", StringComparison.OrdinalIgnoreCase) : null;
+            if (holder != null && !holder.Equals(name, StringComparison.OrdinalIgnoreCase))
+            {
+                return new Reply(403, View(found.Item, user), found.Document.Modified);
+            }
+            var locked = (bool)request.GetValue(field, StringComparison.OrdinalIgnoreCase);
+            var update = new JObject { [field] = locked };
+            foreach (var kept in new[] { "isComplete", "unlockReason" })
+            {
+                if (request.GetValue(kept, StringComparison.OrdinalIgnoreCase) is JToken value) update[kept] = value;
+            }
+            update[locked ? "lockedBy" : "unlockedBy"] = name;
+            if (!locked) update["automaticLockTime"] = (long)(now + LockLifetime - Epoch).TotalSeconds;
+            var stored = (JObject)Store(path, found, update, now);
+            var listed = ListedLock.Match(path);
+            var list = listed.Success ? Find(listed.Groups[1].Value) : null;
+            var item = (list?.Item as JArray)?.OfType<JObject>().FirstOrDefault(i => string.Equals((string)FieldOf(i, "boreholeId"), listed.Groups[2].Value, StringComparison.OrdinalIgnoreCase));
+            if (item != null)
+            {
+                item.Merge(update, MergeSettings);
+                list.Document.Modified = now;
+            }
+            foreach (var held in new[] { stored, item }.Where(h => h != null && locked)) RemoveFields(held, "unlockedBy", "automaticLockTime");
+            return new Reply(201, View(stored, user), now);
+        }
+
+        /// <summary>Editing-rights locks as the caller sees them: expired rights read locked, isMine set; anything else as it is.</summary>
+        private static JToken View(JToken json, JObject user)
+        {
+            if (json is JArray list) return new JArray(list.Select(i => View(i, user)));
+            var field = json is JObject o ? RightsFields.FirstOrDefault(f => o.GetValue(f, StringComparison.OrdinalIgnoreCase) != null) : null;
+            if (field == null) return json;
+            var view = (JObject)json.DeepClone();
+            var until = (double?)view.GetValue("automaticLockTime", StringComparison.OrdinalIgnoreCase);
+            if (until != null && until <= (DateTime.UtcNow - Epoch).TotalSeconds)
+            {
+                SetField(view, field, true);
+                RemoveFields(view, "unlockedBy", "automaticLockTime");
+            }
+            var unlockedBy = (string)view.GetValue("unlockedBy", StringComparison.OrdinalIgnoreCase);
+            SetField(view, "isMine", (bool?)view.GetValue(field, StringComparison.OrdinalIgnoreCase) == false && unlockedBy != null
+                                     && unlockedBy.Equals((string)user?["username"], StringComparison.OrdinalIgnoreCase));
+            return view;
+        }
+
+        private static void RemoveFields(JObject item, params string[] names)
+        {
+            foreach (var property in item.Properties().Where(p => names.Contains(p.Name, StringComparer.OrdinalIgnoreCase)).ToList()) property.Remove();
+        }
+
+        /// <summary>Sets the ids a lock's path names ("box/{id}" as boxId, ...).</summary>
+        private static void IdsOf(string path, JObject item)
+        {
+            var segments = path.Split('/');
+            for (var i = 0; i + 1 < segments.Length; i++)
+            {
+                if (new[] { "box", "borehole", "project" }.Contains(segments[i], StringComparer.OrdinalIgnoreCase)) SetField(item, segments[i].ToLowerInvariant() + "Id", segments[i + 1]);
+            }
+        }
+
+        private static bool AnswersList(string path)
+            => path.EndsWith("/boxDepthPoint", StringComparison.OrdinalIgnoreCase) || path.EndsWith("/grouping", StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>Fills in what the service adds to a new item of the collection at the path.</summary>
+        private void Complete(string path, JObject item, JObject user)
+        {
+            Identify(item);
+            if (path.Equals("clientresources/v1/shares", StringComparison.OrdinalIgnoreCase))
+            {
+                var projectId = (string)FieldOf(item, "projectId");
+                var boreholeId = (string)FieldOf(item, "boreholeId");
+                item["shareUrl"] = LaunchLink + "projectId/" + projectId + (boreholeId == null ? "" : "/boreholeId/" + boreholeId);
+                item["createdBy"] = new JObject { ["_id"] = user["_id"], ["email"] = user["email"] };
+                item["projectName"] = Find("clientresources/v1/project/" + projectId)?.Item["projectName"];
+                item["boreholeName"] = boreholeId == null ? null : Find($"clientresources/v1/project/{projectId}/borehole/{boreholeId}")?.Item["boreholeName"];
+            }
+            else if (path.EndsWith("/workspace", StringComparison.OrdinalIgnoreCase))
+            {
+                var access = FieldOf(item, "accessControl") as JObject ?? new JObject();
+                SetField(access, "owner", new JObject { ["_id"] = user["_id"], ["email"] = user["email"], ["firstName"] = user["firstName"], ["lastName"] = user["lastName"] });
+                SetField(item, "accessControl", access);
+            }
+            else if (GroupInstances.IsMatch(path) && string.IsNullOrEmpty((string)item["_id"]))
+            {
+                item["_id"] = FieldOf(item, "annotationGroupId");
+            }
+        }
+
+        /// <summary>Gives the annotation definitions and annotations the item lists an _id where they have none.</summary>
+        private void Identify(JObject item)
+        {
+            foreach (var element in new[] { "annotationDefinitions", "annotations" }.Select(n => item.GetValue(n, StringComparison.OrdinalIgnoreCase)).OfType<JArray>().SelectMany(a => a).OfType<JObject>())
+            {
+                if (string.IsNullOrEmpty((string)element["_id"])) element["_id"] = NewId();
+            }
+        }
+
+        /// <summary>Adds a project's annotation group to a borehole, without annotations, where the path reaches it and the borehole has none.</summary>
+        private void AddGroupInstance(string path, DateTime now)
+        {
+            var instance = GroupInstance.Match(path);
+            if (!instance.Success || Find(instance.Value) != null || Find(instance.Groups[1].Value + "/annotationgroups/" + instance.Groups[4].Value) == null) return;
+            Store(instance.Value, null, new JObject
+            {
+                ["_id"] = instance.Groups[4].Value, ["annotationGroupId"] = instance.Groups[4].Value, ["projectId"] = instance.Groups[2].Value,
+                ["boreholeId"] = instance.Groups[3].Value, ["annotations"] = new JArray(),
+            }, now);
+        }
+
+        /// <summary>The field of an item that a path segment names: a group instance's "instances" are its annotations.</summary>
+        private static JToken FieldOfPath(JObject item, string segment)
+            => segment.Equals("instances", StringComparison.OrdinalIgnoreCase) ? item.GetValue("annotations", StringComparison.OrdinalIgnoreCase) as JArray : null;
+    }
+}
