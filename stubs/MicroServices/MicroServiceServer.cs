@@ -25,7 +25,7 @@
 //   relative to --data) answers, as text/plain, a GET link to that file (how image products are fetched).
 // - A PUT to "jobmanager/v1/import/.../boreholejob/{job}/boxjob/{boxJob}/url" answers {"uploadUrl": a PUT
 //   link to storage/uploads/{job}/{boxJob}.<type from the body's contentType>, "s3Key", "expiresInSeconds"};
-//   the link takes the file's bytes (see DocumentStore's job rules for what that does to the job).
+//   the link takes the file's bytes (see ServiceRules.cs for what that does to the job).
 // Answers are JSON (application/json) and carry X-Date-Modified (Unix milliseconds of the document's last
 // change); a GET whose X-Date-Modified (Unix seconds or milliseconds) is not older gets 304 without a body.
 // Failures answer 4xx/5xx with {"code", "status", "title", "detail"}, the shape of ProblemDetailsDTO.
@@ -162,31 +162,21 @@ namespace MicroServices
             var body = ReadBody(request).Json;
             if (path.Equals(SignInService.SignInPath, StringComparison.OrdinalIgnoreCase))
             {
-                var answer = _signIn.SignIn(body);
-                return answer == null
-                    ? Refuse(401, "Unauthorized", "unknown username or wrong password")
-                    : new Reply(200, answer, DateTime.UtcNow);
+                return Answered(_signIn.SignIn(body), 401, "Unauthorized", "unknown username or wrong password");
             }
             if (path.Equals(SignInService.ResetRequestPath, StringComparison.OrdinalIgnoreCase))
             {
-                return _signIn.RequestReset(body)
-                    ? new Reply(200, new JObject(), DateTime.UtcNow)
-                    : Refuse(404, "Not Found", "no account has that e-mail");
+                return Answered(_signIn.RequestReset(body) ? new JObject() : null, 404, "Not Found", "no account has that e-mail");
             }
             if (path.Equals(SignInService.ResetCodePath, StringComparison.OrdinalIgnoreCase))
             {
-                var answer = _signIn.ConfirmCode(body);
-                return answer == null
-                    ? Refuse(401, "Unauthorized", "wrong or used one-time code")
-                    : new Reply(200, answer, DateTime.UtcNow);
+                return Answered(_signIn.ConfirmCode(body), 401, "Unauthorized", "wrong or used one-time code");
             }
             if (path.Equals(SignInService.NewPasswordPath, StringComparison.OrdinalIgnoreCase))
             {
                 var user = _signIn.VerifyBearer(request.Headers["Authorization"]);
                 if (user == null) return Refuse(401, "Unauthorized", "confirm the one-time code first");
-                return _signIn.SetPassword(user, body)
-                    ? new Reply(200, new JObject(), DateTime.UtcNow)
-                    : Refuse(400, "Bad Request", "the new password is empty or not confirmed");
+                return Answered(_signIn.SetPassword(user, body) ? new JObject() : null, 400, "Bad Request", "the new password is empty or not confirmed");
             }
             return Refuse(404, "Not Found", "the sign-in stand-in offers no " + path);
         }
@@ -222,6 +212,10 @@ namespace MicroServices
                     .TrimEnd('=').Replace('+', '-').Replace('/', '_');
             }
         }
+
+        /// <summary>200 with the answer, or the refusal when there is none.</summary>
+        private static Reply Answered(JToken answer, int status, string title, string detail)
+            => answer != null ? new Reply(200, answer, DateTime.UtcNow) : Refuse(status, title, detail);
 
         private static Reply Refuse(int status, string title, string detail)
             => new Reply(status, DocumentStore.Problem(status, title, detail), DateTime.UtcNow);

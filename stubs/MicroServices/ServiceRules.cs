@@ -1,6 +1,6 @@
 // Stand-in for the program's REST micro-services: the rules of particular services, by the shape of the
-// path ({p} is any one segment), on top of the general ones in DocumentStore.cs. Each answers a call the
-// way its caller in the program reads it.
+// path ({x} is any one segment, <p> a path), on top of the general ones in DocumentStore.cs. Each answers
+// a call the way its caller in the program reads it.
 // Writes answered as their callers read them
 // - POST to ".../boxDepthPoint" (a box's depth points) or ".../grouping" (a project's borehole groups)
 //   answers a list holding the saved item.
