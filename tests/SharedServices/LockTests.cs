@@ -112,5 +112,33 @@ namespace Mitatix.Tests.SharedServices
                 Assert.DoesNotContain("unlockReason", requests[2].Item3);
             }
         }
+
+        /// <summary>
+        /// A lock held by another user is refused with 403 and that lock's data, which reaches the
+        /// caller as the holder's lock instead of an error.
+        /// </summary>
+        [Fact]
+        public async Task ALockHeldByAnotherUserAnswersItsHolder()
+        {
+            using (var service = new Loopback())
+            {
+                service.Reply(403, "{\"BoxId\":\"box3\",\"LockedBy\":\"ann\",\"LockExpires\":" + UnixIn(60) + "}");
+                service.Reply(403, "{\"IsBoreholeLocked\":true,\"LockedBy\":\"bob\",\"IsMine\":false}");
+                service.Reply(403, "{\"IsProjectLocked\":true,\"LockedBy\":\"cy\",\"IsMine\":false}");
+                var retriever = new RemoteAwsLockRetriever(service.Client());
+                var project = Guid.NewGuid().ToString("N");
+
+                var box = await (await retriever.GetMaskingLock("box3")).GetLockData(CancellationToken.None);
+                var borehole = await (await retriever.GetSegmentEditingLock(project, "bh1"))
+                    .SetLockData(new SegmentEditingBoreholeLockDataSaveFormat { isBoreholeLocked = true }, CancellationToken.None);
+                var projectLock = await (await retriever.GetProjectMineralLock(project))
+                    .SetLockData(new ProjectMineralLockDataSaveFormat { isProjectLocked = true }, CancellationToken.None);
+
+                Assert.Equal("ann", box.LockedBy);
+                Assert.False(box.IsMine);
+                Assert.Equal("bob", borehole.LockedBy);
+                Assert.Equal("cy", projectLock.LockedBy);
+            }
+        }
     }
 }

@@ -104,7 +104,7 @@ namespace IXTADOR.Shared.Services.Locks
         {
             string sendData = JsonConvert.SerializeObject(send, Formatting.None, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
             
-            using (var httpResponse = await _requestInterface.SaveData(_relativePath, sendData, null))
+            using (var httpResponse = await _requestInterface.SaveLockData(_relativePath, sendData, null))
             {
                 //Read in the response
                 var result = await ReadLockResponse(httpResponse);

@@ -35,7 +35,7 @@ namespace IXTADOR.Shared.Services.Locks
             // so callers always get at least that much remaining time.
             if (!IsLockActive())
             {
-                using (var httpResponse = await _microService.SaveData(_lockPath, "", null))
+                using (var httpResponse = await _microService.SaveLockData(_lockPath, "", null))
                 {
                     // An empty body leaves the previous lock data in place, which may be null on
                     // the first call.

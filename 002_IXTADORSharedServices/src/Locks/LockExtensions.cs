@@ -1,9 +1,29 @@
 using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
 
 namespace IXTADOR.Shared.Services.Locks
 {
     public static class LockExtensions
     {
+        /// <summary>
+        /// SaveData for a lock: SaveData throws on 403, whose body is the lock held by another
+        /// user, so that answer is handed back as the response for ReadLockResponse to read.
+        /// </summary>
+        internal static async Task<HttpResponseMessage> SaveLockData(this IMicroServiceRequestInterface microService, string relativePath, string jsonPayload, IDictionary<string, string> headers = null)
+        {
+            try
+            {
+                return await microService.SaveData(relativePath, jsonPayload, headers);
+            }
+            catch (HttpFailureResponse failure) when (failure.Code == HttpStatusCode.Forbidden)
+            {
+                return new HttpResponseMessage(failure.Code) { Content = new StringContent(failure.As<string>()) };
+            }
+        }
+
         /// <summary>
         /// A null record counts as not unlocked, while IsLocked returns null for it, so the two are
         /// not simple negations of each other.

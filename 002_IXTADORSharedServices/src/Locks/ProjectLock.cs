@@ -94,7 +94,7 @@ namespace IXTADOR.Shared.Services.Locks
                 {
                     NullValueHandling = NullValueHandling.Ignore
                 });
-            using (var httpResponse = await _requestInterface.SaveData(_relativePath, sendData))
+            using (var httpResponse = await _requestInterface.SaveLockData(_relativePath, sendData))
             {
                 var responseString = await ReadLockResponse(httpResponse);
                 if (!string.IsNullOrEmpty(responseString))
