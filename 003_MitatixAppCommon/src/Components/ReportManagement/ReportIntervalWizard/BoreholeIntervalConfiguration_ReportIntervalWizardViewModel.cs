@@ -270,7 +270,21 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
             }
         }
 
-        public double? Interval => Context.Interval;
+        public double? Interval
+        {
+            get => Context.Interval;
+            set
+            {
+                if (Context.Interval == value)
+                {
+                    return;
+                }
+
+                Context.Interval = value;
+                SetErrors();
+                RaisePropertyChanged(() => Interval);
+            }
+        }
         /// <summary>
         /// Reads Context.Interval, the same value as Interval.
         /// </summary>

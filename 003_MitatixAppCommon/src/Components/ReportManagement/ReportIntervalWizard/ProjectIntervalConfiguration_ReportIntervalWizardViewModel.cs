@@ -506,6 +506,15 @@ namespace Mitatix.App.Common.Components.ReportManagement.ReportIntervalWizard
 		public double? Interval
 		{
 			get => Context.Interval;
+			set
+			{
+				if (Context.Interval == value)
+					return;
+
+				Context.Interval = value;
+				SetErrors();
+				RaisePropertyChanged(() => Interval);
+			}
 		}
 		public double? SubInterval
 		{
