@@ -82,9 +82,11 @@ namespace Mitatix.App.Common.Components.Masking.BoxRotation.Actions
             }
 
             // Opening the dialog has to happen on the UI dispatcher. Box requests are already
-            // dispatched by then, so the dialog may open partway through the run.
-            await this._dispatcher.InvokeAsync(
-                () =>
+            // dispatched by then, so the dialog may open partway through the run. BeginInvoke is
+            // the form that Mono implements (it has no InvokeAsync).
+            this._dispatcher.BeginInvoke(
+                System.Windows.Threading.DispatcherPriority.Normal,
+                new Action(() =>
                     {
                         RotateBoreholeViewModel vm =
                             this._loader.LoadViewModel(
@@ -97,7 +99,7 @@ namespace Mitatix.App.Common.Components.Masking.BoxRotation.Actions
                         }
 
                         this._vm.ShowDialog(vm);
-                    });
+                    }));
         }
     }
 }
