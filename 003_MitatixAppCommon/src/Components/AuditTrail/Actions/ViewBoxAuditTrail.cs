@@ -27,8 +27,9 @@ namespace Mitatix.App.Common.Components.AuditTrail.Actions
         public override async Task Execute(Action<Message> dispatch, Func<AppState> getState, CancellationToken cancellationToken)
         {
             // Loading a view model and showing a dialog must run on the UI thread, so both go
-            // through the WPF dispatcher.
-            await _dispatcher.InvokeAsync((() =>
+            // through the WPF dispatcher. BeginInvoke is the form that Mono implements (it has no
+            // InvokeAsync).
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 // The "boxId" key must match the parameter name of BoxAuditTrailViewModel.Init for
                 // the loader to pass it.
