@@ -146,7 +146,7 @@ namespace IXTADOR.Shared.Services.MetaData
 
         private SegmentSaveFormat ConvertToSaveFormat(ISegment segment)
         {
-            var eSegmentToCreate = segment.UnsafeConvert<SegmentSaveFormat>();
+            var eSegmentToCreate = segment.UnsafeConvert<SegmentSaveFormat>(camelCase: true);
             // The pixel size is copied by hand after the general conversion, because the save
             // format spells the member pixelSizeMM while the segment exposes PixelSizeMm.
             eSegmentToCreate.pixelSizeMM = segment.PixelSizeMm;

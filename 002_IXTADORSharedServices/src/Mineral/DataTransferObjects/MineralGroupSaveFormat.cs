@@ -22,7 +22,7 @@ namespace IXTADOR.Shared.Services.Mineral.DataTransferObjects
         /// </summary>
         public static MineralGroupSaveFormat ToSaveFormat(this MineralGroup mineralGroup)
         {
-            var response = mineralGroup.UnsafeConvert<MineralGroupSaveFormat>();
+            var response = mineralGroup.UnsafeConvert<MineralGroupSaveFormat>(camelCase: true);
             response.r = mineralGroup.R.Value;
             response.g = mineralGroup.G.Value;
             response.b = mineralGroup.B.Value;
