@@ -91,6 +91,7 @@ namespace Mitatix.App.Common.ViewModels
                 return;
             }
 
+            Updating = true;
             Dispatch(ActionsCreator.UpdatePixelSize(_projectId, PixelSize));
         }
 

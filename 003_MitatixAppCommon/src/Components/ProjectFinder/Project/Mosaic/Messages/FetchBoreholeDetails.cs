@@ -105,16 +105,17 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages
             // This dereferences ColourRangeData without a null check, unlike ImageProducts above.
             // The state must always carry a ColourRangeData instance.
             var colourRangesTask = FetchColorRanges(dispatch, boreholeState.ColourRangeData.VersionedModifiedDate);
-            FetchPixelSize(projectState, _boreholeId);
-            // WhenAll never faults here because every task returns its exception instead of
-            // throwing. The result array holds one entry per task, and null means that task
-            // succeeded.
+            var pixelSizeTask = FetchPixelSize(projectState, _boreholeId);
+            // Every task but the pixel size returns its exception instead of throwing, so WhenAll
+            // faults only when the pixel size request throws. The result array holds one entry per
+            // task, and null means that task succeeded.
             var exceptions = await Task.WhenAll(boxTask
                                               , imageTask
                                               , reportTask
                                               , annotationGroupTask
                                               , mineralLegendTask
-                                              , colourRangesTask);
+                                              , colourRangesTask
+                                              , pixelSizeTask);
 
             // Only the first non-null exception is reported. If several fetches fail, the later
             // exceptions are dropped.
