@@ -64,7 +64,7 @@ namespace Mitatix.App.Common.Components.PhotoUploads
                 var fileToUpload = new FileToUpload()
                 {
                     FilePath = file,
-                    FileName = file.Split('\\').Last(),
+                    FileName = System.IO.Path.GetFileName(file),
                     FileExtension = file.Split('.').Last(),
                     OpenFileCommand = new MvxCommand(() => _environment.Open(file)),
                 };
