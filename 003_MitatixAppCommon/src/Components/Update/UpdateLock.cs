@@ -60,11 +60,12 @@ namespace Mitatix.App.Common.Components.Update
         }
 
         /// <summary>
-        /// The finalizer falls back to Dispose so the named mutex is released even if Dispose is
-        /// never called.
+        /// The finalizer only closes the handle: it runs on the finalizer thread, which never owns
+        /// the mutex, so releasing it there would throw.
         /// </summary>
         ~UpdateLock()
         {
+            IsLockAcquired = false;
             Dispose();
         }
     }

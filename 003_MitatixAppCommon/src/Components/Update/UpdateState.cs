@@ -55,7 +55,20 @@ namespace Mitatix.App.Common.Components.Update
                     state.NextUpdateTime = time.NextUpdateTime;
                     break;
                 case AppyAppUpdateStarted.Type:
+                case SetUpdateDownloadingDebugTestMessage.Type:
                     state.ApplyUpdate.Start(UpdateActivity.Fetch);
+                    break;
+                case SetUpdateAvailableDebugTestMessage.Type:
+                    state.UpdateAvailable.Success(new AppUpdateStatus { UpdateAvailable = true });
+                    break;
+                case SetUpdateDownloadSuccessDebugTestMessage.Type:
+                    state.ApplyUpdate.Success("debug");
+                    break;
+                case SetUpdateDownloadErrorDebugTestMessage.Type:
+                    state.ApplyUpdate.Failure(message.To<SetUpdateDownloadErrorDebugTestMessage>().Exception);
+                    break;
+                case SetFirstLaunchAfterUpdateFlagDebugMessage.Type:
+                    state.ShowLaunchUpdateCount = SHOW_LAUNCH_UPDATE_COUNT;
                     break;
                 case ApplyAppUpdateSuccess.Type:
                     var applySuccess = message.To<ApplyAppUpdateSuccess>();
