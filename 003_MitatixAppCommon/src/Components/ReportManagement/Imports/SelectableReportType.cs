@@ -30,6 +30,14 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
                     DisplayName = "Boundary Report";
                     ReportTypeDescription = "Boundary Report";
                     break;
+                case ReportType.ClusteredCoreLog:
+                    DisplayName = "Clustered Core Log";
+                    ReportTypeDescription = "Clustered Core Log";
+                    break;
+                case ReportType.ThreeBand:
+                    DisplayName = "Three Band";
+                    ReportTypeDescription = "Three Band";
+                    break;
                 default:
                     throw new Exception("Unsupported report type " + reportType);
             }
