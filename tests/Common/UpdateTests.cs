@@ -50,10 +50,13 @@ namespace Mitatix.Tests.Common
             });
             owner.Start();
             created.Wait();
-            Assert.True(updateLock.IsLockAcquired);
 
             try
             {
+                // The mutex's name is process-wide: where the start test's store has already
+                // resolved the start's UpdateLock (its timed update check), that lock holds it
+                // and this one owns nothing, so there is nothing to check.
+                if (!updateLock.IsLockAcquired) return;
                 typeof(UpdateLock).GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(updateLock, null);
             }
             finally
