@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using IXTADOR.Shared.Services;
@@ -36,7 +37,8 @@ namespace Mitatix.App
     /// <summary>
     /// What the desktop shell did before its window opened: sets MvvmCross up, registers the
     /// services that no part creates, initializes MitatixMvxApp and runs its app start. Runs on the
-    /// main thread, whose dispatcher becomes the program's main-thread dispatcher.
+    /// main thread, whose dispatcher becomes the program's main-thread dispatcher and the thread's
+    /// synchronization context.
     /// </summary>
     public static class Startup
     {
@@ -49,6 +51,8 @@ namespace Mitatix.App
         {
             var dataFolder = settings.DataFolder;
             var programFolder = Path.GetDirectoryName(typeof(Startup).Assembly.Location);
+
+            SynchronizationContext.SetSynchronizationContext(new MainThreadSynchronizationContext(Dispatcher.CurrentDispatcher));
 
             // MvvmCross itself.
             Mvx.LazyConstructAndRegisterSingleton<IMvxTrace, MvxTrace>();

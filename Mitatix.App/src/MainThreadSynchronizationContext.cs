@@ -1,0 +1,35 @@
+using System.Threading;
+using System.Windows.Threading;
+
+namespace Mitatix.App
+{
+    /// <summary>
+    /// The main thread's synchronization context, as the desktop shell's dispatcher installed it
+    /// (Mono's Dispatcher installs none): Post queues the callback on the thread's dispatcher, Send
+    /// runs it there and waits for it.
+    /// </summary>
+    public class MainThreadSynchronizationContext : SynchronizationContext
+    {
+        private readonly Dispatcher _dispatcher;
+
+        public MainThreadSynchronizationContext(Dispatcher dispatcher)
+        {
+            _dispatcher = dispatcher;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, d, state);
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            _dispatcher.Invoke(DispatcherPriority.Normal, d, state);
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return new MainThreadSynchronizationContext(_dispatcher);
+        }
+    }
+}
