@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mitatix.App.Common;
+using Mitatix.App.Common.Components;
 using Mitatix.App.Common.ViewModels;
 using MvvmCross.Core.Navigation;
 using MvvmCross.Core.ViewModels;
@@ -10,7 +11,8 @@ namespace Mitatix.App
     /// <summary>
     /// The stand-in presenter (which prints and records what is shown) plus what the desktop
     /// shell's views did with their view models: a page shown resumes its view model, which then
-    /// follows the store, and pauses the page it covers; a dialog shown resumes its view model; a
+    /// follows the store, and pauses the page it covers, except the dashboard, the shell window that
+    /// hosts the other pages and stays live under them; a dialog shown resumes its view model; a
     /// view model closed is closed, and the page below it, when it was on top, resumes.
     /// </summary>
     public class ShellPresenter : MvxViewPresenter
@@ -22,7 +24,10 @@ namespace Mitatix.App
             base.Show(viewModel, request);
             var covered = _pages.LastOrDefault();
             _pages.Add(viewModel);
-            (covered as IPausable)?.OnPause();
+            if (!(covered is MainDashboardViewModel))
+            {
+                (covered as IPausable)?.OnPause();
+            }
             (viewModel as IPausable)?.OnResume();
         }
 
