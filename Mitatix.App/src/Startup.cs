@@ -14,6 +14,7 @@ using Mitatix.App.Common;
 using IXTADOR.Shared.Services.ImageMaskProduct;
 using IXTADOR.Shared.Services.SpatialGroups;
 using IXTADOR.Shared.Services.Mineral;
+using Mitatix.App.Common.Components.Masking;
 using Mitatix.App.Common.Components.Update;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.AutoSave;
@@ -89,6 +90,7 @@ namespace Mitatix.App
             Mvx.LazyConstructAndRegisterSingleton<ICommandHandler, CommandHandler>();
             Mvx.LazyConstructAndRegisterSingleton<IImageFileHandler, ImageFileHandler>();
             Mvx.LazyConstructAndRegisterSingleton<IErrorNotifier, ConsoleErrorNotifier>();
+            Mvx.LazyConstructAndRegisterSingleton<EvtaTiaMaskImageService, CoreMaskImageService>();
             // Classes of the parts that their callers resolve but nothing registers.
             Mvx.LazyConstructAndRegisterSingleton<IUpdateLock, UpdateLock>();
             Mvx.LazyConstructAndRegisterSingleton<IAutoSaveFileSaver, LocalStorageAutoSaveFileSaver>();
