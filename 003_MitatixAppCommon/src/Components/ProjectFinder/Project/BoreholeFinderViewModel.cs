@@ -1360,6 +1360,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 		{
 			IsMoreOptionsOpen = false;
 			var viewModel = new BoreholeFinderFilterDialogViewModel(ProjectId, Dispatch, Boreholes, Columns, ShowStats, ProjectStatisticsEnabled, Mvx.Resolve<ILockRetriever>());
+			viewModel.Start();
 			ShowDialog(viewModel);
 		}
 

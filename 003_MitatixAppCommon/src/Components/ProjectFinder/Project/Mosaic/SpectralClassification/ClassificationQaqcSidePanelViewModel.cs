@@ -169,6 +169,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             // The dialog view model is kept in a field so Update keeps feeding it state while it
             // exists.
             _productGenerationDialogViewModel = new ClassificationProductGenerationDialogViewModel(Dispatch, _projectState, _boreholeId, _lockRetriever, _classificationProductModel);
+            _productGenerationDialogViewModel.Start();
             ShowDialog(_productGenerationDialogViewModel);
             IsLockAndCompletePopupOpen = false;
 
