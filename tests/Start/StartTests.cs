@@ -1,48 +1,143 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Windows.Threading;
+using IXTADOR.Shared.Services;
+using IXTADOR.Shared.Services.Authentication.Jwt;
+using IXTADOR.Shared.Services.General.PlatformSpecific;
 using MicroServices;
 using Mitatix.App;
+using Mitatix.App.Common;
+using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.Login;
+using Mitatix.App.Common.Components.ProjectFinder;
+using Mitatix.App.Common.Components.ProjectFinder.Project;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
+using Mitatix.App.Common.Services;
+using Mitatix.App.Common.Services.Caching;
 using Mitatix.App.Common.ViewModels;
+using MvvmCross.Core.Navigation;
+using MvvmCross.Plugins.File;
 using Xunit;
 
 namespace Mitatix.Tests.Start
 {
     public class StartTests
     {
-        [Fact]
-        public void TheStartShowsTheStartupScreenAndThenTheLogin()
-        {
-            var data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/MicroServices/data"));
-            var url = Loopback.FreeUrl();
+        private static readonly string Data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/MicroServices/data"));
 
-            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(data), SignInService.Load(data)))
+        /// <summary>
+        /// From the start over the micro-services stand-in and its data, driven as the views would:
+        /// the startup screen goes on to the login; the user signs in, opens the project and
+        /// borehole DH-001 through the finders, reaches its mosaic, and signs out from the
+        /// dashboard, which closes and shows the login again.
+        /// </summary>
+        [Fact]
+        public void AUserSignsInOpensABoreholesMosaicAndSignsOutFromTheDashboard()
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
             {
                 server.Start();
-                var settings = StartSettings.From(new NameValueCollection
-                {
-                    { "MicroServiceEndpoint", url },
-                    { "WebAppHost", "http://127.0.0.1:5006/" },
-                    { "DataFolder", Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid()) },
-                });
-
-                // AutoMapper's static Mapper takes one Initialize a process; other tests' apps ran before.
-                AutoMapper.Mapper.Reset();
-                var presenter = Startup.Run(settings, null, () => { });
+                var presenter = Start(url, Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid()));
                 Assert.IsType<UpdateServiceReduxComponent>(presenter.Shown[0].Key);
 
                 // The startup screen goes on by itself once the store has run: no one is signed in.
-                var deadline = DateTime.Now.AddSeconds(30);
-                var frame = new DispatcherFrame();
-                var timer = new DispatcherTimer(TimeSpan.FromMilliseconds(100), DispatcherPriority.Normal,
-                    (s, e) => frame.Continue = presenter.Shown.Count < 2 && DateTime.Now < deadline, Dispatcher.CurrentDispatcher);
-                timer.Start();
-                Dispatcher.PushFrame(frame);
-                timer.Stop();
-                Assert.IsType<LoginViewModel>(presenter.Shown[1].Key);
+                var login = PumpUntilShown<LoginViewModel>(presenter);
+                login.Username = "demo@example.com";
+                login.Password = "demo-password";
+                login.LoginCommand.Execute(null);
+
+                var dashboard = PumpUntilShown<MainDashboardViewModel>(presenter);
+                var projects = PumpUntilShown<ProjectFinderViewModel>(presenter);
+                Pump(() => projects.Projects.Any(p => p.Project._id == "650000000000000000000201"));
+                projects.SelectedProject = projects.Projects.Single(p => p.Project._id == "650000000000000000000201");
+
+                var boreholes = PumpUntilShown<BoreholeFinderViewModel>(presenter);
+                Pump(() => boreholes.Boreholes.Any(b => b.Borehole.Name == "DH-001") && boreholes.CanFilterBoreholes);
+
+                // The filter dialog lists the boreholes through its first filter, and is cancelled.
+                boreholes.FilterBoreholesCommand.Execute(null);
+                var filter = (BoreholeFinderFilterDialogViewModel)((MvxDialogHint)presenter.Hints.Last()).ViewModelToPresent;
+                Pump(() => filter.Boreholes?.Count == 2 && !filter.Loader.IsLoading);
+                Assert.Equal(new[] { "DH-001", "DH-002" }, filter.Boreholes.Select(b => b.Borehole.Name).OrderBy(n => n));
+                filter.CancelCommand.Execute(null);
+
+                boreholes.SelectedItem = boreholes.Boreholes.Single(b => b.Borehole.Name == "DH-001");
+                var mosaic = PumpUntilShown<MosaicViewModel>(presenter);
+                Pump(() => mosaic.Boxes.Count == 3 && !mosaic.Loader.IsLoading);
+                Assert.Equal(("DH-001", 3, false), (mosaic.BoreholeName, mosaic.Boxes.Count, mosaic.Loader.IsLoading));
+
+                dashboard.SignOutCommand.Execute(null);
+                Pump(() => presenter.Closed.Contains(dashboard) && presenter.Shown.Last().Key is LoginViewModel);
+                Assert.Contains(dashboard, presenter.Closed);
+                Assert.IsType<LoginViewModel>(presenter.Shown.Last().Key);
             }
+        }
+
+        /// <summary>
+        /// A user signed in with "remember me", then moved the storage folder in the settings: the
+        /// first start after the move moves the files and finds the user signed in.
+        /// </summary>
+        [Fact]
+        public void ARememberedSignInOutlivesAMoveOfTheStorageFolder()
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
+            {
+                server.Start();
+                var dataFolder = Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid());
+                var environment = new MachineEnvironment(dataFolder, () => { });
+                var tokens = new PersistentTokenStore(new DiskDataStore(new MvxFileStore(dataFolder)), new LocalExternalAnalytics(Path.Combine(dataFolder, "analytics.log")));
+                var signIn = new MicroServiceAuthenticator(new MicroServiceEndpoint(url), tokens, new Loopback.Credentials(), null);
+                Assert.True(signIn.Authenticate("demo@example.com", "demo-password", true).Result.IsSuccess);
+                // What the settings leave for the restart when the user picks another storage folder.
+                var picked = Path.Combine(dataFolder, "moved");
+                environment.FileMigration = new FileMigrationInstruction
+                {
+                    SourcePath = dataFolder + "\\Mitatix",
+                    DestinationPath = picked + "\\Mitatix",
+                    FileAction = FileMigrationInstruction.FileActionEnum.CopyMoveIndividualFilesAndFolders,
+                };
+                environment.OffLineStorageRootPath = picked;
+                environment.Save();
+
+                var presenter = Start(url, dataFolder);
+                Pump(() => presenter.Shown.Count > 1);
+                Assert.IsType<MainDashboardViewModel>(presenter.Shown[1].Key);
+            }
+        }
+
+        private static MvxViewPresenter Start(string url, string dataFolder)
+        {
+            var settings = StartSettings.From(new NameValueCollection
+            {
+                { "MicroServiceEndpoint", url },
+                { "WebAppHost", "http://127.0.0.1:5006/" },
+                { "DataFolder", dataFolder },
+            });
+            // AutoMapper's static Mapper takes one Initialize a process; other tests' apps ran before.
+            AutoMapper.Mapper.Reset();
+            return Startup.Run(settings, null, () => { });
+        }
+
+        private static T PumpUntilShown<T>(MvxViewPresenter presenter)
+        {
+            Pump(() => presenter.Shown.Any(s => s.Key is T));
+            return (T)presenter.Shown.Last(s => s.Key is T).Key;
+        }
+
+        /// <summary>Runs the main thread's dispatcher until the condition holds (or 30 seconds pass).</summary>
+        private static void Pump(Func<bool> done, int seconds = 30)
+        {
+            var deadline = DateTime.Now.AddSeconds(seconds);
+            var frame = new DispatcherFrame();
+            var timer = new DispatcherTimer(TimeSpan.FromMilliseconds(100), DispatcherPriority.Normal,
+                (s, e) => frame.Continue = !done() && DateTime.Now < deadline, Dispatcher.CurrentDispatcher);
+            timer.Start();
+            Dispatcher.PushFrame(frame);
+            timer.Stop();
         }
     }
 }
