@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Threading;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Authentication.Jwt;
@@ -29,9 +30,10 @@ namespace Mitatix.Tests.Start
 
         /// <summary>
         /// From the start over the micro-services stand-in and its data, driven as the views would:
-        /// the startup screen goes on to the login; the user signs in, opens the project and
-        /// borehole DH-001 through the finders, reaches its mosaic, and signs out from the
-        /// dashboard, which closes and shows the login again.
+        /// the startup screen goes on to the login; the user signs in, opens the project, looks at
+        /// the borehole filter dialog, opens borehole DH-001 through the finder, reaches its mosaic
+        /// (whose layout takes a scheduler from the main thread's synchronization context) and signs
+        /// out from the dashboard under it, which closes and shows the login again.
         /// </summary>
         [Fact]
         public void AUserSignsInOpensABoreholesMosaicAndSignsOutFromTheDashboard()
@@ -119,6 +121,8 @@ namespace Mitatix.Tests.Start
             });
             // AutoMapper's static Mapper takes one Initialize a process; other tests' apps ran before.
             AutoMapper.Mapper.Reset();
+            // Mitatix.exe's main thread starts with no synchronization context; the test runner's is not the program's.
+            SynchronizationContext.SetSynchronizationContext(null);
             return Startup.Run(settings, null, () => { });
         }
 
