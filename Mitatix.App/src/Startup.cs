@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using IXTADOR.Shared.Services;
@@ -13,6 +14,7 @@ using Mitatix.App.Common;
 using IXTADOR.Shared.Services.ImageMaskProduct;
 using IXTADOR.Shared.Services.SpatialGroups;
 using IXTADOR.Shared.Services.Mineral;
+using Mitatix.App.Common.Components.Masking;
 using Mitatix.App.Common.Components.Update;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.AutoSave;
@@ -36,7 +38,8 @@ namespace Mitatix.App
     /// <summary>
     /// What the desktop shell did before its window opened: sets MvvmCross up, registers the
     /// services that no part creates, initializes MitatixMvxApp and runs its app start. Runs on the
-    /// main thread, whose dispatcher becomes the program's main-thread dispatcher.
+    /// main thread, whose dispatcher becomes the program's main-thread dispatcher and the thread's
+    /// synchronization context.
     /// </summary>
     public static class Startup
     {
@@ -49,6 +52,8 @@ namespace Mitatix.App
         {
             var dataFolder = settings.DataFolder;
             var programFolder = Path.GetDirectoryName(typeof(Startup).Assembly.Location);
+
+            SynchronizationContext.SetSynchronizationContext(new MainThreadSynchronizationContext(Dispatcher.CurrentDispatcher));
 
             // MvvmCross itself.
             Mvx.LazyConstructAndRegisterSingleton<IMvxTrace, MvxTrace>();
@@ -85,6 +90,7 @@ namespace Mitatix.App
             Mvx.LazyConstructAndRegisterSingleton<ICommandHandler, CommandHandler>();
             Mvx.LazyConstructAndRegisterSingleton<IImageFileHandler, ImageFileHandler>();
             Mvx.LazyConstructAndRegisterSingleton<IErrorNotifier, ConsoleErrorNotifier>();
+            Mvx.LazyConstructAndRegisterSingleton<EvtaTiaMaskImageService, CoreMaskImageService>();
             // Classes of the parts that their callers resolve but nothing registers.
             Mvx.LazyConstructAndRegisterSingleton<IUpdateLock, UpdateLock>();
             Mvx.LazyConstructAndRegisterSingleton<IAutoSaveFileSaver, LocalStorageAutoSaveFileSaver>();
