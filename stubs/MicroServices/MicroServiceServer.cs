@@ -15,9 +15,11 @@
 // read once at start; what is written afterwards is kept in memory only. data/security/v1/account.json
 // holds the sign-in accounts and is never served (see SignInService).
 //
-// Every request but the sign-in service's (security/...) and storage links needs
-// "Authorization: Bearer <token from the sign-in>" (else 401); the new-password call takes the token
+// Every request but the sign-in service's (security/...), storage links and the shared spectral library
+// needs "Authorization: Bearer <token from the sign-in>" (else 401); the new-password call takes the token
 // that the one-time code was answered with.
+// The shared spectral library (the start's SpectralLibraryUrl, <url>spectral-library/{sensor}_{fileType}.csv
+// from data/spectral-library/) stands in for a public static-file host: a GET there needs no token.
 // Storage: files below data/storage/ are reached without a token, through links signed by this server
 // (as a storage service's pre-signed links are): "<url>storage/...?expires=<Unix seconds>&signature=..."
 // for one method (GET or PUT), valid for an hour; anything else there is 403.
@@ -128,6 +130,10 @@ namespace MicroServices
             if (path.StartsWith("storage/", StringComparison.OrdinalIgnoreCase))
             {
                 return AnswerStorage(request, path);
+            }
+            if (path.StartsWith("spectral-library/", StringComparison.OrdinalIgnoreCase) && request.HttpMethod == "GET")
+            {
+                return _store.Get(path, null, null, null);
             }
 
             var user = _signIn.VerifyBearer(request.Headers["Authorization"]);
