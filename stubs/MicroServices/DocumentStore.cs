@@ -6,7 +6,7 @@
 // - GET answers the document at the path, or the item of the collection one level up. On a collection,
 //   "$filter=eq(a.b,value)" (also ne, and, or, not) and plain "name=value" parameters pick the items
 //   (a plain parameter only tests items that have that field). 304 when the caller's X-Date-Modified
-//   is not older than the document.
+//   (Unix seconds) is not older than the document's last change in whole seconds.
 // - POST to a collection adds the body as an item (given a new _id when it has none; merged into the item
 //   with its _id when there is one) and answers it; POST or PUT to an item merges the body's fields into
 //   it; to a path holding nothing stores the body there (as an item of the collection one level up when
@@ -108,9 +108,9 @@ namespace MicroServices
             }
         }
 
-        public static long UnixMilliseconds(DateTime utc) => (long)(utc - Epoch).TotalMilliseconds;
+        public static long UnixSeconds(DateTime utc) => (long)(utc - Epoch).TotalSeconds;
 
-        public Reply Get(string path, string query, double? callerModifiedMs, JObject user)
+        public Reply Get(string path, string query, double? callerModified, JObject user)
         {
             lock (_gate)
             {
@@ -118,7 +118,7 @@ namespace MicroServices
                 if (byRule != null) return byRule;
                 var found = Find(path);
                 if (found == null) return NotFound(path);
-                if (callerModifiedMs.HasValue && callerModifiedMs.Value + 0.5 >= UnixMilliseconds(found.Document.Modified))
+                if (callerModified.HasValue && callerModified.Value >= UnixSeconds(found.Document.Modified))
                 {
                     return new Reply(304, null, found.Document.Modified);
                 }

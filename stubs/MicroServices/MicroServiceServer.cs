@@ -28,8 +28,9 @@
 // - A PUT to "jobmanager/v1/import/.../boreholejob/{job}/boxjob/{boxJob}/url" answers {"uploadUrl": a PUT
 //   link to storage/uploads/{job}/{boxJob}.<type from the body's contentType>, "s3Key", "expiresInSeconds"};
 //   the link takes the file's bytes (see ServiceRules.cs for what that does to the job).
-// Answers are JSON (application/json) and carry X-Date-Modified (Unix milliseconds of the document's last
-// change); a GET whose X-Date-Modified (Unix seconds or milliseconds) is not older gets 304 without a body.
+// Answers are JSON (application/json) and carry X-Date-Modified (whole Unix seconds of the document's last
+// change, as the program reads and sends it back); a GET whose X-Date-Modified (Unix seconds, or milliseconds
+// above 1e12) is not older, to the second, gets 304 without a body.
 // Failures answer 4xx/5xx with {"code", "status", "title", "detail"}, the shape of ProblemDetailsDTO.
 using System;
 using System.Globalization;
@@ -142,7 +143,7 @@ namespace MicroServices
             switch (request.HttpMethod)
             {
                 case "GET":
-                    var reply = _store.Get(path, request.Url.Query, ModifiedMilliseconds(request.Headers["X-Date-Modified"]), user);
+                    var reply = _store.Get(path, request.Url.Query, ModifiedSeconds(request.Headers["X-Date-Modified"]), user);
                     var file = (reply.Json as JValue)?.Value as string;
                     if (file == null || !_store.HoldsFile(file)) return reply;
                     return new Reply(200, null, reply.Modified) { Raw = new Document { ContentType = "text/plain; charset=utf-8", Raw = Encoding.UTF8.GetBytes(Link(request, file, "GET")) } };
@@ -226,15 +227,15 @@ namespace MicroServices
         private static Reply Refuse(int status, string title, string detail)
             => new Reply(status, DocumentStore.Problem(status, title, detail), DateTime.UtcNow);
 
-        /// <summary>The X-Date-Modified header as Unix milliseconds; values up to 1e12 are seconds.</summary>
-        private static double? ModifiedMilliseconds(string header)
+        /// <summary>The X-Date-Modified header as Unix seconds; values above 1e12 are milliseconds.</summary>
+        private static double? ModifiedSeconds(string header)
         {
             if (string.IsNullOrWhiteSpace(header)) return null;
             if (!double.TryParse(header.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
             {
                 throw new FormatException("unreadable X-Date-Modified: " + header);
             }
-            return value > 1.0e12 ? value : value * 1000;
+            return value > 1.0e12 ? value / 1000 : value;
         }
 
         /// <summary>The request body: JSON when it reads as JSON (unless raw), else kept as it came; empty gives neither.</summary>
@@ -270,7 +271,7 @@ namespace MicroServices
             try
             {
                 response.StatusCode = reply.Status;
-                response.Headers.Add("X-Date-Modified", DocumentStore.UnixMilliseconds(reply.Modified).ToString(CultureInfo.InvariantCulture));
+                response.Headers.Add("X-Date-Modified", DocumentStore.UnixSeconds(reply.Modified).ToString(CultureInfo.InvariantCulture));
                 byte[] bytes = new byte[0];
                 if (reply.Status != 304)
                 {
