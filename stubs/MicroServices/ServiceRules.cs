@@ -33,7 +33,9 @@
 // - are keyed by their annotationGroupId: one POSTed without an _id is given it;
 // - a group {g} defined at .../project/{p}/annotationgroups has an instance on every borehole: reading,
 //   writing or deleting it adds it, without annotations, where the borehole holds none;
-// - ".../annotationgroups/{g}/instances" is the instance's annotations (their items by _id).
+// - ".../annotationgroups/{g}/instances" is the instance's annotations (their items by _id);
+// - GET boreholemetadata/v1/annotation/project/{p}/annotationGroupInstances answers every borehole's
+//   instances (the items of each .../project/{p}/borehole/{b}/annotationgroups), so it is always in step.
 // Photo upload jobs (jobmanager)
 // - POST jobmanager/v1/import/client/{c}/project/{p}/sensor/{s}/filetype/{f}/boreholejob with the import
 //   request creates job {j} (held at jobmanager/v1/job/{j}) and answers it: _id and boreholeJobId {j},
@@ -59,6 +61,7 @@ namespace MicroServices
         private static readonly Regex IntervalList = new Regex("^filemanagement/v1/reportInterval/projectId/[^/]+(/boreholeId/[^/]+)?$", RegexOptions.IgnoreCase);
         private static readonly Regex Units = new Regex("^(.+/borehole/[^/]+)/units$", RegexOptions.IgnoreCase);
         private static readonly Regex GroupInstances = new Regex("/project/[^/]+/borehole/[^/]+/annotationgroups$", RegexOptions.IgnoreCase);
+        private static readonly Regex ProjectGroupInstances = new Regex("^(.+/project/[^/]+)/annotationGroupInstances$", RegexOptions.IgnoreCase);
         private static readonly Regex GroupInstance = new Regex("^(.+/project/([^/]+))/borehole/([^/]+)/annotationgroups/([^/]+)", RegexOptions.IgnoreCase);
         private static readonly Regex ImportJob = new Regex("^jobmanager/v1/import/client/([^/]+)/project/([^/]+)/sensor/([^/]+)/filetype/([^/]+)/boreholejob$", RegexOptions.IgnoreCase);
         private static readonly Regex ImportStatus = new Regex("^jobmanager/v1/job/client/[^/]+/project/[^/]+/boreholejob/([^/]+)$", RegexOptions.IgnoreCase);
@@ -69,6 +72,13 @@ namespace MicroServices
         private Reply GetByRule(string path, DateTime now)
         {
             AddGroupInstance(path, now);
+            var project = ProjectGroupInstances.Match(path);
+            if (project.Success)
+            {
+                var lists = _documents.Where(d => d.Key.StartsWith(project.Groups[1].Value + "/borehole/", StringComparison.OrdinalIgnoreCase)
+                                                  && GroupInstances.IsMatch(d.Key) && d.Value.Json is JArray).Select(d => d.Value).ToList();
+                return new Reply(200, new JArray(lists.SelectMany(l => l.Json).Select(i => i.DeepClone())), lists.Select(l => l.Modified).DefaultIfEmpty(now).Max());
+            }
             var status = ImportStatus.Match(path);
             if (!status.Success) return null;
             var job = Find(JobPath + status.Groups[1].Value);
