@@ -15,7 +15,8 @@ namespace Mitatix.App
     /// program's shared links take: [scheme://host]/projectId/P[/boreholeId/B[/boxId/X]][?user=U].
     /// A public user U is signed in on the login screen; project P is opened from the project
     /// finder once it is listed, then borehole B from the borehole finder once it has products.
-    /// Each step is taken once; without a link nothing happens.
+    /// Each step is taken once, and the last one closes the "Opening link" dialog; without a link
+    /// nothing happens.
     /// </summary>
     public class ApplicationLaunchService : IApplicationLaunchService
     {
@@ -24,7 +25,7 @@ namespace Mitatix.App
         private string _projectId;
         private string _boreholeId;
         private bool _projectOpened;
-        private bool _dialogShown;
+        private OkayDialogViewModel _dialog;
 
         public ApplicationLaunchService(string launchUrl, IDispatcher dispatcher)
         {
@@ -53,15 +54,14 @@ namespace Mitatix.App
                 .FirstOrDefault();
         }
 
-        /// <summary>While a project from the link is still to be opened, says so once.</summary>
+        /// <summary>While a project from the link is still to be opened, says so once, until the link is opened.</summary>
         public void ShowNavigatingDialog(IShowDialogHandler dialogHandler)
         {
-            if (_projectId == null || _projectOpened || _dialogShown)
+            if (_projectId == null || _projectOpened || _dialog != null)
             {
                 return;
             }
-            _dialogShown = true;
-            var dialog = Mvx.IocConstruct<OkayDialogViewModel>();
+            var dialog = _dialog = Mvx.IocConstruct<OkayDialogViewModel>();
             dialog.Title = "Opening link";
             dialog.Message = _boreholeId == null ? $"Opening project {_projectId}." : $"Opening borehole {_boreholeId} of project {_projectId}.";
             dialog.ShowSpinner = true;
@@ -88,6 +88,10 @@ namespace Mitatix.App
             }
             _projectOpened = true;
             _dispatcher.Dispatch(ActionsCreator.SelectProject(project.Project._id, project.Project.ClientId));
+            if (_boreholeId == null)
+            {
+                _dialog?.Dismiss();
+            }
         }
 
         public void NavigateToBorehole(ILaunchNavigateToBoreholeHandler handler)
@@ -99,6 +103,7 @@ namespace Mitatix.App
             }
             _boreholeId = null;
             _dispatcher.Dispatch(ActionsCreator.SelectBorehole(handler.ProjectId, borehole.Borehole._id));
+            _dialog?.Dismiss();
         }
     }
 }

@@ -79,6 +79,31 @@ namespace Mitatix.Tests.Start
         }
 
         /// <summary>
+        /// Started with a launch link, as a shared link starts the program: after sign-in the
+        /// finders open the link's borehole, and the "Opening link" dialog shown meanwhile is closed.
+        /// </summary>
+        [Fact]
+        public void ALaunchLinkOpensItsBoreholesMosaicAndClosesTheOpeningLinkDialog()
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
+            {
+                server.Start();
+                var presenter = Start(url, Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid()),
+                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
+                var login = PumpUntilShown<LoginViewModel>(presenter);
+                login.Username = "demo@example.com";
+                login.Password = "demo-password";
+                login.LoginCommand.Execute(null);
+
+                var mosaic = PumpUntilShown<MosaicViewModel>(presenter);
+                var dialog = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<OkayDialogViewModel>().Single();
+                Assert.Equal(("DH-001", "Opening link"), (mosaic.BoreholeName, dialog.Title));
+                Assert.Contains(dialog, presenter.Closed);
+            }
+        }
+
+        /// <summary>
         /// A user signed in with "remember me", then moved the storage folder in the settings: the
         /// first start after the move moves the files and finds the user signed in.
         /// </summary>
@@ -111,7 +136,7 @@ namespace Mitatix.Tests.Start
             }
         }
 
-        private static MvxViewPresenter Start(string url, string dataFolder)
+        private static MvxViewPresenter Start(string url, string dataFolder, string launchUrl = null)
         {
             var settings = StartSettings.From(new NameValueCollection
             {
@@ -123,7 +148,7 @@ namespace Mitatix.Tests.Start
             AutoMapper.Mapper.Reset();
             // Mitatix.exe's main thread starts with no synchronization context; the test runner's is not the program's.
             SynchronizationContext.SetSynchronizationContext(null);
-            return Startup.Run(settings, null, () => { });
+            return Startup.Run(settings, launchUrl, () => { });
         }
 
         private static T PumpUntilShown<T>(MvxViewPresenter presenter)
