@@ -100,6 +100,11 @@ namespace Mitatix.Tests.Start
                 var dialog = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<OkayDialogViewModel>().Single();
                 Assert.Equal(("DH-001", "Opening link"), (mosaic.BoreholeName, dialog.Title));
                 Assert.Contains(dialog, presenter.Closed);
+
+                // Ends as a user would, so that nothing of this start goes on under the next tests.
+                Pump(() => mosaic.Boxes.Count == 3 && !mosaic.Loader.IsLoading);
+                PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
+                Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
         }
 
