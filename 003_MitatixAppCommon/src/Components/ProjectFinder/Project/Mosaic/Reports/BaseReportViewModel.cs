@@ -1835,6 +1835,24 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             {
                 try
                 {
+                    // A server report's file is downloaded once (LoadReport); once the download
+                    // has finished, the report is read from it, and a failed download shows its
+                    // error.
+                    var status = default(ReportFileStatus);
+                    if (_mustRequestDepthReport)
+                    {
+                        _mustRequestDepthReport = false;
+                        LoadReport();
+                    }
+                    else if (DepthReport == null && (AppStateSelectors.GetBorehole(state, ProjectId, BoreholeId)?.Reports.DownloadStatuses?.TryGetValue(FileKey.FileId, out status) ?? false))
+                    {
+                        ErrorMessage = status.ErrorMessage;
+                        if (status.Downloaded && !status.Downloading && status.Exception == null)
+                        {
+                            DepthReport = await _reportRetriever.ReportForBorehole(RetrievalRequest);
+                        }
+                    }
+
                     DepthReportChanged(state, UpdateDepths);
                     if (!updateDepthsCalled)
                     {
@@ -1897,11 +1915,18 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 userSelectedDepth
             );
 
-            foreach (var series in DepthReport?.Series)
+            // Without a report (its download has not finished) there are no depths to set up.
+            if (DepthReport == null)
+            {
+                return;
+            }
+
+            foreach (var series in DepthReport.Series)
             {
                 series.CalculateRange();
             }
 
+            DepthRange = new ReportRange(DepthReport.Series.Min(x => x.ReportFromDepth), DepthReport.Series.Max(x => x.ReportToDepth));
             var range = DepthRange;
 
             StartDepth = range.From;
@@ -1935,6 +1960,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 From = startBreak,
                 To = _visibleEndDepth
             };
+            DataLoaded = true;
+            IsLoading = false;
         }
 
         async Task<DefaultDepthReport> LoadImportedReport()
