@@ -136,7 +136,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
         protected override void UpdateAvailableGraphTypes()
         {
-            ReportGraphTypeModel initialGraphType = SelectedGraphType;
+            ReportGraphTypeModel initialGraphType = base.SelectedGraphType;
 
             try
             {
