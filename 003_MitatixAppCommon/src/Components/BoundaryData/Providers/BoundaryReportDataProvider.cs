@@ -13,6 +13,7 @@ using MvvmCross.Platform;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Mitatix.App.Common.Components.BoundaryData.Providers
 {
@@ -103,8 +104,9 @@ namespace Mitatix.App.Common.Components.BoundaryData.Providers
                 {
                     return;
                 }
-                // Blocks until the update finishes so Boundaries is read after it is filled.
-                _boundaryReportViewModel.UpdateAsync(_store.State).Wait();
+                // Blocks until the update finishes so Boundaries is read after it is filled. The
+                // update runs off the main thread, so its reads do not wait for this blocked one.
+                Task.Run(() => _boundaryReportViewModel.UpdateAsync(_store.State)).Wait();
               
                 // An empty result leaves _hasLoaded false, so every later Refresh runs UpdateAsync
                 // again until boundaries arrive; the items are then added once only.
