@@ -611,7 +611,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public string FileId { get; set; }
         IFileKey FileKey { get; set; }
         IReportRetrievalRequest RetrievalRequest { get; set; }
-        public string ProjectId { get; set; }
+        public string ProjectId { get => _projectId; set => _projectId = value; }
         public string BoreholeId { get; set; }
 
         string _projectId;
