@@ -855,11 +855,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                 // existing ones; its zone report drives datum zones and realignment when its data
                 // arrives.
                 holder = new BoreholeReportHolder(ViewBorehole, item.ProjectId, item.BoreholeId, boreholeName);
-                holder.ZoneReportViewModel =
+                var zoneReport =
                     _viewModelLoader.LoadViewModel(new MvxViewModelRequest<CrossReportViewModel>(new MvxBundle(new Dictionary<string, string>()), null), null) as
                         CrossReportViewModel;
 
-                holder.ZoneReportViewModel.BoreholeId = item.BoreholeId;
+                // The holder takes only a zone report of its own borehole.
+                zoneReport.BoreholeId = item.BoreholeId;
+                holder.ZoneReportViewModel = zoneReport;
                 holder.ZoneReportViewModel.DataLoaded = () =>
                 {
                     SetSelectableDatumZones();

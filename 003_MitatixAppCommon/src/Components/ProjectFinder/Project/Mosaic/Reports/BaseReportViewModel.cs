@@ -1961,6 +1961,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 To = _visibleEndDepth
             };
             DataLoaded = true;
+            HasResults = true;
             IsLoading = false;
         }
 
