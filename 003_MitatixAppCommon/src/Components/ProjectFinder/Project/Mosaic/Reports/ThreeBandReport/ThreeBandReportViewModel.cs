@@ -711,6 +711,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
         protected override async void Update(AppState state)
         {
             // initialize
+            Initialize(state);
             if (!Equals(state.GetProject(ProjectId)?.SelectedWorkspace, null))
             {
                 var data = state.Projects.ProjectsById.Values.FirstOrDefault(y =>
