@@ -1,10 +1,27 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Threading;
 using AutoMapper;
+using IXTADOR.Shared.Services.Authentication;
 using IXTADOR.Shared.Services.BoreholeMetadataService;
+using IXTADOR.Shared.Services.Clipboard;
+using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.General.Colour;
+using IXTADOR.Shared.Services.JobManager.Jobs;
 using IXTADOR.Shared.Services.Report;
+using IXTADOR.Shared.Services.Report.DataTransferObjects;
+using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
+using Mitatix.App;
+using Mitatix.App.Common;
 using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.BoundaryData;
+using Mitatix.App.Common.Components.BoundaryData.Providers;
+using Mitatix.App.Common.Components.Jobs;
+using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
@@ -13,6 +30,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Message
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.MIddlewares;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport.Settings;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Reports;
 using Mitatix.App.Common.Components.ReportManagement;
 using Mitatix.App.Common.General.Factories;
 using Mitatix.App.Common.Redux;
@@ -25,6 +43,7 @@ using MvvmCross.Plugins.File;
 using MvvmCross.Plugins.Messenger;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
+using File = IXTADOR.Shared.Services.Files.DataTransferObjects.File;
 
 namespace Mitatix.Tests.Mosaic
 {
@@ -32,21 +51,180 @@ namespace Mitatix.Tests.Mosaic
     {
         /// <summary>
         /// A borehole's report panel as MitatixMvxApp registers what its report view models need;
-        /// the report files are never read here.
+        /// report files come from the given files, when any, and dialogs go to the given presenter.
         /// </summary>
-        private static BoreholeItemsContainerViewModel ReportPanel(MosaicStore store)
+        private static BoreholeItemsContainerViewModel ReportPanel(MosaicStore store, IFileGroupFileRetriever files = null,
+            MvxViewPresenter presenter = null)
         {
             var loader = new MvxViewModelLoader();
             Mvx.LazyConstructAndRegisterSingleton<IStore<AppState>>(() => store.Store);
             Mvx.LazyConstructAndRegisterSingleton<IMvxViewModelLoader>(() => loader);
-            Mvx.LazyConstructAndRegisterSingleton<IMvxNavigationService>(() => new MvxNavigationService(loader, new MvxViewPresenter()));
-            Mvx.LazyConstructAndRegisterSingleton<ICsvReportRetriever>(() => new CsvReportRetriever(null));
+            Mvx.LazyConstructAndRegisterSingleton<IMvxNavigationService>(() => new MvxNavigationService(loader, presenter ?? new MvxViewPresenter()));
+            Mvx.LazyConstructAndRegisterSingleton<ICsvReportRetriever>(() => new CsvReportRetriever(files));
             Mvx.LazyConstructAndRegisterSingleton<IDepthReportRetriever, CsvToDepthReportRetriever>();
             Mvx.LazyConstructAndRegisterSingleton<IMineralColorResolverFactory, MineralColorResolverFactory>();
             Mvx.LazyConstructAndRegisterSingleton<IReportExporter>(() =>
                 new ReportExporter(Mvx.Resolve<ICsvReportRetriever>(), Mvx.Resolve<IMvxFileStore>(), null, null, store.Store));
             Mvx.LazyConstructAndRegisterSingleton<IReportViewModelFactory, ReportViewModelFactory>();
+            Mvx.LazyConstructAndRegisterSingleton<IBoundaryDataProviderFactory, DefaultBoundaryDataProviderFactory>();
             return new BoreholeItemsContainerViewModel(store.Store, loader, new MvxMessengerHub());
+        }
+
+        /// <summary>A report of the borehole, as the report list gives it, whose file is "f1".</summary>
+        private static BoreholeReportModel Report(ReportType type) => new BoreholeReportModel
+        {
+            ProjectId = ProjectId, BoreholeId = BoreholeId, FileGroupId = 7, ReportName = "Minerals", AliasName = "Minerals",
+            ReportType = type, Interval = 0.5,
+            File = new File { FileId = "f1", FileTypeId = 391, SensorId = (int)IXTADOR.Shared.Services.Sensor.Swir, SensorTitle = "SWIR" },
+        };
+
+        private static IBoreholeItem Open(BoreholeReportModel report) =>
+            Mvx.Resolve<IReportViewModelFactory>().GetViewModelForReport(report, null, new[] { report });
+
+        /// <summary>
+        /// A mineral or spectral report added to the open panel downloads its file as a job; once
+        /// the job is done it shows its series over the depths they cover, and is no longer loading.
+        /// </summary>
+        [Theory]
+        [InlineData(ReportType.MultiSeriesSelection)]
+        [InlineData(ReportType.SingleSeriesSelection)]
+        public void AnAddedReportDownloadsItsFileAndShowsItsDepths(ReportType type)
+        {
+            var jobs = new RecordingJobManager();
+            var state = With(Borehole()).Navigated();
+            state.Projects.ProjectsById[ProjectId].SelectedWorkspace = WorkspaceDTO.EmptyWorkspace;
+            var store = new MosaicStore(state, new JobSchedulingMiddleware(jobs));
+            var panel = ReportPanel(store, new ReportFiles("Depth,Kaolin,Illite\n0.25,30,10\n0.75,20,15\n1.25,10,20\n"));
+            panel.OnResume();
+            var report = (BaseReportViewModel)Open(Report(type));
+
+            panel.AddItem(report);
+            store.Scheduler.Run();
+            ((Job)Assert.Single(jobs.Jobs)).RunActivity(CancellationToken.None).Wait();
+            store.PumpUntil(() => report.DataLoaded);
+
+            Assert.Equal(new[] { "Kaolin", "Illite" }, report.DepthReport.Series.Select(x => x.Name));
+            Assert.Equal((0.25, 1.25, true, false), (report.StartDepth, report.EndDepth, report.HasResults, report.IsLoading));
+        }
+
+        /// <summary>A report's settings command opens the settings panel on that report.</summary>
+        [Fact]
+        public void AReportsSettingsOpenOnIt()
+        {
+            var store = new MosaicStore(With(Borehole()).Navigated());
+            ReportPanel(store);
+            var report = (BaseReportViewModel)Open(Report(ReportType.MultiSeriesSelection));
+
+            report.ShowReportSettings.Execute(null);
+            store.Scheduler.Run();
+
+            Assert.Same(report, store.State.Projects.ProjectsById[ProjectId].Boreholes[BoreholeId].Reports.ShowReportSettings.Object);
+        }
+
+        /// <summary>
+        /// A boundary report's data, refreshed on the program's main thread (whose synchronization
+        /// context posts to its dispatcher, as the start installs it), is there when the refresh returns.
+        /// </summary>
+        [Fact]
+        public void ABoundaryReportsDataIsReadOnTheMainThread()
+        {
+            var report = Report(ReportType.Boundary);
+            var borehole = Borehole();
+            borehole.Reports.Categories = new[] { new ReportCategory { Reports = new List<BoreholeReportType> { new BoreholeReportType
+            {
+                Intervals = new List<ReportInterval> { new ReportInterval { Interval = 0.5, ReportFileGroups = new List<BoreholeReportModel> { report } } }
+            } } } };
+            borehole.Reports.DownloadStatuses["f1"] = new ReportFileStatus { Downloaded = true };
+            var store = new MosaicStore(With(borehole).Navigated());
+            ReportPanel(store, new ReportFiles("FromDepth,ToDepth,Oxide,Fresh\n0,1.5,1,0\n1.5,3,0,1\n"));
+            var provider = new BoundaryReportDataProvider(store.Store, new BoundaryViewConfig
+            {
+                ProviderId = "391", ProviderType = BoundaryDataProviders.BoundaryReport, Sensor = IXTADOR.Shared.Services.Sensor.Swir,
+                ProviderProps = new Dictionary<string, object> { ["importedReport"] = false },
+            }, ProjectId, BoreholeId);
+
+            var main = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new MainThreadSynchronizationContext(Dispatcher.CurrentDispatcher));
+                provider.Refresh();
+            }) { IsBackground = true };
+            main.Start();
+
+            Assert.True(main.Join(TimeSpan.FromSeconds(10)), "the refresh returns");
+            Assert.Equal(new[] { "Oxide 0-1.5", "Fresh 1.5-3" }, provider.Boundaries.Select(x => $"{x.Title} {x.From}-{x.To}"));
+        }
+
+        /// <summary>A new RGB plot opens its settings wizard for the project being viewed, which stays open.</summary>
+        [Fact]
+        public void ANewRgbPlotOpensItsSettingsForTheProject()
+        {
+            Mapper.Reset();
+            Mapper.Initialize(cfg => cfg.CreateMissingTypeMaps = true);
+            var presenter = new MvxViewPresenter();
+            var store = new MosaicStore(With(Borehole()).Navigated(), new AsyncMiddleware<AppState>("UserSignOut"));
+            var panel = ReportPanel(store, presenter: presenter);
+            panel.OnResume();
+            var spectral = (DorbeRelReportViewModel)Mvx.Resolve<IMvxViewModelLoader>()
+                .LoadViewModel(new MvxViewModelRequest<DorbeRelReportViewModel>(), null);
+
+            spectral.ShowCreateRGBReportDialogCommand.Execute(null);
+            store.PumpUntil(() => presenter.Hints.Any());
+
+            var wizard = Assert.IsType<ThreeBandReportWizardDialogViewModel>(((MvxDialogHint)Assert.Single(presenter.Hints)).ViewModelToPresent);
+            Assert.Equal((ProjectId, BoreholeId), (wizard.ProjectId, wizard.BoreholeId));
+            Assert.DoesNotContain(wizard, presenter.Closed);
+        }
+
+        /// <summary>
+        /// Picking a borehole and a report in the project's report list gives the borehole a column
+        /// holding the report, with the borehole's own zone report.
+        /// </summary>
+        [Fact]
+        public void APickedProjectReportGetsAColumnForItsBorehole()
+        {
+            var borehole = Borehole();
+            borehole.Name = "DH-1";
+            var state = With(borehole).Navigated(null, editing: NavigationState.EditingState.ProjectExploration);
+            var project = state.Projects.ProjectsById[ProjectId];
+            (project.Name, project.Selected, project.SelectedWorkspace) = ("Alpha", true, WorkspaceDTO.EmptyWorkspace);
+            var store = new MosaicStore(state);
+            ReportPanel(store);
+            // What the report list's navigation bar needs.
+            Mvx.LazyConstructAndRegisterSingleton<IClipboardService>(() => new FileClipboardService(Path.GetTempFileName()));
+            Mvx.LazyConstructAndRegisterSingleton<ICredentialStore>(() => new Loopback.Credentials());
+            store.Dispatch(new FetchProjectReportsSucceeded(ProjectId, new Dictionary<string, ProjectReportProducts>
+            {
+                ["391"] = new ProjectReportProducts
+                {
+                    Name = "Minerals", ReportType = ReportType.MultiSeriesSelection,
+                    Intervals = new Dictionary<string, IEnumerable<BoreholeReportInfo>>
+                    {
+                        ["0.5"] = new[] { new BoreholeReportInfo { BoreholeId = BoreholeId, SensorId = IXTADOR.Shared.Services.Sensor.Swir, FileId = "f1", FileGroupId = "7" } }
+                    }
+                }
+            }, DateTime.Now));
+            var reports = (ProjectReportsViewModel)Mvx.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest<ProjectReportsViewModel>(), null);
+            reports.OnResume();
+            var panels = reports.SidePanel.ActiveViews.Select(x => x.ViewModel).ToList();
+
+            panels.OfType<ProjectReportsBoreholeSelectionViewModel>().Single().Boreholes.Single().IsSelected = true;
+            panels.OfType<ProjectReportsSelectionViewModel>().Single().Reports.Single().IsSelected = true;
+
+            var column = Assert.Single(reports.Items);
+            Assert.Equal((BoreholeId, BoreholeId), (column.BoreholeId, column.ZoneReportViewModel?.BoreholeId));
+            Assert.IsType<SciMineralReportViewModel>(Assert.Single(column.Items));
+        }
+
+        /// <summary>Serves every report file with the same CSV text, found off the caller's thread as a download's is.</summary>
+        private sealed class ReportFiles : IFileGroupFileRetriever, IFile
+        {
+            private readonly string _csv;
+            public ReportFiles(string csv) => _csv = csv;
+            public Task<IFile> GetFile(IFileKey fileKey) => Task.Run<IFile>(() => this);
+            public DateTime? DateModified => null;
+            public Task<Stream> ReadAsStream(CancellationToken cancellationToken) => throw new NotSupportedException();
+            public Task<string> ReadAsString(CancellationToken cancellationToken = default) => Task.FromResult(_csv);
+            public Task<string> Path(CancellationToken cancellationToken = default) => Task.FromResult("f1.csv");
         }
 
         [Fact]
