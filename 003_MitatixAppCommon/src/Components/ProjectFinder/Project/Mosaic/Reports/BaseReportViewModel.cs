@@ -1813,10 +1813,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             // The flag lets a subclass call UpdateDepths through the delegate it is passed; when
             // it does not, UpdateDepths runs here afterwards.
             updateDepthsCalled = false;
-            IsLoading = true;
-            ErrorMessage = null;
-            CanZoom = false;
-            DataLoaded = false;
+            // A report whose depths are set up (DataLoaded) keeps its state and visible window on
+            // later updates, as UpdateDepths then returns at once.
+            if (!DataLoaded)
+            {
+                IsLoading = true;
+                ErrorMessage = null;
+                CanZoom = false;
+            }
             var projectState = AppStateSelectors.GetProject(state, _projectId);
 
             if (IsImportedReport)
@@ -1962,7 +1966,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             };
             DataLoaded = true;
             HasResults = true;
-            IsLoading = false;
         }
 
         async Task<DefaultDepthReport> LoadImportedReport()
