@@ -83,7 +83,8 @@ namespace Mitatix.Tests.Mosaic
 
         /// <summary>
         /// A mineral or spectral report added to the open panel downloads its file as a job; once
-        /// the job is done it shows its series over the depths they cover, and is no longer loading.
+        /// the job is done it shows its series over the depths they cover, is no longer loading,
+        /// and keeps the window the user zooms to.
         /// </summary>
         [Theory]
         [InlineData(ReportType.MultiSeriesSelection)]
@@ -105,6 +106,13 @@ namespace Mitatix.Tests.Mosaic
 
             Assert.Equal(new[] { "Kaolin", "Illite" }, report.DepthReport.Series.Select(x => x.Name));
             Assert.Equal((0.25, 1.25, true, false), (report.StartDepth, report.EndDepth, report.HasResults, report.IsLoading));
+
+            // A window the user zooms to stays through the store's next updates.
+            report.ChangeVisibleDepth(0.5, 1);
+            panel.UserChangedVisibleDepth(report);
+            report.ShowReportSettings.Execute(null);
+            store.PumpUntil(() => report.VisibleStartDepth != 0.5, 2);
+            Assert.Equal((0.5, 1d, false), (report.VisibleStartDepth, report.VisibleEndDepth, report.IsLoading));
         }
 
         /// <summary>A report's settings command opens the settings panel on that report.</summary>
