@@ -611,7 +611,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public string FileId { get; set; }
         IFileKey FileKey { get; set; }
         IReportRetrievalRequest RetrievalRequest { get; set; }
-        public string ProjectId { get; set; }
+        public string ProjectId { get => _projectId; set => _projectId = value; }
         public string BoreholeId { get; set; }
 
         string _projectId;
@@ -1813,10 +1813,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             // The flag lets a subclass call UpdateDepths through the delegate it is passed; when
             // it does not, UpdateDepths runs here afterwards.
             updateDepthsCalled = false;
-            IsLoading = true;
-            ErrorMessage = null;
-            CanZoom = false;
-            DataLoaded = false;
+            // A report whose depths are set up (DataLoaded) keeps its state and visible window on
+            // later updates, as UpdateDepths then returns at once.
+            if (!DataLoaded)
+            {
+                IsLoading = true;
+                ErrorMessage = null;
+                CanZoom = false;
+            }
             var projectState = AppStateSelectors.GetProject(state, _projectId);
 
             if (IsImportedReport)
@@ -1835,6 +1839,24 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             {
                 try
                 {
+                    // A server report's file is downloaded once (LoadReport); once the download
+                    // has finished, the report is read from it, and a failed download shows its
+                    // error.
+                    var status = default(ReportFileStatus);
+                    if (_mustRequestDepthReport)
+                    {
+                        _mustRequestDepthReport = false;
+                        LoadReport();
+                    }
+                    else if (DepthReport == null && (AppStateSelectors.GetBorehole(state, ProjectId, BoreholeId)?.Reports.DownloadStatuses?.TryGetValue(FileKey.FileId, out status) ?? false))
+                    {
+                        ErrorMessage = status.ErrorMessage;
+                        if (status.Downloaded && !status.Downloading && status.Exception == null)
+                        {
+                            DepthReport = await _reportRetriever.ReportForBorehole(RetrievalRequest);
+                        }
+                    }
+
                     DepthReportChanged(state, UpdateDepths);
                     if (!updateDepthsCalled)
                     {
@@ -1897,11 +1919,18 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 userSelectedDepth
             );
 
-            foreach (var series in DepthReport?.Series)
+            // Without a report (its download has not finished) there are no depths to set up.
+            if (DepthReport == null)
+            {
+                return;
+            }
+
+            foreach (var series in DepthReport.Series)
             {
                 series.CalculateRange();
             }
 
+            DepthRange = new ReportRange(DepthReport.Series.Min(x => x.ReportFromDepth), DepthReport.Series.Max(x => x.ReportToDepth));
             var range = DepthRange;
 
             StartDepth = range.From;
@@ -1935,6 +1964,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 From = startBreak,
                 To = _visibleEndDepth
             };
+            DataLoaded = true;
+            HasResults = true;
         }
 
         async Task<DefaultDepthReport> LoadImportedReport()
