@@ -877,6 +877,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
                 return;
             }
 
+            // The series resolve their colours through the report's resolver, as in BaseReportViewModel.
+            depthReport.MineralColorResolver = _mineralColorResolverFactory.GetResolver(_projectId);
             // Kept so a later change of unique colours can recolour this report's series.
             _updateColoursAction = unique =>
             {
