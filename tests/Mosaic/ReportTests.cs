@@ -23,6 +23,7 @@ using Mitatix.App.Common.Components.BoundaryData.Providers;
 using Mitatix.App.Common.Components.Jobs;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Construction;
@@ -41,6 +42,7 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.File;
 using MvvmCross.Plugins.Messenger;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
 using File = IXTADOR.Shared.Services.Files.DataTransferObjects.File;
@@ -130,11 +132,10 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
-        /// A boundary report's data, refreshed on the program's main thread (whose synchronization
-        /// context posts to its dispatcher, as the start installs it), is there when the refresh returns.
+        /// The borehole with its boundary report (two zones) downloaded, a report panel as the
+        /// program's, and the report as a boundary provider's config names it.
         /// </summary>
-        [Fact]
-        public void ABoundaryReportsDataIsReadOnTheMainThread()
+        private static MosaicStore WithBoundaryReport(out BoundaryViewConfig config, params IMiddleware<AppState>[] middlewares)
         {
             var report = Report(ReportType.Boundary);
             var borehole = Borehole();
@@ -143,13 +144,25 @@ namespace Mitatix.Tests.Mosaic
                 Intervals = new List<ReportInterval> { new ReportInterval { Interval = 0.5, ReportFileGroups = new List<BoreholeReportModel> { report } } }
             } } } };
             borehole.Reports.DownloadStatuses["f1"] = new ReportFileStatus { Downloaded = true };
-            var store = new MosaicStore(With(borehole).Navigated());
+            var store = new MosaicStore(With(borehole).Navigated(), middlewares);
             ReportPanel(store, new ReportFiles("FromDepth,ToDepth,Oxide,Fresh\n0,1.5,1,0\n1.5,3,0,1\n"));
-            var provider = new BoundaryReportDataProvider(store.Store, new BoundaryViewConfig
+            config = new BoundaryViewConfig
             {
-                ProviderId = "391", ProviderType = BoundaryDataProviders.BoundaryReport, Sensor = IXTADOR.Shared.Services.Sensor.Swir,
+                Title = "Weathering", ProviderId = "391", ProviderType = BoundaryDataProviders.BoundaryReport, Sensor = IXTADOR.Shared.Services.Sensor.Swir,
                 ProviderProps = new Dictionary<string, object> { ["importedReport"] = false },
-            }, ProjectId, BoreholeId);
+            };
+            return store;
+        }
+
+        /// <summary>
+        /// A boundary report's data, refreshed on the program's main thread (whose synchronization
+        /// context posts to its dispatcher, as the start installs it), is there when the refresh returns.
+        /// </summary>
+        [Fact]
+        public void ABoundaryReportsDataIsReadOnTheMainThread()
+        {
+            var store = WithBoundaryReport(out var config);
+            var provider = new BoundaryReportDataProvider(store.Store, config, ProjectId, BoreholeId);
 
             var main = new Thread(() =>
             {
@@ -160,6 +173,33 @@ namespace Mitatix.Tests.Mosaic
 
             Assert.True(main.Join(TimeSpan.FromSeconds(10)), "the refresh returns");
             Assert.Equal(new[] { "Oxide 0-1.5", "Fresh 1.5-3" }, provider.Boundaries.Select(x => $"{x.Title} {x.From}-{x.To}"));
+        }
+
+        /// <summary>
+        /// A boundary report copied into a new log category (its editable copy) saves a boundary
+        /// report group with a definition per zone title, in the zone's colour, and the zones.
+        /// </summary>
+        [Fact]
+        public void ABoundaryReportIsCopiedIntoANewLogCategory()
+        {
+            using (var service = new Loopback())
+            {
+                var store = WithBoundaryReport(out var config, new AsyncMiddleware<AppState>());
+                Mvx.LazyConstructAndRegisterSingleton<IBoreholeMetadataService>(() => new Service(service.Client()));
+                service.Route("POST /boreholemetadata/v1/annotation/project/p1/annotationgroups",
+                    "{\"_id\":\"g1\",\"projectId\":\"p1\",\"annotationDefinitions\":[{\"_id\":\"d1\",\"name\":\"Oxide\"},{\"_id\":\"d2\",\"name\":\"Fresh\"}]}");
+                service.Route("POST /boreholemetadata/v1/annotation/project/p1/borehole/b1/annotationgroups", "{\"annotations\":[]}");
+                var copied = false;
+
+                store.Dispatch(new CopyBoundaryDataAction(config, "Boundary Report", null, "Weathering copy", ProjectId, BoreholeId, () => copied = true, e => throw e));
+                store.PumpUntil(() => copied, 15);
+
+                var bodies = service.Requests.Where(r => r.Item1.StartsWith("POST")).Select(r => JObject.Parse(r.Item3)).ToList();
+                Assert.Equal(2, bodies.Count);
+                Assert.Equal(("Weathering copy", true), ((string)bodies[0]["Name"], (bool)bodies[0]["IsReportGroup"]));
+                Assert.Equal(new[] { "Oxide 0,255,165", "Fresh 255,0,0" }, bodies[0]["AnnotationDefinitions"].Select(d => $"{d["Name"]} {d["Colour"]["R"]},{d["Colour"]["G"]},{d["Colour"]["B"]}"));
+                Assert.Equal(new[] { "d1 0-1.5", "d2 1.5-3" }, bodies[1]["Annotations"].Select(a => $"{a["DefinitionId"]} {a["StartDepth"]}-{a["EndDepth"]}"));
+            }
         }
 
         /// <summary>A new RGB plot opens its settings wizard for the project being viewed, which stays open.</summary>
