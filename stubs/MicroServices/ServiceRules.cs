@@ -35,7 +35,14 @@
 //   writing or deleting it adds it, without annotations, where the borehole holds none;
 // - ".../annotationgroups/{g}/instances" is the instance's annotations (their items by _id);
 // - GET boreholemetadata/v1/annotation/project/{p}/annotationGroupInstances answers every borehole's
-//   instances (the items of each .../project/{p}/borehole/{b}/annotationgroups), so it is always in step.
+//   instances (the items of each .../project/{p}/borehole/{b}/annotationgroups), so it is always in step;
+// - a write to an instance's annotations (below ".../annotationgroups/{g}/instances"), or an instance
+//   POSTed with annotations, leaves it with unpublished changes (hasUnpublishedChanges);
+// - POST .../project/{p}/annotationgroups/{g}/publish with boreholeIds keeps each of those boreholes'
+//   annotations as the instance's published version (".../annotationgroups/{g}/versions/published",
+//   read as {annotations}) and sets hasPublished, without unpublished changes; ".../unpublish" drops the
+//   published version (hasPublished false, its annotations unpublished changes). Both answer
+//   {boreholes: [the instances changed]}.
 // Photo upload jobs (jobmanager)
 // - POST jobmanager/v1/import/client/{c}/project/{p}/sensor/{s}/filetype/{f}/boreholejob with the import
 //   request creates job {j} (held at jobmanager/v1/job/{j}) and answers it: _id and boreholeJobId {j},
@@ -63,6 +70,8 @@ namespace MicroServices
         private static readonly Regex GroupInstances = new Regex("/project/[^/]+/borehole/[^/]+/annotationgroups$", RegexOptions.IgnoreCase);
         private static readonly Regex ProjectGroupInstances = new Regex("^(.+/project/[^/]+)/annotationGroupInstances$", RegexOptions.IgnoreCase);
         private static readonly Regex GroupInstance = new Regex("^(.+/project/([^/]+))/borehole/([^/]+)/annotationgroups/([^/]+)", RegexOptions.IgnoreCase);
+        private static readonly Regex InstanceAnnotations = new Regex("^(.+/borehole/[^/]+/annotationgroups/[^/]+)/instances(/|$)", RegexOptions.IgnoreCase);
+        private static readonly Regex Publishing = new Regex("^(.+/project/[^/]+)/annotationgroups/([^/]+)/(publish|unpublish)$", RegexOptions.IgnoreCase);
         private static readonly Regex ImportJob = new Regex("^jobmanager/v1/import/client/([^/]+)/project/([^/]+)/sensor/([^/]+)/filetype/([^/]+)/boreholejob$", RegexOptions.IgnoreCase);
         private static readonly Regex ImportStatus = new Regex("^jobmanager/v1/job/client/[^/]+/project/[^/]+/boreholejob/([^/]+)$", RegexOptions.IgnoreCase);
         private static readonly Regex Upload = new Regex("^storage/uploads/([^/]+)/([^/.]+)", RegexOptions.IgnoreCase);
@@ -88,6 +97,7 @@ namespace MicroServices
         private Reply SaveByRule(string path, Document body, JObject user, bool isPost, DateTime now)
         {
             AddGroupInstance(path, now);
+            AnnotationsChanged(path);
             var request = body.Json as JObject;
             var rights = request == null ? null : RightsFields.FirstOrDefault(f => request.GetValue(f, StringComparison.OrdinalIgnoreCase) != null);
             if (isPost && rights != null) return SetRights(path, request, rights, user, now);
@@ -99,6 +109,8 @@ namespace MicroServices
                 list.Document.Modified = now;
                 return new Reply(200, list.Item.DeepClone(), now);
             }
+            var publishing = Publishing.Match(path);
+            if (isPost && request != null && publishing.Success) return Publish(publishing, request, now);
             var units = Units.Match(path);
             if (!isPost && request != null && units.Success)
             {
@@ -139,6 +151,7 @@ namespace MicroServices
         private Reply DeleteByRule(string path, Document body, DateTime now)
         {
             AddGroupInstance(path, now);
+            AnnotationsChanged(path);
             if (body.Json is JObject pattern && IntervalList.IsMatch(path))
             {
                 var list = Find(path + "/all-intervals");
@@ -276,9 +289,10 @@ namespace MicroServices
                 SetField(access, "owner", new JObject { ["_id"] = user["_id"], ["email"] = user["email"], ["firstName"] = user["firstName"], ["lastName"] = user["lastName"] });
                 SetField(item, "accessControl", access);
             }
-            else if (GroupInstances.IsMatch(path) && string.IsNullOrEmpty((string)item["_id"]))
+            else if (GroupInstances.IsMatch(path))
             {
-                item["_id"] = FieldOf(item, "annotationGroupId");
+                if (string.IsNullOrEmpty((string)item["_id"])) item["_id"] = FieldOf(item, "annotationGroupId");
+                if ((FieldOf(item, "annotations") as JArray)?.Count > 0) SetField(item, "hasUnpublishedChanges", true);
             }
         }
 
@@ -301,6 +315,34 @@ namespace MicroServices
                 ["_id"] = instance.Groups[4].Value, ["annotationGroupId"] = instance.Groups[4].Value, ["projectId"] = instance.Groups[2].Value,
                 ["boreholeId"] = instance.Groups[3].Value, ["annotations"] = new JArray(),
             }, now);
+        }
+
+        /// <summary>An instance whose annotations the path writes has unpublished changes.</summary>
+        private void AnnotationsChanged(string path)
+        {
+            var annotations = InstanceAnnotations.Match(path);
+            if (annotations.Success && Find(annotations.Groups[1].Value)?.Item is JObject instance) SetField(instance, "hasUnpublishedChanges", true);
+        }
+
+        /// <summary>Publishes or unpublishes a group's instances on the request's boreholes; answers {boreholes}.</summary>
+        private Reply Publish(Match publishing, JObject request, DateTime now)
+        {
+            var publish = publishing.Groups[3].Value.Equals("publish", StringComparison.OrdinalIgnoreCase);
+            var changed = new JArray();
+            foreach (var boreholeId in ((FieldOf(request, "boreholeIds") as JArray) ?? new JArray()).Select(b => (string)b))
+            {
+                var path = $"{publishing.Groups[1].Value}/borehole/{boreholeId}/annotationgroups/{publishing.Groups[2].Value}";
+                AddGroupInstance(path, now);
+                var found = Find(path);
+                if (!(found?.Item is JObject instance)) continue;
+                if (publish) _documents[path + "/versions/published"] = new Document { Json = new JObject { ["annotations"] = (FieldOf(instance, "annotations") ?? new JArray()).DeepClone() }, Modified = now };
+                else _documents.Remove(path + "/versions/published");
+                SetField(instance, "hasPublished", publish);
+                SetField(instance, "hasUnpublishedChanges", !publish);
+                found.Document.Modified = now;
+                changed.Add(instance.DeepClone());
+            }
+            return new Reply(200, new JObject { ["boreholes"] = changed }, now);
         }
 
         /// <summary>The field of an item that a path segment names: a group instance's "instances" are its annotations.</summary>
