@@ -146,7 +146,7 @@ namespace Mitatix.Tests.Start
             var settings = StartSettings.From(new NameValueCollection
             {
                 { "MicroServiceEndpoint", url },
-                { "WebAppHost", "http://127.0.0.1:5006/" },
+                { "WebAppHost", Loopback.FreeUrl() + "/" },
                 { "DataFolder", dataFolder },
             });
             // AutoMapper's static Mapper takes one Initialize a process; other tests' apps ran before.
