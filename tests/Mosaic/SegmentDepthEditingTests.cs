@@ -1,7 +1,11 @@
 using System.Linq;
+using IXTADOR.Shared.Services.MetaData;
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
+using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
+using Mitatix.App.Common.Redux;
+using Mitatix.App.Common.Redux.Middleware;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
 
@@ -27,7 +31,7 @@ namespace Mitatix.Tests.Mosaic
 
         private static MosaicStore Loaded(params Segment[] segments)
         {
-            var store = new MosaicStore(With(Borehole().WithBoxes("x1", "x2")).Navigated(), new SegmentDepthEditingMiddleware());
+            var store = new MosaicStore(With(Borehole().WithBoxes("x1", "x2")).Navigated(), new SegmentDepthEditingMiddleware(), new AsyncMiddleware<AppState>());
             foreach (var box in segments.GroupBy(x => x.BoxId))
                 store.Dispatch(new FetchBoxSegmentsSuccess(ProjectId, BoreholeId, box.Key, box.ToList()));
             return store;
@@ -87,6 +91,30 @@ namespace Mitatix.Tests.Mosaic
                 Seg("s4", "x2", 3, 5), Seg("s5", "x2", 5, 6, pixelSizeMm: 5));
 
             Assert.Equal(new[] { "s5" }, new[] { "s1", "s2", "s3", "s4", "s5" }.Where(x => Editable(store, x).Warnings.ContainsKey(SegmentWarning.PixelSize)));
+        }
+
+        /// <summary>
+        /// A box whose edited segment is saved (the server answering the saved segment) is no
+        /// longer listed as unsaved, and its segment is unedited at its new depth.
+        /// </summary>
+        [Fact]
+        public void ASavedBoxIsNoLongerUnsaved()
+        {
+            using (var service = new Loopback().Route("PUT /boxmetadata/v1/box/x1/boxSegment/s1/",
+                "{\"_id\":\"s1\",\"boxId\":\"x1\",\"boreholeId\":\"b1\",\"projectId\":\"p1\",\"startDepth\":0,\"endDepth\":0.9}"))
+            {
+                var store = Loaded(Seg("s1", "x1", 0, 1));
+                store.Dispatch(new UpdateAllSelectedSegmentsProperties(ProjectId, BoreholeId,
+                    new[] { SelectedSegmentsPropertyAction<double>.UpdateEndDepth(Editable(store, "s1"), 0.9) }));
+                var box = Assert.Single(store.State.GetUnsavedBoxes(BoreholeId));
+
+                store.Dispatch(new SaveSegments(new MicroServiceSegmentWriteModel(service.Client()), ProjectId, BoreholeId, box.Id,
+                    box.UnsavedSegments.Select(x => x.Segment)));
+                store.PumpUntil(() => !store.State.GetUnsavedBoxes(BoreholeId).Any());
+
+                Assert.Empty(store.State.GetUnsavedBoxes(BoreholeId));
+                Assert.Equal((EditState.Unedited, 0.9), (Editable(store, "s1").Edited, Editable(store, "s1").EndDepth));
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages;
 using Mitatix.App.Common.Redux;
@@ -11,6 +12,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
     /// </summary>
     public class BoxSegmentsSaveFailed :
         Message,
+        IBoreholeSpecific,
         IBoxSpecific,
         ISegmentDepthEditingMessage
     {

@@ -1,4 +1,5 @@
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages;
 using Mitatix.App.Common.Redux;
@@ -10,6 +11,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
     /// </summary>
     public class BoxSegmentsSaveStarted :
         Message,
+        IBoreholeSpecific,
         IBoxSpecific,
         ISegmentDepthEditingMessage
     {

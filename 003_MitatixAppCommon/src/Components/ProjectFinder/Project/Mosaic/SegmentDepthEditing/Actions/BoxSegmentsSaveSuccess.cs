@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages;
 using Mitatix.App.Common.Redux;
@@ -13,6 +14,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
     /// </summary>
     public class BoxSegmentsSaveSuccess :
         Message,
+        IBoreholeSpecific,
         IBoxSpecific,
         ISegmentDepthEditingMessage
     {
