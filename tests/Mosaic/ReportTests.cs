@@ -23,6 +23,7 @@ using Mitatix.App.Common.Components.BoundaryData.Providers;
 using Mitatix.App.Common.Components.Jobs;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
@@ -37,6 +38,7 @@ using Mitatix.App.Common.General.Factories;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Redux.Middleware;
 using Mitatix.App.Common.Services.Report;
+using Mitatix.App.Common.ViewModels;
 using MvvmCross.Core.Navigation;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
@@ -46,6 +48,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
 using File = IXTADOR.Shared.Services.Files.DataTransferObjects.File;
+using ProjectPermissionSet = IXTADOR.Shared.Services.ClientResources.DataTransferObjects.ProjectPermissionSet;
 
 namespace Mitatix.Tests.Mosaic
 {
@@ -200,6 +203,29 @@ namespace Mitatix.Tests.Mosaic
                 Assert.Equal(new[] { "Oxide 0,255,165", "Fresh 255,0,0" }, bodies[0]["AnnotationDefinitions"].Select(d => $"{d["Name"]} {d["Colour"]["R"]},{d["Colour"]["G"]},{d["Colour"]["B"]}"));
                 Assert.Equal(new[] { "d1 0-1.5", "d2 1.5-3" }, bodies[1]["Annotations"].Select(a => $"{a["DefinitionId"]} {a["StartDepth"]}-{a["EndDepth"]}"));
             }
+        }
+
+        /// <summary>
+        /// In a project whose permission set allows annotating, a boundary report in the open panel
+        /// offers its editable copy: the edit command asks, and on yes opens the copy dialog.
+        /// </summary>
+        [Fact]
+        public void ABoundaryReportOffersAnEditableCopyWhereTheProjectAllowsAnnotating()
+        {
+            var presenter = new MvxViewPresenter();
+            var state = With(Borehole()).Navigated();
+            state.Projects.ProjectsById[ProjectId].PermissionSet = new ProjectPermissionSet { CanAnnotate = true };
+            var store = new MosaicStore(state);
+            var panel = ReportPanel(store, presenter: presenter);
+            panel.OnResume();
+            var report = (BoundaryReportViewModel)Open(Report(ReportType.Boundary));
+
+            panel.AddItem(report);
+            store.Scheduler.Run();
+            report.EditCommand.Execute(null);
+            ((ConfirmDialogViewModel)((MvxDialogHint)Assert.Single(presenter.Hints)).ViewModelToPresent).AcceptCommand.Execute(null);
+
+            Assert.IsType<CopyBoundaryDataViewModel>(((MvxDialogHint)presenter.Hints.Last()).ViewModelToPresent);
         }
 
         /// <summary>A new RGB plot opens its settings wizard for the project being viewed, which stays open.</summary>

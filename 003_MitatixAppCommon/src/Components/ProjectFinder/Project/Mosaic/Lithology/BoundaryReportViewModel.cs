@@ -809,6 +809,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
             var workspace = state.GetProject(_projectId)?.SelectedWorkspace;
             IsBackground = ProductId != null && workspace?.CrossReport?.ProviderId == ProductId;
             IsOnCore = ProductId != null && workspace?.BoundaryLayerConfig?.ProviderId == ProductId;
+            CanAnnotate = state.GetProject(_projectId)?.PermissionSet?.CanAnnotate == true;
             var workspaceReport = workspace?.Graphs?.FirstOrDefault(x => x.UniqueId == InstanceId);
             if (workspaceReport != null && workspaceReport.UseUniqueColours != _useUniqueColours)
             {
