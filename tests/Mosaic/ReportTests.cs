@@ -28,6 +28,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Mess
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Construction;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.ClusterReportsCreatorWizard;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.MIddlewares;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport;
@@ -226,6 +227,37 @@ namespace Mitatix.Tests.Mosaic
             ((ConfirmDialogViewModel)((MvxDialogHint)Assert.Single(presenter.Hints)).ViewModelToPresent).AcceptCommand.Execute(null);
 
             Assert.IsType<CopyBoundaryDataViewModel>(((MvxDialogHint)presenter.Hints.Last()).ViewModelToPresent);
+        }
+
+        /// <summary>
+        /// A clustered core log (the cluster wizard's depth intervals per class, kept as an imported
+        /// report) opens in the report panel as a boundary report showing its zones, as it does
+        /// from display options.
+        /// </summary>
+        [Fact]
+        public void AClusteredCoreLogOpensShowingItsZones()
+        {
+            var store = new MosaicStore(With(Borehole()).Navigated());
+            var panel = ReportPanel(store);
+            panel.OnResume();
+            var imported = new ImportedReport { Id = "c1", Name = "Clusters", ProjectId = ProjectId, BoreholeId = BoreholeId, Type = ReportType.ClusteredCoreLog };
+            Mvx.Resolve<IMvxFileStore>().EnsureFolderExists("Mitatix/ImportedReports/");
+            Mvx.Resolve<IMvxFileStore>().WriteFile(imported.Path, new ClusterReportCreatorWizardContext
+            {
+                Boundaries = new List<BoundaryDisplay>
+                {
+                    new BoundaryDisplay(0, 1.5) { Title = "class01", BackgroundColour = new SimpleColour(255, 128, 0) },
+                    new BoundaryDisplay(1.5, 3) { Title = "class02", BackgroundColour = new SimpleColour(0, 0, 255) },
+                },
+            }.GetReportData());
+            var report = (BoundaryReportViewModel)Mvx.Resolve<IReportViewModelFactory>().GetViewModelForReport(null, imported);
+
+            panel.AddItem(report);
+            store.PumpUntil(() => report.DataLoaded);
+
+            Assert.Equal(new[] { "class01 0-1.5", "class02 1.5-3" }, report.Boundaries.Select(x => $"{x.Title} {x.From}-{x.To}"));
+            Assert.IsType<BoundaryReportViewModel>(Mvx.Resolve<IReportViewModelFactory>().GetViewModelForReport(
+                new ReportDisplayOptions { Type = ReportType.ClusteredCoreLog, Key = new BoreholeReportInfo { FileId = "f1" } }));
         }
 
         /// <summary>A new RGB plot opens its settings wizard for the project being viewed, which stays open.</summary>

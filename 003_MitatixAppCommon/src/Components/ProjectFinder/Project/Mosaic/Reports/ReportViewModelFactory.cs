@@ -111,7 +111,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         }
 
         /// <summary>
-        /// Returns null when the resolved type matches none of the five cases.
+        /// Returns null when the resolved type matches none of the cases.
         /// </summary>
         public IBoreholeItem GetViewModelForReport(BoreholeReportModel boreholeReportModel, ImportedReport importedReport, IEnumerable<BoreholeReportModel> boreholeReportModels = null, string selectedSeries = null)
         {
@@ -128,6 +128,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 case ReportType.MultiSeriesSelection:
                     returnVm = MineralReportViewModel(boreholeReportModel, importedReport, boreholeReportModels, selectedSeries);
                     break;
+                case ReportType.ClusteredCoreLog:
                 case ReportType.Boundary:
                     returnVm = BoundaryReportViewModel(boreholeReportModel, importedReport, boreholeReportModels);
                     break;
@@ -161,6 +162,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 case ReportType.MultiSeriesSelection:
                     returnVm = _loader.LoadViewModel(new MvxViewModelRequest<SciMineralReportViewModel>(), null) as SciMineralReportViewModel;
                     break;
+                case ReportType.ClusteredCoreLog:
                 case ReportType.Boundary:
                     returnVm = _loader.LoadViewModel(new MvxViewModelRequest<BoundaryReportViewModel>(), null) as BoundaryReportViewModel;
                     break;
