@@ -23,10 +23,12 @@ using Mitatix.App.Common.Components.BoundaryData.Providers;
 using Mitatix.App.Common.Components.Jobs;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Construction;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.ClusterReportsCreatorWizard;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.MIddlewares;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport;
@@ -37,6 +39,7 @@ using Mitatix.App.Common.General.Factories;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Redux.Middleware;
 using Mitatix.App.Common.Services.Report;
+using Mitatix.App.Common.ViewModels;
 using MvvmCross.Core.Navigation;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
@@ -46,6 +49,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
 using File = IXTADOR.Shared.Services.Files.DataTransferObjects.File;
+using ProjectPermissionSet = IXTADOR.Shared.Services.ClientResources.DataTransferObjects.ProjectPermissionSet;
 
 namespace Mitatix.Tests.Mosaic
 {
@@ -200,6 +204,60 @@ namespace Mitatix.Tests.Mosaic
                 Assert.Equal(new[] { "Oxide 0,255,165", "Fresh 255,0,0" }, bodies[0]["AnnotationDefinitions"].Select(d => $"{d["Name"]} {d["Colour"]["R"]},{d["Colour"]["G"]},{d["Colour"]["B"]}"));
                 Assert.Equal(new[] { "d1 0-1.5", "d2 1.5-3" }, bodies[1]["Annotations"].Select(a => $"{a["DefinitionId"]} {a["StartDepth"]}-{a["EndDepth"]}"));
             }
+        }
+
+        /// <summary>
+        /// In a project whose permission set allows annotating, a boundary report in the open panel
+        /// offers its editable copy: the edit command asks, and on yes opens the copy dialog.
+        /// </summary>
+        [Fact]
+        public void ABoundaryReportOffersAnEditableCopyWhereTheProjectAllowsAnnotating()
+        {
+            var presenter = new MvxViewPresenter();
+            var state = With(Borehole()).Navigated();
+            state.Projects.ProjectsById[ProjectId].PermissionSet = new ProjectPermissionSet { CanAnnotate = true };
+            var store = new MosaicStore(state);
+            var panel = ReportPanel(store, presenter: presenter);
+            panel.OnResume();
+            var report = (BoundaryReportViewModel)Open(Report(ReportType.Boundary));
+
+            panel.AddItem(report);
+            store.Scheduler.Run();
+            report.EditCommand.Execute(null);
+            ((ConfirmDialogViewModel)((MvxDialogHint)Assert.Single(presenter.Hints)).ViewModelToPresent).AcceptCommand.Execute(null);
+
+            Assert.IsType<CopyBoundaryDataViewModel>(((MvxDialogHint)presenter.Hints.Last()).ViewModelToPresent);
+        }
+
+        /// <summary>
+        /// A clustered core log (the cluster wizard's depth intervals per class, kept as an imported
+        /// report) opens in the report panel as a boundary report showing its zones, as it does
+        /// from display options.
+        /// </summary>
+        [Fact]
+        public void AClusteredCoreLogOpensShowingItsZones()
+        {
+            var store = new MosaicStore(With(Borehole()).Navigated());
+            var panel = ReportPanel(store);
+            panel.OnResume();
+            var imported = new ImportedReport { Id = "c1", Name = "Clusters", ProjectId = ProjectId, BoreholeId = BoreholeId, Type = ReportType.ClusteredCoreLog };
+            Mvx.Resolve<IMvxFileStore>().EnsureFolderExists("Mitatix/ImportedReports/");
+            Mvx.Resolve<IMvxFileStore>().WriteFile(imported.Path, new ClusterReportCreatorWizardContext
+            {
+                Boundaries = new List<BoundaryDisplay>
+                {
+                    new BoundaryDisplay(0, 1.5) { Title = "class01", BackgroundColour = new SimpleColour(255, 128, 0) },
+                    new BoundaryDisplay(1.5, 3) { Title = "class02", BackgroundColour = new SimpleColour(0, 0, 255) },
+                },
+            }.GetReportData());
+            var report = (BoundaryReportViewModel)Mvx.Resolve<IReportViewModelFactory>().GetViewModelForReport(null, imported);
+
+            panel.AddItem(report);
+            store.PumpUntil(() => report.DataLoaded);
+
+            Assert.Equal(new[] { "class01 0-1.5", "class02 1.5-3" }, report.Boundaries.Select(x => $"{x.Title} {x.From}-{x.To}"));
+            Assert.IsType<BoundaryReportViewModel>(Mvx.Resolve<IReportViewModelFactory>().GetViewModelForReport(
+                new ReportDisplayOptions { Type = ReportType.ClusteredCoreLog, Key = new BoreholeReportInfo { FileId = "f1" } }));
         }
 
         /// <summary>A new RGB plot opens its settings wizard for the project being viewed, which stays open.</summary>
