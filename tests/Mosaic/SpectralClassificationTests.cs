@@ -7,6 +7,7 @@ using IXTADOR.Shared.Services.SpectralOperations;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
 using Mitatix.App.Common.Redux.Middleware;
 using Mitatix.App.Common.Services;
@@ -26,6 +27,24 @@ namespace Mitatix.Tests.Mosaic
             return state;
         }
 
+        private const string MappingsPath = "/minerallookup/v1/mineralClassification/projectId/p1/boreholeId/b1";
+
+        /// <summary>The store after turning classification on, with the service's mappings fetched.</summary>
+        private static MosaicStore Showing(Loopback service)
+        {
+            service.Reply(MappingsPath, 200, "[{\"_id\":\"m1\",\"ProjectId\":\"p1\",\"BoreholeId\":\"b1\",\"SensorId\":2," +
+                                           "\"ClassificationGroup\":{\"GROUPTITLE\":\"Dominant\",\"DISPLAYRANK\":1}," +
+                                           "\"MineralGroup\":[{\"Title\":\"Kaolinite\",\"ClassNumber\":[1,2]},{\"Title\":\"Illite\",\"ClassNumber\":[3]}]}]");
+            Mvx.LazyConstructAndRegisterSingleton<IClassificationReadModel>(() => new MicroServiceClassificationReadModel(service.Client()));
+            Mvx.LazyConstructAndRegisterSingleton<ISpectralFileRetriever>(() => new NoSpectralFiles());
+            Mvx.LazyConstructAndRegisterSingleton<IConnectivityWatcher>(() => new NoSpectralFiles());
+            var store = new MosaicStore(Classifiable(), new AsyncMiddleware<AppState>("UserSignOut"), new SpectralClassificationMiddleware());
+
+            store.Dispatch(new ShowSpectralClassificationMessage(ProjectId, BoreholeId, true));
+            store.PumpUntil(() => store.Dispatched<ChangeSelectedMineralFilterAction>().Any());
+            return store;
+        }
+
         /// <summary>
         /// Turning classification on fetches the borehole's mappings from the service, makes them
         /// editable and selects the first filter.
@@ -35,24 +54,46 @@ namespace Mitatix.Tests.Mosaic
         {
             using (var service = new Loopback())
             {
-                service.Reply(200, "[{\"_id\":\"m1\",\"ProjectId\":\"p1\",\"BoreholeId\":\"b1\",\"SensorId\":2," +
-                                   "\"ClassificationGroup\":{\"GROUPTITLE\":\"Dominant\",\"DISPLAYRANK\":1}," +
-                                   "\"MineralGroup\":[{\"Title\":\"Kaolinite\",\"ClassNumber\":[1,2]}]}]");
-                Mvx.LazyConstructAndRegisterSingleton<IClassificationReadModel>(() => new MicroServiceClassificationReadModel(service.Client()));
-                Mvx.LazyConstructAndRegisterSingleton<ISpectralFileRetriever>(() => new NoSpectralFiles());
-                Mvx.LazyConstructAndRegisterSingleton<IConnectivityWatcher>(() => new NoSpectralFiles());
-                var store = new MosaicStore(Classifiable(), new AsyncMiddleware<AppState>("UserSignOut"), new SpectralClassificationMiddleware());
-
-                store.Dispatch(new ShowSpectralClassificationMessage(ProjectId, BoreholeId, true));
-                store.PumpUntil(() => store.Dispatched<ChangeSelectedMineralFilterAction>().Any());
+                var store = Showing(service);
 
                 Assert.True(service.Requests.TryDequeue(out var request));
-                Assert.Equal("GET /minerallookup/v1/mineralClassification/projectId/p1/boreholeId/b1", request.Item1);
+                Assert.Equal("GET " + MappingsPath, request.Item1);
                 var filter = Assert.Single(store.State.Projects.ProjectsById[ProjectId].Boreholes[BoreholeId]
                     .SpectralClassification.EditableMineralClassMappings.Object.Keys);
                 Assert.Equal(IXTADOR.Shared.Services.Sensor.Swir, filter.Sensor);
                 Assert.Equal("Dominant", filter.ClassificationGroup.GROUPTITLE);
                 Assert.Single(store.Dispatched<ChangeSelectedMineralFilterAction>());
+            }
+        }
+
+        /// <summary>
+        /// A class moved to another group, then discarded: the stored mappings are fetched again
+        /// and replace the edit, so the class is back in its group and nothing is left unsaved.
+        /// </summary>
+        [Fact]
+        public void DiscardingChangesRefetchesTheStoredMappings()
+        {
+            using (var service = new Loopback())
+            {
+                var store = Showing(service);
+                var classification = store.State.Projects.ProjectsById[ProjectId].Boreholes[BoreholeId].SpectralClassification;
+                EditableMineralClassMappingDisplay Group(string title) => classification.EditableMineralClassMappings.Object.Values.Single().Single(x => x.Title == title);
+                // The filter action finds no box with class groups here; what it ends with once it has one:
+                store.Dispatch(new ChangeSelectedMineralFilterSuccessMessage(BoreholeId, classification.EditableMineralClassMappings.Object.Keys.Single()));
+                var moved = Group("Kaolinite").ClassNumbers[0];
+                store.Dispatch(new SelectMineralLegend(BoreholeId, Group("Kaolinite")));
+                store.Dispatch(new MouseDownClassNumber(BoreholeId, moved));
+                store.Dispatch(new MouseUpClassNumber(BoreholeId, moved));
+                store.Dispatch(new MoveSelectedClassNumbersToMineralLegend(ProjectId, BoreholeId, Group("Illite")));
+                store.PumpUntil(() => classification.UnsavedMineralClassMappings.Object.Any());
+                Assert.Equal(new[] { 2 }, Group("Kaolinite").ClassNumbers.Select(x => x.Number));
+
+                store.Dispatch(ActionCreator.DiscardClassificationMappingChanges(ProjectId, BoreholeId));
+                store.PumpUntil(() => Group("Kaolinite").ClassNumbers.Count == 2);
+
+                Assert.Equal(2, service.Paths.Count(x => x == "GET " + MappingsPath));
+                Assert.Equal(new[] { 1, 2 }, Group("Kaolinite").ClassNumbers.Select(x => x.Number));
+                Assert.Empty(classification.UnsavedMineralClassMappings.Object);
             }
         }
 

@@ -135,6 +135,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                         message.To<FetchClassificationMappingsForBoreholeSuccess>();
                     state.ClassificationMappings.Success(fetchClassificationMappingsForBoreholeSuccessMessage
                         .ClassificationMappings);
+                    // The stored mappings replace the editable ones (a fetch lands only without
+                    // unsaved edits, or when they are discarded), so nothing is left unsaved.
+                    state.UnsavedMineralClassMappings.Success(new SafeDictionary<SpectralClassificationFilter, IEnumerable<UnsavedMineralClassMapping>>());
                     break;
                 case nameof(FetchClassificationMappingsForBoreholeFailure):
                     var fetchClassificationMappingsForBoreholeFailureMessage =

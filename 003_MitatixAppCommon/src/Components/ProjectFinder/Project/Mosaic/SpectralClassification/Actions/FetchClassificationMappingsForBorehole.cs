@@ -20,17 +20,19 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
         private readonly string boreholeId;
         private readonly string projectId;
         private readonly IClassificationReadModel readModel;
+        private readonly bool force;
 
-        public FetchClassificationMappingsForBorehole(string projectId, string boreholeId, IClassificationReadModel readModel) : base(Type)
+        public FetchClassificationMappingsForBorehole(string projectId, string boreholeId, IClassificationReadModel readModel, bool force = false) : base(Type)
         {
             this.boreholeId = boreholeId;
             this.readModel = readModel;
             this.projectId = projectId;
+            this.force = force;
         }
 
         public override Task Execute(Action<Message> dispatch, Func<AppState> getState, CancellationToken cancellationToken)
         {
-            return Run(dispatch, getState, cancellationToken, projectId, boreholeId, readModel);
+            return Run(dispatch, getState, cancellationToken, projectId, boreholeId, readModel, force);
         }
 
         public static async Task Run(Action<Message> dispatch,
@@ -38,16 +40,18 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                                      CancellationToken cancellationToken,
                                      string projectId,
                                      string boreholeId,
-                                     IClassificationReadModel readModel)
+                                     IClassificationReadModel readModel,
+                                     bool force = false)
         {
             getState().GetProject(projectId);
             var spectralClassificationState = getState().GetBorehole(boreholeId).SpectralClassification;
 
-            // Skips the fetch when there is no borehole, when unsaved mineral class mappings exist
-            // (so they are not overwritten), or when the stored mappings are still fresh.
+            // Skips the fetch when there is no borehole or, unless forced (discarding the unsaved
+            // edits), when unsaved mineral class mappings exist (so they are not overwritten) or
+            // the stored mappings are still fresh.
             if (boreholeId == null ||
-                spectralClassificationState.UnsavedMineralClassMappings.Object.Any() ||
-                spectralClassificationState.ClassificationMappings.IsFresh())
+                !force && (spectralClassificationState.UnsavedMineralClassMappings.Object.Any() ||
+                spectralClassificationState.ClassificationMappings.IsFresh()))
                 return;
 
             dispatch(new FetchClassificationMappingsForBoreholeStarted(projectId, boreholeId));

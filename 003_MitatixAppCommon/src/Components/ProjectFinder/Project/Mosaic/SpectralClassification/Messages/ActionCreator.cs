@@ -20,10 +20,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
     /// </summary>
     public static class ActionCreator
     {
-        internal static Message FetchClassificationMappingsForBorehole(string projectId, string boreholeId)
+        internal static Message FetchClassificationMappingsForBorehole(string projectId, string boreholeId, bool force = false)
         {
             var classificationRead = Mvx.Resolve<IClassificationReadModel>();
-            return new FetchClassificationMappingsForBorehole(projectId, boreholeId, classificationRead);
+            return new FetchClassificationMappingsForBorehole(projectId, boreholeId, classificationRead, force);
         }
 
         /// <summary>
@@ -77,12 +77,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
         }
 
         /// <summary>
-        /// Discarding keeps no local undo state: it refetches the stored mappings for the borehole,
-        /// which replaces any unsaved edits.
+        /// Discarding keeps no local undo state: it refetches the stored mappings for the borehole
+        /// (forced past the fetch's unsaved-edits guard), which replaces any unsaved edits.
         /// </summary>
         internal static Message DiscardClassificationMappingChanges(string projectId, string boreholeId)
         {
-            return FetchClassificationMappingsForBorehole(projectId, boreholeId);
+            return FetchClassificationMappingsForBorehole(projectId, boreholeId, true);
         }
 
         internal static Message SaveMineralGroup(string projectId, string _boreholeId, DisplayMineralGroup displayMineralGroup)
