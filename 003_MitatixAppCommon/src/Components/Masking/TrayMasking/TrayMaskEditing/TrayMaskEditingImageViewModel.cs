@@ -222,9 +222,10 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
 
         private bool IsDisplayingAllImages(MaskingOverlayState overlayState)
         {
-            // Counts as fully loaded only when every configured layer has a mask URI. For example,
-            // 3 configured layers with 2 masks resolved keeps the loader active.
-            return overlayState.ConfiguredLayers.Count() == BoxLayers.Count(x => x.MaskUri != null);
+            // Counts as fully loaded only when every configured layer has a mask URI, or, for a
+            // layer without an overlay (box masking), its image URI. For example, 3 configured
+            // layers with 2 masks resolved keeps the loader active.
+            return overlayState.ConfiguredLayers.Count() == BoxLayers.Count(x => (x.ForMaskedConfiguredLayer.HasOverlay ? x.MaskUri : x.ImageUri) != null);
         }
 
         public bool IsVisible
