@@ -496,9 +496,9 @@ namespace IXTADOR.Shared.Services {
 
 		#region ActualDataMethods
 		/// <summary>
-		/// Headers are added in a fixed order: authorisation (and proxy authorisation when signed
-		/// in), then environment headers, then caller headers. Caller headers go in last and are
-		/// added, not replaced.
+		/// Headers are added in a fixed order: authorisation (when signed in) and proxy
+		/// authorisation (when set), then environment headers, then caller headers. Caller
+		/// headers go in last and are added, not replaced.
 		/// </summary>
 		private async Task<HttpResponseMessage> ActualRequest (string relativePath, IDictionary<string, string> headers) {
 
@@ -508,15 +508,15 @@ namespace IXTADOR.Shared.Services {
 				RequestUri = requestUri,
 				Method = HttpMethod.Get
 			};
-			// An anonymous request carries no Authorization header. Proxy authorisation is only
-			// added for a signed-in user.
+			// An anonymous request carries no Authorization header; proxy authorisation is added
+			// whenever it is set, signed in or not.
 			if(await _authenticationContext.IsSignedIn()){
 				var header = await _authenticationContext.GetAuthorizationHeader();
 				request.Headers.Add(header.Name, header.Value);
-				if(_authenticationContext.HasPoxyAuthentiation){
-					var proxyHeader =await _authenticationContext.GetProxyAuthorizationHeader();
-					request.Headers.Add(proxyHeader.Name, proxyHeader.Value);
-				}
+			}
+			if(_authenticationContext.HasPoxyAuthentiation){
+				var proxyHeader =await _authenticationContext.GetProxyAuthorizationHeader();
+				request.Headers.Add(proxyHeader.Name, proxyHeader.Value);
 			}
 			if (_environment!=null) {
 				var userAgentHeader = _environment.UserAgent;
@@ -569,12 +569,10 @@ namespace IXTADOR.Shared.Services {
 				var header = await _authenticationContext.GetAuthorizationHeader();
 
 				request.Headers.Add(header.Name, header.Value);
-
-				if (_authenticationContext.HasPoxyAuthentiation) {
-					var proxyHeader = await _authenticationContext.GetProxyAuthorizationHeader();
-					request.Headers.Add(proxyHeader.Name, proxyHeader.Value);
-				}
-
+			}
+			if (_authenticationContext.HasPoxyAuthentiation) {
+				var proxyHeader = await _authenticationContext.GetProxyAuthorizationHeader();
+				request.Headers.Add(proxyHeader.Name, proxyHeader.Value);
 			}
 			if (_environment!=null) {
 				var userAgentHeader = _environment.UserAgent;
@@ -618,12 +616,10 @@ namespace IXTADOR.Shared.Services {
 				var header = await _authenticationContext.GetAuthorizationHeader();
 
 				request.Headers.Add(header.Name, header.Value);
-
-				if(_authenticationContext.HasPoxyAuthentiation){
-					var proxyHeader = await _authenticationContext.GetProxyAuthorizationHeader();
-					request.Headers.Add(proxyHeader.Name, proxyHeader.Value);
-				}
-
+			}
+			if(_authenticationContext.HasPoxyAuthentiation){
+				var proxyHeader = await _authenticationContext.GetProxyAuthorizationHeader();
+				request.Headers.Add(proxyHeader.Name, proxyHeader.Value);
 			}
 			if(_environment !=null){
 				var userAgentHeader = _environment.UserAgent;
@@ -995,13 +991,11 @@ namespace IXTADOR.Shared.Services {
 				var header = await _authenticationContext.GetAuthorizationHeader();
 
 				request.Headers.Add(header.Name, header.Value);
-
-				if (_authenticationContext.HasPoxyAuthentiation)
-				{
-					var proxyHeader = await _authenticationContext.GetProxyAuthorizationHeader();
-					request.Headers.Add(proxyHeader.Name, proxyHeader.Value);
-				}
-
+			}
+			if (_authenticationContext.HasPoxyAuthentiation)
+			{
+				var proxyHeader = await _authenticationContext.GetProxyAuthorizationHeader();
+				request.Headers.Add(proxyHeader.Name, proxyHeader.Value);
 			}
 
 

@@ -5,7 +5,10 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using IXTADOR.Shared.Services;
+using IXTADOR.Shared.Services.Authentication.Jwt;
 using IXTADOR.Shared.Services.General.Extensions;
+using IXTADOR.Shared.Services.General.Parsing;
+using IXTADOR.Shared.Services.Network;
 using Xunit;
 
 namespace Mitatix.Tests.SharedServices
@@ -74,6 +77,32 @@ namespace Mitatix.Tests.SharedServices
                 else
                     Assert.IsType(expectedException, await Record.ExceptionAsync(() => call));
                 Assert.Equal(expectedRequests, service.Requests.Count);
+            }
+        }
+
+        /// <summary>
+        /// Behind an authenticating proxy, the requests made before sign-in carry the saved proxy
+        /// pair, whatever their method.
+        /// </summary>
+        [Fact]
+        public async Task TheSavedProxyPairGoesWithRequestsMadeBeforeSignIn()
+        {
+            using (var service = new Loopback())
+            {
+                var endpoint = new MicroServiceEndpoint(service.Url);
+                for (var i = 0; i < 4; i++)
+                    service.Reply(200);
+                var credentials = new Loopback.Credentials { ProxyUsername = "proxy-user", ProxyPassword = "proxy-password" };
+                var client = new DefaultMicroServiceRequestInterface(endpoint, new MicroServiceAuthenticator(endpoint, new Loopback.Tokens(), credentials, null),
+                    null, new JsonResponseParser(), new AdaptiveHttpClient());
+
+                await client.Request("minerallookup/v1/mineral", null);
+                await client.SaveData("shares", "{}", null);
+                await client.PutData("shares/1", "{}", null, false);
+                await client.DeleteData("shares/1", null, null, false);
+
+                var basic = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("proxy-user:proxy-password"));
+                Assert.Equal(new[] { basic, basic, basic, basic }, service.Requests.Select(r => r.Item2["Proxy-Authorization"]));
             }
         }
     }
