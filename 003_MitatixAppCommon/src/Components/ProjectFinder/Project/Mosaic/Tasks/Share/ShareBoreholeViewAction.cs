@@ -95,8 +95,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Share
                 var boreholeState = AppStateSelectors.GetProjectIdAndBoreholeState(getState(), navigationState.BoreholeId).Item2;
 
                 // Works on a copy so clearing layers and graphs does not alter the selected
-                // workspace in state.
-                var viewData = projectState.SelectedWorkspace.Copy(); 
+                // workspace in state. With none selected it shares an empty workspace.
+                var viewData = (projectState.SelectedWorkspace ?? WorkspaceDTO.EmptyWorkspace).Copy(); 
                 var layerState = Layers.Selectors.GetLayerConfigForBorehole(getState(), navigationState.BoreholeId);
                 
                 // Rebuild the layers, skipping unsupported products.
@@ -128,7 +128,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Share
                 viewData.Graphs.Clear();
                 // Each graph is copied before editing its title and settings so the workspace in
                 // state is not changed.
-                foreach( var graph in projectState.SelectedWorkspace.Graphs.Select( x => x.Copy()))
+                foreach( var graph in (projectState.SelectedWorkspace ?? WorkspaceDTO.EmptyWorkspace).Graphs.Select( x => x.Copy()))
                 {
                     if ( this._unsupportedProducts.Contains(graph.FileTypeId) )
                         continue;
