@@ -559,7 +559,15 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 			// The report is rebuilt when box counts or lengths changed, or when project info has a
 			// new LastUpdated.
 			if (bhDataChanged || DidChange(ps.ProjectInfo.LastUpdated, "projectInfo"))
+			{
 				BuildReport(ps);
+				// The product dropdown lists each product as its alias then its sensor's title,
+				// the form UpdateDisplayData matches a selection against.
+				Products = new[] { "-- All Products --" }.Concat(ps.ProjectInfo.BoreholeInformation
+					.SelectMany(x => x.Sensor.SelectMany(sensor => sensor.Products.Select(product => $"{product.AliasName} ({sensor.SensorTitle})")))).Distinct().ToList();
+				RaisePropertyChanged(() => Products);
+				UpdateDisplayData(ps);
+			}
 
 			UpdatePermissions(ps);
 

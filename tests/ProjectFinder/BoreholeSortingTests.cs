@@ -1,0 +1,43 @@
+using System.Linq;
+using Mitatix.App;
+using Mitatix.App.Common.Components.ProjectFinder.Project;
+using Mitatix.App.Common.Components.ProjectFinder.Messages;
+using Xunit;
+
+namespace Mitatix.Tests.ProjectFinder
+{
+    /// <summary>The borehole finder's sorting by product counts, from the project information (filemanagement …/stats).</summary>
+    public class BoreholeSortingTests
+    {
+        private static string Stats(string borehole, params (string sensor, string alias, int count)[] products) =>
+            $"{{\"boreholeId\":\"{borehole}\",\"lastModifiedDate\":1704153600,\"sensor\":[" + string.Join(",", products.Select(p =>
+                $"{{\"sensorTitle\":\"{p.sensor}\",\"products\":[{{\"aliasName\":\"{p.alias}\",\"productCount\":{p.count},\"lastModifiedDate\":1704153600}}]}}")) + "]}";
+
+        /// <summary>Sorted by "Most Products", picking a product in the dropdown counts that product only.</summary>
+        [Fact]
+        public void PickingAProductSortsTheBoreholesByItsCount()
+        {
+            using (var service = new Loopback().Register())
+            {
+                service.Route("GET /clientresources/v1/project/P1/borehole", Data.Array(Data.BoreholeJson("B1", "P1", "DH-1"), Data.BoreholeJson("B2", "P1", "DH-2")))
+                    .Route("GET /clientresources/v1/project/P1/grouping", "[]")
+                    .Route("GET /filemanagement/v1/project/P1/stats", Data.Array(Stats("B1", ("RGB", "Core Photo", 5), ("SWIR", "Mineral Map", 1)), Stats("B2", ("SWIR", "Mineral Map", 3))));
+                Navigation.Register();
+                var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1"), Data.Borehole("B2", "P1", "DH-2") })));
+                var finder = new BoreholeFinderViewModel(store.Store, null, new ApplicationLaunchService(null, null), service.Authentication);
+                finder.OnResume();
+                store.Dispatch(new SelectProject("P1", "C1"));
+                store.WaitFor(s => finder.Products?.Count == 3 && finder.Boreholes.Count == 2, "the products");
+                store.Settle();
+
+                finder.SelectedSortOption = finder.SortOptions.Single(o => o.Name == "Most Products");
+                var allProducts = finder.Boreholes.Select(b => b.Name + " " + b.Count).ToList();
+                finder.SelectedProduct = "Mineral Map (SWIR)";
+
+                Assert.Equal(new[] { "-- All Products --", "Core Photo (RGB)", "Mineral Map (SWIR)" }, finder.Products);
+                Assert.Equal(new[] { "DH-1 6", "DH-2 3" }, allProducts);
+                Assert.Equal(new[] { "DH-2 3", "DH-1 1" }, finder.Boreholes.Select(b => b.Name + " " + b.Count));
+            }
+        }
+    }
+}
