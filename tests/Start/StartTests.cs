@@ -15,6 +15,7 @@ using Mitatix.App.Common.Components.Login;
 using Mitatix.App.Common.Components.ProjectFinder;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
+using Mitatix.App.Common.Components.WebResources;
 using Mitatix.App.Common.Services;
 using Mitatix.App.Common.Services.Caching;
 using Mitatix.App.Common.ViewModels;
@@ -138,6 +139,33 @@ namespace Mitatix.Tests.Start
                 var presenter = Start(url, dataFolder);
                 Pump(() => presenter.Shown.Count > 1);
                 Assert.IsType<MainDashboardViewModel>(presenter.Shown[1].Key);
+            }
+        }
+
+        /// <summary>
+        /// The dashboard opens the web reports screen, which lists the client's web reports.
+        /// </summary>
+        [Fact]
+        public void TheDashboardOpensTheWebReports()
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
+            {
+                server.Start();
+                var presenter = Start(url, Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid()));
+                var login = PumpUntilShown<LoginViewModel>(presenter);
+                login.Username = "demo@example.com";
+                login.Password = "demo-password";
+                login.LoginCommand.Execute(null);
+                var dashboard = PumpUntilShown<MainDashboardViewModel>(presenter);
+
+                dashboard.ShowWebReportsCommand.Execute(null);
+                var reports = PumpUntilShown<WebReportsViewModel>(presenter);
+                Pump(() => reports.WebReports.Any());
+                Assert.Equal(new[] { "Demo Project summary" }, reports.WebReports.Cast<WebResourceReport>().Select(r => r.Title));
+
+                dashboard.SignOutCommand.Execute(null);
+                Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
         }
 

@@ -582,6 +582,12 @@ namespace Mitatix.App.Common.Components
                 ShowViewModel<TutorialViewModel>();
             });
 
+        public ICommand ShowWebReportsCommand => new MvxCommand(
+            () =>
+            {
+                ShowViewModel<WebReportsViewModel>();
+            });
+
         public ICommand SetShowSettingsCommand => new MvxCommand(SetShowSettings);
 
         private void SetShowSettings()
