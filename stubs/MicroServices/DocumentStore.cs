@@ -18,6 +18,7 @@
 // - A body that is not JSON is kept as it came and answered with its content type.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -32,6 +33,7 @@ namespace MicroServices
         public byte[] Raw;
         public string ContentType;
         public DateTime Modified;
+        public NameValueCollection Headers;   // a request body's: the request's headers
     }
 
     public class Reply

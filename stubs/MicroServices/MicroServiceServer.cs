@@ -247,7 +247,7 @@ namespace MicroServices
                 request.InputStream.CopyTo(buffer);
                 bytes = buffer.ToArray();
             }
-            var body = new Document { ContentType = request.ContentType, Modified = DateTime.UtcNow };
+            var body = new Document { ContentType = request.ContentType, Modified = DateTime.UtcNow, Headers = request.Headers };
             var text = Encoding.UTF8.GetString(bytes);
             if (!raw && text.Trim().Length == 0) return body;
             var contentType = request.ContentType ?? "";

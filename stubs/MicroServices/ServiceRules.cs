@@ -53,10 +53,32 @@
 //   make it "complete" (completedDate); a pending job is "complete" once none of its sub-jobs is pending.
 // - DELETE jobmanager/v1/job/{id} cancels that job or sub-job ("cancelled"; a job's sub-jobs with it,
 //   but those complete) and answers the job.
+// What the program writes to a box
+// - PUT filemanagement/v1/imageproduct/box/{box}/sensor/{s}/product/{p} with a multipart body (a mask
+//   upload) keeps the body's file at storage/images/{box}-{s}-{p}.{type} and makes the product's document
+//   name it, so the product is answered with its link (and a new X-Date-Modified) as the shipped ones are.
+// - QA/QC (boxmetadata/v1/borehole/{b}/qaqc/box, its item {box}): the non-null fields of a PUT to
+//   ".../product/{p}/override" (coreMaskComplete as coreMaskCompleted), and the headers of an upload
+//   (X-Pass-QAQC-Status, X-QAQC-Edit-Reason, X-Complete-Status: coreMaskQAQC, coreMaskEditReason,
+//   coreMaskCompleted for the product that is the foreground of the box's core-mask hierarchy
+//   ".../box/{box}/coremask"; boxMaskQAQC, boxMaskEditReason for any other) are set on the box's entry
+//   for sensor {s}, with each flag's modified date (Unix seconds) and who set it (boxQaqcer, coreQaqcer,
+//   coreMasker); a completed or passed core mask is not rejected, a rejected one neither completed nor
+//   passed; the box's own flags are its sensors' (all passed/completed, any rejected).
+// - PUT boxmetadata/v1/box/{box}/imageOrientation {imageOrientation: degrees} writes it, as the data holds
+//   it (a string, 0 to 270: -90 is "270"), onto boxmetadata/v1/box/{box} and the box's item in
+//   boxmetadata/v1/borehole/{b}/box.
+// - Each of these writes adds an entry to the box's audit log, auditingandlogging/v1/box/{box} (a box
+//   without entries has []): _id, boxId, boreholeId, projectId, sensorId, user (the caller's username),
+//   auditDate (Unix seconds), activityType ("Mask Saved", "QAQC Override", "Box Rotated") and message (the
+//   product's name in the box's mask hierarchy, and what was set).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MicroServices
@@ -77,6 +99,18 @@ namespace MicroServices
         private static readonly Regex Upload = new Regex("^storage/uploads/([^/]+)/([^/.]+)", RegexOptions.IgnoreCase);
         private static readonly Regex ListedLock = new Regex("^(.+)/borehole/([^/]+)$", RegexOptions.IgnoreCase);
         private static readonly string[] RightsFields = { "isProjectLocked", "isBoreholeLocked" };
+        private const string AuditPath = "auditingandlogging/v1/box/";
+        private static readonly Regex ImageProduct = new Regex("^(filemanagement/v1/imageproduct/box/([^/]+)/sensor/([^/]+)/product/([^/]+))(/override)?$", RegexOptions.IgnoreCase);
+        private static readonly Regex Orientation = new Regex("^boxmetadata/v1/box/([^/]+)/imageOrientation$", RegexOptions.IgnoreCase);
+        private static readonly Regex BoxQaqcList = new Regex("^boxmetadata/v1/borehole/[^/]+/qaqc/box$", RegexOptions.IgnoreCase);
+        private static readonly Regex BoxList = new Regex("^boxmetadata/v1/borehole/[^/]+/box$", RegexOptions.IgnoreCase);
+        // A QA/QC flag, its modified date and who set it.
+        private static readonly string[][] QaqcFlags =
+        {
+            new[] { "boxMaskQAQC", "boxMaskQAQCModifiedDate", "boxQaqcer" }, new[] { "coreMaskQAQC", "coreMaskQAQCModifiedDate", "coreQaqcer" },
+            new[] { "coreMaskCompleted", "coreMaskCompletedModifiedDate", "coreMasker" }, new[] { "coreMaskRejected", "coreMaskRejectedModifiedDate", "coreQaqcer" },
+        };
+        private static readonly Encoding Bytes = Encoding.GetEncoding(28591);   // one char per byte
 
         private Reply GetByRule(string path, DateTime now)
         {
@@ -88,6 +122,7 @@ namespace MicroServices
                                                   && GroupInstances.IsMatch(d.Key) && d.Value.Json is JArray).Select(d => d.Value).ToList();
                 return new Reply(200, new JArray(lists.SelectMany(l => l.Json).Select(i => i.DeepClone())), lists.Select(l => l.Modified).DefaultIfEmpty(now).Max());
             }
+            if (path.StartsWith(AuditPath, StringComparison.OrdinalIgnoreCase) && path.IndexOf('/', AuditPath.Length) < 0 && Find(path) == null) return new Reply(200, new JArray(), now);
             var status = ImportStatus.Match(path);
             if (!status.Success) return null;
             var job = Find(JobPath + status.Groups[1].Value);
@@ -124,6 +159,11 @@ namespace MicroServices
                 Find(units.Groups[1].Value).Document.Modified = now;
                 return new Reply(200, borehole.DeepClone(), now);
             }
+            var product = ImageProduct.Match(path);
+            var saved = !isPost && product.Success ? SaveProduct(product, body, user, now) : null;
+            if (saved != null) return saved;
+            var orientation = Orientation.Match(path);
+            if (!isPost && request != null && orientation.Success) return Rotate(orientation.Groups[1].Value, request, user, now);
             var import = ImportJob.Match(path);
             if (!isPost || request == null || !import.Success) return null;
 
@@ -343,6 +383,128 @@ namespace MicroServices
                 changed.Add(instance.DeepClone());
             }
             return new Reply(200, new JObject { ["boreholes"] = changed }, now);
+        }
+
+        /// <summary>
+        /// A product's upload (a multipart body: its file kept below storage/ and named by the product, the
+        /// upload's QA/QC headers applied) or override (its QA/QC fields applied; the override is kept as its
+        /// own document too, so null is answered); each logged on the box.
+        /// </summary>
+        private Reply SaveProduct(Match product, Document body, JObject user, DateTime now)
+        {
+            string source = product.Groups[1].Value, box = product.Groups[2].Value, sensor = product.Groups[3].Value;
+            var mask = MaskOf(box, source);
+            var name = mask?.Item2 ?? "Product " + product.Groups[4].Value;
+            if (product.Groups[5].Success)
+            {
+                if (!(body.Json is JObject fields)) return null;
+                fields = (JObject)fields.DeepClone();
+                if (fields.Property("coreMaskComplete") is JProperty complete) complete.Replace(new JProperty("coreMaskCompleted", complete.Value));
+                Audit(box, sensor, user, "QAQC Override", name + ": " + ApplyQaqc(box, sensor, fields, user, now), now);
+                return null;
+            }
+            var file = FilePart(body);
+            if (file == null) return null;
+            var key = $"storage/images/{box}-{sensor}-{product.Groups[4].Value}.{file.ContentType.Split('/').Last()}";
+            _documents[key] = file;
+            _documents[source] = new Document { Json = key, Modified = now };
+            var prefix = mask?.Item1 == "coremask" ? "coreMask" : "boxMask";
+            var headers = new JObject { [prefix + "QAQC"] = Flag(body.Headers?["X-Pass-QAQC-Status"]), [prefix + "EditReason"] = body.Headers?["X-QAQC-Edit-Reason"] };
+            if (mask?.Item1 == "coremask") headers["coreMaskCompleted"] = Flag(body.Headers?["X-Complete-Status"]);
+            var set = ApplyQaqc(box, sensor, headers, user, now);
+            Audit(box, sensor, user, "Mask Saved", name + " saved" + (set.Length > 0 ? ": " + set : ""), now);
+            return new Reply(200, new JObject(), now);
+        }
+
+        private static JToken Flag(string header) => bool.TryParse(header, out var flag) ? (JToken)flag : null;
+
+        /// <summary>The first file of a multipart body (its bytes and content type), or null when it has none.</summary>
+        private static Document FilePart(Document body)
+        {
+            var boundary = Regex.Match(body.ContentType ?? "", "multipart/.*boundary=\"?([^\";]+)", RegexOptions.IgnoreCase).Groups[1].Value;
+            if (body.Raw == null || boundary.Length == 0) return null;
+            foreach (var part in Bytes.GetString(body.Raw).Split(new[] { "--" + boundary }, StringSplitOptions.None))
+            {
+                var head = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                if (head < 0 || part.IndexOf("filename=", 0, head, StringComparison.OrdinalIgnoreCase) < 0) continue;
+                var type = Regex.Match(part.Substring(0, head), "Content-Type:\\s*([^\\s;]+)", RegexOptions.IgnoreCase).Groups[1].Value;
+                return new Document { Raw = Bytes.GetBytes(part.Substring(head + 4, part.Length - head - 6)), ContentType = type.Length > 0 ? type : "application/octet-stream", Modified = body.Modified };
+            }
+            return null;
+        }
+
+        /// <summary>The box's mask hierarchy ("coremask" or "boxmask") whose foreground is the product, with the product's name there; null when neither.</summary>
+        private Tuple<string, string> MaskOf(string box, string source)
+        {
+            foreach (var kind in new[] { "coremask", "boxmask" })
+            {
+                var sensors = FieldOf(Find($"filemanagement/v1/imageproduct/box/{box}/{kind}")?.Item, "sensors") as JArray;
+                var foreground = sensors?.Select(s => FieldOf(s, "foreground")).FirstOrDefault(f => string.Equals((string)FieldOf(f, "source"), source, StringComparison.OrdinalIgnoreCase));
+                if (foreground != null) return Tuple.Create(kind, (string)FieldOf(foreground, "displayName"));
+            }
+            return null;
+        }
+
+        /// <summary>Sets the fields given (not null) on the box's QA/QC entry for the sensor (see the rules at the top); answers what was set.</summary>
+        private string ApplyQaqc(string boxId, string sensorId, JObject fields, JObject user, DateTime now)
+        {
+            var given = fields.Properties().Where(p => (p.Value as JValue)?.Value != null).ToList();
+            var set = string.Join(", ", given.Select(p => p.Name + " " + p.Value.ToString(Formatting.None)));
+            var found = ItemsIn(BoxQaqcList, boxId).FirstOrDefault();
+            if (given.Count == 0 || !(found?.Item is JObject box)) return set;
+            if (!(box["sensor"] is JArray sensors)) box["sensor"] = sensors = new JArray();
+            var sensor = sensors.OfType<JObject>().FirstOrDefault(s => (string)s["sensorId"] == sensorId);
+            if (sensor == null) sensors.Add(sensor = new JObject { ["sensorId"] = int.Parse(sensorId, CultureInfo.InvariantCulture) });
+            var seconds = UnixSeconds(now);
+            var person = new JObject { ["_id"] = user["_id"], ["username"] = user["username"], ["firstName"] = user["firstName"], ["lastName"] = user["lastName"], ["email"] = user["email"] };
+            foreach (var field in given)
+            {
+                sensor[field.Name] = field.Value.DeepClone();
+                var flag = QaqcFlags.FirstOrDefault(f => f[0] == field.Name);
+                if (flag == null) continue;
+                sensor[flag[1]] = seconds;
+                sensor[flag[2]] = person.DeepClone();
+            }
+            if ((bool?)fields["coreMaskRejected"] == true) sensor["coreMaskCompleted"] = sensor["coreMaskQAQC"] = false;
+            else if ((bool?)fields["coreMaskCompleted"] == true || (bool?)fields["coreMaskQAQC"] == true) sensor["coreMaskRejected"] = false;
+            sensor["dateModified"] = box["dateModified"] = seconds;
+            foreach (var flag in QaqcFlags.Take(3)) box[flag[0]] = sensors.All(s => (bool?)s[flag[0]] ?? true);
+            box["coreMaskRejected"] = sensors.Any(s => (bool?)s["coreMaskRejected"] ?? false);
+            found.Document.Modified = now;
+            return set;
+        }
+
+        /// <summary>Writes a box's orientation onto its document and its item in its borehole's list of boxes.</summary>
+        private Reply Rotate(string boxId, JObject request, JObject user, DateTime now)
+        {
+            var box = Find("boxmetadata/v1/box/" + boxId);
+            if (box == null) return NotFound("boxmetadata/v1/box/" + boxId);
+            var degrees = (int)request.GetValue("imageOrientation", StringComparison.OrdinalIgnoreCase);
+            foreach (var held in new[] { box }.Concat(ItemsIn(BoxList, boxId)))
+            {
+                SetField((JObject)held.Item, "imageOrientation", ((degrees % 360 + 360) % 360).ToString(CultureInfo.InvariantCulture));
+                held.Document.Modified = now;
+            }
+            Audit(boxId, null, user, "Box Rotated", "image orientation set to " + degrees, now);
+            return new Reply(200, box.Item.DeepClone(), now);
+        }
+
+        /// <summary>The items with the id in the collections whose paths match.</summary>
+        private List<Found> ItemsIn(Regex collections, string id)
+            => _documents.Keys.Where(k => collections.IsMatch(k)).Select(k => Find(k + "/" + id)).Where(f => f?.Collection != null).ToList();
+
+        /// <summary>Adds an entry (who, when, what) to the box's audit log.</summary>
+        private void Audit(string boxId, string sensorId, JObject user, string activity, string message, DateTime now)
+        {
+            if (!(Find(AuditPath + boxId)?.Item is JArray log)) _documents[AuditPath + boxId] = new Document { Json = log = new JArray() };
+            var box = Find("clientresources/v1/box/" + boxId)?.Item;
+            log.Add(new JObject
+            {
+                ["_id"] = NewId(), ["boxId"] = boxId, ["boreholeId"] = FieldOf(box, "boreholeId")?.DeepClone(), ["projectId"] = FieldOf(box, "projectId")?.DeepClone(),
+                ["sensorId"] = sensorId == null ? null : (JToken)int.Parse(sensorId, CultureInfo.InvariantCulture), ["user"] = user["username"],
+                ["auditDate"] = UnixSeconds(now), ["activityType"] = activity, ["message"] = message,
+            });
+            _documents[AuditPath + boxId].Modified = now;
         }
 
         /// <summary>The field of an item that a path segment names: a group instance's "instances" are its annotations.</summary>
