@@ -26,7 +26,7 @@ namespace Mitatix.Tests.Start
 {
     public class StartTests
     {
-        private static readonly string Data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/MicroServices/data"));
+        internal static readonly string Data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/MicroServices/data"));
 
         /// <summary>
         /// From the start over the micro-services stand-in and its data, driven as the views would:
@@ -141,12 +141,12 @@ namespace Mitatix.Tests.Start
             }
         }
 
-        private static MvxViewPresenter Start(string url, string dataFolder, string launchUrl = null)
+        internal static MvxViewPresenter Start(string url, string dataFolder, string launchUrl = null, string webAppHost = null)
         {
             var settings = StartSettings.From(new NameValueCollection
             {
                 { "MicroServiceEndpoint", url },
-                { "WebAppHost", Loopback.FreeUrl() + "/" },
+                { "WebAppHost", webAppHost ?? Loopback.FreeUrl() + "/" },
                 { "DataFolder", dataFolder },
             });
             // AutoMapper's static Mapper takes one Initialize a process; other tests' apps ran before.
@@ -156,14 +156,14 @@ namespace Mitatix.Tests.Start
             return Startup.Run(settings, launchUrl, () => { });
         }
 
-        private static T PumpUntilShown<T>(MvxViewPresenter presenter)
+        internal static T PumpUntilShown<T>(MvxViewPresenter presenter)
         {
             Pump(() => presenter.Shown.Any(s => s.Key is T));
             return (T)presenter.Shown.Last(s => s.Key is T).Key;
         }
 
         /// <summary>Runs the main thread's dispatcher until the condition holds (or 30 seconds pass).</summary>
-        private static void Pump(Func<bool> done, int seconds = 30)
+        internal static void Pump(Func<bool> done, int seconds = 30)
         {
             var deadline = DateTime.Now.AddSeconds(seconds);
             var frame = new DispatcherFrame();
