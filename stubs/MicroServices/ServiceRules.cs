@@ -62,7 +62,7 @@
 //   (X-Pass-QAQC-Status, X-QAQC-Edit-Reason, X-Complete-Status: coreMaskQAQC, coreMaskEditReason,
 //   coreMaskCompleted for the product that is the foreground of the box's core-mask hierarchy
 //   ".../box/{box}/coremask"; boxMaskQAQC, boxMaskEditReason for any other) are set on the box's entry
-//   for sensor {s}, with each flag's modified date (Unix seconds) and who set it (boxQaqcer, coreQaqcer,
+//   for sensor {s}, with each flag's modified date (Unix milliseconds, as the program reads it) and who set it (boxQaqcer, coreQaqcer,
 //   coreMasker); a completed or passed core mask is not rejected, a rejected one neither completed nor
 //   passed; the box's own flags are its sensors' (all passed/completed, any rejected).
 // - PUT boxmetadata/v1/box/{box}/imageOrientation {imageOrientation: degrees} writes it, as the data holds
@@ -462,7 +462,7 @@ namespace MicroServices
                 sensor[field.Name] = field.Value.DeepClone();
                 var flag = QaqcFlags.FirstOrDefault(f => f[0] == field.Name);
                 if (flag == null) continue;
-                sensor[flag[1]] = seconds;
+                sensor[flag[1]] = seconds * 1000;
                 sensor[flag[2]] = person.DeepClone();
             }
             if ((bool?)fields["coreMaskRejected"] == true) sensor["coreMaskCompleted"] = sensor["coreMaskQAQC"] = false;

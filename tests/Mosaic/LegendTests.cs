@@ -1,17 +1,13 @@
 using System;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using MicroServices;
-using Mitatix.App;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.Login;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers;
 using Mitatix.App.Common.ViewModels;
-using Mitatix.Tests.Common;
-using MvvmCross.Core.Navigation;
+using Mitatix.Tests.Start;
 using Xunit;
 
 namespace Mitatix.Tests.Mosaic
@@ -22,8 +18,6 @@ namespace Mitatix.Tests.Mosaic
     /// </summary>
     public class LegendTests
     {
-        private static readonly string Data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/MicroServices/data"));
-
         [Fact]
         public void AFeatureExtractionIsAHeatMapLayerWhoseLegendHasTheBoreholesColourRange()
         {
@@ -50,43 +44,29 @@ namespace Mitatix.Tests.Mosaic
         private static T AddSwirLayer<T>(string section, Func<T, bool> ready) where T : class
         {
             var url = Loopback.FreeUrl();
-            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
             {
                 server.Start();
-                AutoMapper.Mapper.Reset();
-                SynchronizationContext.SetSynchronizationContext(null);
-                var presenter = Startup.Run(StartSettings.From(new NameValueCollection
-                {
-                    { "MicroServiceEndpoint", url },
-                    { "WebAppHost", Loopback.FreeUrl() + "/" },
-                    { "DataFolder", Path.Combine(Path.GetTempPath(), "mitatix-legend-" + Guid.NewGuid()) },
-                }), "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301", () => { });
-                var login = Shown<LoginViewModel>(presenter);
+                var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-legend-" + Guid.NewGuid()),
+                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
+                var login = StartTests.PumpUntilShown<LoginViewModel>(presenter);
                 login.Username = "demo@example.com";
                 login.Password = "demo-password";
                 login.LoginCommand.Execute(null);
 
-                var mosaic = Shown<MosaicViewModel>(presenter);
+                var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
                 OverlayConfigurationViewModel layers = null;
-                Pump(() => (layers = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<OverlayConfigurationViewModel>().FirstOrDefault())?.CanAddLayer == true);
+                StartTests.Pump(() => (layers = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<OverlayConfigurationViewModel>().FirstOrDefault())?.CanAddLayer == true);
                 layers.SelectedSensor = layers.Sensors.Single(x => x.Name == "SWIR");
                 layers.SelectedSection = layers.Sections.Single(x => x.Name == section);
                 layers.SelectedImageProduct = layers.ImageProducts.Single();
 
                 T panel = null;
-                Pump(() => (panel = mosaic.SidePanel.ActiveViews.Select(v => v.ViewModel).OfType<T>().FirstOrDefault()) != null && ready(panel));
-                Shown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
-                Pump(() => presenter.Shown.Last().Key is LoginViewModel);
+                StartTests.Pump(() => (panel = mosaic.SidePanel.ActiveViews.Select(v => v.ViewModel).OfType<T>().FirstOrDefault()) != null && ready(panel));
+                StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
+                StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
                 return panel;
             }
         }
-
-        private static T Shown<T>(MvxViewPresenter presenter)
-        {
-            Pump(() => presenter.Shown.Any(s => s.Key is T));
-            return (T)presenter.Shown.Last(s => s.Key is T).Key;
-        }
-
-        private static void Pump(Func<bool> done) => Shell.PumpUntil(done, 30);
     }
 }
