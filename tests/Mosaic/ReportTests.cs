@@ -21,6 +21,7 @@ using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.BoundaryData;
 using Mitatix.App.Common.Components.BoundaryData.Providers;
 using Mitatix.App.Common.Components.Jobs;
+using Mitatix.App.Common.Components.Login;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation;
@@ -46,6 +47,8 @@ using MvvmCross.Platform;
 using MvvmCross.Plugins.File;
 using MvvmCross.Plugins.Messenger;
 using Newtonsoft.Json.Linq;
+using MicroServices;
+using Mitatix.Tests.Start;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
 using File = IXTADOR.Shared.Services.Files.DataTransferObjects.File;
@@ -408,6 +411,58 @@ namespace Mitatix.Tests.Mosaic
             var lines = context.GetReportData().Split(new[] { "\r\n", "\n" }, System.StringSplitOptions.RemoveEmptyEntries);
 
             Assert.Equal(new[] { "FromDepth,ToDepth,Lithology,Colour", "1.5,2,A,#FF8000", "2,2.25,B,#0000FF" }, lines);
+        }
+
+        /// <summary>
+        /// From the start over the stand-in and its data: an RGB report that its wizard saves for
+        /// DH-001 (from the mineral report's bands), opened from the report panel, shows the
+        /// wizard's zones in their colours.
+        /// </summary>
+        [Fact]
+        public void AnRgbReportSavedByItsWizardOpensShowingItsZones()
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
+            {
+                server.Start();
+                var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-rgb-" + Guid.NewGuid()),
+                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
+                var login = StartTests.PumpUntilShown<LoginViewModel>(presenter);
+                (login.Username, login.Password) = ("demo@example.com", "demo-password");
+                login.LoginCommand.Execute(null);
+                var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
+                ReportConfigurationViewModel panel = null;
+                StartTests.Pump(() => (panel = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<ReportConfigurationViewModel>().FirstOrDefault())?.AddableItems?.Any() == true);
+                panel.AddableItems.Single(a => a.ReportType == ReportType.MultiSeriesSelection).AddCommand.Execute(null);
+                SciMineralReportViewModel minerals = null;
+                StartTests.Pump(() => (minerals = mosaic.BoreholeItemsContainer.Items.OfType<SciMineralReportViewModel>().FirstOrDefault())?.DataLoaded == true);
+
+                // The wizard's steps as a user takes them: a name, the bands' zones, a report for the borehole.
+                minerals.ShowCreateRGBReportDialogCommand.Execute(null);
+                ThreeBandReportWizardDialogViewModel wizard = null;
+                StartTests.Pump(() => (wizard = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<ThreeBandReportWizardDialogViewModel>().FirstOrDefault())?.SelectedStep != null);
+                var information = (ThreeBandReportInformationViewModel)wizard.StepsSource[0];
+                var settings = (ThreeBandReportSettingsDialogViewModel)wizard.StepsSource[1];
+                var generation = (ThreeBandReportGenerationDialogViewModel)wizard.StepsSource[2];
+                information.ReportName = "RGB zones";
+                information.HandleNext(() => wizard.SelectedStep = settings);
+                StartTests.Pump(() => settings.HasBoundaries);
+                settings.HandleNext(() => wizard.SelectedStep = generation);
+                generation.CreateBoundaryReportCommand.Execute(null);
+                StartTests.Pump(() => presenter.Closed.Contains(wizard) && panel.AddableItems.Any(a => a.ReportType == ReportType.ThreeBand));
+
+                panel.AddableItems.Single(a => a.ReportType == ReportType.ThreeBand).AddCommand.Execute(null);
+                ThreeBandReportViewModel report = null;
+                StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<ThreeBandReportViewModel>().FirstOrDefault(x => x.ImportedReport != null))?.DataLoaded == true);
+                // The panel goes on changing with the report in it.
+                panel.AddableItems.Single(a => a.ReportType == ReportType.SingleSeriesSelection).AddCommand.Execute(null);
+                StartTests.Pump(() => mosaic.BoreholeItemsContainer.Items.OfType<DorbeRelReportViewModel>().FirstOrDefault()?.DataLoaded == true);
+
+                Func<IEnumerable<BoundaryDisplay>, IEnumerable<string>> zones = bs => bs.Select(b => $"{b.Title} {b.From}-{b.To} {b.BackgroundColour.R},{b.BackgroundColour.G},{b.BackgroundColour.B}");
+                Assert.Equal(zones(settings.Boundaries.Select(b => b.Convert())), zones(report.Boundaries));
+                StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
+                StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
+            }
         }
     }
 }

@@ -24,7 +24,7 @@ namespace IXTADOR.Shared.Services.Report
             var csvParser = new CsvParser(data);
             DefaultDepthReport report;
 
-            if (reportType == ReportType.Class || reportType == ReportType.ClusteredCoreLog)
+            if (reportType == ReportType.Class || reportType == ReportType.ClusteredCoreLog || reportType == ReportType.ThreeBand)
             {
                 report = ExtractClassReport(csvParser);
             }
@@ -53,7 +53,7 @@ namespace IXTADOR.Shared.Services.Report
 
             DefaultDepthReport report;
 
-            if (retrievalRequest.ReportType == ReportType.Class || retrievalRequest.ReportType == ReportType.ClusteredCoreLog)
+            if (retrievalRequest.ReportType == ReportType.Class || retrievalRequest.ReportType == ReportType.ClusteredCoreLog || retrievalRequest.ReportType == ReportType.ThreeBand)
             {
                 report = ExtractClassReport(csvParser);
             }

@@ -140,6 +140,7 @@ namespace Mitatix.App.Common.Components
 	        inputState.ManageSharesState = ManageSharesState.Reduce(inputState.ManageSharesState, message);
 	        inputState.DownloadState = DownloadState.Reduce(inputState.DownloadState, message);
 	        inputState.MineralState = MineralLookupState.Reduce(inputState.MineralState, message);
+	        inputState.BoreholeState = BoreholeLookupState.Reduce(inputState.BoreholeState, message);
 	        inputState.NavigationState = NavigationState.Reduce(inputState.NavigationState, message);
 	        inputState.OverlayState = OverlayState.Reduce(inputState.OverlayState, message);
 	        inputState.Projects = ProjectsState.Reduce(inputState.Projects, message);

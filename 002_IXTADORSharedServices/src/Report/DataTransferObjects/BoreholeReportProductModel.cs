@@ -95,6 +95,7 @@ namespace IXTADOR.Shared.Services.Report.DataTransferObjects {
             ReportType = report.ReportType;
             ProjectId = borehole.ProjectId;
             BoreholeId = borehole._id;
+            File = new IXTADOR.Shared.Services.Files.DataTransferObjects.File { SensorTitle = report.SensorTitle };
         }
 
         [JsonIgnore]

@@ -652,6 +652,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
 
         internal void Init(BoreholeReportModel reportOptions, ImportedReport importedReport, IEnumerable<BoreholeReportModel> intervals)
         {
+            if (reportOptions == null)
+            {
+                // A saved RGB report, opened from the report panel: Update reads it from its file.
+                ImportedReport = importedReport;
+                BoreholeId = importedReport.BoreholeId;
+                return;
+            }
+
             Model = reportOptions;
             Title = reportOptions.IntervalTitle;
             BoreholeId = reportOptions.BoreholeId;
@@ -744,6 +752,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
 
                         // if we could not find a set report, set the color to the current ViewModel
                         var depthReport = importedReport as DefaultDepthReport;
+                        // The series resolve their colours through the report's resolver, as in BaseReportViewModel.
+                        depthReport.MineralColorResolver = _mineralColorResolverFactory.GetResolver(ProjectId);
                         // Kept so the unique-colours toggle can rebuild the legend later. It
                         // captures this state's mineral list and this depth report. Changing
                         // unique colours resets the legend holder to the number of series,
@@ -950,7 +960,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
         
         /// <summary>
         /// Gives each series a colour, trying these sources in order. First a colour already in use
-        /// in the legend. Then a reserved colour, which cannot change. Then, when no legend colours
+        /// in the legend. Then a reserved colour, which cannot change. Then the colour the report's
+        /// data gives the series (an RGB report's zones). Then, when no legend colours
         /// are defined yet, a mineral whose title matches the series name, ignoring case, spaces
         /// and underscores. Then, when model.File is set, a defined legend with the same short code
         /// or title. Then a mineral whose title or short code matches. Last, the next unused
@@ -983,10 +994,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
                 }
                 else
                 {
-                    var set = false;
+                    var set = series.IsColourSet;
                     // if its the only item in the legend, set the color to
                     // be the colour of a predefined legend
-                    if (LegendHolder.DefinedLegends.Count < 1)
+                    if (!set && LegendHolder.DefinedLegends.Count < 1)
                     {
                         // Spaces and underscores are removed from both names before comparing, so
                         // "Mica_Group" and "Mica Group" both match a title of "MicaGroup".
@@ -999,7 +1010,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
                             set = true;
                         }
                     }
-                    else if (model?.File != null)
+                    else if (!set && model?.File != null)
                     {
                         var firstColor = LegendHolder.DefinedLegends
                             .Where(mli => mli.ShortCode == series.Name || mli.Title == series.Name)
