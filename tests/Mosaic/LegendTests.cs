@@ -49,10 +49,7 @@ namespace Mitatix.Tests.Mosaic
                 server.Start();
                 var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-legend-" + Guid.NewGuid()),
                     "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
-                var login = StartTests.PumpUntilShown<LoginViewModel>(presenter);
-                login.Username = "demo@example.com";
-                login.Password = "demo-password";
-                login.LoginCommand.Execute(null);
+                StartTests.SignIn(presenter);
 
                 var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
                 OverlayConfigurationViewModel layers = null;

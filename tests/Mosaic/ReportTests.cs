@@ -427,9 +427,7 @@ namespace Mitatix.Tests.Mosaic
                 server.Start();
                 var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-rgb-" + Guid.NewGuid()),
                     "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
-                var login = StartTests.PumpUntilShown<LoginViewModel>(presenter);
-                (login.Username, login.Password) = ("demo@example.com", "demo-password");
-                login.LoginCommand.Execute(null);
+                StartTests.SignIn(presenter);
                 var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
                 ReportConfigurationViewModel panel = null;
                 StartTests.Pump(() => (panel = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<ReportConfigurationViewModel>().FirstOrDefault())?.AddableItems?.Any() == true);

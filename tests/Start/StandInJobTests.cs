@@ -12,7 +12,6 @@ using Mitatix.App;
 using Mitatix.App.Common;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.AuditTrail;
-using Mitatix.App.Common.Components.Login;
 using Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing;
 using Mitatix.App.Common.Components.ProjectFinder;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
@@ -130,10 +129,7 @@ namespace Mitatix.Tests.Start
         /// <summary>Signs in as the demo user and opens DH-001's mosaic through the finders.</summary>
         private static MosaicViewModel OpenMosaic(MvxViewPresenter presenter)
         {
-            var login = PumpUntilShown<LoginViewModel>(presenter);
-            login.Username = "demo@example.com";
-            login.Password = "demo-password";
-            login.LoginCommand.Execute(null);
+            SignIn(presenter);
             var projects = PumpUntilShown<ProjectFinderViewModel>(presenter);
             Pump(() => projects.Projects.Any());
             projects.SelectedProject = projects.Projects.Single();

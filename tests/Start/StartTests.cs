@@ -47,10 +47,7 @@ namespace Mitatix.Tests.Start
                 Assert.IsType<UpdateServiceReduxComponent>(presenter.Shown[0].Key);
 
                 // The startup screen goes on by itself once the store has run: no one is signed in.
-                var login = PumpUntilShown<LoginViewModel>(presenter);
-                login.Username = "demo@example.com";
-                login.Password = "demo-password";
-                login.LoginCommand.Execute(null);
+                SignIn(presenter);
 
                 var dashboard = PumpUntilShown<MainDashboardViewModel>(presenter);
                 var projects = PumpUntilShown<ProjectFinderViewModel>(presenter);
@@ -92,10 +89,7 @@ namespace Mitatix.Tests.Start
                 server.Start();
                 var presenter = Start(url, Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid()),
                     "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
-                var login = PumpUntilShown<LoginViewModel>(presenter);
-                login.Username = "demo@example.com";
-                login.Password = "demo-password";
-                login.LoginCommand.Execute(null);
+                SignIn(presenter);
 
                 var mosaic = PumpUntilShown<MosaicViewModel>(presenter);
                 var dialog = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<OkayDialogViewModel>().Single();
@@ -153,10 +147,7 @@ namespace Mitatix.Tests.Start
             {
                 server.Start();
                 var presenter = Start(url, Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid()));
-                var login = PumpUntilShown<LoginViewModel>(presenter);
-                login.Username = "demo@example.com";
-                login.Password = "demo-password";
-                login.LoginCommand.Execute(null);
+                SignIn(presenter);
                 var dashboard = PumpUntilShown<MainDashboardViewModel>(presenter);
 
                 dashboard.ShowWebReportsCommand.Execute(null);
@@ -182,6 +173,15 @@ namespace Mitatix.Tests.Start
             // Mitatix.exe's main thread starts with no synchronization context; the test runner's is not the program's.
             SynchronizationContext.SetSynchronizationContext(null);
             return Startup.Run(settings, launchUrl, () => { });
+        }
+
+        /// <summary>Signs in at the login screen as the data set's demo user.</summary>
+        internal static void SignIn(MvxViewPresenter presenter)
+        {
+            var login = PumpUntilShown<LoginViewModel>(presenter);
+            login.Username = "demo@example.com";
+            login.Password = "demo-password";
+            login.LoginCommand.Execute(null);
         }
 
         internal static T PumpUntilShown<T>(MvxViewPresenter presenter)
