@@ -72,6 +72,13 @@
 //   without entries has []): _id, boxId, boreholeId, projectId, sensorId, user (the caller's username),
 //   auditDate (Unix seconds), activityType ("Mask Saved", "QAQC Override", "Box Rotated") and message (the
 //   product's name in the box's mask hierarchy, and what was set).
+// What the service computes
+// - GET boxmetadata/v1/maskingreport/user (the caller's masking report) from the QA/QC entries
+//   (boxmetadata/v1/borehole/{b}/qaqc/box) of the boreholes (clientresources/v1/project/{p}/borehole) of the
+//   caller's projects (clientresources/v1/project): rejected, the ids of boxes whose core mask is rejected;
+//   incomplete, of those neither completed nor rejected; totalCoreMaskQAQCOutstanding, the boxes completed and
+//   not passed; totalQAQCPassedInLast60Days, per maskType ("Box Mask", "Core Mask") the count of boxes with a
+//   sensor's mask passed, its modified date (Unix milliseconds) in the last 60 days.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -100,6 +107,7 @@ namespace MicroServices
         private static readonly Regex ListedLock = new Regex("^(.+)/borehole/([^/]+)$", RegexOptions.IgnoreCase);
         private static readonly string[] RightsFields = { "isProjectLocked", "isBoreholeLocked" };
         private const string AuditPath = "auditingandlogging/v1/box/";
+        private const string MaskingReport = "boxmetadata/v1/maskingreport/user";
         private static readonly Regex ImageProduct = new Regex("^(filemanagement/v1/imageproduct/box/([^/]+)/sensor/([^/]+)/product/([^/]+))(/override)?$", RegexOptions.IgnoreCase);
         private static readonly Regex Orientation = new Regex("^boxmetadata/v1/box/([^/]+)/imageOrientation$", RegexOptions.IgnoreCase);
         private static readonly Regex BoxQaqcList = new Regex("^boxmetadata/v1/borehole/[^/]+/qaqc/box$", RegexOptions.IgnoreCase);
@@ -123,6 +131,7 @@ namespace MicroServices
                 return new Reply(200, new JArray(lists.SelectMany(l => l.Json).Select(i => i.DeepClone())), lists.Select(l => l.Modified).DefaultIfEmpty(now).Max());
             }
             if (path.StartsWith(AuditPath, StringComparison.OrdinalIgnoreCase) && path.IndexOf('/', AuditPath.Length) < 0 && Find(path) == null) return new Reply(200, new JArray(), now);
+            if (path.Equals(MaskingReport, StringComparison.OrdinalIgnoreCase)) return UserMaskingReport(now);
             var status = ImportStatus.Match(path);
             if (!status.Success) return null;
             var job = Find(JobPath + status.Groups[1].Value);
@@ -472,6 +481,29 @@ namespace MicroServices
             box["coreMaskRejected"] = sensors.Any(s => (bool?)s["coreMaskRejected"] ?? false);
             found.Document.Modified = now;
             return set;
+        }
+
+        /// <summary>The caller's masking report, from the QA/QC entries of the boxes of the boreholes of the caller's projects (see the rules at the top).</summary>
+        private Reply UserMaskingReport(DateTime now)
+        {
+            var lists = ((Find("clientresources/v1/project")?.Item as JArray) ?? new JArray())
+                .SelectMany(p => (Find($"clientresources/v1/project/{p["_id"]}/borehole")?.Item as JArray) ?? new JArray())
+                .Select(b => Find($"boxmetadata/v1/borehole/{b["_id"]}/qaqc/box")).Where(f => f?.Item is JArray).ToList();
+            var boxes = lists.SelectMany(l => l.Item).OfType<JObject>().ToList();
+            var since = UnixSeconds(now.AddDays(-60)) * 1000;
+            bool Is(JObject box, string flag) => (bool?)box[flag] == true;
+            JObject Passed(string maskType, string flag) => new JObject
+            {
+                ["maskType"] = maskType, ["count"] = boxes.Count(b => (b["sensor"] as JArray)?.Any(s => (bool?)s[flag] == true && (long?)s[flag + "ModifiedDate"] >= since) == true),
+            };
+            var report = new JObject
+            {
+                ["rejected"] = new JArray(boxes.Where(b => Is(b, "coreMaskRejected")).Select(b => b["_id"])),
+                ["incomplete"] = new JArray(boxes.Where(b => !Is(b, "coreMaskCompleted") && !Is(b, "coreMaskRejected")).Select(b => b["_id"])),
+                ["totalCoreMaskQAQCOutstanding"] = boxes.Count(b => Is(b, "coreMaskCompleted") && !Is(b, "coreMaskQAQC")),
+                ["totalQAQCPassedInLast60Days"] = new JArray(Passed("Box Mask", "boxMaskQAQC"), Passed("Core Mask", "coreMaskQAQC")),
+            };
+            return new Reply(200, report, lists.Select(l => l.Document.Modified).DefaultIfEmpty(now).Max());
         }
 
         /// <summary>Writes a box's orientation onto its document and its item in its borehole's list of boxes.</summary>

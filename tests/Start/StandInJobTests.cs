@@ -17,6 +17,8 @@ using Mitatix.App.Common.Components.ProjectFinder;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes;
+using Mitatix.App.Common.Components.Reports;
+using Mitatix.App.Common.Components.Reports.ReportItems;
 using Mitatix.App.Common.Redux;
 using MvvmCross.Core.Navigation;
 using MvvmCross.Platform;
@@ -104,6 +106,20 @@ namespace Mitatix.Tests.Start
             var log = Assert.Single(history.AuditLogs);
             Assert.Equal(("demo@example.com", "QAQC Override"), (log.User, log.Activity));
             Assert.Contains("coreMaskRejected true", log.Message);
+        }
+
+        /// <summary>A box rejected through the web host's overrideBox is listed with box 3 as rejected in the masking report opened from the dashboard.</summary>
+        [Fact]
+        public void TheMaskingReportListsABoxJustRejected()
+        {
+            var presenter = Run();
+            OpenMosaic(presenter);
+            GraphQL(Reject);
+            PumpUntilShown<MainDashboardViewModel>(presenter).SetShowReportsCommand.Execute(null);
+            var report = (MaskerReportViewModel)PumpUntilShown<ReportsViewModel>(presenter).SelectedItem;
+            Pump(() => report.Rejected.Count > 1);
+
+            Assert.Equal(new[] { "1", "3" }, report.Rejected.Select(b => b.Box).OrderBy(b => b));
         }
 
         /// <summary>Serves the stand-in with its shipped data, and starts the program and its web host over it, as Mitatix.exe does.</summary>
