@@ -76,7 +76,7 @@
 // - GET boxmetadata/v1/maskingreport/user (the caller's masking report) from the QA/QC entries
 //   (boxmetadata/v1/borehole/{b}/qaqc/box) of the boreholes (clientresources/v1/project/{p}/borehole) of the
 //   caller's projects (clientresources/v1/project): rejected, the ids of boxes whose core mask is rejected;
-//   incomplete, of those neither completed nor rejected; totalCoreMaskQAQCOutstanding, the boxes completed and
+//   incomplete, of those neither completed, rejected nor passed; totalCoreMaskQAQCOutstanding, the boxes completed and
 //   not passed; totalQAQCPassedInLast60Days, per maskType ("Box Mask", "Core Mask") the count of boxes with a
 //   sensor's mask passed, its modified date (Unix milliseconds) in the last 60 days.
 using System;
@@ -499,7 +499,7 @@ namespace MicroServices
             var report = new JObject
             {
                 ["rejected"] = new JArray(boxes.Where(b => Is(b, "coreMaskRejected")).Select(b => b["_id"])),
-                ["incomplete"] = new JArray(boxes.Where(b => !Is(b, "coreMaskCompleted") && !Is(b, "coreMaskRejected")).Select(b => b["_id"])),
+                ["incomplete"] = new JArray(boxes.Where(b => !Is(b, "coreMaskCompleted") && !Is(b, "coreMaskRejected") && !Is(b, "coreMaskQAQC")).Select(b => b["_id"])),
                 ["totalCoreMaskQAQCOutstanding"] = boxes.Count(b => Is(b, "coreMaskCompleted") && !Is(b, "coreMaskQAQC")),
                 ["totalQAQCPassedInLast60Days"] = new JArray(Passed("Box Mask", "boxMaskQAQC"), Passed("Core Mask", "coreMaskQAQC")),
             };
