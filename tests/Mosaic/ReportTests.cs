@@ -442,7 +442,7 @@ namespace Mitatix.Tests.Mosaic
                 var information = (ThreeBandReportInformationViewModel)wizard.StepsSource[0];
                 var settings = (ThreeBandReportSettingsDialogViewModel)wizard.StepsSource[1];
                 var generation = (ThreeBandReportGenerationDialogViewModel)wizard.StepsSource[2];
-                information.ReportName = "RGB zones";
+                (information.ReportName, information.ReportDescription) = ("RGB zones", "Zones of the bands");
                 information.HandleNext(() => wizard.SelectedStep = settings);
                 StartTests.Pump(() => settings.HasBoundaries);
                 settings.HandleNext(() => wizard.SelectedStep = generation);
@@ -458,6 +458,7 @@ namespace Mitatix.Tests.Mosaic
 
                 Func<IEnumerable<BoundaryDisplay>, IEnumerable<string>> zones = bs => bs.Select(b => $"{b.Title} {b.From}-{b.To} {b.BackgroundColour.R},{b.BackgroundColour.G},{b.BackgroundColour.B}");
                 Assert.Equal(zones(settings.Boundaries.Select(b => b.Convert())), zones(report.Boundaries));
+                Assert.Equal(("RGB zones", "Zones of the bands"), (report.Title, report.ReportDescription));
                 StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
                 StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }

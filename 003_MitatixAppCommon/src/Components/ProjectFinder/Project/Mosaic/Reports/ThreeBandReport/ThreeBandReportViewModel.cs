@@ -657,11 +657,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
                 // A saved RGB report, opened from the report panel: Update reads it from its file.
                 ImportedReport = importedReport;
                 BoreholeId = importedReport.BoreholeId;
+                ReportDescription = importedReport.Description;
                 return;
             }
 
             Model = reportOptions;
-            Title = reportOptions.IntervalTitle;
+            Title = importedReport?.Name ?? reportOptions.IntervalTitle;
             BoreholeId = reportOptions.BoreholeId;
             ProjectId = reportOptions.ProjectId;
             RaisePropertyChanged(() => CanBeExported);
