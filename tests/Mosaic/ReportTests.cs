@@ -195,7 +195,7 @@ namespace Mitatix.Tests.Mosaic
                 Mvx.LazyConstructAndRegisterSingleton<IBoreholeMetadataService>(() => new Service(service.Client()));
                 service.Route("POST /boreholemetadata/v1/annotation/project/p1/annotationgroups",
                     "{\"_id\":\"g1\",\"projectId\":\"p1\",\"annotationDefinitions\":[{\"_id\":\"d1\",\"name\":\"Oxide\"},{\"_id\":\"d2\",\"name\":\"Fresh\"}]}");
-                service.Route("POST /boreholemetadata/v1/annotation/project/p1/borehole/b1/annotationgroups", "{\"annotations\":[]}");
+                service.Route("POST /boreholemetadata/v1/annotation/project/p1/borehole/b1/annotationgroups", "{\"projectId\":\"p1\",\"boreholeId\":\"b1\",\"annotationGroupId\":\"g1\",\"annotations\":[]}");
                 var copied = false;
 
                 store.Dispatch(new CopyBoundaryDataAction(config, "Boundary Report", null, "Weathering copy", ProjectId, BoreholeId, () => copied = true, e => throw e));
@@ -206,6 +206,42 @@ namespace Mitatix.Tests.Mosaic
                 Assert.Equal(("Weathering copy", true), ((string)bodies[0]["Name"], (bool)bodies[0]["IsReportGroup"]));
                 Assert.Equal(new[] { "Oxide 0,255,165", "Fresh 255,0,0" }, bodies[0]["AnnotationDefinitions"].Select(d => $"{d["Name"]} {d["Colour"]["R"]},{d["Colour"]["G"]},{d["Colour"]["B"]}"));
                 Assert.Equal(new[] { "d1 0-1.5", "d2 1.5-3" }, bodies[1]["Annotations"].Select(a => $"{a["DefinitionId"]} {a["StartDepth"]}-{a["EndDepth"]}"));
+            }
+        }
+
+        /// <summary>
+        /// From the start over the stand-in and its data: DH-001's weathering report, copied by its
+        /// edit command into a new log, makes the report panel offer that log's unpublished zones.
+        /// </summary>
+        [Fact]
+        public void ABoundaryReportCopiedIntoANewLogIsOfferedInThePanel()
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
+            {
+                server.Start();
+                var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-copy-" + Guid.NewGuid()),
+                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
+                StartTests.SignIn(presenter);
+                var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
+                ReportConfigurationViewModel panel = null;
+                StartTests.Pump(() => (panel = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<ReportConfigurationViewModel>().FirstOrDefault())?.AddableItems?.Any() == true);
+                panel.AddableItems.Single(a => a.ReportType == ReportType.Boundary && a.AliasName == "Weathering").AddCommand.Execute(null);
+                BoundaryReportViewModel report = null;
+                StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<BoundaryReportViewModel>().FirstOrDefault())?.DataLoaded == true);
+
+                report.EditCommand.Execute(null);
+                StartTests.Pump(() => presenter.Hints.OfType<MvxDialogHint>().Any(h => h.ViewModelToPresent is ConfirmDialogViewModel));
+                ((ConfirmDialogViewModel)presenter.Hints.OfType<MvxDialogHint>().Last().ViewModelToPresent).AcceptCommand.Execute(null);
+                CopyBoundaryDataViewModel copy = null;
+                StartTests.Pump(() => (copy = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<CopyBoundaryDataViewModel>().FirstOrDefault()) != null);
+                copy.Name = "Weathering log";
+                copy.CopyCommand.Execute(null);
+                StartTests.Pump(() => presenter.Closed.Contains(copy) && panel.AddableItems.Any(a => a.Name == "Weathering log (unpublished)"));
+
+                Assert.Contains(panel.AddableItems, a => a.Name == "Weathering log (unpublished)" && a.ReportType == ReportType.AnnotationBoundary);
+                StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
+                StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
         }
 

@@ -228,8 +228,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
                             ProjectId = _projectId
                         });
                         
-                        // The returned annotations go straight into state, so the view reflects
-                        // the copy without having to fetch it again.
+                        // The returned instance, with its unpublished changes, and its annotations
+                        // go straight into state, so the view reflects the copy without having to
+                        // fetch it again.
+                        dispatch(new AnnotationGroupPublishedInstancesChanged(_projectId, newAnnotationGroup._id, new AnnotationGroupPublishChangeResponse { Boreholes = { groupInstance } }));
                         dispatch(new FetchAnnotationInstancesForGroupSucceeded(new AnnotationGroupInstanceRequest
                         {
                             BoreholeId = _boreholeId,
