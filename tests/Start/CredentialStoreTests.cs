@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Authentication.Jwt;
@@ -29,6 +30,26 @@ namespace Mitatix.Tests.Start
             var header = Start().GetProxyAuthorizationHeader().Result;
             Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("proxy-user:proxy-password")), header?.Value);
             Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// Behind an authenticating proxy, both steps of Forgot password (the reset request and the
+        /// one-time password) carry the saved proxy pair.
+        /// </summary>
+        [Fact]
+        public void ForgotPasswordSendsTheSavedProxyPair()
+        {
+            using (var service = new Loopback())
+            {
+                var credentials = new Loopback.Credentials { ProxyUsername = "proxy-user", ProxyPassword = "proxy-password" };
+                var signIn = new MicroServiceAuthenticator(new MicroServiceEndpoint(service.Url), new Loopback.Tokens(), credentials, null);
+
+                signIn.ForgotPassword("demo@example.com").Wait();
+                signIn.ConfirmOTP("demo@example.com", "123456").Wait();
+
+                var basic = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("proxy-user:proxy-password"));
+                Assert.Equal(new[] { basic, basic }, service.Requests.Select(r => r.Item2["Proxy-Authorization"]));
+            }
         }
     }
 }

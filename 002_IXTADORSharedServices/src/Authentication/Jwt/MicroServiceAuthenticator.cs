@@ -58,6 +58,11 @@ namespace IXTADOR.Shared.Services.Authentication.Jwt
             using (var client = new HttpClient())
             {
                 HttpContent content = new StringContent(json, Encoding.UTF8, "application/json");
+                if (HasPoxyAuthentiation)
+                {
+                    var proxyAuthHeader = await GetProxyAuthorizationHeader();
+                    client.DefaultRequestHeaders.Add(proxyAuthHeader.Name, proxyAuthHeader.Value);
+                }
                 var response = await client.PostAsync(url, content);
 
                 // A 404 is not treated as an error, so the call returns normally for an email the
@@ -87,6 +92,11 @@ namespace IXTADOR.Shared.Services.Authentication.Jwt
             using (var client = new HttpClient())
             {
                 HttpContent content = new StringContent(postBody, Encoding.UTF8, "application/json");
+                if (HasPoxyAuthentiation)
+                {
+                    var proxyAuthHeader = await GetProxyAuthorizationHeader();
+                    client.DefaultRequestHeaders.Add(proxyAuthHeader.Name, proxyAuthHeader.Value);
+                }
                 var response = await client.PostAsync(url, content);
 
                 // A 404 also falls through here, and its body is deserialized like a success. A
