@@ -300,7 +300,7 @@ namespace Mitatix.App.Common.Components.Settings
             get { return _urlLaunchEnabled; }
             set
             {
-                if (_urlLaunchEnabled == value)
+                if (_urlLaunchService.IsRegistered == value)
                 {
                     return;
                 }
