@@ -2,6 +2,7 @@ using System.Linq;
 using Mitatix.App;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Xunit;
 
 namespace Mitatix.Tests.ProjectFinder
@@ -37,6 +38,33 @@ namespace Mitatix.Tests.ProjectFinder
                 Assert.Equal(new[] { "-- All Products --", "Core Photo (RGB)", "Mineral Map (SWIR)" }, finder.Products);
                 Assert.Equal(new[] { "DH-1 6", "DH-2 3" }, allProducts);
                 Assert.Equal(new[] { "DH-2 3", "DH-1 1" }, finder.Boreholes.Select(b => b.Name + " " + b.Count));
+            }
+        }
+
+        /// <summary>The finder's own borehole fetch landing after the statistics keeps each borehole's count (issue 24, 3).</summary>
+        [Fact]
+        public void BoreholesFetchedAfterTheStatisticsKeepTheirCounts()
+        {
+            using (var service = new Loopback().Register())
+            {
+                service.Route("GET /clientresources/v1/project/P1/borehole", Data.Array(Data.BoreholeJson("B1", "P1", "DH-1"), Data.BoreholeJson("B2", "P1", "DH-2")))
+                    .Route("GET /clientresources/v1/project/P1/grouping", "[]")
+                    .Route("GET /filemanagement/v1/project/P1/stats", Data.Array(Stats("B1", ("RGB", "Core Photo", 2)), Stats("B2", ("SWIR", "Mineral Map", 3))));
+                Navigation.Register();
+                var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1"), Data.Borehole("B2", "P1", "DH-2") })));
+                var finder = new BoreholeFinderViewModel(store.Store, null, new ApplicationLaunchService(null, null), service.Authentication);
+                finder.OnResume();
+                store.Dispatch(new SelectProject("P1", "C1"));
+                store.WaitFor(s => finder.Products?.Count == 3 && finder.Boreholes.Count == 2, "the products");
+                store.Settle();
+
+                var fetches = store.SeenOf<FetchBoreholesSuccess>().Count();
+                finder.RefreshCommand.Execute(null);
+                store.WaitFor(s => store.SeenOf<FetchBoreholesSuccess>().Count() > fetches, "the finder's borehole fetch");
+                store.Settle();
+                finder.SelectedSortOption = finder.SortOptions.Single(o => o.Name == "Most Products");
+
+                Assert.Equal(new[] { "DH-2 3", "DH-1 2" }, finder.Boreholes.Select(b => b.Name + " " + b.Count));
             }
         }
     }

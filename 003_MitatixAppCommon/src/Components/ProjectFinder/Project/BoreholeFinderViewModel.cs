@@ -568,6 +568,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 				RaisePropertyChanged(() => Products);
 				UpdateDisplayData(ps);
 			}
+			else if (didChange)
+				UpdateDisplayData(ps);
 
 			UpdatePermissions(ps);
 
