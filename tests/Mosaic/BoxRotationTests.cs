@@ -1,7 +1,9 @@
 using System.Linq;
+using System.Threading;
 using System.Windows.Threading;
 using IXTADOR.Shared.Services.MetaData;
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
+using Mitatix.App;
 using Mitatix.App.Common;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.Masking.BoxRotation;
@@ -48,6 +50,39 @@ namespace Mitatix.Tests.Mosaic
                 Assert.All(service.Requests, r => Assert.Contains("\"imageOrientation\": 0", r.Item3));
                 Assert.All(borehole.Boxes.Values, b => Assert.Equal(0, b.Rotation));
                 Assert.IsType<RotateBoreholeViewModel>(Assert.IsType<MvxDialogHint>(Assert.Single(presenter.Hints)).ViewModelToPresent);
+            }
+        }
+
+        /// <summary>
+        /// The dialog's first update comes before the rotation's start is reduced (issue 24, 8):
+        /// it stays open and shows the rotation once the rotation is in state.
+        /// </summary>
+        [Fact]
+        public void ADialogOpenedBeforeTheRotationIsInStateWaitsForIt()
+        {
+            using (var service = new Loopback())
+            {
+                service.Reply(200);
+                var presenter = new ShellPresenter();
+                var loader = new MvxViewModelLoader();
+                Mvx.LazyConstructAndRegisterSingleton<IBoxMetaDataReadModel>(() => new MicroServiceBoxMetaDataReadModel(service.Client()));
+                Mvx.LazyConstructAndRegisterSingleton<IMvxNavigationService>(() => new MvxNavigationService(loader, presenter));
+                var borehole = Borehole().WithBoxes("x1");
+                borehole.Boxes.Values.Single().Dimensions = new ImageDimensions { Width = 400, Height = 100 };
+                var store = new MosaicStore(With(borehole).Navigated(), new AsyncMiddleware<AppState>("UserSignOut"));
+                Mvx.LazyConstructAndRegisterSingleton<IStore<AppState>>(() => store.Store);
+
+                // Run as the async middleware runs it; the messages it dispatches wait on the
+                // store's scheduler while the dispatcher, pumped first, opens the dialog.
+                new RotateBoreholeAction<AppState>(new Selector(store.Store), loader, Dispatcher.CurrentDispatcher, borehole, 90)
+                    .Execute(store.Store.Dispatch, () => store.State, CancellationToken.None);
+                store.PumpUntil(() => presenter.Hints.Any());
+                var dialog = Assert.IsType<RotateBoreholeViewModel>(Assert.IsType<MvxDialogHint>(Assert.Single(presenter.Hints)).ViewModelToPresent);
+                store.PumpUntil(() => dialog.BoxRotations.Count == 1);
+
+                Assert.Empty(presenter.Closed);
+                Assert.Equal("Rotating boxes in " + borehole.Name, dialog.Title);
+                Assert.Single(dialog.BoxRotations);
             }
         }
 

@@ -92,10 +92,14 @@ namespace Mitatix.App.Common.Components.Masking.BoxRotation
         {
             var s = state.BoreholeRotationState;
 
-            // An empty borehole id means no rotation is under way, so the dialog closes itself.
+            // An empty borehole id means no rotation is under way, so a dialog that has shown its
+            // rotation closes itself; one opened before the rotation's start is reduced waits for it.
             if (string.IsNullOrEmpty(s.BoreholeId))
             {
-                this.Close(this);
+                if (this.BoreholeName != null)
+                {
+                    this.Close(this);
+                }
                 return;
             }
 
