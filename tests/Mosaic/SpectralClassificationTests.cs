@@ -1,17 +1,26 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Classification;
 using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.SpectralOperations;
+using MicroServices;
 using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.Login;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
+using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Redux.Middleware;
 using Mitatix.App.Common.Services;
+using Mitatix.App.Common.ViewModels;
 using Mitatix.Tests.SharedServices;
+using Mitatix.Tests.Start;
+using MvvmCross.Core.Navigation;
 using MvvmCross.Platform;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
@@ -94,6 +103,63 @@ namespace Mitatix.Tests.Mosaic
                 Assert.Equal(2, service.Paths.Count(x => x == "GET " + MappingsPath));
                 Assert.Equal(new[] { 1, 2 }, Group("Kaolinite").ClassNumbers.Select(x => x.Number));
                 Assert.Empty(classification.UnsavedMineralClassMappings.Object);
+            }
+        }
+
+        /// <summary>
+        /// From the start: class 2 of DH-001 dragged to White Mica and saved from the QA/QC panel
+        /// leaves nothing unsaved, and a fetch of the project's product status follows the save.
+        /// </summary>
+        [Fact]
+        public void ASavedMappingLeavesNothingUnsavedAndRefreshesTheProductStatus()
+        {
+            MovingAClass("650000000000000000000301", 2, "White Mica", (panel, presenter) =>
+            {
+                // Its start, not its end: the process-wide cache of project lock lists
+                // (BoreholeLocksForProject) may hold the client of an earlier test's start.
+                Func<DateTime?> status = () => Mvx.Resolve<IStore<AppState>>().State.GetProject("650000000000000000000201").SpectralClassification.ProductStatus.LastStatusChange;
+                Assert.Null(status());
+
+                panel.Qaqc.SaveChangesCommand.Execute(null);
+
+                StartTests.Pump(() => !panel.Qaqc.UnsavedMineralClassMappings.Any() && status() != null);
+                Assert.Empty(panel.Qaqc.UnsavedMineralClassMappings);
+                Assert.NotNull(status());
+            });
+        }
+
+        /// <summary>
+        /// Signs in, opens the borehole through its launch link, turns spectral classification on,
+        /// takes the editing rights and drags the class to the target group as the panel's view
+        /// would; runs then with the panel and the presenter, and signs out.
+        /// </summary>
+        internal static void MovingAClass(string boreholeId, int number, string target, Action<ClassificationSidePanelViewModel, MvxViewPresenter> then)
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
+            {
+                server.Start();
+                var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-classification-" + Guid.NewGuid()),
+                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/" + boreholeId);
+                StartTests.SignIn(presenter);
+                var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
+                StartTests.Pump(() => mosaic.SidePanel != null && !mosaic.Loader.IsLoading);
+                mosaic.StartSpectralClassificationCommand.Execute(null);
+                ClassificationSidePanelViewModel panel = null;
+                StartTests.Pump(() => (panel = mosaic.SidePanel.FocusModel?.ViewModel as ClassificationSidePanelViewModel)?.Qaqc?.HaveLock == true && panel.PreviewClassification.MineralLegends.Any());
+                panel.Qaqc.UnlockBoreholeCommand.Execute(null);
+                StartTests.Pump(() => panel.Qaqc.IsOwnerOfUnlockedBorehole);
+
+                var legends = panel.PreviewClassification.MineralLegends;
+                var moved = legends.SelectMany(x => x.ClassNumbers).Single(x => x.Number == number);
+                panel.EditClassification.MouseDownClassNumber(moved);
+                panel.EditClassification.MouseUpClassNumber(moved);
+                panel.EditClassification.MoveSelectedClassesToLegend(legends.Single(x => x.Title == target));
+                StartTests.Pump(() => panel.Qaqc.UnsavedMineralClassMappings.Any());
+
+                then(panel, presenter);
+                StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
+                StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using IXTADOR.Shared.Services.Classification.DataTransferObjects;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
 using Mitatix.App.Common.Redux;
@@ -10,7 +11,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
     /// Dispatched only when the write service reports success. It carries the exact mappings that
     /// were saved, already flagged and filtered.
     /// </summary>
-    public class SaveClassificationMappingChangesSuccess : Message, IBoreholeSpecific
+    public class SaveClassificationMappingChangesSuccess : Message, IBoreholeSpecific, IProjectSpecific
     {
         public const string Type = nameof(SaveClassificationMappingChangesSuccess);
 
