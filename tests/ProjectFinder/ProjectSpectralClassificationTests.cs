@@ -5,8 +5,12 @@ using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Classification.DataTransferObjects;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.ProjectFinder.Project;
+using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Dialogs;
+using Mitatix.Tests.Mosaic;
+using Mitatix.Tests.Start;
 using Xunit;
 
 namespace Mitatix.Tests.ProjectFinder
@@ -68,6 +72,25 @@ namespace Mitatix.Tests.ProjectFinder
             var colours = editable.Select(g => (g.Colour.R, g.Colour.G, g.Colour.B)).ToList();
             Assert.Equal(4, colours.Distinct().Count());
             Assert.Equal(new[] { "Illite", "Illite-Kaolinite", "Kaolinite" }, store.State.GetProject("P1").SpectralClassification.PendingEdits.Object.EditedMinerals.Select(g => g.Title).OrderBy(t => t));
+        }
+
+        /// <summary>
+        /// From the start: a class of DH-002 moved, then discarded in the QA/QC panel; the project
+        /// spectral classification page opened next has no unsaved edits.
+        /// </summary>
+        [Fact]
+        public void AfterADiscardTheProjectPageShowsNoUnsavedEdits()
+        {
+            SpectralClassificationTests.MovingAClass("650000000000000000000302", 5, "Iron Oxide", (panel, presenter) =>
+            {
+                panel.Qaqc.DiscardChangesCommand.Execute(null);
+                StartTests.Pump(() => !panel.Qaqc.UnsavedMineralClassMappings.Any());
+
+                StartTests.PumpUntilShown<BoreholeFinderViewModel>(presenter).NavigateToProjectSpectralClassificationCommand.Execute(null);
+                var page = StartTests.PumpUntilShown<ProjectSpectralClassificationBaseViewModel>(presenter);
+                StartTests.Pump(() => page.ProjectName != null && !page.HasUnsavedEdits);
+                Assert.False(page.HasUnsavedEdits);
+            });
         }
 
         [Fact]

@@ -49,7 +49,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                 case nameof(UndoUsedMineralGroupsChangeMessage):
                 case nameof(RedoUsedMineralGroupsChangeMessage):
                 case nameof(GetUnsavedMineralClassMappingsSuccess):
-                    // All six messages must implement IProjectSpecific; the "as" cast gives null
+                    // All six messages (and FetchClassificationMappingsForBoreholeSuccess, which
+                    // jumps here) must implement IProjectSpecific; the "as" cast gives null
                     // otherwise and reading ProjectId then throws.
                     var pid1 = message as IProjectSpecific;
                     // Colour conflicts are dispatched before colourizing; its success message also
@@ -90,6 +91,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                             store.Dispatch(ActionCreator.LoadBoreholeChain(projectId, boreholeId));
                         }
                     }
+                    // Fetched mappings (a discard's among them) leave the borehole nothing unsaved,
+                    // so the project's pending edits are recomputed as after
+                    // GetUnsavedMineralClassMappingsSuccess.
+                    if (message.MessageType == nameof(FetchClassificationMappingsForBoreholeSuccess))
+                        goto case nameof(GetUnsavedMineralClassMappingsSuccess);
                     break;
                 case nameof(FetchAllBoxLibraryInfoForBoxFailure):
                 case nameof(FetchClassificationMappingsForBoreholeFailure):
