@@ -20,16 +20,7 @@ namespace Mitatix.Tests.ProjectFinder
         {
             using (var service = new Loopback().Register())
             {
-                service.Route("GET /clientresources/v1/project/P1/borehole", Data.Array(Data.BoreholeJson("B1", "P1", "DH-1"), Data.BoreholeJson("B2", "P1", "DH-2")))
-                    .Route("GET /clientresources/v1/project/P1/grouping", "[]")
-                    .Route("GET /filemanagement/v1/project/P1/stats", Data.Array(Stats("B1", ("RGB", "Core Photo", 5), ("SWIR", "Mineral Map", 1)), Stats("B2", ("SWIR", "Mineral Map", 3))));
-                Navigation.Register();
-                var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1"), Data.Borehole("B2", "P1", "DH-2") })));
-                var finder = new BoreholeFinderViewModel(store.Store, null, new ApplicationLaunchService(null, null), service.Authentication);
-                finder.OnResume();
-                store.Dispatch(new SelectProject("P1", "C1"));
-                store.WaitFor(s => finder.Products?.Count == 3 && finder.Boreholes.Count == 2, "the products");
-                store.Settle();
+                var (store, finder) = OpenFinder(service, Data.Array(Stats("B1", ("RGB", "Core Photo", 5), ("SWIR", "Mineral Map", 1)), Stats("B2", ("SWIR", "Mineral Map", 3))));
 
                 finder.SelectedSortOption = finder.SortOptions.Single(o => o.Name == "Most Products");
                 var allProducts = finder.Boreholes.Select(b => b.Name + " " + b.Count).ToList();
@@ -47,16 +38,7 @@ namespace Mitatix.Tests.ProjectFinder
         {
             using (var service = new Loopback().Register())
             {
-                service.Route("GET /clientresources/v1/project/P1/borehole", Data.Array(Data.BoreholeJson("B1", "P1", "DH-1"), Data.BoreholeJson("B2", "P1", "DH-2")))
-                    .Route("GET /clientresources/v1/project/P1/grouping", "[]")
-                    .Route("GET /filemanagement/v1/project/P1/stats", Data.Array(Stats("B1", ("RGB", "Core Photo", 2)), Stats("B2", ("SWIR", "Mineral Map", 3))));
-                Navigation.Register();
-                var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1"), Data.Borehole("B2", "P1", "DH-2") })));
-                var finder = new BoreholeFinderViewModel(store.Store, null, new ApplicationLaunchService(null, null), service.Authentication);
-                finder.OnResume();
-                store.Dispatch(new SelectProject("P1", "C1"));
-                store.WaitFor(s => finder.Products?.Count == 3 && finder.Boreholes.Count == 2, "the products");
-                store.Settle();
+                var (store, finder) = OpenFinder(service, Data.Array(Stats("B1", ("RGB", "Core Photo", 2)), Stats("B2", ("SWIR", "Mineral Map", 3))));
 
                 var fetches = store.SeenOf<FetchBoreholesSuccess>().Count();
                 finder.RefreshCommand.Execute(null);
@@ -66,6 +48,22 @@ namespace Mitatix.Tests.ProjectFinder
 
                 Assert.Equal(new[] { "DH-2 3", "DH-1 2" }, finder.Boreholes.Select(b => b.Name + " " + b.Count));
             }
+        }
+
+        /// <summary>Opens the finder on project P1 (boreholes DH-1, DH-2) with the given statistics, once its products are in.</summary>
+        private static (AppStore, BoreholeFinderViewModel) OpenFinder(Loopback service, string stats)
+        {
+            service.Route("GET /clientresources/v1/project/P1/borehole", Data.Array(Data.BoreholeJson("B1", "P1", "DH-1"), Data.BoreholeJson("B2", "P1", "DH-2")))
+                .Route("GET /clientresources/v1/project/P1/grouping", "[]")
+                .Route("GET /filemanagement/v1/project/P1/stats", stats);
+            Navigation.Register();
+            var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1"), Data.Borehole("B2", "P1", "DH-2") })));
+            var finder = new BoreholeFinderViewModel(store.Store, null, new ApplicationLaunchService(null, null), service.Authentication);
+            finder.OnResume();
+            store.Dispatch(new SelectProject("P1", "C1"));
+            store.WaitFor(s => finder.Products?.Count == 3 && finder.Boreholes.Count == 2, "the products");
+            store.Settle();
+            return (store, finder);
         }
     }
 }
