@@ -1,16 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Classification.DataTransferObjects;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
+using MicroServices;
+using Mitatix.App.Common;
 using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.Login;
+using Mitatix.App.Common.Components.ProjectFinder;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Dialogs;
+using Mitatix.App.Common.ViewModels;
 using Mitatix.Tests.Mosaic;
 using Mitatix.Tests.Start;
+using MvvmCross.Core.Navigation;
 using Xunit;
 
 namespace Mitatix.Tests.ProjectFinder
@@ -91,6 +98,53 @@ namespace Mitatix.Tests.ProjectFinder
                 StartTests.Pump(() => page.ProjectName != null && !page.HasUnsavedEdits);
                 Assert.False(page.HasUnsavedEdits);
             });
+        }
+
+        /// <summary>
+        /// From the start: on the project page, with the editing rights, "Class 7" mass-moved into
+        /// Kaolin leaves both boreholes with unsaved mappings, so the page has unsaved edits.
+        /// </summary>
+        [Fact]
+        public void AMassMoveLeavesThePageWithUnsavedEdits()
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
+            {
+                server.Start();
+                var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-massmove-" + Guid.NewGuid()));
+                StartTests.SignIn(presenter);
+                var projects = StartTests.PumpUntilShown<ProjectFinderViewModel>(presenter);
+                StartTests.Pump(() => projects.Projects.Any());
+                projects.SelectedProject = projects.Projects.Single();
+                StartTests.PumpUntilShown<BoreholeFinderViewModel>(presenter).NavigateToProjectSpectralClassificationCommand.Execute(null);
+                var page = StartTests.PumpUntilShown<ProjectSpectralClassificationBaseViewModel>(presenter);
+                StartTests.Pump(() => page.PageItems.Any());
+                page.DisplayEditingRightsDialogCommand.Execute(null);
+                ProjectMineralEditingRightsViewModel rights = null;
+                StartTests.Pump(() => (rights = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<ProjectMineralEditingRightsViewModel>().LastOrDefault())?.Loader.IsLoading == false);
+                rights.ObtainEditingRightsCommand.Execute(null);
+                StartTests.Pump(() => page.CanSave);
+
+                var spectral = page.PageItems.OfType<ProjectMineralSpectralClassificationViewModel>().Single();
+                page.SelectedPageItem = spectral;
+                StartTests.Pump(() => spectral.Boreholes?.Count == 2);
+                foreach (var borehole in spectral.Boreholes)
+                    borehole.IsSelected = true;
+                StartTests.Pump(() => spectral.Minerals.Any(m => m.Title == "Class 7") && !spectral.MineralLoader.IsLoading);
+                var moved = spectral.Minerals.Single(m => m.Title == "Class 7");
+                moved.IsSelected = true;
+                spectral.MineralGroupSelectionChanged();
+                moved.MassMoveMineralsCommand.Execute(null);
+                MassMoveMineralsDialogViewModel massMove = null;
+                StartTests.Pump(() => (massMove = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<MassMoveMineralsDialogViewModel>().LastOrDefault())?.Minerals?.Any(m => m.Title == "Kaolin") == true && !massMove.Loader.IsLoading);
+                massMove.SelectedMineral = massMove.Minerals.Single(m => m.Title == "Kaolin");
+                massMove.MoveCommand.Execute(null);
+
+                StartTests.Pump(() => page.HasUnsavedEdits);
+                Assert.True(page.HasUnsavedEdits);
+                StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
+                StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
+            }
         }
 
         [Fact]

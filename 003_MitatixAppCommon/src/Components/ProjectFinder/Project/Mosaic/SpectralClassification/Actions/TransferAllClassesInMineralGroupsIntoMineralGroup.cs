@@ -154,7 +154,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
     /// Carries the whole edited mapping copy for every filter, not only the one that changed.
     /// </summary>
     public class TransferAllClassesInMineralGroupsIntoMineralGroupSuccess
-        : Message, Mosaic.Messages.IBoreholeSpecific
+        : Message, Mosaic.Messages.IBoreholeSpecific, ProjectFinder.Project.Messages.IProjectSpecific
     {
         public new const string Type = "TransferAllClassesInMineralGroupsIntoMineralGroupSuccess";
 
