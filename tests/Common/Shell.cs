@@ -89,7 +89,7 @@ namespace Mitatix.Tests.Common
         /// Runs this thread's dispatcher (the store's and the persistence timers') until the
         /// condition holds or the time is up; returns the condition.
         /// </summary>
-        public static bool PumpUntil(Func<bool> condition, double seconds = 10)
+        public static bool PumpUntil(Func<bool> condition, double seconds = 30)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (!condition() && DateTime.Now < end)

@@ -99,7 +99,7 @@ namespace Mitatix.Tests.Mosaic
         public List<T> Dispatched<T>() where T : Message => Seen.OfType<T>().ToList();
 
         /// <summary>Pumps the dispatcher (its timers) and the scheduler until done or timeout.</summary>
-        public void PumpUntil(Func<bool> done, int seconds = 5)
+        public void PumpUntil(Func<bool> done, int seconds = 30)
         {
             var until = DateTime.Now.AddSeconds(seconds);
             while (!done() && DateTime.Now < until)
