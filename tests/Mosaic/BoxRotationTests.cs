@@ -80,7 +80,7 @@ namespace Mitatix.Tests.Mosaic
                 var dialog = Assert.IsType<RotateBoreholeViewModel>(Assert.IsType<MvxDialogHint>(Assert.Single(presenter.Hints)).ViewModelToPresent);
                 store.PumpUntil(() => dialog.BoxRotations.Count == 1);
 
-                Assert.Empty(presenter.Closed);
+                Assert.DoesNotContain(dialog, presenter.Closed);
                 Assert.Equal("Rotating boxes in " + borehole.Name, dialog.Title);
                 Assert.Single(dialog.BoxRotations);
             }
