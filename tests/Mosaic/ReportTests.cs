@@ -216,16 +216,8 @@ namespace Mitatix.Tests.Mosaic
         [Fact]
         public void ABoundaryReportCopiedIntoANewLogIsOfferedInThePanel()
         {
-            var url = Loopback.FreeUrl();
-            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
+            OnDh001sReportPanel("copy", (presenter, mosaic, panel) =>
             {
-                server.Start();
-                var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-copy-" + Guid.NewGuid()),
-                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
-                StartTests.SignIn(presenter);
-                var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
-                ReportConfigurationViewModel panel = null;
-                StartTests.Pump(() => (panel = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<ReportConfigurationViewModel>().FirstOrDefault())?.AddableItems?.Any() == true);
                 panel.AddableItems.Single(a => a.ReportType == ReportType.Boundary && a.AliasName == "Weathering").AddCommand.Execute(null);
                 BoundaryReportViewModel report = null;
                 StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<BoundaryReportViewModel>().FirstOrDefault())?.DataLoaded == true);
@@ -240,9 +232,7 @@ namespace Mitatix.Tests.Mosaic
                 StartTests.Pump(() => presenter.Closed.Contains(copy) && panel.AddableItems.Any(a => a.Name == "Weathering log (unpublished)"));
 
                 Assert.Contains(panel.AddableItems, a => a.Name == "Weathering log (unpublished)" && a.ReportType == ReportType.AnnotationBoundary);
-                StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
-                StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
-            }
+            });
         }
 
         /// <summary>
@@ -457,16 +447,8 @@ namespace Mitatix.Tests.Mosaic
         [Fact]
         public void AnRgbReportSavedByItsWizardOpensShowingItsZones()
         {
-            var url = Loopback.FreeUrl();
-            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
+            OnDh001sReportPanel("rgb", (presenter, mosaic, panel) =>
             {
-                server.Start();
-                var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-rgb-" + Guid.NewGuid()),
-                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
-                StartTests.SignIn(presenter);
-                var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
-                ReportConfigurationViewModel panel = null;
-                StartTests.Pump(() => (panel = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<ReportConfigurationViewModel>().FirstOrDefault())?.AddableItems?.Any() == true);
                 panel.AddableItems.Single(a => a.ReportType == ReportType.MultiSeriesSelection).AddCommand.Execute(null);
                 SciMineralReportViewModel minerals = null;
                 StartTests.Pump(() => (minerals = mosaic.BoreholeItemsContainer.Items.OfType<SciMineralReportViewModel>().FirstOrDefault())?.DataLoaded == true);
@@ -495,6 +477,26 @@ namespace Mitatix.Tests.Mosaic
                 Func<IEnumerable<BoundaryDisplay>, IEnumerable<string>> zones = bs => bs.Select(b => $"{b.Title} {b.From}-{b.To} {b.BackgroundColour.R},{b.BackgroundColour.G},{b.BackgroundColour.B}");
                 Assert.Equal(zones(settings.Boundaries.Select(b => b.Convert())), zones(report.Boundaries));
                 Assert.Equal(("RGB zones", "Zones of the bands"), (report.Title, report.ReportDescription));
+            });
+        }
+
+        /// <summary>
+        /// From the start over the stand-in and its data: signs in through DH-001's launch link,
+        /// runs then with its mosaic's report panel once the panel offers reports, and signs out.
+        /// </summary>
+        private static void OnDh001sReportPanel(string name, Action<MvxViewPresenter, MosaicViewModel, ReportConfigurationViewModel> then)
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
+            {
+                server.Start();
+                var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-" + name + "-" + Guid.NewGuid()),
+                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
+                StartTests.SignIn(presenter);
+                var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
+                ReportConfigurationViewModel panel = null;
+                StartTests.Pump(() => (panel = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<ReportConfigurationViewModel>().FirstOrDefault())?.AddableItems?.Any() == true);
+                then(presenter, mosaic, panel);
                 StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
                 StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
