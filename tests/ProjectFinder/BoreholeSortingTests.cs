@@ -50,6 +50,22 @@ namespace Mitatix.Tests.ProjectFinder
             }
         }
 
+        /// <summary>A picked product a borehole lacks shows 0 and no date, whatever was picked before (issue 28, 2).</summary>
+        [Fact]
+        public void APickedProductABoreholeLacksShowsNoCount()
+        {
+            using (var service = new Loopback().Register())
+            {
+                var (store, finder) = OpenFinder(service, Data.Array(Stats("B1", ("RGB", "Core Mask", 3)), Stats("B2", ("LWIR", "Mineral Map", 2))));
+
+                finder.SelectedProduct = "Core Mask (RGB)";
+                finder.SelectedProduct = "Mineral Map (LWIR)";
+
+                var dh1 = finder.Boreholes.Single(b => b.Name == "DH-1");
+                Assert.Equal((0, default(System.DateTime)), (dh1.Count, dh1.Date));
+            }
+        }
+
         /// <summary>Opens the finder on project P1 (boreholes DH-1, DH-2) with the given statistics, once its products are in.</summary>
         private static (AppStore, BoreholeFinderViewModel) OpenFinder(Loopback service, string stats)
         {

@@ -1442,11 +1442,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 					}
 					else
 					{
+						borehole.Count = 0;
+						borehole.Date = default(DateTime);
 						foreach (var sensor in bhInfo.Sensor)
 						{
 							// A specific selection matches by substring. The sensor title must
 							// occur in the selection and the product's alias must start it. A
-							// borehole with no such product keeps its previous Count and Date.
+							// borehole with no such product shows 0 and no date.
 							if (selection.Contains(sensor.SensorTitle))
 							{
 								var product = sensor.Products.FirstOrDefault(x => selection.StartsWith(x.AliasName));
