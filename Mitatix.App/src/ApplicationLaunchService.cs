@@ -15,8 +15,8 @@ namespace Mitatix.App
     /// program's shared links take: [scheme://host]/projectId/P[/boreholeId/B[/boxId/X]][?user=U].
     /// A public user U is signed in on the login screen; project P is opened from the project
     /// finder once it is listed, then borehole B from the borehole finder once it has products.
-    /// Each step is taken once, and the last one closes the "Opening link" dialog; without a link
-    /// nothing happens.
+    /// Each step is taken once, and the last one closes the "Opening link" dialog (a borehole not in
+    /// the project is told on it instead); without a link nothing happens.
     /// </summary>
     public class ApplicationLaunchService : IApplicationLaunchService
     {
@@ -97,6 +97,14 @@ namespace Mitatix.App
         public void NavigateToBorehole(ILaunchNavigateToBoreholeHandler handler)
         {
             var borehole = handler.Boreholes?.FirstOrDefault(b => b.Borehole?._id == _boreholeId && b.HasProducts);
+            // Called once the project's boreholes are listed: when none has the id, the dialog says so and waits for Okay.
+            if (_boreholeId != null && handler.ProjectId == _projectId && handler.Boreholes?.Any(b => b.Borehole?._id == _boreholeId) == false && _dialog != null)
+            {
+                _dialog.Message = $"Borehole {_boreholeId} was not found in project {_projectId}.";
+                _dialog.ShowSpinner = false;
+                _dialog.RaiseAllPropertiesChanged();
+                _boreholeId = null;
+            }
             if (_boreholeId == null || handler.ProjectId != _projectId || borehole == null)
             {
                 return;

@@ -104,6 +104,34 @@ namespace Mitatix.Tests.Start
         }
 
         /// <summary>
+        /// A launch link naming a borehole that is not in its project: once the project's boreholes
+        /// are listed, the "Opening link" dialog says so without its spinner, and the project stays open.
+        /// </summary>
+        [Fact]
+        public void ALaunchLinksBoreholeNotInTheProjectIsToldOnTheOpeningLinkDialog()
+        {
+            var url = Loopback.FreeUrl();
+            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
+            {
+                server.Start();
+                var presenter = Start(url, Path.Combine(Path.GetTempPath(), "mitatix-start-" + Guid.NewGuid()),
+                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000399");
+                SignIn(presenter);
+
+                var boreholes = PumpUntilShown<BoreholeFinderViewModel>(presenter);
+                var dialog = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<OkayDialogViewModel>().Single();
+                Pump(() => !dialog.ShowSpinner);
+                Assert.Equal(("Borehole 650000000000000000000399 was not found in project 650000000000000000000201.", false, true),
+                    (dialog.Message, presenter.Closed.Contains(dialog), boreholes.Boreholes.Any()));
+                dialog.AcceptCommand.Execute(null);
+                Assert.Contains(dialog, presenter.Closed);
+
+                PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
+                Pump(() => presenter.Shown.Last().Key is LoginViewModel);
+            }
+        }
+
+        /// <summary>
         /// A user signed in with "remember me", then moved the storage folder in the settings: the
         /// first start after the move moves the files and finds the user signed in.
         /// </summary>
