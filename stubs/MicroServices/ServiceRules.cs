@@ -38,6 +38,7 @@
 //   instances (the items of each .../project/{p}/borehole/{b}/annotationgroups), so it is always in step;
 // - a write to an instance's annotations (below ".../annotationgroups/{g}/instances"), or an instance
 //   POSTed with annotations, leaves it with unpublished changes (hasUnpublishedChanges);
+// - an instance POSTed where its borehole has a published version of the group (see below) has hasPublished;
 // - POST .../project/{p}/annotationgroups/{g}/publish with boreholeIds keeps each of those boreholes'
 //   annotations as the instance's published version (".../annotationgroups/{g}/versions/published",
 //   read as {annotations}) and sets hasPublished, without unpublished changes; ".../unpublish" drops the
@@ -342,6 +343,7 @@ namespace MicroServices
             {
                 if (string.IsNullOrEmpty((string)item["_id"])) item["_id"] = FieldOf(item, "annotationGroupId");
                 if ((FieldOf(item, "annotations") as JArray)?.Count > 0) SetField(item, "hasUnpublishedChanges", true);
+                if (_documents.ContainsKey($"{path}/{item["_id"]}/versions/published")) SetField(item, "hasPublished", true);
             }
         }
 

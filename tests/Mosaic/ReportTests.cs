@@ -236,6 +236,32 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
+        /// From the start over the stand-in and its data: DH-001's weathering report copied into its
+        /// published "Lithology" log leaves the panel offering the published log beside the copy.
+        /// </summary>
+        [Fact]
+        public void ABoundaryReportCopiedIntoAPublishedLogKeepsItOfferedInThePanel()
+        {
+            OnDh001sReportPanel("copy-published", (presenter, mosaic, panel) =>
+            {
+                panel.AddableItems.Single(a => a.ReportType == ReportType.Boundary && a.AliasName == "Weathering").AddCommand.Execute(null);
+                BoundaryReportViewModel report = null;
+                StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<BoundaryReportViewModel>().FirstOrDefault())?.DataLoaded == true);
+                report.EditCommand.Execute(null);
+                StartTests.Pump(() => presenter.Hints.OfType<MvxDialogHint>().Any(h => h.ViewModelToPresent is ConfirmDialogViewModel));
+                ((ConfirmDialogViewModel)presenter.Hints.OfType<MvxDialogHint>().Last().ViewModelToPresent).AcceptCommand.Execute(null);
+                CopyBoundaryDataViewModel copy = null;
+                StartTests.Pump(() => (copy = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<CopyBoundaryDataViewModel>().FirstOrDefault()) != null);
+
+                copy.TargetGroup = copy.TargetableGroups.Single(g => g.Name == "Lithology");
+                copy.CopyCommand.Execute(null);
+                StartTests.Pump(() => presenter.Closed.Contains(copy) && panel.AddableItems.Any(a => a.Name == "Lithology (unpublished)"));
+
+                Assert.Contains(panel.AddableItems, a => a.Name == "Lithology" && a.ReportType == ReportType.AnnotationBoundary);
+            });
+        }
+
+        /// <summary>
         /// In a project whose permission set allows annotating, a boundary report in the open panel
         /// offers its editable copy: the edit command asks, and on yes opens the copy dialog.
         /// </summary>
