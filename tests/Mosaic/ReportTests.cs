@@ -218,15 +218,7 @@ namespace Mitatix.Tests.Mosaic
         {
             OnDh001sReportPanel("copy", (presenter, mosaic, panel) =>
             {
-                panel.AddableItems.Single(a => a.ReportType == ReportType.Boundary && a.AliasName == "Weathering").AddCommand.Execute(null);
-                BoundaryReportViewModel report = null;
-                StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<BoundaryReportViewModel>().FirstOrDefault())?.DataLoaded == true);
-
-                report.EditCommand.Execute(null);
-                StartTests.Pump(() => presenter.Hints.OfType<MvxDialogHint>().Any(h => h.ViewModelToPresent is ConfirmDialogViewModel));
-                ((ConfirmDialogViewModel)presenter.Hints.OfType<MvxDialogHint>().Last().ViewModelToPresent).AcceptCommand.Execute(null);
-                CopyBoundaryDataViewModel copy = null;
-                StartTests.Pump(() => (copy = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<CopyBoundaryDataViewModel>().FirstOrDefault()) != null);
+                var copy = OpenWeatheringsCopyDialog(presenter, mosaic, panel);
                 copy.Name = "Weathering log";
                 copy.CopyCommand.Execute(null);
                 StartTests.Pump(() => presenter.Closed.Contains(copy) && panel.AddableItems.Any(a => a.Name == "Weathering log (unpublished)"));
@@ -244,14 +236,8 @@ namespace Mitatix.Tests.Mosaic
         {
             OnDh001sReportPanel("copy-published", (presenter, mosaic, panel) =>
             {
-                panel.AddableItems.Single(a => a.ReportType == ReportType.Boundary && a.AliasName == "Weathering").AddCommand.Execute(null);
-                BoundaryReportViewModel report = null;
-                StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<BoundaryReportViewModel>().FirstOrDefault())?.DataLoaded == true);
-                report.EditCommand.Execute(null);
-                StartTests.Pump(() => presenter.Hints.OfType<MvxDialogHint>().Any(h => h.ViewModelToPresent is ConfirmDialogViewModel));
-                ((ConfirmDialogViewModel)presenter.Hints.OfType<MvxDialogHint>().Last().ViewModelToPresent).AcceptCommand.Execute(null);
-                CopyBoundaryDataViewModel copy = null;
-                StartTests.Pump(() => (copy = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<CopyBoundaryDataViewModel>().FirstOrDefault()) != null);
+                var copy = OpenWeatheringsCopyDialog(presenter, mosaic, panel);
+
 
                 copy.TargetGroup = copy.TargetableGroups.Single(g => g.Name == "Lithology");
                 copy.CopyCommand.Execute(null);
@@ -259,6 +245,20 @@ namespace Mitatix.Tests.Mosaic
 
                 Assert.Contains(panel.AddableItems, a => a.Name == "Lithology" && a.ReportType == ReportType.AnnotationBoundary);
             });
+        }
+
+        /// <summary>Opens DH-001's weathering report from the panel, asks to edit it and accepts: the copy dialog it opens.</summary>
+        private static CopyBoundaryDataViewModel OpenWeatheringsCopyDialog(MvxViewPresenter presenter, MosaicViewModel mosaic, ReportConfigurationViewModel panel)
+        {
+            panel.AddableItems.Single(a => a.ReportType == ReportType.Boundary && a.AliasName == "Weathering").AddCommand.Execute(null);
+            BoundaryReportViewModel report = null;
+            StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<BoundaryReportViewModel>().FirstOrDefault())?.DataLoaded == true);
+            report.EditCommand.Execute(null);
+            StartTests.Pump(() => presenter.Hints.OfType<MvxDialogHint>().Any(h => h.ViewModelToPresent is ConfirmDialogViewModel));
+            ((ConfirmDialogViewModel)presenter.Hints.OfType<MvxDialogHint>().Last().ViewModelToPresent).AcceptCommand.Execute(null);
+            CopyBoundaryDataViewModel copy = null;
+            StartTests.Pump(() => (copy = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<CopyBoundaryDataViewModel>().FirstOrDefault()) != null);
+            return copy;
         }
 
         /// <summary>
