@@ -218,21 +218,47 @@ namespace Mitatix.Tests.Mosaic
         {
             OnDh001sReportPanel("copy", (presenter, mosaic, panel) =>
             {
-                panel.AddableItems.Single(a => a.ReportType == ReportType.Boundary && a.AliasName == "Weathering").AddCommand.Execute(null);
-                BoundaryReportViewModel report = null;
-                StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<BoundaryReportViewModel>().FirstOrDefault())?.DataLoaded == true);
-
-                report.EditCommand.Execute(null);
-                StartTests.Pump(() => presenter.Hints.OfType<MvxDialogHint>().Any(h => h.ViewModelToPresent is ConfirmDialogViewModel));
-                ((ConfirmDialogViewModel)presenter.Hints.OfType<MvxDialogHint>().Last().ViewModelToPresent).AcceptCommand.Execute(null);
-                CopyBoundaryDataViewModel copy = null;
-                StartTests.Pump(() => (copy = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<CopyBoundaryDataViewModel>().FirstOrDefault()) != null);
+                var copy = OpenWeatheringsCopyDialog(presenter, mosaic, panel);
                 copy.Name = "Weathering log";
                 copy.CopyCommand.Execute(null);
                 StartTests.Pump(() => presenter.Closed.Contains(copy) && panel.AddableItems.Any(a => a.Name == "Weathering log (unpublished)"));
 
                 Assert.Contains(panel.AddableItems, a => a.Name == "Weathering log (unpublished)" && a.ReportType == ReportType.AnnotationBoundary);
             });
+        }
+
+        /// <summary>
+        /// From the start over the stand-in and its data: DH-001's weathering report copied into its
+        /// published "Lithology" log leaves the panel offering the published log beside the copy.
+        /// </summary>
+        [Fact]
+        public void ABoundaryReportCopiedIntoAPublishedLogKeepsItOfferedInThePanel()
+        {
+            OnDh001sReportPanel("copy-published", (presenter, mosaic, panel) =>
+            {
+                var copy = OpenWeatheringsCopyDialog(presenter, mosaic, panel);
+
+
+                copy.TargetGroup = copy.TargetableGroups.Single(g => g.Name == "Lithology");
+                copy.CopyCommand.Execute(null);
+                StartTests.Pump(() => presenter.Closed.Contains(copy) && panel.AddableItems.Any(a => a.Name == "Lithology (unpublished)"));
+
+                Assert.Contains(panel.AddableItems, a => a.Name == "Lithology" && a.ReportType == ReportType.AnnotationBoundary);
+            });
+        }
+
+        /// <summary>Opens DH-001's weathering report from the panel, asks to edit it and accepts: the copy dialog it opens.</summary>
+        private static CopyBoundaryDataViewModel OpenWeatheringsCopyDialog(MvxViewPresenter presenter, MosaicViewModel mosaic, ReportConfigurationViewModel panel)
+        {
+            panel.AddableItems.Single(a => a.ReportType == ReportType.Boundary && a.AliasName == "Weathering").AddCommand.Execute(null);
+            BoundaryReportViewModel report = null;
+            StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<BoundaryReportViewModel>().FirstOrDefault())?.DataLoaded == true);
+            report.EditCommand.Execute(null);
+            StartTests.Pump(() => presenter.Hints.OfType<MvxDialogHint>().Any(h => h.ViewModelToPresent is ConfirmDialogViewModel));
+            ((ConfirmDialogViewModel)presenter.Hints.OfType<MvxDialogHint>().Last().ViewModelToPresent).AcceptCommand.Execute(null);
+            CopyBoundaryDataViewModel copy = null;
+            StartTests.Pump(() => (copy = presenter.Hints.OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent).OfType<CopyBoundaryDataViewModel>().FirstOrDefault()) != null);
+            return copy;
         }
 
         /// <summary>
