@@ -25,6 +25,28 @@ namespace Mitatix.Tests.Mosaic
         [InlineData(NavigationState.EditingState.CoreMaskEditing)]
         public void ATrayWhoseImagesLoadedShowsThem(NavigationState.EditingState editing)
         {
+            var (_, tray) = OpenTray(editing);
+
+            Assert.NotNull(Assert.Single(tray.BoxLayers).ImageUri);
+            Assert.Equal((false, null), (tray.Loader.IsLoading, tray.Loader.ErrorMessage));
+        }
+
+        /// <summary>
+        /// Opening box-mask editing for a borehole whose QA/QC was never fetched reads that state
+        /// without writing it: view models update on the main thread, while the reducers write the
+        /// QA/QC dictionaries on the store's scheduler.
+        /// </summary>
+        [Fact]
+        public void OpeningATrayLeavesTheQaqcStateUnwritten()
+        {
+            var (store, _) = OpenTray(NavigationState.EditingState.BoxMaskEditing);
+
+            Assert.Empty(store.State.MaskingState.QualityAssurance.QAQCMetaData);
+        }
+
+        /// <summary>Opens tray x1 of a borehole in the given editing mode and loads its images.</summary>
+        private static (MosaicStore, TrayMaskEditingImageViewModel) OpenTray(NavigationState.EditingState editing)
+        {
             var store = new MosaicStore(With(Borehole(BoreholeId, Sensor("RGB", Section("Core", true, Product("331"), Product("35"))))
                 .WithBoxes("x1")).Navigated(editing: editing), new MaskingLayerConfigurationMiddleware());
             var tray = new TrayMaskEditingImageViewModel(store.Store, new DefaultPathProvider("cache", new MemoryImageDownloader(), new NoUpdates(), store.Store), null, null);
@@ -40,9 +62,7 @@ namespace Mitatix.Tests.Mosaic
             }
 
             store.PumpUntil(() => tray.BoxLayers.Any(x => x.ImageUri != null));
-
-            Assert.NotNull(Assert.Single(tray.BoxLayers).ImageUri);
-            Assert.Equal((false, null), (tray.Loader.IsLoading, tray.Loader.ErrorMessage));
+            return (store, tray);
         }
 
         /// <summary>The cached images are taken as fresh.</summary>

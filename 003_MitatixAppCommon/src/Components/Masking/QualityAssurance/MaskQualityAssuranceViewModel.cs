@@ -68,7 +68,7 @@ namespace Mitatix.App.Common.Components.Masking.QualityAssurance
                 RefreshQualityAssurance();
             }
           
-            var stateUpdateObject = QualityAssuranceStateSelectors.GetOrCreateBoreholeQAQCStateUpdateObject(state.QualityAssurance, _projectId, _boreholeId);
+            var stateUpdateObject = QualityAssuranceStateSelectors.GetBoreholeQAQCStateUpdateObject(state.QualityAssurance, _projectId, _boreholeId);
 
             // Properties are only pushed to the view when the update object's change stamp moves,
             // which avoids redundant change notifications.

@@ -60,6 +60,22 @@ namespace Mitatix.App.Common.Components.Masking.QualityAssurance
         }
 
         /// <summary>
+        /// This is read-only: an unknown project or borehole yields an empty update object that is
+        /// not stored, so view models can read the state without writing it.
+        /// </summary>
+        public static UpdateObject<Dictionary<string, BoxQAQCMetaDataDto>> GetBoreholeQAQCStateUpdateObject(this QualityAssuranceState state, string projectId, string boreholeId)
+        {
+            var projectState = GetProjectQAQCState(state, projectId);
+
+            if (projectState == null || !projectState.ContainsKey(boreholeId))
+            {
+                return new UpdateObject<Dictionary<string, BoxQAQCMetaDataDto>>(new Dictionary<string, BoxQAQCMetaDataDto>());
+            }
+
+            return projectState[boreholeId];
+        }
+
+        /// <summary>
         /// This is read-only: it returns null for an unknown project and never creates an entry.
         /// </summary>
         public static Dictionary<string, UpdateObject<Dictionary<string, BoxQAQCMetaDataDto>>> GetProjectQAQCState(this QualityAssuranceState state, string projectId)

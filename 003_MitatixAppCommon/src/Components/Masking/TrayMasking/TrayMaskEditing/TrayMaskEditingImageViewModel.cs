@@ -181,7 +181,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
                 RaisePropertyChanged(() => IsNotOverlayed);
             }
 
-            var updateQaqcState = QualityAssuranceStateSelectors.GetOrCreateBoreholeQAQCStateUpdateObject(state.QualityAssurance, _projectId, _boreholeId);
+            var updateQaqcState = QualityAssuranceStateSelectors.GetBoreholeQAQCStateUpdateObject(state.QualityAssurance, _projectId, _boreholeId);
             // Same non-short-circuit | as above: all three change trackers must be refreshed on
             // every update, even when an earlier one already reports a change.
             if (DidChange(updateQaqcState.LastUpdated("state.QualityAssurance.Fetch.ChangedDate")) |

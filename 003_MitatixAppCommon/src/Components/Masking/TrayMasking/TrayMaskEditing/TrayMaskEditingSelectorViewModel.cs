@@ -257,7 +257,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
         private void UpdateLoaderStatus(QualityAssuranceState qaState)
         {
             var overlayQaqcUpdateObject =
-                qaState.GetOrCreateBoreholeQAQCStateUpdateObject(_projectId, _boreholeId);
+                qaState.GetBoreholeQAQCStateUpdateObject(_projectId, _boreholeId);
 
             IsFetchingQaqcState = overlayQaqcUpdateObject.IsBusy;
             RaisePropertyChanged(() => IsBusy);
@@ -625,7 +625,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
             Initialize(appState, boreholeState);
 
             var selectorOverlayQaqcUpdateObject =
-                maskState.QualityAssurance.GetOrCreateBoreholeQAQCStateUpdateObject(_projectId, _boreholeId);
+                maskState.QualityAssurance.GetBoreholeQAQCStateUpdateObject(_projectId, _boreholeId);
 
             //These can happen when switching to box mask editor from a different mask editing task  
             var updated = DidChange(maskState.BoxDisplayFilterState.SelectedFilterChangedDate,
