@@ -10,7 +10,8 @@
 // - POST to a collection adds the body as an item (given a new _id when it has none; merged into the item
 //   with its _id when there is one) and answers it; POST or PUT to an item merges the body's fields into
 //   it; to a path holding nothing stores the body there (as an item of the collection one level up when
-//   there is one). An empty POST (start a job, generate a product) stores nothing and answers [].
+//   there is one). An empty POST (start a job, generate a product) stores nothing and answers [] (the
+//   spectral-classification product generations are answered by ServiceRules.cs).
 // - POST or PUT to ".../lock" takes the lock for the caller (lockedBy, lockExpires in Unix seconds, an
 //   hour ahead): 201, or 403 with the lock while another user holds it; POST ".../lock/release" drops it.
 // - DELETE removes the document or the item; with a JSON body on a collection it removes the items that
@@ -116,7 +117,7 @@ namespace MicroServices
         {
             lock (_gate)
             {
-                var byRule = GetByRule(path, DateTime.UtcNow);
+                var byRule = GetByRule(path, DateTime.UtcNow) ?? StatusWithChanges(path, query);
                 if (byRule != null) return byRule;
                 var found = Find(path);
                 if (found == null) return NotFound(path);

@@ -79,6 +79,19 @@
 //   incomplete, of those neither completed, rejected nor passed; totalCoreMaskQAQCOutstanding, the boxes completed and
 //   not passed; totalQAQCPassedInLast60Days, per maskType ("Box Mask", "Core Mask") the count of boxes with a
 //   sensor's mask passed, its modified date (Unix milliseconds) in the last 60 days.
+// Spectral classification (minerallookup and the generation starts)
+// - A borehole's classification mappings are one store: a PUT of minerallookup/v1/mineralClassification/
+//   projectId/{p}/boreholeId/{b} (that borehole's list) or of .../projectId/{p} (a list, each item with its
+//   boreholeId) replaces those boreholes' mappings in both, so the project's list and each borehole's answer
+//   the same.
+// - Product status (minerallookup/v1/mineralClassificationProduct/status/project/{p}/applied): a borehole's
+//   entries are isOutOfDate once its mappings are written, until its products are generated (the data's
+//   entries count as generated); with "?createChanges=true" an entry out of date carries changes
+//   {boreholeId, projectId, sensorId, classificationGroup, reason}.
+// - An empty POST to boreholemetadata/v1/lock/spectralClassification/project/{p} (the mosaic's product
+//   dialog) or .../lock/mineral/project/{p}/generate (the project page's) starts the generation for the
+//   boreholes whose lock in .../lock/spectralClassification/project/{p} isComplete and whose entries are out
+//   of date: it answers their ids, and their entries are up to date from then on.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -145,6 +158,8 @@ namespace MicroServices
             var request = body.Json as JObject;
             var rights = request == null ? null : RightsFields.FirstOrDefault(f => request.GetValue(f, StringComparison.OrdinalIgnoreCase) != null);
             if (isPost && rights != null) return SetRights(path, request, rights, user, now);
+            var classification = SaveClassification(path, body, isPost, now);
+            if (classification != null) return classification;
             if (isPost && request != null && IntervalList.IsMatch(path))
             {
                 if (!(Find(path + "/all-intervals")?.Item is JArray)) _documents[path + "/all-intervals"] = new Document { Json = new JArray() };
@@ -195,6 +210,69 @@ namespace MicroServices
             }));
             _documents[JobPath + id] = new Document { Json = job, Modified = now };
             return new Reply(200, job.DeepClone(), now);
+        }
+
+        // Spectral classification: one store of mappings, the product status and its generation (see the rules at the top).
+        private const string MappingsPath = "minerallookup/v1/mineralClassification/projectId/";
+        private const string StatusPath = "minerallookup/v1/mineralClassificationProduct/status/project/";
+        private static readonly Regex ClassificationMappings = new Regex("^minerallookup/v1/mineralClassification/projectId/([^/]+)(/boreholeId/([^/]+))?$", RegexOptions.IgnoreCase);
+        private static readonly Regex ProductStatus = new Regex("^minerallookup/v1/mineralClassificationProduct/status/project/[^/]+/applied$", RegexOptions.IgnoreCase);
+        private static readonly Regex ProductGeneration = new Regex("^boreholemetadata/v1/lock/(spectralClassification/project/(?<p>[^/]+)|mineral/project/(?<p>[^/]+)/generate)$", RegexOptions.IgnoreCase);
+
+        /// <summary>A PUT of mappings (a borehole's or, by boreholeId, the project's) or an empty POST that starts a generation; null for anything else.</summary>
+        private Reply SaveClassification(string path, Document body, bool isPost, DateTime now)
+        {
+            var mappings = ClassificationMappings.Match(path);
+            if (!isPost && mappings.Success && body.Json is JArray items)
+            {
+                var projectId = mappings.Groups[1].Value;
+                if (!(Find(MappingsPath + projectId)?.Item is JArray project)) _documents[MappingsPath + projectId] = new Document { Json = project = new JArray() };
+                var written = items.GroupBy(i => mappings.Groups[3].Success ? mappings.Groups[3].Value : (string)FieldOf(i, "boreholeId"), StringComparer.OrdinalIgnoreCase);
+                foreach (var borehole in written)
+                {
+                    foreach (var old in project.Where(i => string.Equals((string)FieldOf(i, "boreholeId"), borehole.Key, StringComparison.OrdinalIgnoreCase)).ToList()) old.Remove();
+                    foreach (var item in borehole) project.Add(item.DeepClone());
+                    _documents[MappingsPath + projectId + "/boreholeId/" + borehole.Key] = new Document { Json = new JArray(borehole.Select(i => i.DeepClone())), Modified = now };
+                    SetOutOfDate(projectId, borehole.Key, true, now);
+                }
+                _documents[MappingsPath + projectId].Modified = now;
+                return new Reply(200, Find(path).Item.DeepClone(), now);
+            }
+            var generation = ProductGeneration.Match(path);
+            if (!isPost || body.Json != null || body.Raw != null || !generation.Success) return null;
+            var projectLocks = (Find("boreholemetadata/v1/lock/spectralClassification/project/" + generation.Groups["p"].Value)?.Item as JArray) ?? new JArray();
+            // The complete boreholes are generated; those that were out of date are named as started.
+            var started = projectLocks.Where(l => (bool?)FieldOf(l, "isComplete") == true).Select(l => (string)FieldOf(l, "boreholeId"))
+                .Where(b => SetOutOfDate(generation.Groups["p"].Value, b, false, now)).ToList();
+            return new Reply(200, new JArray(started), now);
+        }
+
+        /// <summary>Sets isOutOfDate on the borehole's entries of the project's product status; answers whether one was out of date.</summary>
+        private bool SetOutOfDate(string projectId, string boreholeId, bool outOfDate, DateTime now)
+        {
+            var status = Find(StatusPath + projectId + "/applied");
+            var entries = ((status?.Item as JArray) ?? new JArray()).OfType<JObject>().Where(e => string.Equals((string)FieldOf(e, "boreholeId"), boreholeId, StringComparison.OrdinalIgnoreCase)).ToList();
+            var wasOutOfDate = entries.Any(e => (bool?)FieldOf(e, "isOutOfDate") == true);
+            foreach (var entry in entries) SetField(entry, "isOutOfDate", outOfDate);
+            if (entries.Count > 0) status.Document.Modified = now;
+            return wasOutOfDate;
+        }
+
+        /// <summary>The product status with "?createChanges=true": each entry out of date carries its changes and their reason; null for anything else.</summary>
+        private Reply StatusWithChanges(string path, string query)
+        {
+            var status = ProductStatus.IsMatch(path) && Regex.IsMatch(query ?? "", "[?&]createChanges=true", RegexOptions.IgnoreCase) ? Find(path) : null;
+            if (!(status?.Item is JArray entries)) return null;
+            var answer = (JArray)entries.DeepClone();
+            foreach (var entry in answer.OfType<JObject>().Where(e => (bool?)FieldOf(e, "isOutOfDate") == true))
+            {
+                SetField(entry, "changes", new JObject
+                {
+                    ["boreholeId"] = FieldOf(entry, "boreholeId"), ["projectId"] = FieldOf(entry, "projectId"), ["sensorId"] = FieldOf(entry, "sensorId"),
+                    ["classificationGroup"] = FieldOf(entry, "classificationGroup")?.DeepClone(), ["reason"] = "The classification mapping was changed after the products were generated",
+                });
+            }
+            return new Reply(200, answer, status.Document.Modified);
         }
 
         private Reply DeleteByRule(string path, Document body, DateTime now)

@@ -5,10 +5,13 @@ using System.Threading.Tasks;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Classification;
 using IXTADOR.Shared.Services.Files;
+using IXTADOR.Shared.Services.Locks;
 using IXTADOR.Shared.Services.SpectralOperations;
 using MicroServices;
+using Mitatix.App.Common;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.Login;
+using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
@@ -107,25 +110,49 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
-        /// From the start: class 2 of DH-001 dragged to White Mica and saved from the QA/QC panel
-        /// leaves nothing unsaved, and a fetch of the project's product status follows the save.
+        /// From the start, with the borehole finder's details (its product status) loaded: class 2 of
+        /// DH-001 dragged to White Mica and saved from the QA/QC panel leaves nothing unsaved, and the
+        /// product status fetched after the save reads DH-001 out of date, as its product dialog does;
+        /// ticked complete and generated, DH-001 is named as started and the dialog opened again reads it
+        /// up to date.
         /// </summary>
         [Fact]
-        public void ASavedMappingLeavesNothingUnsavedAndRefreshesTheProductStatus()
+        public void ASavedMappingPutsTheProductsOutOfDateUntilTheyAreGenerated()
         {
             MovingAClass("650000000000000000000301", 2, "White Mica", (panel, presenter) =>
             {
-                // Its start, not its end: the process-wide cache of project lock lists
-                // (BoreholeLocksForProject) may hold the client of an earlier test's start.
-                Func<DateTime?> status = () => Mvx.Resolve<IStore<AppState>>().State.GetProject("650000000000000000000201").SpectralClassification.ProductStatus.LastStatusChange;
-                Assert.Null(status());
+                Func<bool?> outOfDate = () => Mvx.Resolve<IStore<AppState>>().State.GetProject("650000000000000000000201").SpectralClassification
+                    .ProductStatus.Object?.Products.Single(p => p.BoreholeId == "650000000000000000000301").IsOutOfDate;
+                StartTests.PumpUntilShown<BoreholeFinderViewModel>(presenter).ShowDetailsViewCommand.Execute(null);
+                StartTests.Pump(() => outOfDate() == false);
 
                 panel.Qaqc.SaveChangesCommand.Execute(null);
 
-                StartTests.Pump(() => !panel.Qaqc.UnsavedMineralClassMappings.Any() && status() != null);
+                StartTests.Pump(() => !panel.Qaqc.UnsavedMineralClassMappings.Any() && outOfDate() == true);
                 Assert.Empty(panel.Qaqc.UnsavedMineralClassMappings);
-                Assert.NotNull(status());
+                Assert.True(outOfDate());
+                var dialog = ProductDialog(panel, presenter);
+                var dh001 = dialog.Boreholes.Single(b => b.Name == "DH-001");
+                Assert.Equal(3, dh001.Count);
+                dh001.IsComplete = true;
+                Assert.Equal("Total: 3 products", dialog.TotalProducts);
+                dialog.GenerateCommand.Execute(null);
+                StartTests.Pump(() => dialog.ShowGenerateProductsStarted);
+                Assert.Equal(new[] { "DH-001" }, dialog.BoreholesProductGeneratedStarted);
+                dialog.CloseGenerateProductsStartedPopupCommand.Execute(null);
+                Assert.Equal("0", ProductDialog(panel, presenter).Boreholes.Single(b => b.Name == "DH-001").Products.Single());
             });
+        }
+
+        /// <summary>Opens the QA/QC panel's product dialog ("complete, lock and generate") and waits for its products.</summary>
+        private static ClassificationProductGenerationDialogViewModel ProductDialog(ClassificationSidePanelViewModel panel, MvxViewPresenter presenter)
+        {
+            var shown = presenter.Hints.Count;
+            panel.Qaqc.CompleteAndLockBoreholeWithProductGenerationCommand.Execute(null);
+            ClassificationProductGenerationDialogViewModel dialog = null;
+            StartTests.Pump(() => (dialog = presenter.Hints.Skip(shown).OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent)
+                .OfType<ClassificationProductGenerationDialogViewModel>().LastOrDefault())?.Boreholes.Any() == true && !dialog.IsLoading);
+            return dialog;
         }
 
         /// <summary>
@@ -135,6 +162,10 @@ namespace Mitatix.Tests.Mosaic
         /// </summary>
         internal static void MovingAClass(string boreholeId, int number, string target, Action<ClassificationSidePanelViewModel, MvxViewPresenter> then)
         {
+            // The lock caches are process-wide (a run has one endpoint) and would keep an earlier start's client.
+            var locks = new RemoteAwsLockRetriever(null);
+            foreach (var cached in new object[] { locks.GetSpectralClassificationProjectLockData("650000000000000000000201").Result, locks.GetSpectralClassificationLock("650000000000000000000201", boreholeId).Result })
+                cached.GetType().GetMethod("ClearCache").Invoke(null, null);
             var url = Loopback.FreeUrl();
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
             {

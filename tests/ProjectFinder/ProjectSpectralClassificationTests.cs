@@ -14,10 +14,12 @@ using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Dialogs;
+using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.ViewModels;
 using Mitatix.Tests.Mosaic;
 using Mitatix.Tests.Start;
 using MvvmCross.Core.Navigation;
+using MvvmCross.Platform;
 using Xunit;
 
 namespace Mitatix.Tests.ProjectFinder
@@ -97,6 +99,34 @@ namespace Mitatix.Tests.ProjectFinder
                 var page = StartTests.PumpUntilShown<ProjectSpectralClassificationBaseViewModel>(presenter);
                 StartTests.Pump(() => page.ProjectName != null && !page.HasUnsavedEdits);
                 Assert.False(page.HasUnsavedEdits);
+            });
+        }
+
+        /// <summary>
+        /// From the start: class 5 of DH-002 moved to Iron Oxide and saved in its mosaic is, signed in
+        /// again, where the project's mappings (read by the borehole finder's details) have it.
+        /// </summary>
+        [Fact]
+        public void AMappingSavedInTheMosaicIsInTheProjectsMappings()
+        {
+            SpectralClassificationTests.MovingAClass("650000000000000000000302", 5, "Iron Oxide", (panel, presenter) =>
+            {
+                panel.Qaqc.SaveChangesCommand.Execute(null);
+                StartTests.Pump(() => !panel.Qaqc.UnsavedMineralClassMappings.Any());
+                StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
+                StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
+                var seen = presenter.Shown.Count;
+                StartTests.SignIn(presenter);
+                T Shown<T>() { StartTests.Pump(() => presenter.Shown.Skip(seen).Any(v => v.Key is T)); return (T)presenter.Shown.Last(v => v.Key is T).Key; }
+                var projects = Shown<ProjectFinderViewModel>();
+                StartTests.Pump(() => projects.Projects.Any());
+                projects.SelectedProject = projects.Projects.Single();
+                Shown<BoreholeFinderViewModel>().ShowDetailsViewCommand.Execute(null);
+
+                Func<int[]> ironOxide = () => Mvx.Resolve<IStore<AppState>>().State.GetProject("650000000000000000000201")?.Boreholes.Values.SingleOrDefault(b => b.Name == "DH-002")
+                    ?.SpectralClassification.ClassificationMappings.Object?.Single().MineralGroup.Single(g => g.Title == "Iron Oxide").ClassNumber;
+                StartTests.Pump(() => ironOxide() != null);
+                Assert.Equal(new[] { 5, 6 }, ironOxide().OrderBy(n => n));
             });
         }
 

@@ -333,7 +333,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                                         store.Dispatch(
                                             Components.ProjectFinder.Project.ProjectSpectralClassification.Actions
                                                 .ActionCreator
-                                                .FetchProjectSpectralClassificationProductStatus(projectId));
+                                                .FetchProjectSpectralClassificationProductStatus(projectId, true));
                                     },
                                     null,
                                     10000,
