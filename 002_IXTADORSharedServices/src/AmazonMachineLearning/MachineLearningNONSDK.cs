@@ -45,6 +45,16 @@ namespace IXTADOR.Shared.Services.AmazonMachineLearning
             return buffer;
         }
 
+        private string Sha256Hex(string data)
+        {
+            var digest = new Sha256Digest();
+            var msg = Encoding.UTF8.GetBytes(data);
+            digest.BlockUpdate(msg, 0, msg.Length);
+            var hash = new byte[digest.GetDigestSize()];
+            digest.DoFinal(hash, 0);
+            return String.Concat(hash.Select(b => b.ToString("x2")));
+        }
+
         /// <summary>
         /// Chains HMAC-SHA256 calls, each keyed by the previous result: "AWS4"+key, then date,
         /// region, service and "aws4_request". Changing the order changes the derived key.
@@ -73,10 +83,12 @@ namespace IXTADOR.Shared.Services.AmazonMachineLearning
 
             string outputCred = Uri.EscapeUriString(cred);
             string XAmzDate = Uri.EscapeUriString(DateTime.UtcNow.ToString("yyyyMMddTHHmmssZ"));
+            var canonicalRequest = "GET\n/\n\nhost:" + new Uri(PathToMachineLearningEndPoint).Host + "\nx-amz-date:" + XAmzDate + "\nx-amz-target:Predict\n\nhost;x-amz-date;x-amz-target\n" + Sha256Hex(String.Empty);
+            var stringToSign = "AWS4-HMAC-SHA256\n" + XAmzDate + "\n" + dateStamp + "/" + regionName + "/" + serviceName + "/aws4_request\n" + Sha256Hex(canonicalRequest);
             // Lowercase hex of the 32-byte result, giving 64 characters.
-            var signature = String.Concat(getPortableClassLibrarySignatureKey(amazonAccesstoken, XAmzDate, regionName, serviceName).Select(s => s.ToString("x2")));
+            var signature = String.Concat(HmacSHA256PCL(stringToSign, getPortableClassLibrarySignatureKey(amazonAccesstoken, dateStamp, regionName, serviceName)).Select(s => s.ToString("x2")));
 
-            string values1 = @"AWS4-HMAC-SHA256 Credential=" + outputCred + ", SignedHeaders=contenttype;date;host;user-agent;x-amz-date;x-amz-target;x-amzn-requestid,Signature=" + signature;
+            string values1 = @"AWS4-HMAC-SHA256 Credential=" + outputCred + ", SignedHeaders=host;x-amz-date;x-amz-target,Signature=" + signature;
 
             using (var client = new HttpClient())
             {
