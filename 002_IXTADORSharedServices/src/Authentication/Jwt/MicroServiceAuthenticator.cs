@@ -322,7 +322,7 @@ namespace IXTADOR.Shared.Services.Authentication.Jwt
             {
                 // This blocks on the async check. Any exception, including one wrapped by Result,
                 // counts as not signed in.
-                return IsSignedIn().Result;
+                return Task.Run(() => IsSignedIn()).Result;
             }
             catch (Exception e)
             {
