@@ -33,9 +33,11 @@ namespace IXTADOR.Shared.Services.Classification.DataTransferObjects
 
         public bool Equals(ClassificationGroup obj)
         {
-            // Equality compares hash codes only, so two groups whose XOR of shifted IDs coincides
-            // count as equal; GROUPTITLE, DISPLAYRANK and SOMLEVELNAME are ignored.
-            return obj != null && obj.GetHashCode() == GetHashCode();
+            // Equality compares the file type IDs; GROUPTITLE, DISPLAYRANK and SOMLEVELNAME are ignored.
+            return obj != null && obj.IMG_FILETYPEID == IMG_FILETYPEID && obj.LIB_FILETYPEID == LIB_FILETYPEID &&
+                   obj.MINERALMAPFILETYPEID == MINERALMAPFILETYPEID && obj.MINERALLEGENDFILETYPEID == MINERALLEGENDFILETYPEID &&
+                   obj.SOMJPGFILETYPEID == SOMJPGFILETYPEID && obj.CLASSREPORTFILETYPEID == CLASSREPORTFILETYPEID &&
+                   obj.MINERALREPORTFILETYPEID == MINERALREPORTFILETYPEID;
         }
 
         public static bool operator ==(ClassificationGroup c1, ClassificationGroup c2)
@@ -50,7 +52,7 @@ namespace IXTADOR.Shared.Services.Classification.DataTransferObjects
             if ((object)c2 == null)
                 return false;
 
-            return c1.GetHashCode() == c2.GetHashCode();
+            return c1.Equals(c2);
         }
 
         public static bool operator !=(ClassificationGroup c1, ClassificationGroup c2)
