@@ -28,15 +28,16 @@ namespace IXTADOR.Shared.Services.Files
         {
 	        var query = new HttpClient{Timeout = FiveMinutes};
 	        var request = new HttpRequestMessage { RequestUri = new Uri(_url), Method = HttpMethod.Get };
-	        // Only this path sends the proxy authorization header; the string read does not.
+	        // The proxy authorization header is sent when the context requires it.
 	        if ( _authenticationContext.HasPoxyAuthentiation )
 	        {
 		        var proxyAuthHeader = await _authenticationContext.GetProxyAuthorizationHeader();
 		        request.Headers.Add( proxyAuthHeader.Name, proxyAuthHeader.Value );
 	        }
 			var response = await query.SendAsync( request, cancellationToken );
-	        // The status code is not checked here, so an error response body comes back as the
+	        // A failed status raises an exception instead of returning the error body as the
 	        // stream.
+	        response.EnsureSuccessStatusCode();
 	        return await response.Content.ReadAsStreamAsync();
         } // ReadAsStream
 
@@ -45,6 +46,11 @@ namespace IXTADOR.Shared.Services.Files
 			using ( var query = new HttpClient { Timeout = FiveMinutes } )
 			{
 				var request = new HttpRequestMessage { RequestUri = new Uri(_url), Method = HttpMethod.Get };
+				if ( _authenticationContext.HasPoxyAuthentiation )
+				{
+					var proxyAuthHeader = await _authenticationContext.GetProxyAuthorizationHeader();
+					request.Headers.Add( proxyAuthHeader.Name, proxyAuthHeader.Value );
+				}
 				var response = await query.SendAsync( request, cancellationToken );
 				// A failed status gives null instead of an exception.
 				if (response.IsSuccessStatusCode)
