@@ -31,9 +31,9 @@ namespace IXTADOR.Shared.Services.General.Colour
                 return true;
             }
 
-            // Only the receiver is null-checked here; a null otherColour with a non-null receiver
-            // reaches the channel reads below.
-            if (colour == null)
+            // If only one of the two is null, they are not equal.
+            if (colour == null
+                || otherColour == null)
             {
                 return false;
             }
