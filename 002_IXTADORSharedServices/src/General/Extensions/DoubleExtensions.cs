@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace IXTADOR.Shared.Services.General.Extensions
@@ -56,9 +57,9 @@ namespace IXTADOR.Shared.Services.General.Extensions
         public static int DecimalPlaces(this double value)
         {
             // The format keeps at most ten decimals and drops trailing zeros, so 2.50 gives one
-            // place and 1e-12 gives zero. The split on '.' assumes the current culture writes a
-            // dot as the decimal separator.
-            var parts = value.ToString("0.##########").Split('.');
+            // place and 1e-12 gives zero. The invariant culture is used so the decimal separator
+            // is always a dot for the split on '.'.
+            var parts = value.ToString("0.##########", CultureInfo.InvariantCulture).Split('.');
             return parts.Length > 1 ? parts[1].Length : 0;
         }
 
