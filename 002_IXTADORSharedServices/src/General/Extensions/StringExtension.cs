@@ -124,7 +124,7 @@ public static class StringExtension
             .Select(item =>
             {
                 // Align the selector string to match the length of searchText
-                var itemString = AlignToTargetLength(selector(item).ToLower(), searchText, lowerSearchText.Length);
+                var itemString = AlignToTargetLength(selector(item).ToLower(), lowerSearchText, lowerSearchText.Length);
                 // Items are compared on their best window of searchText's length, so a longer text
                 // containing the search term scores 0.
                 var lvDistance = LevenshteinDistance(itemString, lowerSearchText); // Compute distance
