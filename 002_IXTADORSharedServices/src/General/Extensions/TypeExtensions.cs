@@ -100,15 +100,15 @@ public static class TypeExtensions
         return props;
     }
     /// <summary>
-    /// Each flag set excludes the opposite kind, so passing both Public and NonPublic, or both
-    /// Instance and Static, matches nothing. Properties without a getter make GetMethod null.
+    /// Passing both Public and NonPublic matches either visibility; passing both Instance and
+    /// Static matches nothing. The getter decides, or the setter when there is no getter.
     /// </summary>
     static bool IsMatch(PropertyInfo prop, BindingFlags bindingFlags)
     {
-        if ((bindingFlags & BindingFlags.Public) != 0 && !prop.GetMethod.IsPublic) return false;
-        if ((bindingFlags & BindingFlags.NonPublic) != 0 && prop.GetMethod.IsPublic) return false;
-        if ((bindingFlags & BindingFlags.Instance) != 0 && prop.GetMethod.IsStatic) return false;
-        if ((bindingFlags & BindingFlags.Static) != 0 && !prop.GetMethod.IsStatic) return false;
+        var method = prop.GetMethod ?? prop.SetMethod;
+        if ((bindingFlags & (BindingFlags.Public | BindingFlags.NonPublic)) != 0 && (bindingFlags & (method.IsPublic ? BindingFlags.Public : BindingFlags.NonPublic)) == 0) return false;
+        if ((bindingFlags & BindingFlags.Instance) != 0 && method.IsStatic) return false;
+        if ((bindingFlags & BindingFlags.Static) != 0 && !method.IsStatic) return false;
 
         return true;
     }
@@ -117,8 +117,7 @@ public static class TypeExtensions
     /// </summary>
     static bool IsMatch(FieldInfo field, BindingFlags bindingFlags)
     {
-        if ((bindingFlags & BindingFlags.Public) != 0 && !field.IsPublic) return false;
-        if ((bindingFlags & BindingFlags.NonPublic) != 0 && field.IsPublic) return false;
+        if ((bindingFlags & (BindingFlags.Public | BindingFlags.NonPublic)) != 0 && (bindingFlags & (field.IsPublic ? BindingFlags.Public : BindingFlags.NonPublic)) == 0) return false;
         if ((bindingFlags & BindingFlags.Instance) != 0 && field.IsStatic) return false;
         if ((bindingFlags & BindingFlags.Static) != 0 && !field.IsStatic) return false;
 
@@ -323,15 +322,12 @@ public static class TypeExtensions
     }
 
     /// <summary>
-    /// Uses the same exclusive flag rules as IsMatch.
+    /// Uses the same flag rules as IsMatch.
     /// </summary>
     private static bool IsConstructorMatch(ConstructorInfo constructor, BindingFlags bindingFlags)
     {
         // Check visibility
-        if ((bindingFlags & BindingFlags.Public) != 0 && !constructor.IsPublic)
-            return false;
-
-        if ((bindingFlags & BindingFlags.NonPublic) != 0 && constructor.IsPublic)
+        if ((bindingFlags & (BindingFlags.Public | BindingFlags.NonPublic)) != 0 && (bindingFlags & (constructor.IsPublic ? BindingFlags.Public : BindingFlags.NonPublic)) == 0)
             return false;
 
         // Check instance/static
