@@ -111,7 +111,7 @@ namespace IXTADOR.Shared.Services.General
                     try
                     {
                         // Main file loaded successfully, update the secondary backup
-                        _dataStore.Move(key, key + "_backup");
+                        _dataStore.Copy(key, key + "_backup");
                         
                         // Clean up working backup after successful load
                         // If no file exist with the specified key, an exceptions will be thrown and the delete operation will be silently ignored.
@@ -275,10 +275,18 @@ namespace IXTADOR.Shared.Services.General
                 {
                     _dataStore.Delete(key);
                     // A missing stable backup must not hide a successful delete of the main file.
-                    // The working backup is not removed here.
+                    // The working backup is removed as well.
                     try
                     {
                         _dataStore.Delete(key + "_backup");
+                    }
+                    catch (Exception)
+                    {
+                        // Ignored.
+                    }
+                    try
+                    {
+                        _dataStore.Delete(key + "_working_backup");
                     }
                     catch (Exception)
                     {
