@@ -71,13 +71,21 @@ class Differentiation
         
         for (var i = 0; i < nx; i++)
         {
-            if (i == 0 || i == 1)  // Forward difference for edge points
+            if (i == 0)  // Forward difference for the first point
             {
                 df[i] = (-25 * y[i] + 48 * y[i + 1] - 36 * y[i + 2] + 16 * y[i + 3] - 3 * y[i + 4]) / (12 * h);
             }
-            else if (i == nx - 1 || i == nx - 2)  // Backward difference for edge points
+            else if (i == 1)  // Offset forward difference for the second point
+            {
+                df[i] = (-3 * y[i - 1] - 10 * y[i] + 18 * y[i + 1] - 6 * y[i + 2] + y[i + 3]) / (12 * h);
+            }
+            else if (i == nx - 1)  // Backward difference for the last point
             {
                 df[i] = (3 * y[i - 4] - 16 * y[i - 3] + 36 * y[i - 2] - 48 * y[i - 1] + 25 * y[i]) / (12 * h);
+            }
+            else if (i == nx - 2)  // Offset backward difference for the second-to-last point
+            {
+                df[i] = (-y[i - 3] + 6 * y[i - 2] - 18 * y[i - 1] + 10 * y[i] + 3 * y[i + 1]) / (12 * h);
             }
             else  // Central difference for interior points
             {
