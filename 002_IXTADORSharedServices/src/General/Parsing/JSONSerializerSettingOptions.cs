@@ -18,7 +18,7 @@ namespace IXTADOR.Shared.Services.General.Parsing
         public static JsonSerializerSettings JsonResponseDeserializeSettings { get; } =
             new JsonSerializerSettings
             {
-                TypeNameHandling = TypeNameHandling.Auto,
+                TypeNameHandling = TypeNameHandling.None,
                 ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
                 PreserveReferencesHandling = PreserveReferencesHandling.Objects,
                 Formatting = Formatting.None
