@@ -71,8 +71,8 @@ namespace IXTADOR.Shared.Services.General
             this IEnumerable<KeyValuePair<double, double>> list, double normalizeMultiplier = 1)
         {
             var values = list?.Where(x => !double.IsNaN(x.Value)).Select(x => x.Value).ToList();
-            var min = values?.GetMinimum() ?? 0;
-            var max = values?.GetMaximum() ?? 0;
+            var min = values?.Count > 0 ? values.GetMinimum() : 0;
+            var max = values?.Count > 0 ? values.GetMaximum() : 0;
 
             return list.NormalizeValues(new SeriesRange { From = min, To = max }, normalizeMultiplier);
         }
@@ -105,20 +105,21 @@ namespace IXTADOR.Shared.Services.General
             this IEnumerable<KeyValuePair<double, double>> list, SeriesRange range)
         {
             var values = list?.Where(y => y.Value >= range.From && y.Value <= range.To).Select(x => x.Value);
-            var average = values != null
+            var average = values != null && values.Any()
                 ? values.GetAverage()
                 : 0;
 
+            double std = 0;
             if (list != null)
             {
-                var std = list.Where(y => y.Value >= range.From && y.Value <= range.To).Select(x => x.Value)
+                std = list.Where(y => y.Value >= range.From && y.Value <= range.To).Select(x => x.Value)
                     .StandardDeviation(average);
             }
 
             var resultList = new List<KeyValuePair<double, double>>();
             foreach (var kvp in list)
             {
-                var value = 50d + 10d * ((kvp.Value - average)/average);
+                var value = 50d + 10d * ((kvp.Value - average)/std);
                 resultList.Add(new KeyValuePair<double, double>(kvp.Key, value));
             }
 
@@ -135,17 +136,18 @@ namespace IXTADOR.Shared.Services.General
             this IEnumerable<KeyValuePair<double, double>> list, SeriesRange range)
         {
             var values = list?.Where(y => y.Value >= range.From && y.Value <= range.To).Select(x => x.Value);
-            var average = values != null ? values.GetAverage() : 0;
+            var average = values != null && values.Any() ? values.GetAverage() : 0;
+            double std = 0;
             if (list != null)
             {
-                var std = list.Where(y => y.Value >= range.From && y.Value <= range.To).Select(x => x.Value)
+                std = list.Where(y => y.Value >= range.From && y.Value <= range.To).Select(x => x.Value)
                     .StandardDeviation(average);
             }
 
             var resultList = new List<KeyValuePair<double, double>>();
             foreach (var kvp in list)
             {
-                var value = (kvp.Value - average)/average;
+                var value = (kvp.Value - average)/std;
 
                 if(kvp.Value >= range.From && kvp.Value <= range.To)
                 {
