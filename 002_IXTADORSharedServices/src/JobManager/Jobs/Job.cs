@@ -43,6 +43,7 @@ namespace IXTADOR.Shared.Services.JobManager.Jobs
                 // Raising this lets the queue holding the job move it to the list for its new
                 // priority.
                 JPriorityChanged?.Invoke(this, oldPriority);
+                PriorityChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
