@@ -59,7 +59,8 @@ namespace IXTADOR.Shared.Services.JobManager
 
             // Every worker's Start runs on the supplied scheduler, so when jobs actually begin
             // depends on that scheduler.
-            var task = new Task(() => _workers.ForEach(worker1 => worker1.Start()));
+            var initialWorkers = _workers.ToList();
+            var task = new Task(() => initialWorkers.ForEach(worker1 => worker1.Start()));
             task.Start(_taskScheduler);
         }
 
