@@ -66,30 +66,33 @@ namespace IXTADOR.Shared.Services.JobManager
 
         private async Task ExecuteJob(IJob job)
         {
-            // The token is shared by both attempts, so Stop(true) cancels a retry as well as the
-            // first run.
+            // The activity runs once and both waits share its token, so Stop(true) cancels it
+            // during either wait.
             _tokenSource = new CancellationTokenSource();
-            var completed = await ExecuteWithTimeout(job, _tokenSource.Token);
+            var run = job.RunActivity(_tokenSource.Token);
+            var completed = await ExecuteWithTimeout(job, run, _tokenSource.Token);
             if (!completed)
             {
-                // A second attempt runs only after a timeout; a job whose activity failed returns
-                // before the delay and counts as completed.
-                completed = await ExecuteWithTimeout(job, _tokenSource.Token);
+                // A run that outlasts the limit gets a second one to finish, instead of a second
+                // run beside it; a job whose activity failed returns before the delay and counts
+                // as completed.
+                completed = await ExecuteWithTimeout(job, run, _tokenSource.Token);
                 if (!completed)
                 {
                     var exception = new JobTimeoutException("Job took too long to complete");
                     job.Fail(exception);
+                    _tokenSource.Cancel();
                 }
             }
         }
 
-        private async Task<bool> ExecuteWithTimeout(IJob job, CancellationToken token)
+        private async Task<bool> ExecuteWithTimeout(IJob job, Task run, CancellationToken token)
         {
             // The limit is 360000 ms (6 minutes) for long-running jobs and 120000 ms (2 minutes)
             // otherwise.
             var timespan = job.JobType == JobType.LongRunning ? 360000 : 120000;
             var delayTask = Task.Delay(timespan, token);
-            await Task.WhenAny(delayTask, job.RunActivity(token));
+            await Task.WhenAny(delayTask, run);
             // The result is true when the job finished before the delay ended; a cancelled token
             // also completes the delay and counts as a timeout.
             return !delayTask.IsCompleted;
