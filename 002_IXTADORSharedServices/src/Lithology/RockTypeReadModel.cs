@@ -60,6 +60,7 @@ namespace IXTADOR.Shared.Services.Lithology
             // block.
             using (var response = await _requestInterface.SaveData(path, postBody))
             {
+                response.EnsureSuccessStatusCode();
                 var responseBody = await response.Content.ReadAsStringAsync();
 
                 // The service's echoed schema is returned, not the one passed in, so callers
@@ -84,6 +85,7 @@ namespace IXTADOR.Shared.Services.Lithology
 
             using (var response = await _requestInterface.SaveData(path, postBody))
             {
+                response.EnsureSuccessStatusCode();
                 var responseBody = await response.Content.ReadAsStringAsync();
 
                 var result = jsonParser.ParseData<RockTypeHolder>(responseBody);
