@@ -143,9 +143,11 @@ namespace IXTADOR.Shared.Services.MetaData
 
         double GetDepthInSegment(ISegment segment, double yPercentage)
         {
-            // Pixels per percent unit are taken from the segment start, so a PercentStartY of zero
-            // makes this divide by zero and the depth comes out as infinity or NaN.
-            var scalingFactoryY = segment.PixelStartY / segment.PercentStartY;
+            // Pixels per percent unit are taken from the segment start, or from the segment end
+            // when the segment starts at the top edge of the image.
+            var scalingFactoryY = segment.PercentStartY != 0
+                ? segment.PixelStartY / segment.PercentStartY
+                : segment.PixelEndY / segment.PercentEndY;
             var actualYPosition = (yPercentage - segment.PercentStartY) * scalingFactoryY;
             var distanceFromStart = actualYPosition * segment.PixelSizeMm;
             double retVal;
