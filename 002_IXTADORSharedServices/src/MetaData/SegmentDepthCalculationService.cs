@@ -141,7 +141,7 @@ namespace IXTADOR.Shared.Services.MetaData
                 // we have to do this instead of taking the first or last segment
                 foreach (var segment in segments)
                 {
-                    if (segment.EndDepth < depth)
+                    if (segment.EndDepth < depth && (closestSegment == null || segment.EndDepth > closestSegment.EndDepth))
                     {
                         closestSegment = segment;
                     }
