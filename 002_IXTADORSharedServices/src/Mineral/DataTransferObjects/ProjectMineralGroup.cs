@@ -15,18 +15,20 @@ namespace IXTADOR.Shared.Services.Mineral.DataTransferObjects
         public bool? Locked { get; set; }
 
         /// <summary>
-        /// Objects are equal when their hash codes match, so any type with a matching hash also
-        /// counts as equal.
+        /// Objects are equal when they are project mineral groups with the same colour, lock flag,
+        /// title and description.
         /// </summary>
         public override bool Equals(object obj)
         {
             if (base.Equals(obj)) return true;
             if (obj == null) return false;
 
-            var hashCode = this.GetHashCode();
-            var otherHashCode = obj.GetHashCode();
+            var other = obj as ProjectMineralGroup;
+            if (other == null) return false;
 
-            return hashCode.Equals(otherHashCode);
+            return Equals(R, other.R) && Equals(G, other.G) && Equals(B, other.B)
+                && Equals(Locked, other.Locked)
+                && Equals(Description, other.Description) && Equals(Title, other.Title);
         }
 
         public override int GetHashCode()
