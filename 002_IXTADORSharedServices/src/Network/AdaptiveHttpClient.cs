@@ -31,7 +31,7 @@ namespace IXTADOR.Shared.Services.Network
 
         public AdaptiveHttpClient(int maxConcurrentRequests, TimeSpan minTimeout, TimeSpan maxTimeout, int maxDurationSamples)
         {
-            _httpClient = new HttpClient();
+            _httpClient = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
             // A non-positive limit falls back to the sample-count default of 10, not to the 20
             // used by the parameterless constructor.
             _maxConcurrentRequests = maxConcurrentRequests > 0 ? maxConcurrentRequests : DefaultMaxDurationSamples;
@@ -113,8 +113,7 @@ namespace IXTADOR.Shared.Services.Network
                 }
                 catch (Exception ex)
                 {
-                    // Catches anything else, including a disposed semaphore, so the caller's task
-                    // is always completed.
+                    // Catches anything else, so the caller's task is always completed.
                     queuedRequest.TaskCompletionSource.SetException(ex);
                 }
                 finally
@@ -201,15 +200,14 @@ namespace IXTADOR.Shared.Services.Network
             if (_disposed)
                 return;
 
+            _disposed = true;
+
             if (disposing)
             {
-                // Only the managed resources are disposed; queued requests that have not started
-                // see the disposed flag and fail.
+                // Only the HTTP client is disposed; the semaphore stays usable so waiting workers
+                // still wake, and queued requests that have not started see the disposed flag and fail.
                 _httpClient.Dispose();
-                _semaphore.Dispose();
             }
-
-            _disposed = true;
         }
 
         ~AdaptiveHttpClient()
