@@ -454,6 +454,7 @@ namespace IXTADOR.Shared.Services.Report
             }
 
             var fromToList = fromList.Zip(toList, (from, to) => new FromTo { From = from, To = to })
+                                     .Select((x, row) => new FromTo { From = x.From, To = x.To, Row = row })
                                      .OrderBy(x => x.From).ThenBy(x => x.To)
                                      .ToList();
 
@@ -532,7 +533,7 @@ namespace IXTADOR.Shared.Services.Report
             fromList.Clear();
             toList.Clear();
 
-            foreach (var interval in processedFromToList.OrderBy(x => x.From).ThenBy(x => x.To))
+            foreach (var interval in processedFromToList.OrderBy(x => x.Row))
             {
                 fromList.Add(interval.From);
                 toList.Add(interval.To);
@@ -968,6 +969,7 @@ namespace IXTADOR.Shared.Services.Report
 
         private class FromTo
         {
+            public int Row { get; set; }
             public double From { get; set; }
             public double To { get; set; }
         }
@@ -1117,8 +1119,8 @@ namespace IXTADOR.Shared.Services.Report
                 rowFromToDepths.Add(new FromToDepth(i, fromDepthValues[i - 1], toDepthValues[i - 1]));
             }
 
-            // The sanitiser has already sorted these values, so the row indices here follow sorted
-            // order, not the file's rows.
+            // The sanitiser keeps these values in the file's row order, so the row indices here
+            // match the file's rows.
             return rowFromToDepths.OrderBy(x => x.FromDepth).ToList();
         }
 
