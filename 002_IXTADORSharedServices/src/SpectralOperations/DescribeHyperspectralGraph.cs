@@ -415,19 +415,19 @@ namespace IXTADOR.Shared.Services.SpectralOperations
                 }
 
                 //Fix NaN and inf errors
-                NewVect.SlopeToPreviousTP = NewVect.SlopeToPreviousTP.ToString() == "NaN" ? 0 : NewVect.SlopeToPreviousTP;
-                NewVect.SlopeToNextTP = NewVect.SlopeToNextTP.ToString() == "NaN" ? 0 : NewVect.SlopeToNextTP;
-                NewVect.DistanceToPreviousTP = NewVect.DistanceToPreviousTP.ToString() == "NaN" ? 0 : NewVect.DistanceToPreviousTP;
-                NewVect.DistanceToNextTP = NewVect.DistanceToNextTP.ToString() == "NaN" ? 0 : NewVect.DistanceToNextTP;
-                NewVect.SlopeToPreviousDepth = NewVect.SlopeToPreviousDepth.ToString() == "NaN" ? 0 : NewVect.SlopeToPreviousDepth;
-                NewVect.SlopeToNextDepth = NewVect.SlopeToNextDepth.ToString() == "NaN" ? 0 : NewVect.SlopeToNextDepth;
-                NewVect.DistanceToPreviousDepth = NewVect.DistanceToPreviousDepth.ToString() == "NaN" ? 0 : NewVect.DistanceToPreviousDepth;
-                NewVect.DistanceToNextDepth = NewVect.DistanceToNextDepth.ToString() == "NaN" ? 0 : NewVect.DistanceToNextDepth;
-                NewVect.SlopeToPreviousRank = NewVect.SlopeToPreviousRank.ToString() == "NaN" ? 0 : NewVect.SlopeToPreviousRank;
-                NewVect.SlopeToNextRank = NewVect.SlopeToNextRank.ToString() == "NaN" ? 0 : NewVect.SlopeToNextRank;
-                NewVect.DistanceToPreviousRank = NewVect.DistanceToPreviousRank.ToString() == "NaN" ? 0 : NewVect.DistanceToPreviousRank;
-                NewVect.DistanceToNextRank = NewVect.DistanceToNextRank.ToString() == "NaN" ? 0 : NewVect.DistanceToNextRank;
-                NewVect.SymmetryToClosestTPs = NewVect.SymmetryToClosestTPs.ToString() == "NaN" ? 0 : NewVect.SymmetryToClosestTPs;
+                NewVect.SlopeToPreviousTP = double.IsNaN(NewVect.SlopeToPreviousTP) || double.IsInfinity(NewVect.SlopeToPreviousTP) ? 0 : NewVect.SlopeToPreviousTP;
+                NewVect.SlopeToNextTP = double.IsNaN(NewVect.SlopeToNextTP) || double.IsInfinity(NewVect.SlopeToNextTP) ? 0 : NewVect.SlopeToNextTP;
+                NewVect.DistanceToPreviousTP = double.IsNaN(NewVect.DistanceToPreviousTP) || double.IsInfinity(NewVect.DistanceToPreviousTP) ? 0 : NewVect.DistanceToPreviousTP;
+                NewVect.DistanceToNextTP = double.IsNaN(NewVect.DistanceToNextTP) || double.IsInfinity(NewVect.DistanceToNextTP) ? 0 : NewVect.DistanceToNextTP;
+                NewVect.SlopeToPreviousDepth = double.IsNaN(NewVect.SlopeToPreviousDepth) || double.IsInfinity(NewVect.SlopeToPreviousDepth) ? 0 : NewVect.SlopeToPreviousDepth;
+                NewVect.SlopeToNextDepth = double.IsNaN(NewVect.SlopeToNextDepth) || double.IsInfinity(NewVect.SlopeToNextDepth) ? 0 : NewVect.SlopeToNextDepth;
+                NewVect.DistanceToPreviousDepth = double.IsNaN(NewVect.DistanceToPreviousDepth) || double.IsInfinity(NewVect.DistanceToPreviousDepth) ? 0 : NewVect.DistanceToPreviousDepth;
+                NewVect.DistanceToNextDepth = double.IsNaN(NewVect.DistanceToNextDepth) || double.IsInfinity(NewVect.DistanceToNextDepth) ? 0 : NewVect.DistanceToNextDepth;
+                NewVect.SlopeToPreviousRank = double.IsNaN(NewVect.SlopeToPreviousRank) || double.IsInfinity(NewVect.SlopeToPreviousRank) ? 0 : NewVect.SlopeToPreviousRank;
+                NewVect.SlopeToNextRank = double.IsNaN(NewVect.SlopeToNextRank) || double.IsInfinity(NewVect.SlopeToNextRank) ? 0 : NewVect.SlopeToNextRank;
+                NewVect.DistanceToPreviousRank = double.IsNaN(NewVect.DistanceToPreviousRank) || double.IsInfinity(NewVect.DistanceToPreviousRank) ? 0 : NewVect.DistanceToPreviousRank;
+                NewVect.DistanceToNextRank = double.IsNaN(NewVect.DistanceToNextRank) || double.IsInfinity(NewVect.DistanceToNextRank) ? 0 : NewVect.DistanceToNextRank;
+                NewVect.SymmetryToClosestTPs = double.IsNaN(NewVect.SymmetryToClosestTPs) || double.IsInfinity(NewVect.SymmetryToClosestTPs) ? 0 : NewVect.SymmetryToClosestTPs;
 
                 NewVect.SlopeToPreviousTP = NewVect.SlopeToPreviousTP.ToString() == "-Infinity" ? 0 : NewVect.SlopeToPreviousTP;
                 NewVect.SlopeToNextTP = NewVect.SlopeToNextTP.ToString() == "-Infinity" ? 0 : NewVect.SlopeToNextTP;
@@ -517,7 +517,7 @@ namespace IXTADOR.Shared.Services.SpectralOperations
             ret = ret + (MineralName + ",");
             foreach (string s in AWSMLFeatureVectorFormat.Select(x => x.Value).ToArray())
             {
-                ret = ret + (s + ",");
+                ret = ret + ((s != null && s.Contains(",") ? "\"" + s + "\"" : s) + ",");
             }
             ret = ret.Substring(0, ret.Length - 1);
             ret += Environment.NewLine;
