@@ -114,10 +114,10 @@ namespace IXTADOR.Shared.Services.SpectralOperations
             using (var stream = await file.ReadAsStream(CancellationToken.None))
             {
                 // The bytes are copied into memory so the data outlives the disposed remote
-                // stream. After CopyTo, the stream's position is left at the end of the copied
-                // bytes.
+                // stream, and the position is set back to the start for its readers.
                 SomData = new MemoryStream();
                 stream.CopyTo(SomData);
+                SomData.Position = 0;
             }
 
             // Steps run one after another; if any retrieval throws, the properties set earlier
@@ -127,6 +127,7 @@ namespace IXTADOR.Shared.Services.SpectralOperations
             {
                 LibraryData = new MemoryStream();
                 stream.CopyTo(LibraryData);
+                LibraryData.Position = 0;
             }
 
             // Set only once all four files have loaded, so a failed load is retried in full on the
