@@ -42,9 +42,8 @@ namespace IXTADOR.Shared.Services.SpectralOperations
             string hdrFileStreamContent = null;
             hdrFileStreamContent = STR.ReadToEnd();
             STR.Dispose();
-            // Lines are split only on CRLF. A header with bare LF endings arrives as one line, so
-            // only its first key is matched.
-            foreach (string line in hdrFileStreamContent.Split(new[] {"\r\n"}, StringSplitOptions.None))
+            // Lines are split on CRLF or bare LF.
+            foreach (string line in hdrFileStreamContent.Split(new[] {"\r\n", "\n"}, StringSplitOptions.None))
             {
                 // Splitting on '=' means a value containing '=' is cut at that character, since
                 // only keys[1] is used.
@@ -163,11 +162,13 @@ namespace IXTADOR.Shared.Services.SpectralOperations
 
                         break;
                     case "wavelength":
-                        // Unlike the other lists, wavelength always enters continuation mode and
-                        // appends instead of replacing. Lines keep being consumed until a closing
-                        // brace appears, even when it was on this same line.
-                        wavelengthContinue = true;
+                        // Unlike the other lists, wavelength appends instead of replacing.
                         wavelengthString = wavelengthString + keys[1].Trim().Replace("{", "");
+                        if (wavelengthString.IndexOf("}", StringComparison.Ordinal) < 0)
+                        {
+                            wavelengthContinue = true;
+                        }
+                        wavelengthString = wavelengthString.Replace("}", "");
                         break;
                 }
             }
@@ -395,7 +396,7 @@ namespace IXTADOR.Shared.Services.SpectralOperations
                         break;
                 }
 
-                SLBFileStreamStream.Seek(thePosition, SeekOrigin.Begin);
+                SLBFileStreamStream.Seek(thePosition + Header.offset, SeekOrigin.Begin);
                 theBytes = new byte[theMult];
                 // Bytes are read as returned, without looping for short reads. BitConverter uses
                 // machine byte order and the header byte order is ignored.
@@ -495,20 +496,20 @@ namespace IXTADOR.Shared.Services.SpectralOperations
                 // Both ends use checked arithmetic, so an oversized header throws
                 // OverflowException and the method returns null instead of wrapping.
                 int readOffset = GetArrayIndex(Header, 0, 0, theMult);
-                // readLength covers from pixel (0,0) up to (samples, lines), the start of the next
-                // row. For BSQ with 100x50 and 2 bytes this is 10000.
-                int readLength = GetArrayIndex(Header, Header.samples, Header.lines, theMult) - readOffset;
+                // readLength covers from pixel (0,0) up to (0, lines), the start of the row after
+                // the last. For BSQ with 100x50 and 2 bytes this is 10000.
+                int readLength = GetArrayIndex(Header, 0, Header.lines, theMult) - readOffset;
 
                 // These checks run before any allocation so that a header bigger than the data
                 // returns null instead of reading past the end.
                 if (Header.samples < 0 || Header.lines < 0 || Header.bands < 0 || readOffset < 0 || readLength < 0 ||
-                    (long) readOffset + readLength > SLBFileStreamStream.Length)
+                    (long) Header.offset + readOffset + readLength > SLBFileStreamStream.Length)
                 {
                     ProcessingProgress?.Invoke(this, "Failed to read values - header dimensions do not match the data");
                     return null;
                 }
 
-                SLBFileStreamStream.Seek(readOffset, SeekOrigin.Begin);
+                SLBFileStreamStream.Seek(Header.offset + readOffset, SeekOrigin.Begin);
                 byte[] fileContents = new byte[readLength];
                 // A single Read may return fewer bytes than requested, and any bytes not filled
                 // stay zero.
