@@ -278,7 +278,7 @@ namespace IXTADOR.Shared.Services.Workspace.DataTransferObjects
         HiddenSeries.Count == other.HiddenSeries.Count &&
         HiddenSeries.All(x => other.HiddenSeries.Contains(x)) &&
         !Settings.DidPropertyChange(other.Settings) &&
-        !CategorizationSettings.Equals(other.CategorizationSettings) &&
+        (ReferenceEquals(CategorizationSettings, other.CategorizationSettings) || (CategorizationSettings != null && other.CategorizationSettings != null && CategorizationSettings.SequenceEqual(other.CategorizationSettings))) &&
         true //added this so order when comparing doesn't matter
       )
         return true;
@@ -679,7 +679,7 @@ namespace IXTADOR.Shared.Services.Workspace.DataTransferObjects
 
       WorkspaceSeriesContainer other = (WorkspaceSeriesContainer)obj;
       // History entries must match in the same order to be equal.
-      return base.Equals(obj) && this.Series.SequenceEqual(other.Series);
+      return base.Equals(obj) && (ReferenceEquals(this.Series, other.Series) || (this.Series != null && other.Series != null && this.Series.SequenceEqual(other.Series)));
     }
 
     public override int GetHashCode()
