@@ -150,6 +150,7 @@ namespace Mitatix.App.Common.Components
 	        inputState.DepthEditingState = DepthEditingState.Reduce(inputState.DepthEditingState, message);
 	        inputState.LayerDownloadInfo = LayerDownloadInfoState.Reduce(inputState.LayerDownloadInfo, message);
 	        inputState.WebsiteState = WebsiteState.Reduce(inputState.WebsiteState, message);
+	        inputState.TrayLockState = TrayLockState.Reduce(inputState.TrayLockState, message);
 	        inputState.MaskingState = MaskingState.Reduce(inputState.MaskingState, message);
 	        inputState.BoxAuditTrailState = BoxAuditTrailState.Reduce(inputState.BoxAuditTrailState, message);
 	        inputState.BoreholeRotationState = RotateBoreholeState.Reduce(inputState.BoreholeRotationState, message);
