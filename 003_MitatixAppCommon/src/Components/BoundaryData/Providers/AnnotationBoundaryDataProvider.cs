@@ -126,7 +126,7 @@ namespace Mitatix.App.Common.Components.BoundaryData.Providers
         /// </summary>
         private IEnumerable<CrossReportDisplayItem> ConvertToDisplayItems(AnnotationGroupDefinition groupDefinition, AnnotationGroupInstanceState collection)
         {
-            IEnumerable<AnnotationInstance> instances = LoadSpecificVersion ? collection.Versions.ContainsKey(VersionId) ? collection.Versions[VersionId].Annotations : null : collection.Instance.Annotations;
+            IEnumerable<AnnotationInstance> instances = LoadSpecificVersion ? collection.Versions.ContainsKey(VersionId) ? collection.Versions[VersionId].Annotations : null : collection.Instance?.Annotations;
             instances = instances ?? Enumerable.Empty<AnnotationInstance>();
 
             return instances.Select(x =>
@@ -241,11 +241,11 @@ namespace Mitatix.App.Common.Components.BoundaryData.Providers
         }
 
         /// <summary>
-        /// Indexes ProjectAnnotationStates directly, so this throws if the project has no entry
-        /// there.
+        /// Returns null if the project has no entry in ProjectAnnotationStates yet.
         /// </summary>
         private AnnotationGroupDefinition GetLatestGroupDefinition()
         {
+            if (!_store.State.AnnotationState.ProjectAnnotationStates.ContainsKey(ProjectId)) return null;
             return _store.State.AnnotationState.ProjectAnnotationStates[ProjectId].AnnotationGroupDefinitions.FirstOrDefault(x => x._id == Config.ProviderId);
         }
 
