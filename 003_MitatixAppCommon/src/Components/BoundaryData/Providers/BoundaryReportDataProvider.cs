@@ -276,7 +276,7 @@ namespace Mitatix.App.Common.Components.BoundaryData.Providers
             // clears the hover.
             if (depth != -1)
             {
-                var source = _boundaryReportViewModel.Boundaries.FirstOrDefault(x => x.From > depth && x.To < depth);
+                var source = _boundaryReportViewModel?.Boundaries?.FirstOrDefault(x => x.From > depth && x.To < depth);
                 // Bounds are strict, so a depth exactly on a zone's From or To edge matches no
                 // zone and counts as no hover.
                 hoveredItem = Boundaries.FirstOrDefault(x => x.From < depth && x.To > depth);
