@@ -137,7 +137,7 @@ namespace Mitatix.App.Common.Components.BoundaryData.ViewModels
 
             // DidChange compares with the last value seen under the given key, so items are merged
             // only when the provider's ChangedDate moves.
-            var dataChangedUpdate = DidChange(_provider.ChangedDate, "dataChanged");
+            var dataChangedUpdate = DidChange(_provider.ChangedDate, "dataChanged" + _providerRandomId);
             if (dataChangedUpdate)
             {
                 foreach (var boundary in _provider.Boundaries)
