@@ -151,6 +151,9 @@ namespace Mitatix.App.Common.Components
 
 				if (_selectedBoreholeId == null)
 				{
+					// The cleared cache drops the configured layers, so the next selection must
+					// rebuild them.
+					_layersChangedDate = DateTime.MinValue;
 					new System.Threading.Tasks.Task(() => ClearCache()).Start(_taskScheduler);
 				}
 				else if (_selectedBoreholeId != null)
@@ -219,7 +222,7 @@ namespace Mitatix.App.Common.Components
 
 				// A box that is not in the current borehole is treated as no selection and only
 				// clears the HD cache.
-				if (string.IsNullOrWhiteSpace(_selectedBoxId) || !_boxesInStateThread.ContainsKey(_selectedBoxId))
+				if (string.IsNullOrWhiteSpace(_selectedBoxId) || _boxesInStateThread == null || !_boxesInStateThread.ContainsKey(_selectedBoxId))
 				{
 					new System.Threading.Tasks.Task(() => ClearHdCache()).Start(_taskScheduler);
 				}
@@ -829,6 +832,11 @@ namespace Mitatix.App.Common.Components
 
 			var boxState = _boxStates[boxId];
 			var displayState = BoxDisplayStates[boxId];
+
+			if (_configuredLayers == null)
+			{
+				return;
+			}
 
 			foreach (var configuredLayer in _configuredLayers)
 			{
