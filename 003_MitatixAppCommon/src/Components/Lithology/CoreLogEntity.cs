@@ -54,9 +54,9 @@ namespace Mitatix.App.Common.Components.Lithology
                     if (!(message is EvtaTiaLogTypeSpecific m))
                         return state;
 
-                    // Messages for a type not loaded are ignored; CoreLogTypes must be non-null
-                    // here.
-                    if (!state.CoreLogTypes.ContainsKey(m.TypeKey))
+                    // Messages for a type not loaded are ignored, including while CoreLogTypes is
+                    // still null.
+                    if (state.CoreLogTypes == null || !state.CoreLogTypes.ContainsKey(m.TypeKey))
                         return state;
                     
                     CoreLogTypeState stateToUpdate = state.CoreLogTypes[m.TypeKey];
