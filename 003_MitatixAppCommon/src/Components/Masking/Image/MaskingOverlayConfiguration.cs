@@ -32,6 +32,7 @@ namespace Mitatix.App.Common.Components.Masking.Image
             {
                 if (Equals(_product, value)) return;
                 _product = value;
+                _configuredLayer.Overlay = value;
                 RaisePropertyChanged(() => HasMask);
                 RaisePropertyChanged(() => Mask);
                 RaisePropertyChanged(() => Mask);
