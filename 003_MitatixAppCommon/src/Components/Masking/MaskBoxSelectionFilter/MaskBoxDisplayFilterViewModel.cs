@@ -19,6 +19,7 @@ namespace Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter
     {
         private readonly IMvxViewModelLoader _viewModelLoader;
         private BoxDisplayFilter _selectedFilter;
+        private Exception _shownException;
 
         public MaskBoxDisplayFilterViewModel(
             IStore<AppState> store,
@@ -75,9 +76,9 @@ namespace Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter
                 List<BoxDisplayFilter> filtersToRemove = new List<BoxDisplayFilter>();
                 foreach (var existingFilter in this.Filters)
                 {
-                    // Runs before the null check below, so null state Filters would throw here
-                    // when the list is not empty.
-                    if (!vmState.Filters.Contains(existingFilter))
+                    // Runs before the null check below, so null state Filters removes every
+                    // existing entry.
+                    if (vmState.Filters == null || !vmState.Filters.Contains(existingFilter))
                     {
                         filtersToRemove.Add(existingFilter);
                     }
@@ -111,9 +112,9 @@ namespace Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter
                 RaisePropertyChanged(() => this.SelectedFilter);
             }
 
-            // Checked on every state update, not by timestamp, so a persisting error raises the
-            // dialog again on each update.
-            if (vmState.HasError)
+            // Checked on every state update, not by timestamp; a persisting error raises the
+            // dialog only once.
+            if (vmState.HasError && vmState.Exception != _shownException)
             {
                 var dialog = (MessageDialogViewModel)_viewModelLoader.LoadViewModel(new MvxViewModelRequest(typeof(MessageDialogViewModel), null, null), null);
 
@@ -123,6 +124,8 @@ namespace Mitatix.App.Common.Components.Masking.MaskBoxSelectionFilter
                 var hint = new MvxDialogHint(dialog);
                 this.ChangePresentation(hint);
             }
+
+            _shownException = vmState.HasError ? vmState.Exception : null;
         }
     }
 }
