@@ -80,8 +80,8 @@ namespace Mitatix.App.Common.Components.Masking.MaskingLayers
                 ImageProductSubSection productBackground = null;
                 ImageProductSubSection productMask = null;
 
-                // Sections are searched by name here, but the mask search below uses the stored
-                // order, so the two can come from different sections.
+                // Sections are searched by name here, and the mask search below uses the same
+                // order.
                 var sections = sensor.Sections.OrderBy(x => x.Name);
                 foreach (var section in sections)
                 {
@@ -95,7 +95,7 @@ namespace Mitatix.App.Common.Components.Masking.MaskingLayers
 
                 if (productBackground != null)
                 {
-                    foreach (var section in sensor.Sections)
+                    foreach (var section in sections)
                     {
                         // Find mask image 
                         productMask = section.SubSections.OrderBy(x => x.DisplayOrder).FirstOrDefault(x => x.IsCoreMaskImage());
