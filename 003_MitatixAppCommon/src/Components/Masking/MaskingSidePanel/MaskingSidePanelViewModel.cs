@@ -117,9 +117,8 @@ namespace Mitatix.App.Common.Components.Masking.MaskingSidePanel
 
             // Reuses the array when it already is one; a null layer list becomes empty.
             var currentLayers = layers.ConfiguredLayers as ConfiguredLayer[] ?? layers.ConfiguredLayers?.ToArray() ?? new ConfiguredLayer[0];
-            // With no layers the old legend panels and _displayingLayers are left as they are, so
-            // the panels remain on screen.
-            if (!currentLayers.Any())
+            // With no layers and nothing displayed there is nothing to add or remove.
+            if (!currentLayers.Any() && !this._displayingLayers.Any())
             {
                 // No active layers.
                 return;
