@@ -68,6 +68,9 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
             {
                 if (Equals(_maskDisplayModel, value))
                     return;
+                // A new path or quality is a new mask to check; the same one keeps its result.
+                if (_maskDisplayModel?.Path != value?.Path || _maskDisplayModel?.Quality != value?.Quality)
+                    _processingDone = false;
                 _maskDisplayModel = value;
                 RaisePropertyChanged(() => Mask);
                 RaisePropertyChanged(() => Mask);
@@ -164,8 +167,8 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
 
         object _lockObj = new object();
         /// <summary>
-        /// This is set once a check has been claimed. It is reset only when the check fails, so a
-        /// successful check is never repeated.
+        /// This is set once a check has been claimed. It is reset when the check fails or the mask
+        /// path or quality changes, so a successful check is repeated only for a new mask.
         /// </summary>
         volatile bool _processingDone;
 
