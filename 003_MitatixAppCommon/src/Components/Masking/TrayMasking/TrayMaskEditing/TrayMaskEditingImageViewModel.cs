@@ -449,6 +449,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
                 {
                     _layerMap.Remove(key);
                     _layerMap[configuredLayer] = layer;
+                    layer.ForMaskedConfiguredLayer = configuredLayer;
                 }
                 // Dimensions and rotation are pushed even when the URIs are unchanged, so a
                 // rotation change in the box state reaches existing layers.
