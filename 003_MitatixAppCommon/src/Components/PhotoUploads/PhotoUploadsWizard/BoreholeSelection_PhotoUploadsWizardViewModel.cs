@@ -492,17 +492,26 @@ namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
             // "(?<box>.*)_(?<from>\d+[\.,]?\d*)_(?<to>\d+[\.,]?\d*)". This must stay identical to
             // the conversion in BeforeNavigateAway, or the preview will disagree with what is
             // applied.
-            var regex = new Regex(FilePattern
-                .Replace("(", "\\(")
-                .Replace(")", "\\)")
-                .Replace("+", "\\+")
-                .Replace("<", "\\<")
-                .Replace(">", "\\>")
-                .Replace("*", ".*")
-                .Replace("{boreholeName}", "(?<borehole>.*)")
-                .Replace("{boxName}", "(?<box>.*)")
-                .Replace("{from}", "(?<from>\\d+[\\.,]?\\d*)")
-                .Replace("{to}", "(?<to>\\d+[\\.,]?\\d*)"));
+            Regex regex;
+            try
+            {
+                regex = new Regex(FilePattern
+                    .Replace("(", "\\(")
+                    .Replace(")", "\\)")
+                    .Replace("+", "\\+")
+                    .Replace("<", "\\<")
+                    .Replace(">", "\\>")
+                    .Replace("*", ".*")
+                    .Replace("{boreholeName}", "(?<borehole>.*)")
+                    .Replace("{boxName}", "(?<box>.*)")
+                    .Replace("{from}", "(?<from>\\d+[\\.,]?\\d*)")
+                    .Replace("{to}", "(?<to>\\d+[\\.,]?\\d*)"));
+            }
+            catch (ArgumentException)
+            {
+                PreviewError = "The pattern is not valid.";
+                return;
+            }
 
             // Only the last extension is stripped, so "B1_10.5_12.txt" is matched as "B1_10.5_12",
             // and a name without a dot is matched whole.
@@ -531,9 +540,9 @@ namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
                 double startDouble = 0;
 
                 // Depths are parsed with the invariant culture, so "10.5" gives 10.5. A comma
-                // decimal such as "10,5" passes the regex but is not read as 10.5 here. On a
+                // decimal such as "10,5", which the regex accepts, is read as 10.5 too. On a
                 // failed parse the previous depth on the file is left as it is.
-                if (double.TryParse(@from, NumberStyles.Any, CultureInfo.InvariantCulture, out startDouble))
+                if (double.TryParse(@from.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out startDouble))
                 {
                     filePattern.StartDepth = startDouble;
 
@@ -541,7 +550,7 @@ namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
 
                 double endDouble = 0;
 
-                if (double.TryParse(@to, NumberStyles.Any, CultureInfo.InvariantCulture, out endDouble))
+                if (double.TryParse(@to.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out endDouble))
                 {
                     filePattern.EndDepth = endDouble;
                 }
@@ -603,25 +612,33 @@ namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
                 Context.FilePattern = FilePattern;
 
                 // Same pattern-to-regex conversion as PreviewFileParsing; keep the two in step.
-                var regex = new Regex(FilePattern
-                    .Replace("(", "\\(")
-                    .Replace(")", "\\)")
-                    .Replace("+", "\\+")
-                    .Replace("<", "\\<")
-                    .Replace(">", "\\>")
-                    .Replace("*", ".*")
-                    .Replace("{boreholeName}", "(?<borehole>.*)")
-                    .Replace("{boxName}", "(?<box>.*)")
-                    .Replace("{from}", "(?<from>\\d+[\\.,]?\\d*)")
-                    .Replace("{to}", "(?<to>\\d+[\\.,]?\\d*)"));
+                Regex regex;
+                try
+                {
+                    regex = new Regex(FilePattern
+                        .Replace("(", "\\(")
+                        .Replace(")", "\\)")
+                        .Replace("+", "\\+")
+                        .Replace("<", "\\<")
+                        .Replace(">", "\\>")
+                        .Replace("*", ".*")
+                        .Replace("{boreholeName}", "(?<borehole>.*)")
+                        .Replace("{boxName}", "(?<box>.*)")
+                        .Replace("{from}", "(?<from>\\d+[\\.,]?\\d*)")
+                        .Replace("{to}", "(?<to>\\d+[\\.,]?\\d*)"));
+                }
+                catch (ArgumentException)
+                {
+                    regex = null;
+                }
 
                 foreach (var file in Context.Files)
                 {
                     var lastDotIndex = file.FileName.LastIndexOf('.');
                     var fileName = lastDotIndex >= 0 ? file.FileName.Substring(0, lastDotIndex) : file.FileName;
-                    var match = regex.Match(fileName);
+                    var match = regex?.Match(fileName);
 
-                    if (match.Success)
+                    if (match?.Success == true)
                     {
                         var boreholeName = match.Groups["borehole"]?.Value;
                         var boxName = match.Groups["box"]?.Value;
@@ -667,7 +684,7 @@ namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
                    
                         file.BoxName = boxName;
 
-                        if (double.TryParse(@from, NumberStyles.Any, CultureInfo.InvariantCulture, out startDouble))
+                        if (double.TryParse(@from.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out startDouble))
                         {
                             file.StartDepth = startDouble;
                             
@@ -675,7 +692,7 @@ namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
 
                         double endDouble = 0;
 
-                        if (double.TryParse(@to, NumberStyles.Any, CultureInfo.InvariantCulture, out endDouble))
+                        if (double.TryParse(@to.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out endDouble))
                         {
                             file.EndDepth = endDouble;
                         }
