@@ -338,9 +338,9 @@ namespace Mitatix.App.Common.Components.PhotoUploads.PhotoUploadsWizard
                 // they never take part in an overlap check.
                 foreach (var box in borehole.OrderBy(x => x.StartDepth ?? -1).ToList())
                 {
-                    // Clears any earlier error on each pass, including the file-size error set
+                    // Clears any earlier error on each pass, except the file-size error set
                     // during loading.
-                    box.Error = null;
+                    box.Error = box.FileSize > 20971520L ? "The file is larger than 20mb and cannot be uploaded." : null;
                     if (box.StartDepth == null || box.EndDepth == null)
                     {
                         box.Error = "Please enter a start and end depth.";
