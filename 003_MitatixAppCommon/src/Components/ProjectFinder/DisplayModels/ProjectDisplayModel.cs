@@ -24,6 +24,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.DisplayModels
 
         public void NotifyDetailPropertiesChanged()
         {
+            _boreholeCount = null;
             NotifyPropertyChanged(nameof(BoreholeCount));
 
             ForceBoxCountUpdate();
@@ -60,6 +61,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.DisplayModels
                 }
 
                 _project = value;
+                _boreholeCount = null;
+                _boxCount = null;
 
                 NotifyPropertyChanged(nameof(Continent));
                 NotifyPropertyChanged(nameof(CountryName));
@@ -83,8 +86,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.DisplayModels
         public string CreationDateString => CreationDate.ToString("d MMM yyyy");
 
         /// <summary>
-        /// This cache is never cleared, so when Project is replaced the raised BoreholeCount change
-        /// still returns the first value worked out.
+        /// This cache is cleared when Project is replaced or the detail properties are refreshed,
+        /// so the raised BoreholeCount change returns a freshly worked out value.
         /// </summary>
         private int? _boreholeCount;
         public int BoreholeCount
