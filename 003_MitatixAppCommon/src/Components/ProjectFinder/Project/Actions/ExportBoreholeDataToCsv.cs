@@ -255,6 +255,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Actions
         private void AddStandardComponentData(List<string> row, BoreholeDisplayModel model, List<string> standardComponentNames)
         {
             var componentDictionary = CreateComponentList(model);
+            var sampleComponentDictionary = CreateComponentList(boreholeDisplayModels.FirstOrDefault());
 
             foreach (var componentName in standardComponentNames)
             {
@@ -273,6 +274,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Actions
                 else
                 {
                     row.Add(string.Empty);
+                    if (sampleComponentDictionary.TryGetValue(componentName, out var sampleComponent) && sampleComponent is IMeasurable)
+                    {
+                        row.Add(string.Empty);
+                    }
                 }
             }
         }
