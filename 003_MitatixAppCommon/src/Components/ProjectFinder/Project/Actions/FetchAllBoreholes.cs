@@ -209,9 +209,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Actions
         public string ProjectId { get; }
         
         /// <summary>
-        /// The message's base type is "FetchAllBoreholes", not the Type constant declared above.
+        /// The message's base type is the Type constant declared above.
         /// </summary>
-        public FetchBoreholesMaxRetriesReached(string projectId) : base("FetchAllBoreholes")
+        public FetchBoreholesMaxRetriesReached(string projectId) : base(Type)
         {
             ProjectId = projectId;
         }
