@@ -1174,6 +1174,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 				}
 
 				Filter(value);
+				RefreshBoreholes();
 
 				RaisePropertyChanged(() => SelectedGroup);
 			}
