@@ -189,7 +189,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
             if (!done.Any()) return null;
             var dparts = UnixDateTimeConverter.FromUnixTimeMilliseconds(done.Select(x => x.DateModified).Max());
             var dpartso = done.Select(x => x.DateModified).Min();
-            var history = classificationQAQCs.SelectMany(x => x.History)?.Select(x => x.DateModified);
+            var history = classificationQAQCs.Where(x => x.History != null).SelectMany(x => x.History)?.Select(x => x.DateModified);
             if (history != null && history.Any())
                 dpartso = System.Math.Min(dpartso, history.Min());
 
