@@ -144,6 +144,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                 var state2 = projectAnnotationState.BoreholeAnnotationStates[_boreholeId];
 
                 #region Remove old items
+                // Cached display models carry the borehole they were built for, so they are
+                // dropped when the borehole changes.
+                if (_cachedBoreholeId != _boreholeId)
+                {
+                    foreach (var cachedItem in _annotationGroupCache.Values)
+                        AnnotationGroups.Remove(cachedItem);
+                    _annotationGroupCache.Clear();
+                    _cachedBoreholeId = _boreholeId;
+                }
+
                 // ToList takes a snapshot so entries can be removed from the cache while
                 // iterating. Groups no longer on this borehole leave both the cache and the list.
                 foreach (var existingItem in _annotationGroupCache.Values.ToList())
@@ -249,5 +259,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
         
         private string _projectId;
         private string _boreholeId;
+        private string _cachedBoreholeId;
     }
 }
