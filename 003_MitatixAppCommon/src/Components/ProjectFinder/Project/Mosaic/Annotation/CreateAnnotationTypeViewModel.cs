@@ -327,6 +327,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                 ProjectId = _projectId,
                 SchemaGroupId = SchemaGroupId,
                 AnnotationType = AnnotationType,
+                SortAlphabetically = SortAlphabetically,
                 AnnotationDefinitions = AnnotationDefinitions.Select(x => x.ToDefinition()).ToList()
             };
 
