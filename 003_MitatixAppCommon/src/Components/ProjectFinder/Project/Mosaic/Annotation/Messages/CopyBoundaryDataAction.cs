@@ -123,10 +123,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
                         {
                             var name = item.Title;
                             // A title of '#' plus six characters is treated as a bare colour code
-                            // and replaced with a sequential name: the first becomes Class1, the
-                            // next Class2.
+                            // and replaced with the next sequential name not already in use, such
+                            // as Class1, then Class2.
                             if (item.Title.StartsWith("#") && item.Title.Length == 7)
                             {
+                                while (oldToNewNames.ContainsValue($"Class{counter}"))
+                                    counter++;
                                 name = $"Class{counter}";
                                 counter++;
                             }
