@@ -62,7 +62,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                         // end annotating.
                         if (!(store.State.AnnotationState.CurrentlyAnnotating?._id == removeBoundaryLayerMessage.UniqueId)) break;
 
-                        var isBoundaryLayer = workspace?.BoundaryLayerConfig?.ProviderId != removeBoundaryLayerMessage.UniqueId;
+                        var isBoundaryLayer = workspace?.BoundaryLayerConfig?.ProviderId == removeBoundaryLayerMessage.UniqueId;
                         var isCrossReport = !(workspace?.CrossReport?.ProviderId != removeBoundaryLayerMessage.UniqueId);
                         if (isBoundaryLayer || isCrossReport) { break; }
 
@@ -82,7 +82,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                         var workspace = projectState.SelectedWorkspace;
                         if (!(store.State.AnnotationState.CurrentlyAnnotating?._id == removeCrossReportMessage.UniqueId)) break;
 
-                        var isBoundaryLayer = workspace?.BoundaryLayerConfig?.ProviderId != removeCrossReportMessage.UniqueId;
+                        var isBoundaryLayer = workspace?.BoundaryLayerConfig?.ProviderId == removeCrossReportMessage.UniqueId;
                         var isCrossReport = !(workspace?.CrossReport?.ProviderId != removeCrossReportMessage.UniqueId);
                         if (isBoundaryLayer || isCrossReport) { break; }
 
