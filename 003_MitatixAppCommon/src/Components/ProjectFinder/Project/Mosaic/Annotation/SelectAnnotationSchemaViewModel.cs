@@ -174,8 +174,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                     if (string.IsNullOrWhiteSpace(Instance._id))
                         return;
 
-                    // Busy is set before the confirmation dialog opens. Rejecting only dismisses
-                    // the dialog and leaves Busy true.
+                    // Busy is set before the confirmation dialog opens. Rejecting dismisses
+                    // the dialog and clears Busy.
                     Busy = true;
                     Error = null;
                     
@@ -198,6 +198,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                                 }));
                             }, OnRejected = () => {
                                 ChangePresentation(new MvxDialogHint(this));
+                                Busy = false;
                             }
                         });
 
