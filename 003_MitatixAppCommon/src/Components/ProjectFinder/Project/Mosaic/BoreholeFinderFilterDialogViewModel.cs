@@ -85,11 +85,21 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
             if (SelectedFilter != null)
             {
                 Loader.IsLoading = true;
-                await SelectedFilter.Load(CancellationToken.None);
-                // Boreholes is raised again after loading because the filter's list is cleared at
-                // the start of Load and filled afterwards.
-                RaisePropertyChanged(() => Boreholes);
-                Loader.IsLoading = false;
+                try
+                {
+                    await SelectedFilter.Load(CancellationToken.None);
+                }
+                catch (Exception)
+                {
+                    // The filter keeps whatever it had loaded when the load failed.
+                }
+                finally
+                {
+                    // Boreholes is raised again after loading because the filter's list is cleared at
+                    // the start of Load and filled afterwards.
+                    RaisePropertyChanged(() => Boreholes);
+                    Loader.IsLoading = false;
+                }
             }
         }
 
