@@ -293,14 +293,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
                     var trueMessage = message.To<FetchBoreholeMetadataSucceeded>();
                     state.MetaData.LastUpdated = trueMessage.UpdateDate;
 
-                    // When nothing changed, only the last-checked time moves forward. The fetching
-                    // flag and error are left as they are, and the box layout is not recomputed.
+                    // When nothing changed, only the last-checked time moves forward and the fetch
+                    // is marked finished. The box layout is not recomputed.
+                    state.MetaData.IsFetching = false;
+                    state.MetaData.ErrorMessage = null;
                     if (!trueMessage.DidChange)
                     {
                         break;
                     }
-                    state.MetaData.IsFetching = false;
-                    state.MetaData.ErrorMessage = null;
                     state.MetaData.ModifiedDate = trueMessage.ModifiedDate;
 
                     // Here the widest side and the average are taken from the incoming metadata,
@@ -384,8 +384,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
                     break;
                 case nameof(FetchBoreholeDepthInfoSucceeded):
                     var sucPayload = message.To<FetchBoreholeDepthInfoSucceeded>();
-                     // This is worked out from the boxes as they stand when the message arrives.
+                     // The boxes take the depth info first, and this is worked out from them.
                      // Box depth updates arrive through their own message, handled further down.
+                     state.Boxes = ReduceBoxStates(state.Boxes, message);
+                     if (state.Boxes != null)
+                     {
+                         state.CapturedLength = CapturedLengthHelpers.UpdateCapturedLength(state.CapturedLength, state);
+                     }
                      state.RequiresDepthEditing = (state.Boxes?.Values?.Any(x => !x.DepthDefined) ?? false);
                     state.Segments.IsFetching = false;
                     state.Segments.ErrorMessage = null;
