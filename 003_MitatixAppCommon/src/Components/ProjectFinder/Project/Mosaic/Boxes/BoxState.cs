@@ -108,7 +108,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
                     case nameof(AddDepthPointMessage):
                         var addDepthPointMessage = message.To<AddDepthPointMessage>();
                         state.LastUpdated = DateTime.Now;
-                        var pointList = state.Points.ToList();
+                        var pointList = (state.Points ?? Enumerable.Empty<DepthPointState>()).ToList();
                         // A point added locally gets the placeholder id "ADDING" and the edit
                         // colour until the save succeeds. SaveDepthPointSuccess and
                         // CancelDepthPointSpecification both remove the placeholder by that id.
