@@ -292,10 +292,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Segme
 
                 if (previousSegment.HasValue)
                 {
-                    // This compares the raw start depth of the segment, not the swapped start
-                    // depth in clean, against the previous segment's end. Overlapping segments are
+                    // This compares the swapped start depth in clean, not the raw start depth of
+                    // the segment, against the previous segment's end. Overlapping segments are
                     // dropped.
-                    if (segment.StartDepth < previousSegment.Value.EndDepth)
+                    if (clean.StartDepth < previousSegment.Value.EndDepth)
                     {
                         continue; // we already have a segment with that depth
                     }
