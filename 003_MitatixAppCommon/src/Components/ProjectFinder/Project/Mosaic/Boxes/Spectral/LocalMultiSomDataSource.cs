@@ -78,11 +78,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
 			// stays readable.
 			SomData = new MemoryStream();
 			stream.CopyTo(SomData);
+			SomData.Position = 0;
 			stream.Dispose();
 
 			stream = new FileOnDisk(_fileStore, state.LD, state.LastUpdated).ReadAsStream(CancellationToken.None).Result;
 			LibraryData = new MemoryStream();
 			stream.CopyTo(LibraryData);
+			LibraryData.Position = 0;
 			stream.Dispose();
 
 			HasData = true;
