@@ -61,13 +61,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
 
 		
 		/// <summary>
-		/// Returns null when there is no file group, which the data source treats as "not
-		/// downloaded". For example, group "g", file "f" and date 5 give
+		/// Returns null when the file group, the file or a positive date is missing, which the
+		/// data source treats as "not downloaded". For example, group "g", file "f" and date 5 give
 		/// ".../filegroup/g/file/f/data_5".
 		/// </summary>
 		private string GetPath(string fileGroup, string file, long? date)
 		{
-			if (date == null || string.IsNullOrEmpty(fileGroup))
+			if (date == null || date <= 0 || string.IsNullOrEmpty(fileGroup) || string.IsNullOrEmpty(file))
 				return null;
 			return $"Mitatix//filemanagement/v1/filegroup/{fileGroup}/file/{file}/data_{date}";
 		}
