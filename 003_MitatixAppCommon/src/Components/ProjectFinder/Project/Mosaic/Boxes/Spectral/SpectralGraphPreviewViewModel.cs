@@ -776,18 +776,21 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
         }
 
         /// <summary>
-        /// Equality, including the == operator, is decided only by comparing these hash codes, so
-        /// two identifiers are equal whenever their hash codes match. Title and BoreholeName take
-        /// no part in the hash, so they never affect equality.
+        /// Equality, including the == operator, compares the same fields that make up the hash
+        /// code. Title and BoreholeName take no part in the hash, so they never affect equality.
         /// </summary>
         public bool Equals(HyperspectralSeriesIdentifier obj)
         {
-            return obj != null && obj.GetHashCode() == this.GetHashCode();
+            return obj != null && obj.IsLibrary == this.IsLibrary &&
+                   string.Equals(obj.BoxId, this.BoxId) && obj.Class == this.Class &&
+                   string.Equals(obj.Mineral, this.Mineral) && string.Equals(obj.BoreholeId, this.BoreholeId) &&
+                   string.Equals(obj.ProjectId, this.ProjectId) &&
+                   Equals(obj.ClassificationGroup, this.ClassificationGroup) && obj.Sensor == this.Sensor;
         }
 
         /// <summary>
         /// Reference checks come first so two nulls compare equal and one null never does, without
-        /// calling GetHashCode on null.
+        /// calling Equals on null.
         /// </summary>
         public static bool operator ==(HyperspectralSeriesIdentifier c1, HyperspectralSeriesIdentifier c2)
         {
@@ -806,7 +809,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
                 return false;
             }
 
-            return c1.GetHashCode() == c2.GetHashCode();
+            return c1.Equals(c2);
         }
 
         public static bool operator !=(HyperspectralSeriesIdentifier c1, HyperspectralSeriesIdentifier c2)
