@@ -156,6 +156,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
             {
                 _provider = null;
                 Clear();
+                _boundaryLines.Clear();
+                _boundarySegments.Clear();
             }
 
             if (Config == null ||
