@@ -850,6 +850,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
                 Layers.Add(new LayerHolder() {Layer = cachedBoxLayer.WithQuality(_quality)});
             }
 
+            CoreLogOnly = false;
             //If CLASSIFICATION_GROUP is the selected image, date_model should be the background.
             if (DisplayGrouping == -2)
             {
