@@ -692,6 +692,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
                 if (_isVisible) OnResume();
                 else OnPause();
 
+                RaisePropertyChanged(() => DepthPointsViewModel);
                 RaisePropertyChanged(() => TrayBoundaryViewModel);
                 RaisePropertyChanged(() => SpectralBoxImageViewModel);
             }
