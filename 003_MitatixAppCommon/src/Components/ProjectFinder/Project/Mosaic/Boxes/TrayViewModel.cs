@@ -319,9 +319,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
 
             for (var i = 0; i < _boxesInBorehole.Length; i++)
             {
-                // Matching uses reference equality, so the box must be the same instance that is
-                // held in state.
-                if (_boxesInBorehole[i] == box)
+                // Matching uses the box id, so a cached instance still matches an updated box in
+                // state.
+                if (_boxesInBorehole[i]._id == box._id)
                 {
                     if (i == 0) return null;
                     return _boxesInBorehole[i-1];
@@ -343,7 +343,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
 
             for (var i = 0; i < _boxesInBorehole.Length; i++)
             {
-                if (_boxesInBorehole[i] == box)
+                if (_boxesInBorehole[i]._id == box._id)
                 {
                     // The last box has no successor.
                     if (i + 1 >= _boxesInBorehole.Length) return null;
