@@ -287,6 +287,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DepthPointE
                 Width = _width; 
             }
 
+            _boreholeState = state.GetBoreholeState(state.DepthEditingState.BoreholeId);
+
             // The loader's busy and error state follow the fetch status only when that status
             // changes.
             if (DidChange(_boreholeState.OverrideSpatialGroups.LastStatusChange("OverrideSpatialGroups - Status")))
@@ -341,13 +343,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DepthPointE
                 ImageWidth = _width - 8;
                 var displayQuality = ImageQualityForWidth(ImageWidth);
 
-                if (displayQuality != _displayQuality)
+                _displayQuality = displayQuality;
+                foreach (var b in _allBoxDisplayModels)
                 {
-                    _displayQuality = displayQuality;
-                    foreach (var b in Boxes)
-                    {
-                        b.SetQuality(_displayQuality);
-                    }
+                    b.SetQuality(_displayQuality);
                 }
 
                 UpdateDisplayHeight(_heightRatio);
@@ -385,7 +384,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DepthPointE
             {
                 DisplayHeight = height;
 
-                foreach (var b in Boxes)
+                foreach (var b in _allBoxDisplayModels)
                 {
                     b.UpdateHeightForWidth(ImageWidth);
                 }
