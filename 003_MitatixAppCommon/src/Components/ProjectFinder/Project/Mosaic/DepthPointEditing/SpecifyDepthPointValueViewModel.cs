@@ -28,6 +28,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.DepthPointE
             set
             {
                 _depthPointValue = value;
+                RaisePropertyChanged(() => DepthPointValue);
                 // Editing the text resets the out-of-range warning, so a changed value must be
                 // confirmed again.
                 _warned = false;
