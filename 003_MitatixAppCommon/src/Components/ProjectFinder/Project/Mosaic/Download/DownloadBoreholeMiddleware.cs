@@ -216,6 +216,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download
                             break;
                         }
 
+                        var groupsDownloadState = store.State.DownloadState.BoreholeDownloads?[annotationBoreholeUpdated.BoreholeId];
+                        if (groupsDownloadState != null && groupsDownloadState.Step ==
+                            BoreholeDownloadState.DownloadStep.DownloadingFiles)
+                        {
+                            break;
+                        }
                         ContinueAfterBoreholeDataDownload(store, annotationBoreholeUpdated.ProjectId, boreholeState);
                         break;
                     }
@@ -236,6 +242,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download
                         }
                         var downloadState = store.State.DownloadState;
                         var boreholeDownloadState = downloadState.BoreholeDownloads?[annotationBoreholeUpdated.BoreholeId];
+                        if (boreholeDownloadState != null && boreholeDownloadState.Step ==
+                            BoreholeDownloadState.DownloadStep.DownloadingFiles)
+                        {
+                            break;
+                        }
                         ContinueAfterBoreholeDataDownload(store, annotationBoreholeUpdated.ProjectId, boreholeState);
                         break;
                     }
