@@ -32,6 +32,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download
         /// </summary>
         public static DownloadState Reduce(DownloadState state, Message message)
         {
+            if (state.BoreholeDownloads == null && message.MessageType != DownloadBoreholeStarted.Type) return state;
             switch (message.MessageType)
             {
                 case DownloadBoreholeStarted.Type:
