@@ -46,10 +46,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
                     var refetchedBorehole = store.State.GetBoreholeState(detailsSuccess.BoreholeId);
 
                     if (refetchedBorehole == null || !refetchedBorehole.HasData) { break; }
+                    var previouslyHiddenCount = _layersHiddenBecauseTheyAreMissing.Count;
                     ConfigureLayersForBorehole(store, detailsSuccess.ProjectId, refetchedBorehole);
-                    // Cleared only after a details fetch; a plain selection keeps the hidden
-                    // layers for a later retry.
-                    _layersHiddenBecauseTheyAreMissing.Clear();
+                    // Earlier hidden layers are dropped only after a details fetch; a plain selection
+                    // keeps them for a later retry, and layers hidden just now are kept.
+                    _layersHiddenBecauseTheyAreMissing.RemoveRange(0, previouslyHiddenCount);
                     break;
                 default:
                     next(message);
