@@ -58,8 +58,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
                     // 0 below 2, the sequence becomes 1,2,0.
                     var toBeShifted = state.VisibleLayers.OrderBy(x => x == reorderMessage.PlaceAbove ? reorderMessage.PlaceBelow.Order + 0.5 : x.Order).ToList();
 
-                    // layerOrderNumber is incremented but never written back, so only DisplayGroup
-                    // is renumbered and Order stays as it was.
+                    // Both Order and DisplayGroup are renumbered in the new sequence.
                     var layerOrderNumber = toBeShifted.FirstOrDefault()?.Order ?? 0;
                     // Numbering starts from the first layer's existing DisplayGroup, so groups
                     // stay contiguous from that base rather than from zero.
@@ -68,6 +67,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
                     foreach (var shifted in toBeShifted)
                     {
                         shifted.DisplayGroup = displayOrderNumber;
+                        shifted.Order = layerOrderNumber;
                         layerOrderNumber++;
                         displayOrderNumber++;
                     }
@@ -170,6 +170,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
                     var displayOrderNumber = state.VisibleLayers.Any()
                         ? state.VisibleLayers.Min(x => x.DisplayGroup)
                         : 0;
+                    var newLayerPlaced = false;
 
                     foreach (var layer in orderedLayers)
                     {
@@ -184,10 +185,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
                         // group.
                         if (addMessage.WorkspaceLayer != null && layer.WorkspaceLayer.Order > addMessage.WorkspaceLayer.Order)
                         {
-                            // DisplayGroup 0 serves as "not yet placed", so a layer legitimately
-                            // meant for group 0 is treated as unplaced here.
-                            if (newLayer.DisplayGroup == 0)
+                            // The new layer is placed only once, before the first later layer.
+                            if (!newLayerPlaced)
                             {
+                                newLayerPlaced = true;
                                 newLayer.DisplayGroup = displayOrderNumber;
                                 displayOrderNumber++;
                             }
@@ -201,7 +202,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers
 
                     // When no later workspace layer was found, the new layer goes into the group
                     // after all existing ones.
-                    if (newLayer.DisplayGroup == 0)
+                    if (!newLayerPlaced)
                     {
                         newLayer.DisplayGroup = displayOrderNumber;
                     }
