@@ -148,6 +148,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
                 // instances whenever visibility flips.
                 RaisePropertyChanged(() => ShowCommand);
                 RaisePropertyChanged(() => HideCommand);
+                RaisePropertyChanged(() => ShowOpacity);
                 RaisePropertyChanged(() => IsVisible);
             }
         }
