@@ -715,9 +715,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
 
             if (boreholeState == null) { return; }
 
+            IsLoading = boreholeState.ImageProducts.IsFetching;
             if (!boreholeState.HasData)
             {
-                IsLoading = boreholeState.ImageProducts.IsFetching;
                 return;
             }
 
@@ -1173,7 +1173,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
             }
             SensorFilterDisplay = message;
 
-            if (selectedCount == SensorFilterItems.Count(x => x != _allSensorFilterItem))
+            if (_allSensorFilterItem != null && selectedCount == SensorFilterItems.Count(x => x != _allSensorFilterItem))
             {
                 _allSensorFilterItem.ShowResults = true;
             }
@@ -1211,7 +1211,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Prod
 
             // Same condition as above, so the "all" entry comes back on as soon as every non-QAQC
             // category is shown.
-            if (selectedCount >= CategoryFilterItems.Count(x => x != _allCategoryFilterItem && !x.CategoryName.Contains("QAQC")))
+            if (_allCategoryFilterItem != null && selectedCount >= CategoryFilterItems.Count(x => x != _allCategoryFilterItem && !x.CategoryName.Contains("QAQC")))
             {
                 _allCategoryFilterItem.ShowResults = true;
             }
