@@ -1435,6 +1435,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
 
         public void UpdateVisibleDepth(object sender, double knownDepth)
         {
+            _visibleDepthStart = knownDepth;
+            _visibleDepthEnd = knownDepth;
             var topBox = BoxAtDepth(knownDepth);
             if (topBox != null)
                 TopBoxChanged?.Invoke(sender, topBox);
