@@ -16,7 +16,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Con
 
             if (string.IsNullOrWhiteSpace(result))
             {
-                result = model.ReportName;
+                // A blank name is kept, as ReportComposition.GetSaveTitle keeps it, so the title
+                // still matches the saved one; only a null name becomes empty.
+                result = model.ReportName ?? string.Empty;
             }
 
 
