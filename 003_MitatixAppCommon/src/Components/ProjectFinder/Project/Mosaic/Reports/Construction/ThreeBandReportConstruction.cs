@@ -44,7 +44,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Con
             int movingAverageWindowSize,
             int uniqueBoundaryCount)
         {
-            // This overload leaves ColorPalette unset, so it stays null unless assigned later.
+            // This overload takes ColorPalette from the selected palette's title.
             return new ThreeBandReportConstruction
             {
                 Reports = new List<ReportComposition>
@@ -55,6 +55,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Con
                 },
                 MovingAverageWindowSize = movingAverageWindowSize,
                 DataAveragingMethod = AverageMethodDto.Convert(selectedDataAveragingMethod),
+                ColorPalette = selectedColorPalette?.Title,
                 UniqueBoundaryCount = uniqueBoundaryCount
             };
         }
