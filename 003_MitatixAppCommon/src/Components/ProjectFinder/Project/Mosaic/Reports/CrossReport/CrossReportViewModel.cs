@@ -270,7 +270,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Cro
                 {
                     if(ExistingZoneBeingModified != null)
                     {
-                        Zones.Add(ExistingZoneBeingModified);
+                        Zones.Insert(Zones.Count(x => x != _partialZoneAboveNewItem && x != _partialZoneBelowNewItem && x.From < ExistingZoneBeingModified.From), ExistingZoneBeingModified);
                         ExistingZoneBeingModified = null;
                         Zones.Remove(_partialZoneAboveNewItem);
                         _partialZoneAboveNewItem = null;
@@ -718,10 +718,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Cro
         {
             if (zone == null)
                 return;
-            // The zone above is the first zone in collection order whose From is above this zone's
-            // From, not necessarily the adjacent one; the lower limit is that zone's From, so the
-            // boundary may be dragged up to the top of that zone.
-            var zoneAbove = Zones.FirstOrDefault(x => x.From < zone.From);
+            // The zone above is the nearest zone whose From is above this zone's From; the lower
+            // limit is that zone's From, so the boundary may be dragged up to the top of that zone.
+            var zoneAbove = Zones.OrderByDescending(x => x.From).FirstOrDefault(x => x.From < zone.From);
             _zoneBoundaryBeingMoved = new ZoneBoundary
             {
                 MaxDepth = zone.To,
