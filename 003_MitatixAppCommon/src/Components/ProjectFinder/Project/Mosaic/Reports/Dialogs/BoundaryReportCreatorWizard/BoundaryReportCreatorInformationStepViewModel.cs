@@ -234,7 +234,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dia
             // through its CanActivate check.
             if (Context.ExternalReportCollection != null && Context.ExternalReportCollection.ReportType != ReportType.Boundary)
             {
-                ReportTypeValidation = $"Reports category '{_selectedExternalReportCollection.DisplayName}' already exist, but the report type {_selectedExternalReportCollection.ReportType} isn't compatible with RGB Reports.";
+                ReportTypeValidation = $"Reports category '{Context.ExternalReportCollection.DisplayName}' already exist, but the report type {Context.ExternalReportCollection.ReportType} isn't compatible with RGB Reports.";
             }
             else
             {
@@ -253,8 +253,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dia
         {
             base.OnNavigateAway();
             // This assumes a collection was already set by UpdateExternalReportCollection; if it
-            // is still null, this line throws.
-            Context.ExternalReportCollection.Description = ReportDescription;
+            // is still null, the description is not stored.
+            if (Context.ExternalReportCollection != null)
+            {
+                Context.ExternalReportCollection.Description = ReportDescription;
+            }
         }
 
         public override void OnResume()
