@@ -236,7 +236,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dia
             base.OnNavigateAway();
             // The description is written onto whichever category the context holds when leaving,
             // so later steps see the final text.
-            Context.ExternalReportCollection.Description = ReportDescription;
+            if (Context.ExternalReportCollection != null)
+                Context.ExternalReportCollection.Description = ReportDescription;
         }
 
         public override void OnResume()
