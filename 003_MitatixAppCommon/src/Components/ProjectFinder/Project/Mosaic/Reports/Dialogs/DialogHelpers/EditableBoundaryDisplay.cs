@@ -13,6 +13,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dia
     {
         public EditableBoundaryDisplay(double from, double to) : base(from, to)
         {
+            From = from;
+            To = to;
         }
 
         public EditableBoundaryDisplay(BoundaryDisplay boundary) : base(boundary.From, boundary.To)
