@@ -234,10 +234,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Gra
             var maximumFindAdjacenceValue = primaryInterval * 1.5;
             // If the linked report is sampled more coarsely, its wider interval sets the search
             // distance so its points can still be matched.
-            if (DepthReport.LinkedReport != null)
+            var linkedFirstSeries = DepthReport.LinkedReport?.VisibleSeries?.FirstOrDefault();
+            if (linkedFirstSeries != null)
             {
                 // Only the first visible series of the linked report sets its interval.
-                var linkedInterval = StatisticalAnalysis.GetInterval(DepthReport.LinkedReport.VisibleSeries.First().ItemsGapsAsNaN);
+                var linkedInterval = StatisticalAnalysis.GetInterval(linkedFirstSeries.ItemsGapsAsNaN);
                 if (linkedInterval > primaryInterval)
                     maximumFindAdjacenceValue = linkedInterval * 1.5;
             }
