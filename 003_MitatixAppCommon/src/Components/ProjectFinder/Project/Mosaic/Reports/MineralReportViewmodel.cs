@@ -22,7 +22,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
     {
         protected abstract void UpdateAvailableGraphTypes();
 
-        private static readonly SelectableSeries AllSeriesHeader = new SelectableSeries
+        private readonly SelectableSeries AllSeriesHeader = new SelectableSeries
         {
             Name = "All",
             OriginalName = "All"
@@ -126,7 +126,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             RaisePropertyChanged(() => AllSeries);
         }
 
-        private SelectableSeries _selectedSeries = AllSeriesHeader;
+        private SelectableSeries _selectedSeries;
         private double _minXValue;
         private double _maxXValue = 100;
 
@@ -224,6 +224,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         {
             _store = store;
             _mineralColorResolverFactory = mineralColorResolverFactory;
+            _selectedSeries = AllSeriesHeader;
 
             // X labels show up to two decimals. Y labels are percentages with no decimals.
             XFormatter = val => val.ToString("0.##");
