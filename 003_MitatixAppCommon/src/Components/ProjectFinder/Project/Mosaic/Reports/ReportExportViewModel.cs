@@ -251,9 +251,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
             IsProcessing = true;
 
-            // With no report status yet the reports are loaded first, and Update resumes the
+            // Until the reports are downloaded they are loaded first, and Update resumes the
             // export when they arrive. IsProcessing stays true meanwhile, so accept is ignored.
-            if (_projectReportStatus == null)
+            if (_projectReportStatus == null || !_projectReportStatus.Downloaded())
             {
                 _exportOnSuccess = true;
                 Dispatch(Components.ActionsCreator.LoadProjectReports(_projectId));
