@@ -1030,9 +1030,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 						SelectedSeries)
 					{
 						// A different pending series name than the one the store now reports
-						// causes the matched entry to be appended to AllSeries. The lookup is done
-						// on the copy made above, so the list being added to is never the one
-						// being enumerated.
+						// causes the matched entry to become the selected series. The lookup is
+						// done on the copy made above.
 						if (
 							!string.IsNullOrWhiteSpace(
 								SeriesToSelect) &&
@@ -1040,8 +1039,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 							instance.
 								SelectedSeries)
 						{
-							AllSeries.Add(
-								seriesToSelect);
+							SelectedSeries =
+								seriesToSelect;
 						}
 						SeriesToSelect =
 							instance
@@ -1128,6 +1127,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 		{
 			// Runs only when the show-settings slice has a new timestamp. The panel counts as open
 			// for this report only when the stored object is this exact instance, by reference.
+			if (boreholeState == null)
+			{
+				return;
+			}
+
 			if (!DidChange(
 				boreholeState.Reports
 							 .ShowReportSettings
@@ -1250,9 +1254,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 				};
 
 			// Pads each bound by 10%, so a loss/gain range of -4 to 6 is drawn as -4.4 to 6.6.
-			// When all values are positive the minimum moves up rather than down, so 2 to 5
-			// becomes 2.2 to 5.5.
-			min = min * 1.1;
+			// When all values are positive the minimum still moves down, so 2 to 5
+			// becomes 1.8 to 5.5.
+			min = min - Math.Abs(min) * 0.1;
 			max = max * 1.1;
 
 			_minXValue = min;
