@@ -295,9 +295,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
         {
             base.OnNavigateAway();
 
-            // Precondition: ExternalReportCollection has been set by
-            // UpdateExternalReportCollection before the user leaves this step.
-            Context.ExternalReportCollection.Description = ReportDescription;
+            // ExternalReportCollection is normally set by UpdateExternalReportCollection,
+            // but is null in existing-group mode when no group is selected.
+            if (Context.ExternalReportCollection != null)
+            {
+                Context.ExternalReportCollection.Description = ReportDescription;
+            }
         }
 
 
