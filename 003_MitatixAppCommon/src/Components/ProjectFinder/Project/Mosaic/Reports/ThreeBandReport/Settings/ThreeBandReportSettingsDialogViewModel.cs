@@ -598,6 +598,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
                 if (!item.FromDepth.HasValue || !item.ToDepth.HasValue)
                 {
                     result.Add(new KeyValuePair<double, double>(item.Depth, r));
+                    previousItem = item;
+                    continue;
                 }
 
                 // A chip with no matching sample still gets its edge points, but as NaN, so it
@@ -864,6 +866,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Thr
             if (Context == null) return;
 
             _resuming = true;
+            _isInitializedFromParent = false;
             Boundaries = new List<EditableBoundaryDisplay>();
 
             ClearErrorMessages();
