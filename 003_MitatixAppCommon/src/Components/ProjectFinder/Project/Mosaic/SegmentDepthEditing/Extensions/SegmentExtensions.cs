@@ -36,6 +36,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                             if (InChannel(otherChannel, segments[i]))
                             {
                                 existsInOtherChannel = true;
+                                if (!channels.Values.Any(list => list.Contains(segments[i])))
+                                    channels[otherChannel].Add(segments[i]);
                                 break;
                             }
                         if (!existsInOtherChannel)
