@@ -41,10 +41,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
             _warningError = _loader.LoadViewModel(new MvxViewModelRequest<SegmentWarningErrorSidePanelViewModel>(), null) as SegmentWarningErrorSidePanelViewModel;
 
             // The order of these calls sets the top-to-bottom order of the panels in ActiveViews.
-            AddViewModel(_segmentDepthConfiguration, _segmentDepthConfiguration.Title);
-            AddViewModel(_selectedSegments, _selectedSegments.Title);
-            AddViewModel(_warningError, _warningError.Title);
-            AddViewModel(_unsavedChanges, _unsavedChanges.Title);
+            AddViewModel(_segmentDepthConfiguration, _segmentDepthConfiguration?.Title);
+            AddViewModel(_selectedSegments, _selectedSegments?.Title);
+            AddViewModel(_warningError, _warningError?.Title);
+            AddViewModel(_unsavedChanges, _unsavedChanges?.Title);
             // Refreshes every binding once after all panels are in place instead of relying on the
             // per-add notifications.
             RaiseAllPropertiesChanged();
