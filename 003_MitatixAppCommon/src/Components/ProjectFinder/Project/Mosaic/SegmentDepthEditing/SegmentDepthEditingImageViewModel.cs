@@ -372,8 +372,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                 .Where(sec => sec.IsBackground)
                 .SelectMany(sec => sec.SubSections);
 
-            // The first subsection with a product and a usable path wins. This path leaves the
-            // warning as it was.
+            // The first subsection with a product and a usable path wins. This path clears any
+            // earlier warning.
             foreach (var subSection in subSections)
             {
                 // The box-product key is "<ProductId>_<SensorValue>".
@@ -386,6 +386,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                     continue;
 
                 SetBackgroundLayer(path);
+                SetSpatialGroupWarning(null);
                 return true;
             }
 
