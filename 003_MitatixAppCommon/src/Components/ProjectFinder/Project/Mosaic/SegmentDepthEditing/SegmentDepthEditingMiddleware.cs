@@ -193,6 +193,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                 return null;
             }
 
+            if (segment.StartDepth == compareSegment.StartDepth && segment.EndDepth == compareSegment.EndDepth &&
+                segment.StartDepth != segment.EndDepth && !segment.IsExcluded && !compareSegment.IsExcluded)
+            {
+                return "Depth overlap " + compareSegment.Name;
+            }
+
             // Segments with start above end (reversed depths) are checked against the swapped
             // range. Bounds are strict, so segments that only touch do not overlap.
             if (segment.StartDepth < segment.EndDepth && !segment.IsExcluded)
