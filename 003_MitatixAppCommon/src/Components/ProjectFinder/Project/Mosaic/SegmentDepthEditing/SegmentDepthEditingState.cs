@@ -197,15 +197,17 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                             }
                         }
 
-                        // Average throws when the sequence is empty. At least one box must have
-                        // dimensions here, either from before or from the loop above.
+                        // The averages are taken over boxes with dimensions, either from before or
+                        // from the loop above. When no box has dimensions, both averages are 0.
                         inputState.AverageBoxHeight = boreHole.Boxes.Values
                                                                     .Where(x => x.Dimensions != null)
                                                                     .Select(x => x.Dimensions.Height)
+                                                                    .DefaultIfEmpty()
                                                                     .Average();
                         inputState.AverageBoxWidth = boreHole.Boxes.Values
                                                                    .Where(x => x.Dimensions != null)
                                                                    .Select(x => x.Dimensions.Width)
+                                                                   .DefaultIfEmpty()
                                                                    .Average();
                         // Boxes that still have no dimensions, because they have no segments, take
                         // the averages truncated to int. For example, averages of 2000 and 812.5
