@@ -138,12 +138,19 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
         }
 
         /// <summary>
-        /// The export runs on a thread-pool thread so the UI stays responsive. Because this method
-        /// is async void, an exception from Export is not observed by the caller.
+        /// The export runs on a thread-pool thread so the UI stays responsive. An exception from
+        /// Export is caught here and shown as the borehole exception message.
         /// </summary>
         async void ExportSegments()
         {
-            await Task.Run(() => { _segmentExporter.Export(); });
+            try
+            {
+                await Task.Run(() => { _segmentExporter.Export(); });
+            }
+            catch (Exception ex)
+            {
+                BoreholeExceptionMessage = ex.Message;
+            }
         }
 
         private void ClearErrorMessage()
