@@ -168,6 +168,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
         {
             _startDepth = value;
             RaisePropertyChanged(() => CanConfirmStartDepthCommand);
+            RaisePropertyChanged(() => SegmentLength);
             RaisePropertyChanged(() => StartDepth);
         }
 
@@ -196,6 +197,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
             _endDepth = value;
             RaisePropertyChanged(() => EndDepth);
             RaisePropertyChanged(() => CanConfirmEndDepthCommand);
+            RaisePropertyChanged(() => SegmentLength);
         }
 
         public bool IsCore
