@@ -94,6 +94,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                 {
                     SetErrors(borehole, _store);
                     SetWarnings(borehole, _store);
+                    HighlightSelectedSegments(borehole);
                     // Clear and Add mutate the existing collections without going through the
                     // setters, so NoErrorsOrWarnings is raised here by hand.
                     RaisePropertyChanged(() => NoErrorsOrWarnings);
