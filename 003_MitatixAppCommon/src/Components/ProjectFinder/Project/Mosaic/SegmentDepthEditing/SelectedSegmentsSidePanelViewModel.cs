@@ -166,7 +166,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                 var segmentUpdates = segment.GetPropertiesToUpdate();
                 updateActions.AddRange(segmentUpdates);
             }
-            // Reads SelectedSegments[0], so an empty selection throws here.
+            // Reads SelectedSegments[0], so an empty selection dispatches nothing.
+            if (SelectedSegments.Count == 0) return;
             Dispatch(new UpdateAllSelectedSegmentsProperties(_projectId, SelectedSegments[0].BoreholeId, updateActions));
         }
 
