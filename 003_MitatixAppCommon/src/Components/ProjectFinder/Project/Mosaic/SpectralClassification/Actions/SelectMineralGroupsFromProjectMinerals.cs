@@ -152,7 +152,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
         /// <summary>
         /// The type of message
         /// </summary>
-        public new const string Type = "SelectMineralGroupsFromProjectMineralsSuccess";
+        public new const string Type = "SelectMineralGroupsFromProjectMineralsDone";
 
         /// <summary>
         /// The borehole id
