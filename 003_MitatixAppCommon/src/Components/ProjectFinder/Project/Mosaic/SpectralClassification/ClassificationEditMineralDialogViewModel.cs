@@ -423,22 +423,25 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                 foreach (var s in shortCodes)
                 {
                     MineralGroup group = null;
-                    group = AllMineralsInProject.FirstOrDefault(x => x.ShortCode == shortCodes[0]);
+                    group = AllMineralsInProject.FirstOrDefault(x => x.ShortCode == s);
                     if (group == null)
                     {
-                        group = _mineralLookupState.MineralGroups.FirstOrDefault(x => x.ShortCode == shortCodes[0]);
+                        group = _mineralLookupState.MineralGroups.FirstOrDefault(x => x.ShortCode == s);
                     }
 
-                    mineralGroups.Add(group);
-
-                    var result = mineralGroups[0];
-                    for (var i = 1; i < mineralGroups.Count; i++)
+                    if (group != null)
                     {
-                        result = result.OverlayBlend(mineralGroups[i], 1.0 / mineralGroups.Count);
+                        mineralGroups.Add(group);
                     }
-
-                    return result;
                 }
+
+                var result = mineralGroups.FirstOrDefault();
+                for (var i = 1; i < mineralGroups.Count; i++)
+                {
+                    result = result.OverlayBlend(mineralGroups[i], 1.0 / mineralGroups.Count);
+                }
+
+                return result;
             }
 
             return null;
