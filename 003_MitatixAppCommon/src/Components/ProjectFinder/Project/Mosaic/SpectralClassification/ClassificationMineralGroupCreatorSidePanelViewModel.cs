@@ -220,8 +220,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
 
         private async void PopulateMinerals(string searchText = null)
         {
-            // The filtering runs on a worker thread, but it reads _searchText, _minerals and
-            // MixingMinerals as they are at that time, not as they were when the search started.
+            // The filtering runs on a worker thread, but it reads _searchText and _minerals as they
+            // are at that time, not as they were when the search started. The MixingMinerals titles
+            // are copied before it starts.
+            var mixingTitles = MixingMinerals.Select(e => e.Title).ToList();
             var newMinerals = await Task.Run(() =>
             {
                 // Three or more characters match as a case-insensitive substring; one or two
@@ -247,7 +249,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                 // Titles already in MixingMinerals are skipped, so a mineral never appears in both
                 // lists at once.
                 foreach (var mineral in
-                    set.Where(x => !MixingMinerals.Any(e => e.Title == x.Title))) //don't add mixing minerals back in.
+                    set.Where(x => !mixingTitles.Contains(x.Title))) //don't add mixing minerals back in.
                 {
                     var display = mineral.ToDisplay();
 
@@ -257,7 +259,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                 // With search text, the order is by the position of the first match, so "Mica"
                 // sorts ahead of "Biotite-Mica" for "mica"; titles without a match go last through
                 // int.MaxValue. With no text, the order is alphabetical.
-                var toReturn = searchText != null
+                var toReturn = !string.IsNullOrEmpty(searchText)
                     ? displayMinerals.OrderBy(x =>
                     {
                         int index = x.Title.IndexOf(searchText, StringComparison.OrdinalIgnoreCase);
