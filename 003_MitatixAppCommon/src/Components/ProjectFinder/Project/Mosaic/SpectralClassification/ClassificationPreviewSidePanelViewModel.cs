@@ -153,9 +153,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                 }
             }
 
-            // This runs only when the mappings timestamp changes. Any returns above can delay it
+            // This runs only when the mappings or filter timestamp changes. Any returns above can delay it
             // to a later update.
-            if (DidChange(state.EditableMineralClassMappings.LastUpdated, "state.MineralLegendsLastUpdated"))
+            if (DidChange(state.EditableMineralClassMappings.LastUpdated, "state.MineralLegendsLastUpdated") | DidChange(state.SelectedSpectralClassificationFilter.LastUpdated, "state.MineralLegendsFilterLastUpdated"))
             {
                 UpdatedMineralLegends(state);
             }
