@@ -135,6 +135,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
         /// </summary>
         async void SaveAndStartProductGeneration()
         {
+            try
+            {
             Saver.LoadingMessage = "Updating locks";
 
             foreach (var borehole in Boreholes)
@@ -163,7 +165,15 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             Saver.IsLoading = false;
             RaisePropertyChanged(() => IsLoading);
             ShowGenerateProductsStarted = true;
-            
+            }
+            catch (Exception ex)
+            {
+                // Saver is left in an error state that allows retry.
+                Saver.ErrorMessage = ex.Message;
+                Saver.IsLoading = false;
+                Saver.CanRetry = true;
+                RaisePropertyChanged(() => IsLoading);
+            }
         }
 
         public bool IsLoading => (Loader?.IsLoading ?? false) || (Saver?.IsLoading ?? false);
