@@ -162,8 +162,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
 
         private void CompleteAndLockBoreholeWithProductGeneration()
         {
-            // Unlike the other complete-and-lock paths, this one does not check for unsaved
-            // mappings before locking.
+            // Like the other complete-and-lock paths, unsaved mappings are saved or discarded
+            // before locking.
+            if (UnsavedMineralClassMappings == null || UnsavedMineralClassMappings.Any())
+            {
+                //There are unsaved changes, show save / discard dialog
+                IsLockAndCompletePopupOpen = false;
+                ShowDialog(new ClassificationSaveOrDiscardDialogViewModel(_projectId, SaveThenCompleteAndLockBoreholeWithProductGeneration,
+                    DiscardThenCompleteAndLockBoreholeWithProductGeneration, _store));
+                return;
+            }
             IsComplete = true;
             Dispatch(LockClassification(_projectId, _boreholeId, _isComplete));
             // The dialog view model is kept in a field so Update keeps feeding it state while it
@@ -173,6 +181,26 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             ShowDialog(_productGenerationDialogViewModel);
             IsLockAndCompletePopupOpen = false;
 
+        }
+
+        private void SaveThenCompleteAndLockBoreholeWithProductGeneration()
+        {
+            SaveChanges();
+            IsComplete = true;
+            Dispatch(LockClassification(_projectId, _boreholeId, _isComplete));
+            _productGenerationDialogViewModel = new ClassificationProductGenerationDialogViewModel(Dispatch, _projectState, _boreholeId, _lockRetriever, _classificationProductModel);
+            _productGenerationDialogViewModel.Start();
+            ShowDialog(_productGenerationDialogViewModel);
+        }
+
+        private void DiscardThenCompleteAndLockBoreholeWithProductGeneration()
+        {
+            DiscardChanges();
+            IsComplete = true;
+            Dispatch(LockClassification(_projectId, _boreholeId, _isComplete));
+            _productGenerationDialogViewModel = new ClassificationProductGenerationDialogViewModel(Dispatch, _projectState, _boreholeId, _lockRetriever, _classificationProductModel);
+            _productGenerationDialogViewModel.Start();
+            ShowDialog(_productGenerationDialogViewModel);
         }
 
         private void CompleteAndLockBoreholeNavigateToProjectMineralHandler()
@@ -252,9 +280,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             if (_projectId != null)
             {
                 _projectState = AppStateSelectors.GetProject(state, _projectId);
-                // _projectState is assumed non-null here; GetProject returning null would throw on
-                // PermissionSet.
-                CanProjectMineralEdit = _projectState.PermissionSet.CanEditProjectMinerals;
+                // GetProject may return null before the project is loaded; Update sets the
+                // permission once it is available.
+                CanProjectMineralEdit = _projectState?.PermissionSet.CanEditProjectMinerals == true;
             }
         }
 
@@ -270,6 +298,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             if (borehole == null || projectState == null)
             {
                 return;
+            }
+
+            if (_projectState == null)
+            {
+                _projectState = projectState;
+                CanProjectMineralEdit = projectState.PermissionSet.CanEditProjectMinerals;
             }
 
             var classificationState = borehole.SpectralClassification;
@@ -341,13 +375,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     SetCompleteCondition(state);
                 }
 
-                // IsComplete is only copied from the lock while it is false, so a completion set
-                // locally by a complete-and-lock command is not reset by a lock update that still
-                // reports incomplete.
-                if (!IsComplete)
-                {
-                    IsComplete = state.BoreholeLock.Object.IsComplete;
-                }
+                // IsComplete is always copied from the lock so it follows the current borehole's
+                // completion status.
+                IsComplete = state.BoreholeLock.Object.IsComplete;
             }
             RaiseLockUpdated();
         }
