@@ -2179,7 +2179,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             // and the SOM level choice, then forces a redraw and a retriever reconfigure for the
             // new box.
             if (_isInBoxView && appState.NavigationState.BoxId != _boxId &&
-                appState.NavigationState.BoxId != null)
+                appState.NavigationState.BoxId != null &&
+                AppStateSelectors.GetBoxState(appState, _projectId, _boreholeId, appState.NavigationState.BoxId) != null)
             {
                 _boxId = appState.NavigationState.BoxId;
                 _selectedBoxSpectralData.Clear();
