@@ -54,6 +54,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     Image = null;
 
                 RaisePropertyChanged(() => ShowSpectralImage);
+                RaisePropertyChanged(() => Image);
             }
         }
         public SpectralDisplayImage Image { get; private set; }
