@@ -254,10 +254,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     var boreholeIdForSaveMineralGroupSuccess = (message as IBoreholeSpecific)?.BoreholeId;
                     if (projectIdForSaveMineralGroupSuccess == null || boreholeIdForSaveMineralGroupSuccess == null)
                         break;
-                    var spectralClassificationForSaveMineralGroupSuccess = AppStateSelectors.GetBoreholeState(store.State, boreholeIdForSaveMineralGroupSuccess).SpectralClassification;
+                    var spectralClassificationForSaveMineralGroupSuccess = AppStateSelectors.GetBoreholeState(store.State, boreholeIdForSaveMineralGroupSuccess)?.SpectralClassification;
                     // Without a selected filter there is no mapping range to compare, so the
                     // unsaved check and the save handling are skipped.
-                    if (spectralClassificationForSaveMineralGroupSuccess.SelectedSpectralClassificationFilter.Object == null)
+                    if (spectralClassificationForSaveMineralGroupSuccess?.SelectedSpectralClassificationFilter.Object == null)
                         break;
 
                     var editableMineralClassMappingForSaveMineralGroupSuccess = spectralClassificationForSaveMineralGroupSuccess.EditableMineralClassMappings.Object?.GetRange(spectralClassificationForSaveMineralGroupSuccess.SelectedSpectralClassificationFilter.Object);
