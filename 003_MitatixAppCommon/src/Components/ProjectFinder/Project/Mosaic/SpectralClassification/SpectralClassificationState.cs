@@ -217,10 +217,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     ChangeSelectedMineralFilterFailureMessage
                         changeSelectedMineralFilterFailureMessage =
                             message as ChangeSelectedMineralFilterFailureMessage;
-                    // A failure here is recorded on ClassificationMappings, not on
-                    // SelectedSpectralClassificationFilter, so the filter's own activity started
-                    // above is left without a result.
-                    state.ClassificationMappings.Failure(changeSelectedMineralFilterFailureMessage.Exception);
+                    // A failure here is recorded on SelectedSpectralClassificationFilter, so the
+                    // filter's own activity started above ends with a result.
+                    state.SelectedSpectralClassificationFilter.Failure(changeSelectedMineralFilterFailureMessage.Exception);
                     
                     break;
 
