@@ -513,8 +513,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
             this._unsupportedUrl = false;
 
             // On the first pass every id field is null, so any non-null id in the state counts as
-            // a change. HasProject is set only on a successful lookup; until then it stays null
-            // and Update will not track project changes.
+            // a change. HasProject is set only on a successful lookup; until then it stays null.
             if (state.NavigationState.ProjectId != this.ProjectId)
             {
                 this.ProjectId = state.NavigationState.ProjectId;
@@ -553,8 +552,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
             }
 
             // Runs after ProjectId is set, so the borehole lookup uses the new project.
-            // HasBorehole becomes true only when the lookup succeeds. If it stays false, Update
-            // never picks up later borehole changes.
+            // HasBorehole becomes true only when the lookup succeeds.
             if (state.NavigationState.BoreholeId != this.BoreholeId)
             {
                 this.BoreholeId = state.NavigationState.BoreholeId;
@@ -611,10 +609,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
             // Reset on every update so a stale borehole-detail flag does not block copying after
             // the user moves to a real box.
             this._unsupportedUrl = false;
-            // Project changes are followed only after a project has been resolved once, so
-            // HasProject is not null. HasProject is cleared before the lookup, so a project that
+            // HasProject is cleared before the lookup, so a project that
             // cannot be found shows as false rather than keeping the old name.
-            if (this.HasProject.HasValue && state.NavigationState.ProjectId != this.ProjectId)
+            if (state.NavigationState.ProjectId != this.ProjectId)
             {
                 this.ProjectId = state.NavigationState.ProjectId;
                 this.HasProject = false;
@@ -655,10 +652,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                 }
             }
 
-            // Follows borehole changes only while one is resolved. When the borehole is cleared,
-            // HasBorehole turns false, and after that later borehole selections are ignored by
-            // this check.
-            if (this.HasBorehole && state.NavigationState.BoreholeId != this.BoreholeId)
+            // Follows every borehole change. When the borehole is cleared,
+            // HasBorehole turns false.
+            if (state.NavigationState.BoreholeId != this.BoreholeId)
             {
                 HasBorehole = false;
                 this.BoreholeId = state.NavigationState.BoreholeId;
@@ -675,32 +671,28 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                 }
             }
 
-            // HasBox is null until a box or a borehole detail was seen during Initialize. Until
-            // then box changes are ignored here.
-            if (this.HasBox.HasValue)
+            // Box changes and borehole details are followed on every update.
+            if (state.NavigationState.BoxId != this.BoxId)
             {
-                if (state.NavigationState.BoxId != this.BoxId)
+                this.HasBox = false;
+                this.BoxId = state.NavigationState.BoxId;
+                if (this.BoxId != null)
                 {
-                    this.HasBox = false;
-                    this.BoxId = state.NavigationState.BoxId;
-                    if (this.BoxId != null)
+                    var box = AppStateSelectors.GetBoxState(state, ProjectId, BoreholeId, BoxId);
+                    if (box != null)
                     {
-                        var box = AppStateSelectors.GetBoxState(state, ProjectId, BoreholeId, BoxId);
-                        if (box != null)
-                        {
-                            this.HasBox = true;
-                            this.CanGoToBoxSelection = true;
-                            this.BoxName = box.Name;
-                        }
+                        this.HasBox = true;
+                        this.CanGoToBoxSelection = true;
+                        this.BoxName = box.Name;
                     }
                 }
-                else if (state.NavigationState.BoreholeDetail != null)
-                {
-                    this._unsupportedUrl = true;
-                    this.HasBox = true;
-                    this.CanGoToBoxSelection = true;
-                    this.BoxName = state.NavigationState.BoreholeDetail;
-                }
+            }
+            else if (state.NavigationState.BoreholeDetail != null)
+            {
+                this._unsupportedUrl = true;
+                this.HasBox = true;
+                this.CanGoToBoxSelection = true;
+                this.BoxName = state.NavigationState.BoreholeDetail;
             }
 
             // Raised on every update because CanCopyUrl is computed from _unsupportedUrl, and that
