@@ -337,9 +337,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                 IsLoading = true;
             }
 
-            // The borehole list is rebuilt only when LastUpdated changed and the count differs. A
-            // rename that keeps the count the same leaves the old names on screen.
-            if (DidChange(project.LastUpdated) && project.Boreholes.Count != ExportableBoreholes.Count)
+            // The borehole list is rebuilt only when LastUpdated changed and the ids or names of
+            // the boreholes differ from the ones on screen.
+            if (DidChange(project.LastUpdated) && !project.Boreholes.Values.Select(x => x._id + "\n" + x.Name).SequenceEqual(ExportableBoreholes.Select(x => x.BoreholeId + "\n" + x.DisplayName)))
             {
                 UpdateBoreholes(project.Boreholes.Values);
             }
