@@ -65,6 +65,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 
             var autoGroups = usedMineralGroups.Where(x => !x.Locked).ToList();
 
+            if (autoGroups.Count == 0)
+            {
+                return lockedGroups;
+            }
+
             var existingTitles = new List<string>();
 
             var newTitles = new List<string>();
