@@ -34,10 +34,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                 var spectralFilter = spectralClassification.AvailableSpectralFilters.Object;
 
                 var mineralGroup = spectralClassification.EditableUsedMineralGroups.Object;
-                // With no filters or no mineral groups the action returns after Started without
-                // ever dispatching Success, Done or Failure.
+                // With no filters or no mineral groups there is nothing to colour, so Done is
+                // dispatched and the action returns.
                 if (spectralFilter == null || spectralFilter.Count == 0 || mineralGroup == null || mineralGroup.Count == 0)
                 {
+                    dispatch(new ColourizeProjectSpectralClassificationDone(projectId));
                     return;
                 }
 
