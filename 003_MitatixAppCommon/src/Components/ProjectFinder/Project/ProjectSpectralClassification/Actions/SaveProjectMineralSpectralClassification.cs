@@ -61,8 +61,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                 if (unSaveClassificationMapping.Any())
                 {
                     var success = await writer.SetProjectClassification(projectId, unSaveClassificationMapping);
-                    // A false result sends no per-borehole success, yet the project-level Success
-                    // below still fires.
+                    // A false result sends no per-borehole success and is reported as a failure.
+                    if (!success)
+                    {
+                        throw new InvalidOperationException("Project classification mappings were not stored.");
+                    }
                     if (success)
                     {
                         foreach (var borehole in boreholes)
@@ -115,6 +118,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         static List<ClassificationMapping>? GetClassificationMapping(BoreholeState borehole)
         {
             var spectralClassification = borehole.SpectralClassification;
+            if (spectralClassification == null)
+            {
+                return null;
+            }
             var boreholeId = borehole._id;
 
             var serverMapping = spectralClassification.ClassificationMappings.Object;
