@@ -242,13 +242,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 		/// </summary>
 		private async void PopulateMinerals(IEnumerable<Mineral> foundMinerals, string searchText = null)
 		{
+			List<string> mixingTitles = this.MixingMinerals.Select(e => e.Title).ToList();
 			Minerals = await Task.Run(() =>
 			{
 				List<MineralDisplayModel> finalMinerals = new List<MineralDisplayModel>();
 
 				// Minerals already in the mix are left out by title, so one mineral never appears
 				// in both lists.
-				foreach (Mineral nextFoundMineral in foundMinerals.Where(x => !this.MixingMinerals.Any(e => e.Title == x.Title))) {
+				foreach (Mineral nextFoundMineral in foundMinerals.Where(x => !mixingTitles.Contains(x.Title))) {
 					MineralDisplayModel next = nextFoundMineral.ToDisplay();
 					finalMinerals.Add(next);
 				}
@@ -347,6 +348,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 			}
 			MixedMineralGroup.Title = title.ToString();
 			MixedMineralGroup.ShortCode = shortCode.ToString();
+
+			if (DoesMineralGroupExist) {
+				MineralDisplayModel defaults = DefaultMineralGroup;
+				MixedMineralGroup.Colour = defaults.Colour;
+				MixedMineralGroup.Description = defaults.Description;
+			}
 
 			DoesMineralGroupExist = false;
 
