@@ -152,8 +152,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 		protected override void Update(AppState appState)
 		{
 			ProjectState projectState = AppStateSelectors.GetProject(appState, _projectId);
-			// No null check on the project here, unlike the inactivity dialog, so the project is
-			// expected to stay open while this dialog is shown.
+			// The project may be missing from the store (closed or not yet added); nothing is
+			// updated until it is present.
+			if (projectState == null)
+			{
+				return;
+			}
 			ProjectSpectralClassificationState state = projectState.SpectralClassification;
 
 			if (DidChange(state.Dialog.LastUpdated(nameof(ProjectSpectralClassificationState.Dialog))))
