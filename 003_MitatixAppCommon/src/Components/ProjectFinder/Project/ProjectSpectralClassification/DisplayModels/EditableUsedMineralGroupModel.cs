@@ -224,18 +224,24 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         public int ConflictsCount => Conflicts?.Count ?? 0;
 
         /// <summary>
-        /// Equality rests only on hash codes, so two models with different content that hash alike
-        /// count as equal. Ids, UsedBy and counts play no part.
+        /// Equality compares the colour channels, the lock flag, Description and Title, also with a
+        /// saved ProjectMineralGroup (a missing value there counts as 0 or unlocked), which is how
+        /// pending edits are found. Ids, UsedBy and counts play no part.
         /// </summary>
         public override bool Equals(object obj)
         {
             if (base.Equals(obj)) return true;
             if (obj == null) return false;
 
-            int thisHashCode = GetHashCode();
-            int objHashCode = obj.GetHashCode();
+            if (obj is ProjectMineralGroup saved)
+                return R == saved.R.GetValueOrDefault() && G == saved.G.GetValueOrDefault() && B == saved.B.GetValueOrDefault()
+                    && Locked == saved.Locked.GetValueOrDefault()
+                    && string.Equals(Description, saved.Description) && string.Equals(Title, saved.Title);
 
-            return thisHashCode.Equals(objHashCode);
+            if (!(obj is EditableUsedMineralGroupModel other)) return false;
+
+            return R == other.R && G == other.G && B == other.B && Locked == other.Locked
+                && string.Equals(Description, other.Description) && string.Equals(Title, other.Title);
         }
 
         /// <summary>
