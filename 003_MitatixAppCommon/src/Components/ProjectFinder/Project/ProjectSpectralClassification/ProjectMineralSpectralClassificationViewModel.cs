@@ -1453,7 +1453,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                 !_availableSpectralFilters.TryGetValue(
                     spectralClassificationState.SelectedSpectralClassificationFilter.Object, out update))
             {
-                Minerals.Clear();
+                Minerals = new MvxObservableCollection<MineralGroupDisplayModel>();
                 return;
             }
 
