@@ -280,16 +280,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
     {
       get
       {
-        // This is true only when a lock is present and is ours. CanUnlock is the exact opposite,
-        // and is also true when there is no lock.
-        return LockObject?.IsMine == true;
+        // This is true when there is no lock or the lock is not ours. CanUnlock is the exact
+        // opposite, true only when a lock is present and is ours.
+        return LockObject?.IsMine != true;
       }
     }
 
     /// <summary>
     /// Gets a value indicating whether or not the project can be unlocked.
     /// </summary>
-    public bool CanUnlock => LockObject?.IsMine != true;
+    public bool CanUnlock => LockObject?.IsMine == true;
 
     /// <summary>
     /// Gets a value indicating whether or not the project can be saved.
