@@ -148,6 +148,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                 {
                     item.Width = _reportWidth;
                 }
+
+                RaisePropertyChanged(() => TotalWidth);
             }
         }
 
