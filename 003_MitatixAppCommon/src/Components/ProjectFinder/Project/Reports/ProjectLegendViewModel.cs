@@ -98,6 +98,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
             if (legend != null)
             {
                 Legends.Remove(legend);
+                _legendHolderDictionary.Remove(subject);
             }
         }
     }
