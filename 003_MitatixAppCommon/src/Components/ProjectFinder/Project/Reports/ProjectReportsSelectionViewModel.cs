@@ -440,7 +440,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
 
                 // Keeps the current background object when it already matches the workspace's
                 // cross report, so the selection binding keeps the same reference.
-                if (_selectedWorkspace.CrossReport == null)
+                if (_selectedWorkspace?.CrossReport == null)
                 {
                     _backgroundReport = _noneCrossReportConfig;
                 }
@@ -524,7 +524,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
 
             foreach (var selectionModel in VisibleReports)
             {
-                var wsReport = selectedWorkspace.Graphs?.FirstOrDefault(x => x.UniqueId == selectionModel.UniqueId);
+                var wsReport = selectedWorkspace?.Graphs?.FirstOrDefault(x => x.UniqueId == selectionModel.UniqueId);
 
                 // Pattern match skips graphs that are missing or that have no selected series.
                 if (wsReport?.SelectedSeries is string selectedSeries)
