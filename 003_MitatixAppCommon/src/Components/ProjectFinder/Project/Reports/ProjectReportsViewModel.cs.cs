@@ -172,8 +172,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                             : null;
 
 
-                        // Reads products.Name before the null check on reports below, so the
-                        // product must exist in the dictionary when a sensor is set.
+                        // Reads products.Name before the null check on reports below, so nothing
+                        // is loaded when the product is absent from the dictionary.
+                        if (products == null)
+                            return;
                         ReportType reportType = products.Name.Contains("Geozone") ?
                             ReportType.Class : products.ReportType;
                         //We preferably use the system given name for files by default.
@@ -305,9 +307,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                             }
 
                             // Keyed by borehole name, so a second matching file for the same
-                            // borehole throws on the duplicate key; ordering by that key below is
+                            // borehole replaces the first; ordering by that key below is
                             // therefore over at most one entry.
-                            items.Add(boreholeName, viewModel);
+                            items[boreholeName] = viewModel;
                         }
 
 
