@@ -35,7 +35,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Actions
 
                         // UseUniqueColours is moved into OverrideGraphColours and then cleared, so
                         // running this twice changes nothing more.
-                        if (graph.UseUniqueColours)
+                        if (graph?.UseUniqueColours == true && graph.Settings != null)
                         {
                             graph.Settings.OverrideGraphColours = true;
                             graph.UseUniqueColours = false;
