@@ -44,6 +44,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
         private List<BoundaryViewConfig> _copiedBoundaryViewConfigs;
         private List<WorkspaceCoreLog> _initialCoreLogs;
         private Dictionary<string, WorkspaceSeriesContainer> _initialSeries;
+        private List<WorkspaceCoreLog> _copiedCoreLogs;
+        private Dictionary<string, WorkspaceSeriesContainer> _copiedSeries;
 
         private CreateWorkspaceOptions _selectedOption;
         public CreateWorkspaceOptions SelectedOption
@@ -240,6 +242,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                     _copiedLayers = _initialLayers;
                     _copiedReports = _initialReports;
                     _copiedBoundaryViewConfigs = _initialBoundaryViewConfigs;
+                    _copiedSeries = _initialSeries;
+                    _copiedCoreLogs = _initialCoreLogs;
                 }
                 else
                 {
@@ -255,8 +259,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                     _copiedBoundaryViewConfigs = CorrectedBoundaryData(workspace.BoundaryDataReports);
                     // Series and core logs are taken over without any correction against the
                     // borehole.
-                    _initialSeries = workspace.Series;
-                    _initialCoreLogs = workspace.CoreLogs;
+                    _copiedSeries = workspace.Series;
+                    _copiedCoreLogs = workspace.CoreLogs;
                 }
 
                 // Raised once after all corrections, because CopyErrors is mutated in place rather
@@ -305,7 +309,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                     }
 
                     // Titles must be unique within the project regardless of case.
-                    if (SelectedProject.Workspaces.Any(x => Title.Equals(x.Title, StringComparison.OrdinalIgnoreCase)))
+                    if (AppStateSelectors.GetProject(Store.State, _projectId)?.Workspaces?.Any(x => Title.Equals(x.Title, StringComparison.OrdinalIgnoreCase)) == true)
                     {
                         Error = "A workspace with this title already exists, please enter a different title for your workspace.";
                         return;
@@ -324,8 +328,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                         Description = Description,
                         Layers = _copiedLayers ?? new List<WorkspaceLayer>(),
                         Graphs = _copiedReports ?? new List<WorkspaceReport>(),
-                        Series = _initialSeries ?? new Dictionary<string, WorkspaceSeriesContainer>(),
-                        CoreLogs = _initialCoreLogs ?? new List<WorkspaceCoreLog>(),
+                        Series = _copiedSeries ?? new Dictionary<string, WorkspaceSeriesContainer>(),
+                        CoreLogs = _copiedCoreLogs ?? new List<WorkspaceCoreLog>(),
                         BoundaryDataReports = _copiedBoundaryViewConfigs ?? new List<BoundaryViewConfig>()
 
                     }, false));
@@ -381,7 +385,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                     _copiedBoundaryViewConfigs = _initialBoundaryViewConfigs;
 
                     _initialSeries = currentWorkspace.Series;
+                    _copiedSeries = _initialSeries;
                     _initialCoreLogs = currentWorkspace.CoreLogs;
+                    _copiedCoreLogs = _initialCoreLogs;
                 }
                 var boreholeState = AppStateSelectors.GetBorehole(state, state.NavigationState.BoreholeId);
                 if (boreholeState == null)
@@ -653,9 +659,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                         foreach (var groupedModels in boreholeReportModels.GroupBy(x => x.ReportSensorName))
                         {
                             // An exact interval match is preferred; if none, the smallest interval
-                            // in the group is taken. A null interval on either side makes the
-                            // double cast throw.
-                            var reportModel = groupedModels.FirstOrDefault(x => (Math.Abs((double)x.Interval - (double)intervalValue) <= 0));
+                            // in the group is taken. A null interval matches only another null
+                            // interval.
+                            var reportModel = groupedModels.FirstOrDefault(x => x.Interval == intervalValue);
 
                             if (reportModel == null)
                             {
@@ -742,7 +748,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                                 {
                                     foreach (var groupedModels in boreholeReportModels.GroupBy(x => x.ReportSensorName))
                                     {
-                                        var reportModel = groupedModels.FirstOrDefault(x => (Math.Abs((double)x.Interval - (double)workspaceReport.Interval) <= 0));
+                                        var reportModel = groupedModels.FirstOrDefault(x => x.Interval == workspaceReport.Interval);
 
                                         if (reportModel == null)
                                         {
