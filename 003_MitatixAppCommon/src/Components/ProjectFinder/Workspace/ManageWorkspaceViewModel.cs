@@ -365,7 +365,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                             FindProduct(project, x),
                             x)),
                         HideLayerAction = () =>
-                            Dispatch(new HideLayerMessage(FindConfiguredLayer(state, project, x).Product.UniqueId))
+                            Dispatch(new HideLayerMessage(FindConfiguredLayer(state, project, x).Product?.UniqueId ?? x.UniqueId))
                     };
                     // The delete action is attached after construction because it needs the info
                     // instance itself. It removes the row by reference from the current Layers
@@ -373,13 +373,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                     info.DeleteAction = () =>
                     {
                         Dispatch(new RemoveLayerFromWorkspaceMessage(x.UniqueId));
-                        // The query is lazy, so each delete wraps the previous Where in another
-                        // one. The rows are built again from the same closures each time the list
-                        // is enumerated.
-                        Layers = Layers.Where(y => y != info);
+                        // The rows are built once into a list, so each delete produces a new list
+                        // without this row.
+                        Layers = Layers.Where(y => y != info).ToList();
                     };
                     return info;
-                });
+                }).ToList();
 
                      
 
