@@ -353,9 +353,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
             // Without edit rights, unsaved changes never block the close.
             if (HasWorkspaceEditRights)
             {
-                // Assumes Update has already run at least once; _lastKnownState is null before the
-                // first Update, and Init sets it back to null.
-                if (_lastKnownState.SettingsState.WorkspaceCreationHintViewed == false && HasChanges)
+                // _lastKnownState is null before the first Update, and Init sets it back to null;
+                // the hint is skipped until a state is known.
+                if (_lastKnownState?.SettingsState.WorkspaceCreationHintViewed == false && HasChanges)
                 {
 
                     // Dispatched before the dialog opens, so this hint is offered at most once.
