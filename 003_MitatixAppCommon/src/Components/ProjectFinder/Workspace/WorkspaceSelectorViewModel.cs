@@ -120,6 +120,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
 
                 if (dtoWorkspace == null)
                 {
+                    if (Equals(_selectedWorkspace, workspace))
+                        _selectedWorkspace = null;
+
                     Workspaces.Remove(workspace);
                 }
                 else
@@ -167,6 +170,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Workspace
                     if (selectActiveWorkspace != null)
                     {
                         _selectedWorkspace = selectActiveWorkspace;
+                        RaisePropertyChanged(() => ValidWorkspaceSelected);
                         RaisePropertyChanged(() => SelectedWorkspace);
                     }
                     else
