@@ -42,13 +42,14 @@ namespace Mitatix.App.Common.Components.ReportManagement.Actions
                 // a failure even though the update call itself succeeded.
                 if (updateExtRepCollection.FileTypeId == null)
                 {
-                    dispatch(new ShareExternalReportCollectionFailed(ExternalReportCollection, new Exception($"Reports cannot be uploaded because we could not allocate a fileTypeId.")));
-                    // This return skips the callback, so the caller is not told about the missing
-                    // FileTypeId case.
-                    return;
+                    exception = new Exception($"Reports cannot be uploaded because we could not allocate a fileTypeId.");
+                    dispatch(new ShareExternalReportCollectionFailed(ExternalReportCollection, exception));
+                    // The missing FileTypeId case reaches the caller through the callback below.
                 }
-
-                dispatch(new ShareExternalReportCollectionSucceeded(ExternalReportCollection._id, updateExtRepCollection));
+                else
+                {
+                    dispatch(new ShareExternalReportCollectionSucceeded(ExternalReportCollection._id, updateExtRepCollection));
+                }
             }
             catch (Exception ex)
             {
