@@ -485,8 +485,8 @@ namespace Mitatix.App.Common.Components.ReportManagement
         public ICommand CancelCommand => new MvxCommand(() =>
         {
             if (Busy) return;
-            // Cancel still writes the edited name into the collection object held by the caller.
-            _externalReportCollection.DisplayName = ReportName;
+            // Cancel drops the edited name and leaves the caller's collection object untouched.
+            ReportName = _externalReportCollection.DisplayName;
             Close(this);
         });
 
@@ -528,8 +528,8 @@ namespace Mitatix.App.Common.Components.ReportManagement
 
         /// <summary>
         /// Dispatches at most one action whose callback reports completion. Sharing returns early
-        /// with the new name set locally, so no separate rename is sent. Unshare and rename can
-        /// both be dispatched, and then doneCallback runs once for each. If nothing is dispatched,
+        /// with the new name set locally, so no separate rename is sent. A rename after an unshare
+        /// is sent only once the unshare succeeds, so doneCallback runs once. If nothing is dispatched,
         /// the callback gets null straight away.
         /// </summary>
         private void SaveReport(Action<Exception> doneCallback)
@@ -546,8 +546,17 @@ namespace Mitatix.App.Common.Components.ReportManagement
                 }
                 if (!_externalReportCollection.IsPrivate && !Shared)
                 {
-                    Dispatch(new UnshareExternalReportCollection(_externalReportCollection, doneCallback));
+                    Dispatch(new UnshareExternalReportCollection(_externalReportCollection, exception =>
+                    {
+                        if (exception == null && _externalReportCollection.DisplayName != ReportName)
+                        {
+                            Dispatch(new RenameExternalReportCollection(_externalReportCollection, ReportName, doneCallback));
+                            return;
+                        }
+                        doneCallback?.Invoke(exception);
+                    }));
                     renameFlag = false;
+                    return;
                 }
             }
 
