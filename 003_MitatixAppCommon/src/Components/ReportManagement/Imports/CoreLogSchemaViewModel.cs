@@ -461,7 +461,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports {
             Title = annotationDefinition.Name,
             Pattern = annotationDefinition.Pattern,
             PatternColour = (annotationDefinition.PatternColour?.AsInt()) ?? 0,
-            ShortCode = annotationDefinition.Name,
+            ShortCode = annotationDefinition.ShortCode ?? annotationDefinition.Name,
             _id = annotationDefinition._id
           };
 
@@ -661,8 +661,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports {
     }
 
     /// <summary>
-    /// doneCallback is never invoked here, so callers waiting on a failure get no callback from
-    /// this path.
+    /// doneCallback is invoked with false here, so callers waiting on a failure learn of it.
     /// </summary>
     private void FailImport(Exception exception, Action<bool> doneCallback) {
       var result = new ImportResult {
@@ -671,6 +670,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports {
 
       PendingImportResult = result;
       IsBusy = false;
+      doneCallback?.Invoke(false);
     }
 
     private ImportResult _pendingImportResult;
@@ -725,6 +725,8 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports {
           currentBoundaryLog.ManualStartDepth = currentBoundaryLog.Previous?.EndDepth ?? currentBoundaryLog.ManualStartDepth;
 
           boundaryLogs.Add(currentBoundaryLog);
+        } else {
+          boundaryLog.ManualStartDepth = currentBoundaryLog.ManualStartDepth;
         }
 
         currentBoundaryLog = boundaryLog;
