@@ -361,7 +361,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
                     {
                         ProjectId = _projectId,
                         _id = Guid.NewGuid().ToString(),
-                        DisplayName = HasReportNameError ? null : ReportName,
+                        DisplayName = ReportName,
                         ReportType = SelectedReportType?.ReportType ?? ReportType.None,
                         Description = _reportDescription
                     };
@@ -405,9 +405,9 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
 
         private void DownloadTemplate()
         {
-            // This expects a selected type, because SelectedReportType is dereferenced without a
-            // null check. Any type without a case, such as None, exports nothing.
-            switch (SelectedReportType.ReportType)
+            // With no selected type, or any type without a case, such as None, nothing is
+            // exported.
+            switch (SelectedReportType?.ReportType)
             {
                 case ReportType.CoreLog:
                     _exampleExporter.ExportLithologyTemplate();
@@ -431,7 +431,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
 
         private void DownloadExample()
         {
-            switch (SelectedReportType.ReportType)
+            switch (SelectedReportType?.ReportType)
             {
                 case ReportType.CoreLog:
                     _exampleExporter.ExportLithologyExample();
@@ -459,9 +459,8 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
         bool _didCheckCorelogPermission;
 
         /// <summary>
-        /// The body runs only until the project has annotate permission, because the flag is set
-        /// only on that path. A project that lacks the permission is re-read on every update and
-        /// appends its collections to the lists again.
+        /// The body runs once, when the project is first found in the state, so its collections
+        /// are appended to the lists only once.
         /// </summary>
         protected override void Update(AppState state)
         {
@@ -475,6 +474,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
             {
                return;
             }
+            _didCheckCorelogPermission = true;
             // Collections without a DisplayName are skipped. GetReportCollectionForName calls
             // DisplayName.Equals and would throw on a null name.
             foreach (ExternalReportCollection externalReportCollection in project.ExternalReportCollections.Where(x => x.DisplayName != null))
