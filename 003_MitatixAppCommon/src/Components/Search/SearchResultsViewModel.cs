@@ -82,9 +82,10 @@ namespace Mitatix.App.Common.Components.Search
             get { return _selectedItem; }
             set
             {
-                // Any assignment navigates, including re-selecting the same item.
+                // Any non-null assignment navigates, including re-selecting the same item.
                 _selectedItem = value;
-                Navigate();
+                if (value != null)
+                    Navigate();
             }
         }
 
