@@ -592,7 +592,7 @@ namespace Mitatix.App.Common.Components.Settings
         }
 
         /// <summary>
-        /// async void: exceptions from the size scan are not observed by any caller. The spinner
+        /// async void: a failing size scan is caught here, as no caller observes it. The spinner
         /// stays on for at least 1000 ms, even when the scan finishes sooner.
         /// </summary>
         public override async void Start()
@@ -614,7 +614,14 @@ namespace Mitatix.App.Common.Components.Settings
                 OffLineStorageRootSizeOnDisk = _environment.GetTotalFileSizeOnDisk();
             });
 
-            await Task.WhenAll(total, task);
+            try
+            {
+                await Task.WhenAll(total, task);
+            }
+            catch (Exception)
+            {
+                // The size stays unknown, so the free space check does not block the move.
+            }
 
             LoadingStarted = false;
             LoadingFinished = true;
