@@ -38,7 +38,7 @@ namespace Mitatix.App.Common.General.DataCorrection
 				// Before the first secondary point, with secondaryIndex at 0, the first secondary
 				// value is copied and nothing is interpolated.
 				if (secondaryIndex > 0 
-					&& secondary[secondaryIndex][0] != currentX)
+					&& secondary[secondaryIndex][0] > currentX)
 				{
 					// Interpolate between secondaryIndex-1 and secondaryIndex
 					double x0 = secondary[secondaryIndex - 1][0];
@@ -52,7 +52,7 @@ namespace Mitatix.App.Common.General.DataCorrection
 				}
 				else
 				{
-					// Exact match, or before the first secondary point
+					// Exact match, before the first or after the last secondary point
 					combinedY = secondary[secondaryIndex][1];
 				}
 
@@ -108,7 +108,7 @@ namespace Mitatix.App.Common.General.DataCorrection
 					}
 
 					double combinedY;
-					if (secondaryIndex > 0 && secondary[secondaryIndex][0] != currentX)
+					if (secondaryIndex > 0 && secondary[secondaryIndex][0] > currentX)
 					{
 						double x0 = secondary[secondaryIndex - 1][0];
 						double y0 = secondary[secondaryIndex - 1][1];
