@@ -209,10 +209,10 @@ namespace Mitatix.App.Common.General.DataCorrection
 				}
 
 				// build the combined array
-				double previousSampleX = fromDepth;
+				double previousSampleX = double.NegativeInfinity;
 
 				// Add fromDepth point when the nearest secondary point lies beyond it
-				if (sortedSecondary[nextFirstIndex].Key > fromDepth)
+				if (sortedSecondary[firstIndex].Key > fromDepth)
 				{
 					double interpolatedValue = InterpolateSecondary(fromDepth, sortedSecondary);
 					result.Add(new double[] { fromDepth, primaryValue, interpolatedValue });
