@@ -51,14 +51,14 @@ namespace Mitatix.App.Common.General.Factories
             {
                 throw new ArgumentException($"Project {projectId} not found");
             }
-            // The lambdas capture the state and project from creation, so later store changes do
-            // not reach these getters.
+            // The lambdas read the current store state on each call, so later store changes
+            // reach these getters.
             resolver = new MineralColorResolver(
                 projectId,
                 project.ClientId,
-                () => state.MineralState,
-                () => project.SpectralClassification.ProjectMineralGroups,
-                () => state.CoreLogState);
+                () => _store.State.MineralState,
+                () => (_store.State.GetProject(projectId) ?? project).SpectralClassification.ProjectMineralGroups,
+                () => _store.State.CoreLogState);
             // Cached resolvers are never evicted, even if their project is later removed.
             _cache[projectId] = resolver;
             return resolver;
