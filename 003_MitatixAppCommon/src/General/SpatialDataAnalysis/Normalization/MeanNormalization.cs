@@ -83,8 +83,9 @@ namespace Mitatix.App.Common.General.SpatialDataAnalysis.Normalization
                     double mean = meanVector[j];
 
                     // With rows 2, 4 and 9 in a column, mean 5 and range 7 give (2 - 5) / 7 ≈
-                    // -0.43; a constant column gives 0/0, which is NaN.
-                    double scaledComp = (comp - mean) / (max - min);
+                    // -0.43; a constant column has zero range and is scaled to 0.
+                    double range = max - min;
+                    double scaledComp = range == 0 ? 0.0 : (comp - mean) / range;
 
                     scaledVectors[i][j] = scaledComp;
                 }
