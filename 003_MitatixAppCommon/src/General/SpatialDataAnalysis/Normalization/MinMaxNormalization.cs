@@ -70,9 +70,9 @@ namespace Mitatix.App.Common.General.SpatialDataAnalysis.Normalization
                     double comp = vector[j];
                     double min = minVector[j];
                     double max = maxVector[j];
-                    // With min 2 and max 10, the value 6 maps to 0.5; a constant column divides by
-                    // zero and yields NaN.
-                    double scaledComp = (comp - min) / (max - min);
+                    // With min 2 and max 10, the value 6 maps to 0.5; a constant column maps
+                    // every value to 0.
+                    double scaledComp = max == min ? 0.0 : (comp - min) / (max - min);
                     scaledVectors[i][j] = scaledComp;
                 }
             }
