@@ -78,10 +78,10 @@ namespace Mitatix.App.Common.Services
             if (dmax > epsilon)
             {
                 // Recursive call
-                Tuple<double, double>[] recResults1 = new Tuple<double, double>[index];
-                // The split point goes only to the second half, so it is kept once while both
-                // halves keep their outer endpoints.
-                Array.Copy(PointList, 0, recResults1, 0, index);
+                Tuple<double, double>[] recResults1 = new Tuple<double, double>[index + 1];
+                // The split point ends the first half and starts the second, so it is kept once
+                // by dropping it from the first half when the results are joined.
+                Array.Copy(PointList, 0, recResults1, 0, index + 1);
 
                 Tuple<double, double>[] recResults2 = new Tuple<double, double>[PointList.Length - index];
                 Array.Copy(PointList, index, recResults2, 0, PointList.Length - index);
@@ -91,10 +91,10 @@ namespace Mitatix.App.Common.Services
 
                 // Build the result list
 
-                Tuple<double, double>[] result = new Tuple<double, double>[recResults1b.Length + recResults2b.Length];
+                Tuple<double, double>[] result = new Tuple<double, double>[recResults1b.Length - 1 + recResults2b.Length];
 
-                Array.Copy(recResults1b, result, recResults1b.Length);
-                Array.Copy(recResults2b, 0, result, recResults1b.Length, recResults2b.Length);
+                Array.Copy(recResults1b, result, recResults1b.Length - 1);
+                Array.Copy(recResults2b, 0, result, recResults1b.Length - 1, recResults2b.Length);
                 return result;
             }
 
