@@ -100,8 +100,8 @@ namespace Mitatix.App.Common.Services.Caching
                         onRemove?.Invoke();
 
                         // The name is built from the local date the caller passed in, so
-                        // DeleteOldFiles clears every file whose name starts with the url's last
-                        // path segment.
+                        // DeleteOldFiles clears every file named the url's last path segment, an
+                        // underscore and a date.
                         var localFileName = $"Mitatix/{url}_{UnixDateTimeConverter.ValueFromDate(dateModified)}";
                         var fileIndex = localFileName.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                         var folderPath = localFileName.Substring(0, fileIndex);
@@ -183,16 +183,16 @@ namespace Mitatix.App.Common.Services.Caching
         }
 
         /// <summary>
-        /// Deletes every file in the folder whose name starts with the part of localFileName before
-        /// its first underscore. Any error is swallowed, so old copies may remain.
+        /// Deletes every file in the folder whose name is the part of localFileName up to its last
+        /// underscore followed by a date. Any error is swallowed, so old copies may remain.
         /// </summary>
         private void DeleteOldFiles(string folderPath, string localFileName)
         {
 
             try
             {
-                // For example, "a_b_1500000000" gives "a", which also matches a file named "ab_…".
-                var underscoreIndex = localFileName.Split('_')[0];
+                // For example, "a_b_1500000000" gives "a_b_", which matches "a_b_1400000000" but not "a_b_c_1400000000".
+                var underscoreIndex = localFileName.Substring(0, localFileName.LastIndexOf('_') + 1);
 
                 foreach (var filePath in _fileStore.GetFilesIn(folderPath))
                 {
@@ -201,7 +201,8 @@ namespace Mitatix.App.Common.Services.Caching
                     var path = filePath.Replace("\\", "/");
                     var index = path.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                     var pathPostUnderscoreRemoval = path.Substring(index + 1);
-                    if (pathPostUnderscoreRemoval.StartsWith(underscoreIndex))
+                    if (pathPostUnderscoreRemoval.StartsWith(underscoreIndex, StringComparison.Ordinal)
+                        && pathPostUnderscoreRemoval.IndexOf('_', underscoreIndex.Length) < 0)
                     {
                         _fileStore.DeleteFile(filePath);
                     }
