@@ -142,6 +142,22 @@ namespace Mitatix.App.Common.Services
                 }
                 _isUploadJob.Remove(id);
             }
+            if (_completedUploadJobs > 0 && _completedUploadJobs >= _uploadJobCount)
+            {
+                _uploadJobCount = 0;
+                _completedUploadJobs = 0;
+                _failedUploadJobs = 0;
+                _failedUploadJobsList.Clear();
+                _messenger.Publish(new UploadProgress(this, 100));
+            }
+            if (completedJobs > 0 && completedJobs >= jobCount)
+            {
+                jobCount = 0;
+                completedJobs = 0;
+                failedJobs = 0;
+                _failedJobs.Clear();
+                _messenger.Publish(new DownloadProgress(this, 100));
+            }
             base.CancelJobsById(ids);
         }
 
