@@ -118,7 +118,7 @@ namespace Mitatix.App.Common.Services.Image
                     };
                     // Jobs are kept in _jobs until JobDoneEvent removes them; the borehole export
                     // waits on this set.
-                    _jobs.Add(job);
+                    lock (_jobs) _jobs.Add(job);
                     _jobManager.AddJob(job);
                     return _environment.ConfirmPathExists(destPath);
                 }
@@ -132,7 +132,7 @@ namespace Mitatix.App.Common.Services.Image
                     var fileName = GetFileName(product, borehole.Name, box.Name, box.BoxStart.ToString(), box.BoxEnd.ToString());
                     JobDoneEvent(s, destPath, fileName, box.Rotation == 90 || box.Rotation == 180);
                 };
-                _jobs.Add(normalJob);
+                lock (_jobs) _jobs.Add(normalJob);
                 _jobManager.AddJob(normalJob);
                 return _environment.ConfirmPathExists(destPath);
             }
@@ -164,7 +164,7 @@ namespace Mitatix.App.Common.Services.Image
             if (job == null)
                 return;
             // Removed before the FilePath check, so failed downloads still leave the pending set.
-            _jobs.Remove(job);
+            lock (_jobs) _jobs.Remove(job);
             if (job.FilePath == null)
                 return;
             var sourceFilePath = job.FilePath;
@@ -194,7 +194,7 @@ namespace Mitatix.App.Common.Services.Image
             }
 
             // Blocks until every queued job has removed itself.
-            while (_jobs.Count > 0)
+            while (PendingJobCount() > 0)
             {
             }
 
@@ -207,6 +207,14 @@ namespace Mitatix.App.Common.Services.Image
             }
 
             return destinationPath;
+        }
+
+        private int PendingJobCount()
+        {
+            lock (_jobs)
+            {
+                return _jobs.Count;
+            }
         }
 
         private string GetDestinationPath(ConfiguredLayer product, string projectName, string boreholeName)
