@@ -383,8 +383,8 @@ namespace Mitatix.App.Common.Services.Report
 
 			var projectReport = project.ProjectReportStatus;
 
-			// Unlike the overload above, ProductDictionary is not checked for null here.
-			if (!projectReport.ProductDictionary.ContainsKey(fileTypeId))
+			// As in the overload above, a missing ProductDictionary exports nothing.
+			if (projectReport.ProductDictionary == null || !projectReport.ProductDictionary.ContainsKey(fileTypeId))
 			{
 				return;
 			}
@@ -452,6 +452,11 @@ namespace Mitatix.App.Common.Services.Report
 			var coreLogType = _store.State.CoreLogState.CoreLogTypes.ContainsKey(coreLogInfo.TypeKey)
 				? _store.State.CoreLogState.CoreLogTypes[coreLogInfo.TypeKey]
 				: null;
+
+			if (coreLogType == null)
+			{
+				return;
+			}
 
 			var lookupItems = coreLogType.GetItemsFor(projectId);
 			// ToDictionary throws if two lookup items share the same _id.
@@ -703,7 +708,7 @@ namespace Mitatix.App.Common.Services.Report
 			// boreholes stay on disk.
 			foreach (var boreholeId in boreholes)
 			{
-				var borehole = AppStateSelectors.GetBorehole(_store.State, _store.State.NavigationState.ProjectId, boreholeId);
+				var borehole = AppStateSelectors.GetBorehole(_store.State, projectId, boreholeId);
 
 				if (borehole == null)
 				{
