@@ -18,7 +18,7 @@ namespace Mitatix.App.Common.UserControls.Interfaces.Dependencies
             DateTimeOffset? valueCapture = null;
 
             // Walks down the chain until a base with capture dates is found; the walk ends with
-            // null at a base that is not an IDependent of IBaseDependency.
+            // null at a base that is not an IDependent.
             while (b != null)
             {
                 var newBase = b as INewerBaseDependency;
@@ -28,7 +28,7 @@ namespace Mitatix.App.Common.UserControls.Interfaces.Dependencies
                     break;
                 }
 
-                var type = b as IDependent<IBaseDependency>;
+                var type = b as IDependent;
                 b = type?.BaseDependency;
             }
 
