@@ -67,6 +67,9 @@ namespace Mitatix.App.Common.ViewModels
 		        return;
 		    }
 
+		    Loader.IsLoading = false;
+		    Loader.ErrorMessage = null;
+
 
 		    foreach (var mineralLegend in borehole.MineralLegends)
 			{
