@@ -33,8 +33,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
         public bool IsEdited { get; set; }
 
         /// <summary>
-        /// Equality relies entirely on this hash, so two different filters whose hashes collide
-        /// count as equal. A null Sensor throws here.
+        /// Equal filters share this hash; equality compares the sensor and the group themselves.
+        /// A null Sensor throws here.
         /// </summary>
         public override int GetHashCode()
         {
@@ -49,7 +49,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
 
         public bool Equals(SpectralClassificationFilter obj)
         {
-            return obj != null && obj.GetHashCode() == GetHashCode();
+            return obj != null && obj.Sensor == Sensor && obj.ClassificationGroup == ClassificationGroup;
         }
 
 
@@ -71,7 +71,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                 return false;
             }
 
-            return c1.GetHashCode() == c2.GetHashCode();
+            return c1.Equals(c2);
         }
 
         public static bool operator !=(SpectralClassificationFilter c1, SpectralClassificationFilter c2)
