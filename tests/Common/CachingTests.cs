@@ -51,6 +51,21 @@ namespace Mitatix.Tests.Common
         }
 
         [Fact]
+        public async Task A_file_whose_link_answers_an_error_is_not_kept_on_disk()
+        {
+            using (var service = new Loopback())
+            using (var shell = new Shell(endpoint: service.Url))
+            {
+                service.ServeFile(Url, "v1", Date1);
+                service.Reply("/content/" + Url, 403, "expired");
+
+                await Assert.ThrowsAnyAsync<Exception>(() => Mvx.Resolve<IFileRetriever>().GetFile(Url));
+
+                Assert.False(File.Exists(shell.FileStore.NativePath(FileOnDisk.GetPath(Url, Day1))));
+            }
+        }
+
+        [Fact]
         public async Task The_latest_file_is_asked_for_with_the_date_on_disk_and_kept_when_unchanged()
         {
             using (var service = new Loopback())
