@@ -4,6 +4,8 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Linq;
+using IXTADOR.Shared.Services.General;
+using IXTADOR.Shared.Services.General.PlatformSpecific;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.Login.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Share;
@@ -11,6 +13,7 @@ using Mitatix.App.Common.Components.Update.Actions;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Components.Settings.Messages;
 using Mitatix.App.Common.Components.Update.Messages;
+using MvvmCross.Platform;
 using Xunit;
 
 namespace Mitatix.Tests.Common
@@ -88,6 +91,27 @@ namespace Mitatix.Tests.Common
 
                 Assert.True(Shell.PumpUntil(() => !File.Exists(shell.CacheFile("AppState"))));
                 Assert.False(store.State.SettingsState.PhotoUploadsEnabled);
+            }
+        }
+
+        [Fact]
+        public void A_state_signed_out_of_after_its_working_backup_is_not_loaded_again()
+        {
+            using (var shell = new Shell())
+            {
+                var store = shell.Store;
+                store.Dispatch(new PhotoUploadsEnabledChangedMessage(true));
+                Assert.True(Shell.PumpUntil(() => shell.Saved("AppState")?.Contains("\"PhotoUploadsEnabled\":true") == true, 15));
+                // What the persistence's working backup does 30 seconds after a change.
+                Assert.True(new JsonPersistor(Mvx.Resolve<IDataStore>(), shell.Analytics).SaveWorkingBackup(store.State));
+
+                store.Dispatch(new UserSignedOut());
+                Assert.True(Shell.PumpUntil(() => !File.Exists(shell.CacheFile("AppState"))));
+
+                using (var restarted = new Shell(shell.Root))
+                {
+                    Assert.False(restarted.Store.State.SettingsState.PhotoUploadsEnabled);
+                }
             }
         }
 
