@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using IXTADOR.Shared.Services.General;
 using IXTADOR.Shared.Services.General.Maths;
 using Xunit;
 
@@ -70,6 +71,14 @@ namespace Mitatix.Tests.SharedServices
             var spread = Math.Sqrt(1.25);
             Assert.Equal(1.5 + spread, result.MovingHighStandardDeviation[0], 9);
             Assert.Equal(1.5 - spread, result.MovingLowStandardDeviation[0], 9);
+        }
+
+        [Fact]
+        public void ASeriesOfOnlyGapsNormalizesToGaps()
+        {
+            var gaps = new[] { new KeyValuePair<double, double>(0, double.NaN), new KeyValuePair<double, double>(1, double.NaN) };
+
+            Assert.Equal(new[] { double.NaN, double.NaN }, StatisticalAnalysis.NormalizeValues(gaps, 100).Select(p => p.Value));
         }
 
         [Fact]
