@@ -47,6 +47,7 @@ namespace IXTADOR.Shared.Services.Lithology
             // the server sent back.
             using (var response = await _requestInterface.SaveData(url, data))
             {
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
                 return parser.ParseData<CoreLogSchemaDTO>(content);
             }
@@ -66,6 +67,7 @@ namespace IXTADOR.Shared.Services.Lithology
 
             using (var response = await _requestInterface.SaveData(url, data))
             {
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
                 return parser.ParseData<CoreLogTypeDTO>(content).Items;
             }
