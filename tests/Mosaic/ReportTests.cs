@@ -124,6 +124,30 @@ namespace Mitatix.Tests.Mosaic
             Assert.Equal((0.5, 1d, false), (report.VisibleStartDepth, report.VisibleEndDepth, report.IsLoading));
         }
 
+        /// <summary>
+        /// A chip report whose rows are not in depth order shows each row's value over that row's
+        /// own interval.
+        /// </summary>
+        [Fact]
+        public void AChipReportsValuesStayOnTheirOwnRowsIntervals()
+        {
+            var jobs = new RecordingJobManager();
+            var state = With(Borehole()).Navigated();
+            state.Projects.ProjectsById[ProjectId].SelectedWorkspace = WorkspaceDTO.EmptyWorkspace;
+            var store = new MosaicStore(state, new JobSchedulingMiddleware(jobs));
+            var panel = ReportPanel(store, new ReportFiles("FromDepth,ToDepth,Kaolin\n1,2,10\n0,1,30\n"));
+            panel.OnResume();
+            var report = (BaseReportViewModel)Open(Report(ReportType.MultiSeriesSelection));
+
+            panel.AddItem(report);
+            store.Scheduler.Run();
+            ((Job)Assert.Single(jobs.Jobs)).RunActivity(CancellationToken.None).Wait();
+            store.PumpUntil(() => report.DataLoaded);
+
+            var chips = Assert.Single(report.DepthReport.Series).ChipReportItems;
+            Assert.Equal(new[] { "0-1 30", "1-2 10" }, chips.OrderBy(x => x.FromDepth).Select(x => $"{x.FromDepth}-{x.ToDepth} {x.Value}"));
+        }
+
         /// <summary>A report's settings command opens the settings panel on that report.</summary>
         [Fact]
         public void AReportsSettingsOpenOnIt()
