@@ -275,9 +275,8 @@ namespace Mitatix.App.Common.ViewModels
             var visibleLayers = (layerConfig.VisibleLayers as ConfiguredLayer[]) ??
                                 layerConfig.VisibleLayers?.ToArray() ?? new ConfiguredLayer[0];
 
-            // An empty visible set returns here, before the removal loop. The legends already
-            // shown stay in place, and _displayingLayers keeps the previous set.
-            if (!visibleLayers.Any())
+            // With no visible layers and nothing displayed there is nothing to add or remove.
+            if (!visibleLayers.Any() && !_displayingLayers.Any())
             {
                 return;
             }
