@@ -5,6 +5,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.CrossReport.Messages;
+using Mitatix.App.Common.Redux;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
 
@@ -58,6 +59,32 @@ namespace Mitatix.Tests.Mosaic
             store.Dispatch(new SaveAnnotationGroupDefinitionSucceeded(Group, created));
 
             Assert.Equal(expected, store.Dispatched<StartAnnotatingWithGroupMessage>().Count);
+        }
+
+        /// <summary>
+        /// Annotating goes on while the boundary layer or the cross report still shows the group,
+        /// and stops once the last of the two is removed.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RemovingBothViewsOfTheAnnotatedGroupStopsAnnotating(bool crossReportFirst)
+        {
+            var store = Annotatable();
+            store.State.Projects.ProjectsById[ProjectId].Selected = true;
+            store.Dispatch(new StartAnnotatingWithGroupMessage(Group, BoreholeId));
+            Message removeLayer = new RemoveBoundaryLayerMessage("g1", ProjectId);
+            Message removeCrossReport = new RemoveCrossReportMessage("g1", BoreholeId);
+
+            store.Dispatch(crossReportFirst ? removeCrossReport : removeLayer);
+
+            Assert.Empty(store.Dispatched<StopAnnotatingMessage>());
+            Assert.Same(Group, store.State.AnnotationState.CurrentlyAnnotating);
+
+            store.Dispatch(crossReportFirst ? removeLayer : removeCrossReport);
+
+            Assert.Single(store.Dispatched<StopAnnotatingMessage>());
+            Assert.Null(store.State.AnnotationState.CurrentlyAnnotating);
         }
     }
 }
