@@ -45,5 +45,17 @@ namespace Mitatix.Tests.Mosaic
             Assert.Equal(0, Adding(store, "x2"));
             Assert.Null(store.State.DepthEditingState.BoxId);
         }
+
+        /// <summary>A point can be added on a box whose depth points are not fetched yet.</summary>
+        [Fact]
+        public void APointIsAddedOnABoxWhosePointsAreNotFetchedYet()
+        {
+            var store = new MosaicStore(With(Borehole().WithBoxes("x1")).Navigated(), new DepthPointMiddleware());
+            store.Dispatch(new SelectPointDepthEditing(ProjectId, BoreholeId, "Hole 1"));
+
+            store.Dispatch(new AddDepthPointMessage(ProjectId, BoreholeId, "x1", 0.1, 0.2));
+
+            Assert.Equal(1, Adding(store, "x1"));
+        }
     }
 }
