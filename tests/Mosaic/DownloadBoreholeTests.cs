@@ -5,6 +5,7 @@ using IXTADOR.Shared.Services.JobManager.Jobs;
 using Mitatix.App.Common;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation;
 using ActionsCreator = Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.ActionsCreator;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
@@ -85,6 +86,27 @@ namespace Mitatix.Tests.Mosaic
             Assert.Equal(_jobs.Jobs.Select(x => x.Id).OrderBy(x => x), _jobs.Cancelled.OrderBy(x => x));
             Assert.Empty(store.State.DownloadState.BoreholeDownloads);
             Assert.Equal(BoreholeStatus.None, Hole(store).Status);
+        }
+
+        /// <summary>
+        /// Annotations that arrive again once the files are queued do not start the chain over,
+        /// so no file is queued twice.
+        /// </summary>
+        [Fact]
+        public void AnnotationsArrivingAgainDoNotQueueTheFilesTwice()
+        {
+            _tokens.PersistToken = true;
+            var store = Downloadable();
+            var fetched = System.DateTime.Now;
+            var annotations = new ProjectAnnotationState();
+            annotations.BoreholeAnnotationStates[BoreholeId] = new BoreholeAnnotationState
+                { BoreholeId = BoreholeId, LastUpdated = fetched, InstanceData = new DataState { LastUpdated = fetched } };
+            store.State.AnnotationState.ProjectAnnotationStates[ProjectId] = annotations;
+            StartDownload(store);
+
+            store.Dispatch(new FetchBoreholeAnnotationInstancesSucceeded(ProjectId, BoreholeId));
+
+            Assert.Single(store.Dispatched<JobsToDownloadForBorehole>());
         }
 
         /// <summary>The screen the download is started from.</summary>
