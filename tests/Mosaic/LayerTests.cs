@@ -64,6 +64,30 @@ namespace Mitatix.Tests.Mosaic
             Assert.Equal(new[] { "1", "9", "8" }, store.State.OverlayState.VisibleLayers.Select(x => x.Product.ProductId));
         }
 
+        /// <summary>
+        /// A layer hidden because the borehole lacks it when its details arrive also comes back on
+        /// a borehole that has it.
+        /// </summary>
+        [Fact]
+        public void AnOverlayMissingWhenDetailsArriveReturnsLater()
+        {
+            var state = With(Cored("b2", Product("9", sectionName: "Min")),
+                Cored("b3", Product("9", sectionName: "Min"), Product("8", sectionName: "Min"))).Navigated("b2");
+            state.OverlayState.VisibleLayers = new List<ConfiguredLayer>
+            {
+                new ConfiguredLayer(Product("1"), 1, 0),
+                new ConfiguredLayer(Product("9", sectionName: "Min"), 0.5, 1),
+                new ConfiguredLayer(Product("8", sectionName: "Min"), 0.5, 2),
+            };
+            var store = new MosaicStore(state, new LayerConfigurationMiddleware());
+
+            store.Dispatch(new FetchBoreholeDetailsSuccess(ProjectId, "b2", null, System.DateTime.Now));
+            Assert.Equal(new[] { "1", "9" }, store.State.OverlayState.VisibleLayers.Select(x => x.Product.ProductId));
+
+            store.Dispatch(new SelectBoreholeMessage(ProjectId, "b3"));
+            Assert.Equal(new[] { "1", "9", "8" }, store.State.OverlayState.VisibleLayers.Select(x => x.Product.ProductId));
+        }
+
         [Fact]
         public void ABoreholeWithoutBackgroundHasNoLayers()
         {
@@ -113,6 +137,25 @@ namespace Mitatix.Tests.Mosaic
             var second = store.State.OverlayState.VisibleLayers.Single(x => x.Product.ProductId == "2");
             store.Dispatch(new ReorderLayerMessage(second, third));
             Assert.True(Group("2") == Group("3") + 1, "the dragged layer goes right after its target");
+        }
+
+        /// <summary>
+        /// A layer shown ahead of every other workspace layer takes the first group, and the
+        /// later layers each move up one.
+        /// </summary>
+        [Fact]
+        public void ALayerShownFirstInTheWorkspaceTakesTheFirstGroup()
+        {
+            var state = With(Cored(BoreholeId)).Navigated();
+            var second = new ConfiguredLayer(Product("2"), 1, 0, new WorkspaceLayer { ProductId = "2", Order = 2 }) { DisplayGroup = 0 };
+            var third = new ConfiguredLayer(Product("3"), 1, 1, new WorkspaceLayer { ProductId = "3", Order = 3 }) { DisplayGroup = 1 };
+            state.OverlayState.VisibleLayers = new List<ConfiguredLayer> { second, third };
+            var store = new MosaicStore(state);
+            int Group(string productId) => store.State.OverlayState.VisibleLayers.Single(x => x.Product.ProductId == productId).DisplayGroup;
+
+            store.Dispatch(new ShowLayerMessage(ProjectId, BoreholeId, Product("1"), new WorkspaceLayer { ProductId = "1", Order = 1 }));
+
+            Assert.Equal(new[] { 0, 1, 2 }, new[] { Group("1"), Group("2"), Group("3") });
         }
 
         [Theory]
