@@ -61,6 +61,7 @@ namespace Mitatix.Tests.Mosaic
         [InlineData(0, 1, 0.5, 1.5, false, true)]
         [InlineData(1, 0, 0.5, 1.5, false, true)]
         [InlineData(0, 1, 0.5, 1.5, true, false)]
+        [InlineData(0, 1, 0, 1, false, true)]
         public void DepthsOverlapStrictly(double start, double end, double otherStart, double otherEnd, bool otherExcluded, bool overlap)
         {
             var store = Loaded(Seg("s1", "x1", start, end), Seg("s2", "x2", otherStart, otherEnd, otherExcluded));
