@@ -4,6 +4,7 @@ using IXTADOR.Shared.Services.MetaData.DataTransferObject;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Redux.Middleware;
 using Xunit;
@@ -67,6 +68,21 @@ namespace Mitatix.Tests.Mosaic
             var store = Loaded(Seg("s1", "x1", start, end), Seg("s2", "x2", otherStart, otherEnd, otherExcluded));
 
             Assert.Equal(overlap, Editable(store, "s1").Errors.ContainsKey(SegmentError.DepthOverlap));
+        }
+
+        /// <summary>
+        /// Editing starts on a borehole none of whose boxes has segments or dimensions yet: there
+        /// is no size to average, so the boxes' average size is 0.
+        /// </summary>
+        [Fact]
+        public void EditingStartsOnABoreholeWithoutSegments()
+        {
+            var store = Loaded();
+
+            store.Dispatch(new SelectSegmentDepthEditing(ProjectId, BoreholeId));
+
+            var borehole = store.State.SegmentDepthEditingState.BoreholeSegmentState[BoreholeId];
+            Assert.Equal((0.0, 0.0), (borehole.AverageBoxHeight, borehole.AverageBoxWidth));
         }
 
         /// <summary>A segment drawn wholly inside another is an error only within one box.</summary>
