@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -15,6 +16,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Actions;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Dialogs;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
 using Mitatix.App.Common.Redux;
@@ -141,6 +143,32 @@ namespace Mitatix.Tests.Mosaic
                 Assert.Equal(new[] { "DH-001" }, dialog.BoreholesProductGeneratedStarted);
                 dialog.CloseGenerateProductsStartedPopupCommand.Execute(null);
                 Assert.Equal("0", ProductDialog(panel, presenter).Boreholes.Single(b => b.Name == "DH-001").Products.Single());
+            });
+        }
+
+        /// <summary>
+        /// Completed, locked and generated from the QA/QC panel while a class move is unsaved: the
+        /// panel first asks to save or discard it; saved, nothing is left unsaved and the product
+        /// dialog opens with the project's boreholes.
+        /// </summary>
+        [Fact]
+        public void LockingWithProductGenerationAsksToSaveTheUnsavedMappingsFirst()
+        {
+            MovingAClass("650000000000000000000301", 2, "White Mica", (panel, presenter) =>
+            {
+                var shown = presenter.Hints.Count;
+                Func<IEnumerable<object>> dialogs = () => presenter.Hints.Skip(shown).OfType<MvxDialogHint>().Select(h => h.ViewModelToPresent);
+
+                panel.Qaqc.CompleteAndLockBoreholeWithProductGenerationCommand.Execute(null);
+                StartTests.Pump(() => dialogs().Any());
+                var ask = Assert.IsType<ClassificationSaveOrDiscardDialogViewModel>(dialogs().First());
+                ask.SaveCommand.Execute(null);
+
+                ClassificationProductGenerationDialogViewModel dialog = null;
+                StartTests.Pump(() => !panel.Qaqc.UnsavedMineralClassMappings.Any() &&
+                    (dialog = dialogs().OfType<ClassificationProductGenerationDialogViewModel>().LastOrDefault())?.Boreholes.Any() == true && !dialog.IsLoading);
+                Assert.Empty(panel.Qaqc.UnsavedMineralClassMappings);
+                Assert.Contains(dialog.Boreholes, b => b.Name == "DH-001");
             });
         }
 
