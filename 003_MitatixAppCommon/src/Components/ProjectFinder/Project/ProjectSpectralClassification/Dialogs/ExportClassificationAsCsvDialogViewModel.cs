@@ -103,7 +103,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         protected override void Update(AppState appState)
         {
             ProjectState project = AppStateSelectors.GetProject(appState, _projectId);
-            // Assumes the project exists; a missing project throws here.
+            // The project may be missing from the store; nothing is updated until it is present.
+            if (project == null)
+            {
+                return;
+            }
             var spectralClassificationState = project.SpectralClassification;
 
             UpdateObject<string> state = spectralClassificationState.ExportClassification;
