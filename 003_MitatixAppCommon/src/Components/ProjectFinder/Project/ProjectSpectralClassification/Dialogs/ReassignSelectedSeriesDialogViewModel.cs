@@ -167,7 +167,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 
         protected override void Update(AppState appState)
         {
-            ProjectSpectralClassificationState projectState = appState.GetProject(_projectId).SpectralClassification;
+            ProjectSpectralClassificationState projectState = appState.GetProject(_projectId)?.SpectralClassification;
+            if (projectState == null) return;
             // Rebuild only when the used mineral groups' timestamp moves, not on every state
             // change.
             if (DidChange(projectState.EditableUsedMineralGroups.LastUpdated, "projectState.UsedMineralGroups.LastUpdated"))
