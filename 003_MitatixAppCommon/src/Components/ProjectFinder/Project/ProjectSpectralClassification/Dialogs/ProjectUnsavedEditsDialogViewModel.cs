@@ -91,8 +91,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
         private void Initialize(AppState appState)
         {
             if (_init) return;
-            // Assumes the project exists in the state; a missing project throws here, unlike the
-            // editing-rights dialog, which returns early.
+            // Update calls this only once the project is in the state.
             var state = AppStateSelectors.GetProject(appState, _projectId).SpectralClassification;
             dialogOption = state.Dialog.Object;
             _init = true;
@@ -100,6 +99,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 
         protected override void Update(AppState appState)
         {
+            // The project may be missing from the store; nothing is updated until it is present.
+            if (AppStateSelectors.GetProject(appState, _projectId) == null)
+                return;
             Initialize(appState);
             var state = AppStateSelectors.GetProject(appState, _projectId).SpectralClassification;
             // Once the pending edits are all gone, for example after a save, the dialog closes and
