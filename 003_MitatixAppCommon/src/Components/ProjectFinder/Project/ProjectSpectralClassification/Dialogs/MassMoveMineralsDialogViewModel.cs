@@ -158,7 +158,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 
         protected override void Update(AppState appState)
         {
-            var state = appState.GetProject(_projectId).SpectralClassification;
+            var state = appState.GetProject(_projectId)?.SpectralClassification;
+            if (state == null)
+                return;
 
             // With no minerals left to move there is nothing for the dialog to do, so it asks to
             // be closed on every state update while the list is empty or unset.
