@@ -83,6 +83,19 @@ namespace Mitatix.Tests.ProjectFinder
             Assert.Equal(new[] { "Illite", "Illite-Kaolinite", "Kaolinite" }, store.State.GetProject("P1").SpectralClassification.PendingEdits.Object.EditedMinerals.Select(g => g.Title).OrderBy(t => t));
         }
 
+        [Fact]
+        public void AutoAssigningWithEveryGroupLockedKeepsTheirColours()
+        {
+            var store = Loaded(Group("Quartz", 10, 20, 30, locked: true), Group("Kaolinite", 0, 200, 0, locked: true));
+
+            store.Dispatch(ActionCreator.AutoAssignColours("P1"));
+
+            store.WaitFor(s => store.SeenOf<AutoAssignColoursSuccess>().Any(), "the colours");
+            var editable = store.State.GetProject("P1").SpectralClassification.EditableUsedMineralGroups;
+            Assert.False(editable.IsBusy);
+            Assert.Equal(new[] { (10, 20, 30), (0, 200, 0) }, editable.Object.Select(g => (g.Colour.R, g.Colour.G, g.Colour.B)));
+        }
+
         /// <summary>
         /// From the start: a class of DH-002 moved, then discarded in the QA/QC panel; the project
         /// spectral classification page opened next has no unsaved edits.
