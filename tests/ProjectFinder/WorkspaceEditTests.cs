@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using IXTADOR.Shared.Services.Workspace;
+using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.ProjectFinder.Workspace;
 using MvvmCross.Platform;
@@ -69,6 +71,32 @@ namespace Mitatix.Tests.ProjectFinder
 
                 Assert.Equal(error, dialog.Error);
                 Assert.DoesNotContain(service.Paths, p => p.StartsWith("POST"));
+            }
+        }
+
+        [Fact]
+        public void ANewWorkspaceKeepsNoSeriesOfASourcePickedAndThenDropped()
+        {
+            using (var service = new Loopback().Register())
+            {
+                service.Route("POST /clientresources/v1/project/P1/workspace", Saved);
+                var navigation = Navigation.Register();
+                var source = Workspace("W2", "Source", Layer("a", 1));
+                source.Series = new Dictionary<string, WorkspaceSeriesContainer> { ["copper grade"] = new WorkspaceSeriesContainer { Title = "Copper grade" } };
+                var store = Selected(source);
+                var dialog = new CreateWorkspaceViewModel(store.Store);
+                dialog.OnResume();
+
+                dialog.SelectedOption = CreateWorkspaceOptions.Copy;
+                dialog.SelectedWorkspace = dialog.Workspaces.Single(w => w._id == "W2");
+                dialog.SelectedOption = CreateWorkspaceOptions.New;
+                dialog.Title = "Mine";
+                dialog.CreateWorkspaceCommand.Execute(null);
+
+                store.WaitFor(s => navigation.Closed.Contains(dialog), "the dialog to close");
+                var posted = service.Requests.Single(r => r.Item1.StartsWith("POST")).Item3;
+                Assert.Contains("\"productId\":\"b\"", posted);
+                Assert.DoesNotContain("copper grade", posted);
             }
         }
 
