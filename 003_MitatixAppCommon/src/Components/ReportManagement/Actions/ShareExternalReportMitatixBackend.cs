@@ -53,9 +53,11 @@ namespace Mitatix.App.Common.Components.ReportManagement.Actions
 
         if (string.IsNullOrWhiteSpace(externalReportCollectionReturned.FileTypeId))
         {
-          // The action ends here: no Completed message is dispatched and the callback is not
-          // invoked.
-          dispatch(new ShareExternalReportCollectionFailed(ExternalReportCollection, new Exception("Reports cannot be uploaded because we could not allocate a fileTypeId.")));
+          // The action ends here: no Completed message is dispatched and the callback gets the
+          // failure.
+          var exception = new Exception("Reports cannot be uploaded because we could not allocate a fileTypeId.");
+          dispatch(new ShareExternalReportCollectionFailed(ExternalReportCollection, exception));
+          _callback?.Invoke(exception);
           return;
         }
 
