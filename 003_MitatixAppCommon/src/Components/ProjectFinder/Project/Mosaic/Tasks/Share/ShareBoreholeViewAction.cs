@@ -139,7 +139,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Tasks.Share
                     {
                         // The product dictionary name wins; the borehole report is tried only when
                         // it leaves the title null.
-                        if ( projectState.ProjectReportStatus.ProductDictionary.ContainsKey(graph.FileTypeId) )
+                        if ( projectState.ProjectReportStatus.ProductDictionary?.ContainsKey(graph.FileTypeId) == true )
                             graph.Title = projectState.ProjectReportStatus.ProductDictionary[graph.FileTypeId].Name;
                         
                         if( graph.Title == null )
