@@ -804,7 +804,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Lithology
         /// </summary>
         public async Task UpdateAsync(AppState state)
         {
-            _projectId = state.NavigationState.ProjectId ?? _projectId;
+            _projectId = Model?.ProjectId ?? ImportedReport?.ProjectId ?? state.NavigationState.ProjectId ?? _projectId;
 
             var workspace = state.GetProject(_projectId)?.SelectedWorkspace;
             IsBackground = ProductId != null && workspace?.CrossReport?.ProviderId == ProductId;
