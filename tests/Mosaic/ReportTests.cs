@@ -207,6 +207,27 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
+        /// The project export's boundary export writes the boundaries of its project's boreholes
+        /// while a borehole of another project is open.
+        /// </summary>
+        [Fact]
+        public async Task AProjectsBoundaryReportIsExportedWhileAnotherProjectIsOpen()
+        {
+            var store = WithBoundaryReport(out var config);
+            store.State.Projects.ProjectsById[ProjectId].Name = "Site A";
+            store.State.Projects.ProjectsById[ProjectId].Boreholes[BoreholeId].Name = "BH1";
+            store.State.NavigationState = new NavigationState(null, "p2", "b2");
+            var exports = Path.Combine(Path.GetTempPath(), "mitatix-exports-" + Guid.NewGuid().ToString("N"));
+            var exporter = new ReportExporter(Mvx.Resolve<ICsvReportRetriever>(), Mvx.Resolve<IMvxFileStore>(),
+                new Common.Shell.TestEnvironment(exports), null, store.Store);
+
+            await exporter.Export(ProjectId, new[] { BoreholeId }, config);
+
+            var file = Assert.Single(Directory.GetFiles(Path.Combine(exports, "Site A", "Weathering")));
+            Assert.Contains("BH1,0,1.5,Oxide", System.IO.File.ReadAllText(file));
+        }
+
+        /// <summary>
         /// A boundary report copied into a new log category (its editable copy) saves a boundary
         /// report group with a definition per zone title, in the zone's colour, and the zones.
         /// </summary>
