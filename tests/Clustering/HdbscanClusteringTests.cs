@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mitatix.App.Common.General.SpatialDataAnalysis;
+using Mitatix.App.Common.General.SpatialDataAnalysis.Normalization;
 using Mitatix.App.Common.Services.SpatialDataAnalysis;
 using Mitatix.App.Common.ViewModels;
 using MvvmCross.Platform;
@@ -35,6 +36,24 @@ namespace Mitatix.Tests.Clustering
             var blobLabels = Enumerable.Range(0, 3).Select(b => labels.Skip(20 * b).Take(20).Distinct().Single()).ToArray();
             Assert.Equal(new[] { 1, 2, 3 }, blobLabels.OrderBy(l => l));
             Assert.Equal(new[] { 0, 0 }, labels.Skip(60));
+        }
+
+        /// <summary>
+        /// Rescaled first, as the cluster report's settings do, a feature that is the same in every
+        /// row leaves the other features to tell two blobs apart.
+        /// </summary>
+        [Fact]
+        public void AFeatureTheSameInEveryRowLeavesTheOthersToDecideOnceRescaled()
+        {
+            var data = new[] { 0.0, 10.0 }.SelectMany(c => Enumerable.Range(0, 20).Select(i => new[]
+            {
+                c + 0.1 * (i % 5), c + 0.1 * (i / 5), 3.0
+            })).ToArray();
+
+            var labels = new HdbscanClustering().Cluster(new MinMaxNormalization().Normalize(data), 2).Clustering;
+
+            var blobLabels = new[] { labels.Take(20).Distinct().Single(), labels.Skip(20).Distinct().Single() };
+            Assert.Equal(new[] { 1, 2 }, blobLabels.OrderBy(l => l));
         }
 
         /// <summary>
