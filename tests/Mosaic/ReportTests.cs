@@ -124,6 +124,30 @@ namespace Mitatix.Tests.Mosaic
             Assert.Equal((0.5, 1d, false), (report.VisibleStartDepth, report.VisibleEndDepth, report.IsLoading));
         }
 
+        /// <summary>
+        /// A chip report whose rows are not in depth order shows each row's value over that row's
+        /// own interval.
+        /// </summary>
+        [Fact]
+        public void AChipReportsValuesStayOnTheirOwnRowsIntervals()
+        {
+            var jobs = new RecordingJobManager();
+            var state = With(Borehole()).Navigated();
+            state.Projects.ProjectsById[ProjectId].SelectedWorkspace = WorkspaceDTO.EmptyWorkspace;
+            var store = new MosaicStore(state, new JobSchedulingMiddleware(jobs));
+            var panel = ReportPanel(store, new ReportFiles("FromDepth,ToDepth,Kaolin\n1,2,10\n0,1,30\n"));
+            panel.OnResume();
+            var report = (BaseReportViewModel)Open(Report(ReportType.MultiSeriesSelection));
+
+            panel.AddItem(report);
+            store.Scheduler.Run();
+            ((Job)Assert.Single(jobs.Jobs)).RunActivity(CancellationToken.None).Wait();
+            store.PumpUntil(() => report.DataLoaded);
+
+            var chips = Assert.Single(report.DepthReport.Series).ChipReportItems;
+            Assert.Equal(new[] { "0-1 30", "1-2 10" }, chips.OrderBy(x => x.FromDepth).Select(x => $"{x.FromDepth}-{x.ToDepth} {x.Value}"));
+        }
+
         /// <summary>A report's settings command opens the settings panel on that report.</summary>
         [Fact]
         public void AReportsSettingsOpenOnIt()
@@ -180,6 +204,27 @@ namespace Mitatix.Tests.Mosaic
 
             Assert.True(main.Join(TimeSpan.FromSeconds(10)), "the refresh returns");
             Assert.Equal(new[] { "Oxide 0-1.5", "Fresh 1.5-3" }, provider.Boundaries.Select(x => $"{x.Title} {x.From}-{x.To}"));
+        }
+
+        /// <summary>
+        /// The project export's boundary export writes the boundaries of its project's boreholes
+        /// while a borehole of another project is open.
+        /// </summary>
+        [Fact]
+        public async Task AProjectsBoundaryReportIsExportedWhileAnotherProjectIsOpen()
+        {
+            var store = WithBoundaryReport(out var config);
+            store.State.Projects.ProjectsById[ProjectId].Name = "Site A";
+            store.State.Projects.ProjectsById[ProjectId].Boreholes[BoreholeId].Name = "BH1";
+            store.State.NavigationState = new NavigationState(null, "p2", "b2");
+            var exports = Path.Combine(Path.GetTempPath(), "mitatix-exports-" + Guid.NewGuid().ToString("N"));
+            var exporter = new ReportExporter(Mvx.Resolve<ICsvReportRetriever>(), Mvx.Resolve<IMvxFileStore>(),
+                new Common.Shell.TestEnvironment(exports), null, store.Store);
+
+            await exporter.Export(ProjectId, new[] { BoreholeId }, config);
+
+            var file = Assert.Single(Directory.GetFiles(Path.Combine(exports, "Site A", "Weathering")));
+            Assert.Contains("BH1,0,1.5,Oxide", System.IO.File.ReadAllText(file));
         }
 
         /// <summary>
