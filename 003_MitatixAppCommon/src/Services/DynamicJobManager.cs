@@ -97,11 +97,7 @@ namespace Mitatix.App.Common.Services
                     _messenger.Publish(new UploadProgress(this, _completedUploadJobs / _uploadJobCount * 100));
                     return;
                 }
-                _uploadJobCount = 0;
-                _completedUploadJobs = 0;
-                _failedUploadJobs = 0;
-                _failedUploadJobsList.Clear();
-                _messenger.Publish(new UploadProgress(this, 100));
+                CompleteUploads();
                 return;
             }
             completedJobs++;
@@ -117,6 +113,22 @@ namespace Mitatix.App.Common.Services
                 _messenger.Publish(new DownloadProgress(this, completedJobs / jobCount * 100));
                 return;
             }
+            CompleteDownloads();
+        }
+
+        /// <summary>Publishes 100 and resets the upload counters so the next batch starts from zero.</summary>
+        private void CompleteUploads()
+        {
+            _uploadJobCount = 0;
+            _completedUploadJobs = 0;
+            _failedUploadJobs = 0;
+            _failedUploadJobsList.Clear();
+            _messenger.Publish(new UploadProgress(this, 100));
+        }
+
+        /// <summary>Publishes 100 and resets the download counters so the next batch starts from zero.</summary>
+        private void CompleteDownloads()
+        {
             jobCount = 0;
             completedJobs = 0;
             failedJobs = 0;
@@ -144,19 +156,11 @@ namespace Mitatix.App.Common.Services
             }
             if (_completedUploadJobs > 0 && _completedUploadJobs >= _uploadJobCount)
             {
-                _uploadJobCount = 0;
-                _completedUploadJobs = 0;
-                _failedUploadJobs = 0;
-                _failedUploadJobsList.Clear();
-                _messenger.Publish(new UploadProgress(this, 100));
+                CompleteUploads();
             }
             if (completedJobs > 0 && completedJobs >= jobCount)
             {
-                jobCount = 0;
-                completedJobs = 0;
-                failedJobs = 0;
-                _failedJobs.Clear();
-                _messenger.Publish(new DownloadProgress(this, 100));
+                CompleteDownloads();
             }
             base.CancelJobsById(ids);
         }
