@@ -23,25 +23,11 @@ namespace Mitatix.Tests.Common
         [Fact]
         public void A_dropped_photo_is_parsed_by_its_file_name_without_its_folder()
         {
-            using (var shell = new Shell())
+            OnBoreholeStep("1_0_1.5.jpg", wizard =>
             {
-                Shell.Register<IImageFileHandler>(new ImageFileHandler());
-                shell.AddBorehole("Site A", "BH1");
-                shell.Store.State.NavigationState = new NavigationState("c1", "p1");
-                var photo = Path.Combine(shell.Root, "photos", "1_0_1.5.jpg");
-                Directory.CreateDirectory(Path.GetDirectoryName(photo));
-                using (var image = new Bitmap(40, 20)) image.Save(photo, ImageFormat.Jpeg);
-                var wizard = (PhotoUploadsWizardViewModel)Mvx.Resolve<IMvxViewModelLoader>().LoadViewModel(new MvxViewModelRequest<PhotoUploadsWizardViewModel>(
-                    new MvxBundle(new Dictionary<string, string> { { "files", PhotoUploadsWizardViewModel.ConvertToFilesString(new[] { photo }) } })), null);
-
-                var landing = (LandingPage_PhotoUploadsWizardViewModel)wizard.StepsSource[0];
-                landing.SelectedCropType = landing.AvailableCropTypes[0];
-                landing.SelectedCaptureMode = landing.AvailableCaptureModes[0];
-                landing.HandleNext(() => { });
-
                 var preview = ((BoreholeSelection_PhotoUploadsWizardViewModel)wizard.StepsSource[1]).PreviewFile;
                 Assert.Equal(("1", 0.0, 1.5), (preview.BoxName, preview.StartDepth, preview.EndDepth));
-            }
+            });
         }
 
         /// <summary>
