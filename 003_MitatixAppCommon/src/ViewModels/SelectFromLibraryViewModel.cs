@@ -209,6 +209,7 @@ namespace Mitatix.App.Common.ViewModels
 				{
 					hyperspectralSeries.CanRemove = hyperspectralSeries.RemoveCommand != null;
 				}
+				RemoveLibrary();
 			}
 			Close(this);
 		}
@@ -246,7 +247,7 @@ namespace Mitatix.App.Common.ViewModels
             // Pads the range by 5% on each side; for example, with min 0.2 and max 0.6 the axis
             // runs from 0.18 to 0.62. If every series was skipped, the bounds stay at the double
             // extremes.
-            var yRange = ((maxY - minY) * 0.05);
+            var yRange = maxY >= minY ? ((maxY - minY) * 0.05) : 0;
             _forSpectralGraph.MinValue = minY - yRange;
             _forSpectralGraph.MaxValue = maxY + yRange;
 		}
