@@ -1,10 +1,11 @@
-// Stand-in for Nancy's Request, written from its callers in Mitatix.App.SPA.Host: the form fields
-// (dynamic, by name) and the files of the body. A urlencoded body gives fields; a multipart body gives
+// Stand-in for Nancy's Request, written from its callers in Mitatix.App.SPA.Host: the address and
+// headers it came with, the form fields (dynamic, by name) and the files of the body. A urlencoded body gives fields; a multipart body gives
 // a file for each part that names a filename and a field for each other part. Repeated fields join
 // with commas.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Nancy
@@ -14,10 +15,12 @@ namespace Nancy
         private readonly DynamicDictionary _form = new DynamicDictionary();
         private readonly List<HttpFile> _files = new List<HttpFile>();
 
-        internal Request(string method, string path, string contentType, byte[] body)
+        internal Request(string method, string path, string contentType, byte[] body, Url url, ILookup<string, string> headers)
         {
             Method = method.ToUpperInvariant();
             Path = path;
+            Url = url;
+            Headers = headers;
             ContentType = contentType ?? string.Empty;
             Body = body;
 
@@ -39,6 +42,11 @@ namespace Nancy
         internal string ContentType { get; }
 
         internal byte[] Body { get; }
+
+        public Url Url { get; }
+
+        /// <summary>Each header's values by its name, in any case; a header not sent has none.</summary>
+        public ILookup<string, string> Headers { get; }
 
         public dynamic Form => _form;
 

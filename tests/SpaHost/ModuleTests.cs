@@ -120,7 +120,7 @@ namespace Mitatix.Tests.SpaHost
             }
         }
 
-        /// <summary>The site root and its file are the single-page app's index.html from wwwroot, open to any origin.</summary>
+        /// <summary>The site root and its file are the single-page app's index.html from wwwroot, open to the site's own origin only.</summary>
         [Theory]
         [InlineData("")]
         [InlineData("index.html")]
@@ -128,12 +128,16 @@ namespace Mitatix.Tests.SpaHost
         {
             using (var site = new SpaHostSite())
             {
-                var response = await site.Client.GetAsync(site.Url(path));
+                var ownOrigin = site.Host.GetLeftPart(UriPartial.Authority);
+                var response = await site.Client.SendAsync(new HttpRequestMessage(HttpMethod.Get, site.Url(path)) { Headers = { { "Origin", ownOrigin } } });
+                var fromElsewhere = await site.Client.SendAsync(new HttpRequestMessage(HttpMethod.Get, site.Url(path)) { Headers = { { "Origin", "http://elsewhere.example" } } });
 
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Equal("text/html", response.Content.Headers.ContentType.MediaType);
                 Assert.Contains("<title>SPA host</title>", await response.Content.ReadAsStringAsync());
-                Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+                Assert.Equal(ownOrigin, response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+                Assert.Equal(HttpStatusCode.OK, fromElsewhere.StatusCode);
+                Assert.False(fromElsewhere.Headers.Contains("Access-Control-Allow-Origin"));
             }
         }
     }

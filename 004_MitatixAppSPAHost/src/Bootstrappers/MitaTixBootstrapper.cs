@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using GraphQL;
@@ -29,7 +31,7 @@ namespace Mitatix.App.SPA.Host.Bootstrappers
 {
     /// <summary>
     /// Nancy bootstrapper that serves the single-page app from wwwroot, registers the host-supplied
-    /// services and GraphQL resolvers, and adds cross-origin headers to every response.
+    /// services and GraphQL resolvers, and adds cross-origin headers to responses for its own origin.
     /// </summary>
     public class MitaTixBootstrapper : DefaultNancyBootstrapper
     {
@@ -111,11 +113,15 @@ namespace Mitatix.App.SPA.Host.Bootstrappers
             // route has produced its response.
             pipelines.AfterRequest.AddItemToEndOfPipeline((ctx) =>
             {
-                // Allows calls from any origin with POST, GET and PUT; other methods are not
-                // listed in the allowed set.
-                ctx.Response.WithHeader("Access-Control-Allow-Origin", "*")
-                    .WithHeader("Access-Control-Allow-Methods", "POST,GET,PUT")
-                    .WithHeader("Access-Control-Allow-Headers", "Accept, Origin, Content-type");
+                // Allows calls from the server's own origin with POST, GET and PUT; other methods
+                // are not listed in the allowed set.
+                var origin = ctx.Request.Headers["Origin"].FirstOrDefault();
+                if (origin != null && string.Equals(origin.TrimEnd('/'), ctx.Request.Url.SiteBase.TrimEnd('/'), StringComparison.OrdinalIgnoreCase))
+                {
+                    ctx.Response.WithHeader("Access-Control-Allow-Origin", origin)
+                        .WithHeader("Access-Control-Allow-Methods", "POST,GET,PUT")
+                        .WithHeader("Access-Control-Allow-Headers", "Accept, Origin, Content-type");
+                }
             });
         }
     }

@@ -81,7 +81,11 @@ namespace Nancy.Hosting.Self
                     await listenerRequest.InputStream.CopyToAsync(body).ConfigureAwait(false);
                 }
 
-                var request = new Request(listenerRequest.HttpMethod, RelativePath(listenerRequest.Url), listenerRequest.ContentType, body.ToArray());
+                var headers = listenerRequest.Headers.AllKeys
+                    .SelectMany(name => listenerRequest.Headers.GetValues(name).Select(value => (Name: name, Value: value)))
+                    .ToLookup(header => header.Name, header => header.Value, StringComparer.OrdinalIgnoreCase);
+                var request = new Request(listenerRequest.HttpMethod, RelativePath(listenerRequest.Url), listenerRequest.ContentType, body.ToArray(),
+                    new Url(listenerRequest.Url), headers);
                 var response = await _engine.HandleAsync(request, _stopping.Token).ConfigureAwait(false);
                 Write(response, request.Method == "HEAD", output);
             }
