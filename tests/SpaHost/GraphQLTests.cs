@@ -143,6 +143,26 @@ namespace Mitatix.Tests.SpaHost
             }
         }
 
+        /// <summary>A mask without its quality assurance, or a template without its origin, is refused before it reaches a resolver.</summary>
+        [Theory]
+        [InlineData("overrideBox(override: { coreMask: { } }, boxId: \"SpaBox1\", sensorId: 2, productId: 4)", "qualityAssurance")]
+        [InlineData("saveTemplate(boxMask: { width: 30, height: 40 }, sensorId: 2, boxId: \"SpaBox1\", boreholeId: \"SpaHole1\", projectId: \"SpaProject1\")", "origin")]
+        public async Task Mutation_WithoutARequiredInputPart_GivesTheErrorAnswerWith400(string mutation, string missing)
+        {
+            using (var site = new SpaHostSite())
+            {
+                AddSwirProducts(site);
+
+                var answer = await site.GraphQL("mutation { " + mutation + " { success } }");
+                var box = await site.GraphQL(BoxQuery, new { id = SpaHostSite.BoxId });
+
+                Assert.Equal(HttpStatusCode.BadRequest, answer.Item1);
+                Assert.Contains(missing, (string)answer.Item2["errors"][0]["message"]);
+                Assert.Empty(site.Overrides.Overrides);
+                Assert.Equal(JTokenType.Null, box.Item2["data"]["box"]["sensors"][1]["boxMaskTemplate"].Type);
+            }
+        }
+
         [Fact]
         public async Task LogEventMutation_LogsTheEventWithTheBoxItsBoreholeAndProject()
         {

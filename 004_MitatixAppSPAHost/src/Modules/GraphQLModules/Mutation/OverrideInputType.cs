@@ -33,7 +33,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Mutation
             Description = "The mutator type of the mask.";
 
             // Add quality assurance
-            Field<QualityAssuranceInput>(x => x.QualityAssurance, nullable: false, type: typeof(QualityAssuranceInputType))
+            Field<QualityAssuranceInput>(x => x.QualityAssurance, nullable: false, type: typeof(NonNullGraphType<QualityAssuranceInputType>))
                 .Name("qualityAssurance")
                 .Description("The quality assurance of the mask.");
         }
