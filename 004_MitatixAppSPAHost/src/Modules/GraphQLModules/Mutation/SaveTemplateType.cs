@@ -16,7 +16,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Mutation
             Name = "saveTemplate";  Description = "Saves a template of the box to be used in other boxes of the project.";
 
             // add in origin
-            Field<Common.Point>(x => x.Origin, nullable: false, type: typeof(PointInputType))
+            Field<Common.Point>(x => x.Origin, nullable: false, type: typeof(NonNullGraphType<PointInputType>))
                 .Name("origin")
                 .Description("The box's origin point, i.e. top left corner");
 
