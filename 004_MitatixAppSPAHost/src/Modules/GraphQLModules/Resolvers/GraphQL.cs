@@ -203,7 +203,7 @@ namespace Mitatix.App.SPA.Host.Modules.GraphQLModules.Resolvers
                         }
                         else
                         {
-                            properties.Add(property.Key, (double) property.Value);
+                            properties.Add(property.Key, Convert.ToDouble(property.Value));
                         }
                     }
                 }
