@@ -12,10 +12,14 @@ namespace Mitatix.App.SPA.Host.Pages
         public static string BadRequestError(Exception ex) => "<h1>400 Bad Request</h1>" + Environment.NewLine + Body(ex);
 
         /// <summary>
-        /// Message and stack trace are HTML-encoded before the line breaks become &lt;br&gt; tags,
-        /// so the added tags are not escaped.
+        /// In debug builds, message and stack trace are HTML-encoded before the line breaks become &lt;br&gt; tags,
+        /// so the added tags are not escaped. Other builds show a generic message only.
         /// </summary>
+#if DEBUG
         private static string Body(Exception ex) => "<p>" + WebUtility.HtmlEncode(ex.Message) + "</p><p>" + WebUtility.HtmlEncode(ex.StackTrace).Replace(Environment.NewLine, "<br>" + Environment.NewLine) + "</p>";
+#else
+        private static string Body(Exception ex) => "<p>The request could not be completed.</p>";
+#endif
 
     }
 }
