@@ -34,6 +34,11 @@ namespace Mitatix.App.Registration
             try
             {
                 var returnString = ProcecssInput(args);
+                Console.WriteLine(returnString);
+                if (returnString != "success")
+                {
+                    Environment.ExitCode = 1;
+                }
             }
             catch (Exception ex)
             {
@@ -43,6 +48,8 @@ namespace Mitatix.App.Registration
                 sb.AppendLine(ex.Message);
                 sb.AppendLine(ex.StackTrace);
                 var s2 = sb.ToString();
+                Console.Error.WriteLine(s2);
+                Environment.ExitCode = 1;
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Win32;
 using Mitatix.App.Registration;
 using Xunit;
@@ -8,11 +9,15 @@ namespace Mitatix.Tests.Registration
     {
         private const string Scheme = "com.ralletec.mitatix.tests";
 
-        private static void RunProgram(params string[] args)
+        /// <summary>Runs the program in this process; gives its exit code, and leaves the test host's own at 0.</summary>
+        private static int RunProgram(params string[] args)
         {
             // HKCU\SOFTWARE\Classes always exists on Windows; Mono's registry starts empty.
             Registry.CurrentUser.CreateSubKey("SOFTWARE\\Classes").Dispose();
             typeof(CustomScheme).Assembly.EntryPoint.Invoke(null, new object[] { args });
+            var exitCode = Environment.ExitCode;
+            Environment.ExitCode = 0;
+            return exitCode;
         }
 
         private static RegistryKey OpenScheme(string name) => Registry.CurrentUser.OpenSubKey("SOFTWARE\\Classes\\" + name);
@@ -42,7 +47,7 @@ namespace Mitatix.Tests.Registration
         [InlineData("--schemeName=" + Scheme + ".rejected", "--applicationLocation=C:\\Apps\\Other.exe")]
         public void RejectedSchemeOrLocationWritesNothing(string scheme, string location)
         {
-            RunProgram("--registration=register", scheme, location, "--appName=Mitatix");
+            Assert.Equal(1, RunProgram("--registration=register", scheme, location, "--appName=Mitatix"));
             Assert.Null(OpenScheme("com.other.app"));
             Assert.Null(OpenScheme(Scheme + ".rejected"));
         }
