@@ -1757,8 +1757,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                 }
 
                 // Adds 5% padding above and below the data. For a min of 10 and a max of 50, the
-                // range is 2, so the axis runs from 8 to 52.
-                var range = (max - min) * 0.05;
+                // range is 2, so the axis runs from 8 to 52. With no visible sample, the limits
+                // stay at the double extremes.
+                var range = max >= min ? (max - min) * 0.05 : 0;
                 MinValue = min - range;
                 MaxValue = max + range;
             }

@@ -1353,8 +1353,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                     }
                 }
                 // If no series had values in range, minY and maxY keep their start values and the
-                // limits become extreme numbers.
-                var extra = (maxY - minY) * 0.05;
+                // limits stay at those extreme numbers.
+                var extra = maxY >= minY ? (maxY - minY) * 0.05 : 0;
                 MinValue = minY - extra;
                 MaxValue = maxY + extra;
             }

@@ -1174,8 +1174,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
 
                 // Example: visible reflectances from 0.2 to 0.6 give a margin of 0.02, so the axis
                 // runs from 0.18 to 0.62. If no series had visible points, min and max are still
-                // at their sentinels and the result is not a usable range.
-                double margin = (maxValue - minValue) * 0.05;
+                // at their sentinels and the limits stay there.
+                double margin = maxValue >= minValue ? (maxValue - minValue) * 0.05 : 0;
                 MinValue = minValue - margin;
                 MaxValue = maxValue + margin;
             }
