@@ -5,6 +5,7 @@
 // container. For each request it makes a child container and fresh pipelines and calls RequestStartup.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Nancy.Bootstrapper;
@@ -16,8 +17,8 @@ namespace Nancy
 {
     public class DefaultNancyBootstrapper
     {
-        /// <summary>The application's root folder: views and static content are found below it.</summary>
-        internal static string RootPath => AppDomain.CurrentDomain.BaseDirectory;
+        /// <summary>The application's root folder (where the program's assemblies are): views and static content are found below it.</summary>
+        internal static string RootPath => Path.GetDirectoryName(typeof(DefaultNancyBootstrapper).Assembly.Location);
 
         protected virtual void ConfigureConventions(NancyConventions nancyConventions)
         {

@@ -27,7 +27,7 @@ namespace Mitatix.Tests.Start
 {
     public class StartTests
     {
-        internal static readonly string Data = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/MicroServices/data"));
+        internal static readonly string Data = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "../../../../stubs/MicroServices/data"));
 
         /// <summary>
         /// From the start over the micro-services stand-in and its data, driven as the views would:
