@@ -73,7 +73,9 @@ namespace Mitatix.Tests.ProjectFinder
 
             dialog.StartCommand.Execute(null);
 
-            store.WaitFor(s => store.SeenOf<AutoAssignColoursSuccess>().Any() && store.SeenOf<ApplyColourConflictsSuccess>().Count() == 2, "the new colours");
+            // The pending edits are fetched after the colours arrive, so they are waited for too.
+            store.WaitFor(s => store.SeenOf<AutoAssignColoursSuccess>().Any() && store.SeenOf<ApplyColourConflictsSuccess>().Count() == 2
+                && s.GetProject("P1").SpectralClassification.PendingEdits.Object?.EditedMinerals.Any() == true, "the new colours and their pending edits");
             Assert.Contains(dialog, navigation.Closed);
             var editable = store.State.GetProject("P1").SpectralClassification.EditableUsedMineralGroups.Object;
             Assert.Equal("Quartz", editable[0].Title);
