@@ -1,7 +1,7 @@
 // Stand-in for Nancy's Request, written from its callers in Mitatix.App.SPA.Host: the address and
-// headers it came with, the form fields (dynamic, by name) and the files of the body. A urlencoded body gives fields; a multipart body gives
-// a file for each part that names a filename and a field for each other part. Repeated fields join
-// with commas.
+// headers it came with, the form fields (dynamic, by name) and the files of the body. A urlencoded
+// body gives fields; a multipart body gives a file for each part that names a filename and a field
+// for each other part. Repeated fields join with commas.
 using System;
 using System.Collections.Generic;
 using System.IO;
