@@ -15,7 +15,7 @@ namespace Mitatix.Tests.SharedServices
 {
     public class JsonConverterTests
     {
-        /// <summary>The colour tags the program's own converter knows (it lives in part 003).</summary>
+        /// <summary>The colour tags the program's own converter knows (it lives in Mitatix.App.Common).</summary>
         private class ColourConverter : PolymorphicJsonObjectConverter<IPolymorphicColour>
         {
             protected override IPolymorphicColour Create(string objectType) =>

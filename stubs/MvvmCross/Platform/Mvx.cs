@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's static Mvx service locator (MvvmCross is not served by any registry
-// here): the IoC calls that 003 and the start make, over one process-wide container (see MvxIoCContainer for
+// here): the IoC calls that Mitatix.App.Common and the start make, over one process-wide container (see MvxIoCContainer for
 // its rules).
 using System;
 using MvvmCross.Platform.IoC;

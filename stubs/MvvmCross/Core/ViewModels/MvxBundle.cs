@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's MvxBundle (MvvmCross is not served by any registry here): the string
-// parameters that 003 builds (new MvxBundle(), new MvxBundle(dictionary), bundle.Data.Add(...)) and
+// parameters that Mitatix.App.Common builds (new MvxBundle(), new MvxBundle(dictionary), bundle.Data.Add(...)) and
 // hands to a view model's Init methods through a request. Keys are matched ignoring case.
 using System;
 using System.Collections.Generic;

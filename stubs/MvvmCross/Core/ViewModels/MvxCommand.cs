@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's commands (MvvmCross is not served by any registry here), written from
-// 003's calls: new MvxCommand(action), new MvxCommand<T>(action), new MvxAsyncCommand(func), used
+// Mitatix.App.Common's calls: new MvxCommand(action), new MvxCommand<T>(action), new MvxAsyncCommand(func), used
 // as ICommand / IMvxCommand and run through Execute(parameter). Every command can always execute.
 using System;
 using System.Threading.Tasks;

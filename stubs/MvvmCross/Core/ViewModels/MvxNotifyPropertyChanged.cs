@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's MvxNotifyPropertyChanged (MvvmCross is not served by any registry
-// here), written from 003's calls: RaisePropertyChanged by name, by the calling member's name and
+// here), written from Mitatix.App.Common's calls: RaisePropertyChanged by name, by the calling member's name and
 // by a property expression, RaiseAllPropertiesChanged, and the Dispatcher property.
 // PropertyChanged is raised at once on the calling thread (there are no views to marshal for).
 using System;

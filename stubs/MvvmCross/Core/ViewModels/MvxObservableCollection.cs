@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's MvxObservableCollection (MvvmCross is not served by any registry
-// here): 003 builds it empty or from a sequence and uses it as an ObservableCollection.
+// here): Mitatix.App.Common builds it empty or from a sequence and uses it as an ObservableCollection.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 

@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's view model base (MvvmCross is not served by any registry here), written
-// from 003's view models: the lifecycle methods they override (Start, Initialize, ViewDisappeared)
+// from Mitatix.App.Common's view models: the lifecycle methods they override (Start, Initialize, ViewDisappeared)
 // and the navigation calls they make (ShowViewModel, Close, ChangePresentation), which go to the
 // registered IMvxNavigationService.
 using System.Threading.Tasks;

@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's view model loader (MvvmCross is not served by any registry here),
-// written from 003's calls: loader.LoadViewModel(request, null). It constructs the requested type
+// written from Mitatix.App.Common's calls: loader.LoadViewModel(request, null). It constructs the requested type
 // through the IoC (constructor injection, registered or not), then runs its lifecycle: every
 // public method named Init, with its parameters filled from the request's parameters; then
 // Start(); then Initialize(), whose task it does not wait for.

@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's view model requests (MvvmCross is not served by any registry here),
-// written from 003's forms: new MvxViewModelRequest(type), (type, parameters, presentation) and
+// written from Mitatix.App.Common's forms: new MvxViewModelRequest(type), (type, parameters, presentation) and
 // new MvxViewModelRequest<T>(), (parameters) and (parameters, presentation), with bundles or null.
 // The parameters reach the view model's Init methods; presentation values are taken but, with no
 // views to present, nothing reads them.

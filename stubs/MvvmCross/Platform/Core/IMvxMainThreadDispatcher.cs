@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's main-thread dispatcher (MvvmCross is not served by any registry here),
-// written from 003's calls: RequestMainThreadAction(action) and RequestMainThreadAction(action, true).
+// written from Mitatix.App.Common's calls: RequestMainThreadAction(action) and RequestMainThreadAction(action, true).
 namespace MvvmCross.Platform.Core
 {
     public interface IMvxMainThreadDispatcher

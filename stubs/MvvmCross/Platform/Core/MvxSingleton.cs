@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's MvxSingleton (MvvmCross is not served by any registry here): the
-// static Instance that 003 reads as MvxSingleton<IMvxMainThreadDispatcher>.Instance. The most
+// static Instance that Mitatix.App.Common reads as MvxSingleton<IMvxMainThreadDispatcher>.Instance. The most
 // recently constructed instance of a subclass is the one it gives.
 namespace MvvmCross.Platform.Core
 {

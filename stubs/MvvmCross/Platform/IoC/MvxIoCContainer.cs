@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's IoC container (MvvmCross is not served by any registry here), written
-// from the calls that 003 makes through Mvx and the CreatableTypes() scans.
+// from the calls that Mitatix.App.Common makes through Mvx and the CreatableTypes() scans.
 // Rules: a registration for a type replaces any earlier one for that type; a lazy singleton is
 // built on its first resolve (a failed build is not kept, so a later resolve tries again);
 // constructing a class takes its public constructor with the most parameters that can all be

@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross's trace (MvvmCross is not served by any registry here), written from
-// 003's one call: Trace(MvxTraceLevel.Diagnostic, tag, message).
+// Mitatix.App.Common's one call: Trace(MvxTraceLevel.Diagnostic, tag, message).
 namespace MvvmCross.Platform.Platform
 {
     public enum MvxTraceLevel

@@ -1,5 +1,5 @@
 // Stand-in for the MvvmCross File plugin (MvvmCross is not served by any registry here), written
-// from 003's calls on IMvxFileStore.
+// from Mitatix.App.Common's calls on IMvxFileStore.
 using System.Collections.Generic;
 using System.IO;
 

@@ -1,5 +1,5 @@
 // Stand-in for the MvvmCross Messenger plugin (MvvmCross is not served by any registry here),
-// written from 003's calls: Subscribe<T>, SubscribeOnMainThread<T>, Unsubscribe<T>(token) and
+// written from Mitatix.App.Common's calls: Subscribe<T>, SubscribeOnMainThread<T>, Unsubscribe<T>(token) and
 // Publish. Publishing delivers, in subscription order, to every live subscription whose message
 // type the published message is (by its run-time type, so a message published as MvxMessage still
 // reaches the subscribers of its own class). Subscribe delivers on the publishing thread;

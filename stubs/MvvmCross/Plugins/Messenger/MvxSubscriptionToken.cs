@@ -1,7 +1,7 @@
 // Stand-in for the MvvmCross Messenger plugin's subscription token (MvvmCross is not served by any
 // registry here). The token is what keeps its subscription alive: the messenger holds tokens only
 // weakly, so a subscription ends when its token is disposed, unsubscribed, or no longer referenced
-// (once the garbage collector has taken it), as 003's view models expect when they drop tokens.
+// (once the garbage collector has taken it), as Mitatix.App.Common's view models expect when they drop tokens.
 using System;
 
 namespace MvvmCross.Plugins.Messenger
