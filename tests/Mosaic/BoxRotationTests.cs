@@ -54,7 +54,7 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
-        /// The dialog's first update comes before the rotation's start is reduced (issue 24, 8):
+        /// The dialog's first update comes before the rotation's start is reduced:
         /// it stays open and shows the rotation once the rotation is in state.
         /// </summary>
         [Fact]

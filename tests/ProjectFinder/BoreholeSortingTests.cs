@@ -32,7 +32,7 @@ namespace Mitatix.Tests.ProjectFinder
             }
         }
 
-        /// <summary>The finder's own borehole fetch landing after the statistics keeps each borehole's count (issue 24, 3).</summary>
+        /// <summary>The finder's own borehole fetch landing after the statistics keeps each borehole's count.</summary>
         [Fact]
         public void BoreholesFetchedAfterTheStatisticsKeepTheirCounts()
         {
@@ -50,7 +50,7 @@ namespace Mitatix.Tests.ProjectFinder
             }
         }
 
-        /// <summary>A picked product a borehole lacks shows 0 and no date, whatever was picked before (issue 28, 2).</summary>
+        /// <summary>A picked product a borehole lacks shows 0 and no date, whatever was picked before.</summary>
         [Fact]
         public void APickedProductABoreholeLacksShowsNoCount()
         {
