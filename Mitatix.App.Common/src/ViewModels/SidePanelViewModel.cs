@@ -205,12 +205,12 @@ namespace Mitatix.App.Common.ViewModels
             // borehole under the config's provider id.
             if (selectedBoundaryLayerConfig != null && _displayingBoundaryLayers.Count == 0)
             {
-                var state1 = state.AnnotationState.ProjectAnnotationStates[project._id];
-                if (state1?.AnnotationGroupDefinitions != null)
+                var projectAnnotationState = state.AnnotationState.ProjectAnnotationStates[project._id];
+                if (projectAnnotationState?.AnnotationGroupDefinitions != null)
                 {
-                    if (state1.BoreholeAnnotationStates.ContainsKey(boreholeId))
+                    if (projectAnnotationState.BoreholeAnnotationStates.ContainsKey(boreholeId))
                     {
-                        if (state1.BoreholeAnnotationStates[boreholeId].AnnotationGroupInstanceStates.ContainsKey(
+                        if (projectAnnotationState.BoreholeAnnotationStates[boreholeId].AnnotationGroupInstanceStates.ContainsKey(
                                 selectedBoundaryLayerConfig.ProviderId))
                         {
                             EnsurePanelIsPresentForBoundaryLayer(selectedBoundaryLayerConfig);

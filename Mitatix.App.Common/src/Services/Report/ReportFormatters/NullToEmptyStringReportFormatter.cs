@@ -43,26 +43,26 @@ namespace Mitatix.App.Common.Services.Report.ReportFormatters
             }
 
             // Empty lines are dropped by the split, so blank rows in the input do not survive.
-            string[] input1 = input.Split(new[] {System.Environment.NewLine}, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = input.Split(new[] {System.Environment.NewLine}, System.StringSplitOptions.RemoveEmptyEntries);
             var s = new StringBuilder();
             int startAt = _skipHeader ? 1 : 0;
             // The first non-empty line is passed through untouched when skipping the header, so a
             // column named "null" keeps its name.
-            if (_skipHeader && input1.Length != 0)
+            if (_skipHeader && lines.Length != 0)
             {
-                s.AppendLine(input1[0]);
+                s.AppendLine(lines[0]);
             }
 
-            for (var index = startAt; index < input1.Length; index++)
+            for (var index = startAt; index < lines.Length; index++)
             {
-                string s1 = input1[index];
+                string line = lines[index];
                 foreach (string replacementSearchString in _replacementSearchStrings)
                 {
                     // Each search string is regex-escaped, so "#n/a" is matched literally.
-                    s1 = ReplaceCaseInsensitive(s1, replacementSearchString, "");
+                    line = ReplaceCaseInsensitive(line, replacementSearchString, "");
                 }
                 
-                s.AppendLine(s1);
+                s.AppendLine(line);
             }
 
             // Only trailing newline characters are trimmed; for example "a\r\nb\r\n" becomes
