@@ -131,7 +131,7 @@ namespace Mitatix.App.Common.General
             networkItem.Object = Object;
             networkItem.Exception = Exception;
             networkItem.IsFetching = IsFetching;
-            ((NetworkItem<T>)networkItem).PartialExceptions = message.Exceptions?.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+            networkItem.PartialExceptions = message.Exceptions?.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
             // LastEdited is copied rather than refreshed, so a partial failure does not count as a
             // newer change by time stamp.
             networkItem.LastEdited = LastEdited;
