@@ -192,7 +192,7 @@ namespace Mitatix.App.Common.Services.Caching
             try
             {
                 // For example, "a_b_1500000000" gives "a_b_", which matches "a_b_1400000000" but not "a_b_c_1400000000".
-                var underscoreIndex = localFileName.Substring(0, localFileName.LastIndexOf('_') + 1);
+                var namePrefix = localFileName.Substring(0, localFileName.LastIndexOf('_') + 1);
 
                 foreach (var filePath in _fileStore.GetFilesIn(folderPath))
                 {
@@ -200,9 +200,9 @@ namespace Mitatix.App.Common.Services.Caching
                     // whatever separator the platform returns.
                     var path = filePath.Replace("\\", "/");
                     var index = path.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
-                    var pathPostUnderscoreRemoval = path.Substring(index + 1);
-                    if (pathPostUnderscoreRemoval.StartsWith(underscoreIndex, StringComparison.Ordinal)
-                        && pathPostUnderscoreRemoval.IndexOf('_', underscoreIndex.Length) < 0)
+                    var existingFileName = path.Substring(index + 1);
+                    if (existingFileName.StartsWith(namePrefix, StringComparison.Ordinal)
+                        && existingFileName.IndexOf('_', namePrefix.Length) < 0)
                     {
                         _fileStore.DeleteFile(filePath);
                     }
