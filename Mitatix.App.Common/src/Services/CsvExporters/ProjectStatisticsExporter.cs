@@ -84,22 +84,22 @@ namespace Mitatix.App.Common.Services.CsvExporters
 
         private static string ConvertToCsv(List<Column> columns)
         {
-            var c = columns.Count;
+            var columnCount = columns.Count;
             // Fewer than two columns is rejected, so a lone column is treated as no data.
-            if (c < 2)
+            if (columnCount < 2)
             {
                 throw new ArgumentException("No data to export");
             }
             
             // The row count comes from the first column; a shorter later column throws when
             // indexed and a longer one is truncated.
-            var r = columns[0].Cells.Count;
+            var rowCount = columns[0].Cells.Count;
 
-            var table = new string[r][];
-            for (var row = 0; row < r; row++)
+            var table = new string[rowCount][];
+            for (var row = 0; row < rowCount; row++)
             {
-                table[row] = new string[c];
-                for (var column = 0; column < c; column++)
+                table[row] = new string[columnCount];
+                for (var column = 0; column < columnCount; column++)
                 {
                     var cell = columns[column].Cells[row];
                     table[row][column] = cell.DisplayString;
