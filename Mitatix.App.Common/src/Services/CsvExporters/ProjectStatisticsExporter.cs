@@ -106,7 +106,7 @@ namespace Mitatix.App.Common.Services.CsvExporters
                 }
             }
             
-            return CsvConverter.SerializeArray(table, ',');
+            return CsvConverter.SerializeArray(table, CsvConverter.Separator);
         }
     }
 }

@@ -90,7 +90,7 @@ namespace Mitatix.App.Common.Services.CsvExporters
             }
 
 
-            return CsvConverter.SerializeObjects(segmentCsvModels, ',', header: true);
+            return CsvConverter.SerializeObjects(segmentCsvModels, CsvConverter.Separator, header: true);
         }
 
         private static double GetStartDepth(IEnumerable<SegmentState> segments)

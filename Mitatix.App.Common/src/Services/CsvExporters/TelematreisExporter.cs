@@ -97,7 +97,7 @@ namespace Mitatix.App.Common.Services.CsvExporters
                 }
             }
 
-            return CsvConverter.SerializeArray(dataArray, ',');
+            return CsvConverter.SerializeArray(dataArray, CsvConverter.Separator);
         }
     }
 }
