@@ -47,8 +47,7 @@ namespace Mitatix.App.Registration
                 sb.AppendLine(ex.ToString());
                 sb.AppendLine(ex.Message);
                 sb.AppendLine(ex.StackTrace);
-                var s2 = sb.ToString();
-                Console.Error.WriteLine(s2);
+                Console.Error.WriteLine(sb.ToString());
                 Environment.ExitCode = 1;
             }
         }
