@@ -85,7 +85,7 @@ namespace IXTADOR.Shared.Services.Report
             var colourColumnIdx = -1;
             var report = new DefaultDepthReport();
             var seriesLookup = new Dictionary<string, DepthSeries>();
-            var gapSeries = new DepthSeries(GapSeriesName, true, -9999d);
+            var gapSeries = new DepthSeries(GapSeriesName, true, DepthSeries.DefaultNullSeriesValueIndicator);
 
             for (var i = 0; i < csvParser.NumberOfColumns; i++)
             {
@@ -195,15 +195,15 @@ namespace IXTADOR.Shared.Services.Report
                                 continue;
                             }
 
-                            var newSeries = new DepthSeries("Class" + numberString, true, -9999d);
+                            var newSeries = new DepthSeries("Class" + numberString, true, DepthSeries.DefaultNullSeriesValueIndicator);
                             seriesLookup.Add(numberString, newSeries);
                             report.AddSeries(newSeries);
                         }
                     }
 
                     var series = doubleValue == null
-                        ? new DepthSeries(value, true, -9999d)
-                        : new DepthSeries("Class" + value, true, -9999d);
+                        ? new DepthSeries(value, true, DepthSeries.DefaultNullSeriesValueIndicator)
+                        : new DepthSeries("Class" + value, true, DepthSeries.DefaultNullSeriesValueIndicator);
 
                     if (colourColumnIdx != -1)
                     {
@@ -262,7 +262,7 @@ namespace IXTADOR.Shared.Services.Report
 
                     for (; classIndex < 21; classIndex++)
                     {
-                        var newSeries = new DepthSeries("Class" + classIndex, true, -9999d);
+                        var newSeries = new DepthSeries("Class" + classIndex, true, DepthSeries.DefaultNullSeriesValueIndicator);
                         // Dictionary.Add throws on a duplicate key, so a padded number that
                         // already exists in the lookup would fail here.
                         seriesLookup.Add(classIndex.ToString(), newSeries);
@@ -275,7 +275,7 @@ namespace IXTADOR.Shared.Services.Report
 
                     for (; classIndex < 101; classIndex++)
                     {
-                        var newSeries = new DepthSeries("Class" + classIndex, true, -9999d);
+                        var newSeries = new DepthSeries("Class" + classIndex, true, DepthSeries.DefaultNullSeriesValueIndicator);
                         seriesLookup.Add(classIndex.ToString(), newSeries);
                         report.AddSeries(newSeries);
                     }
@@ -670,7 +670,7 @@ namespace IXTADOR.Shared.Services.Report
                 }
                 else
                 {
-                    missingValuePlaceholder = -9999d;
+                    missingValuePlaceholder = DepthSeries.DefaultNullSeriesValueIndicator;
                 }
 
                 var seriesBuilder =
@@ -814,7 +814,7 @@ namespace IXTADOR.Shared.Services.Report
                 }
                 else
                 {
-                    missingValuePlaceholder = -9999d;
+                    missingValuePlaceholder = DepthSeries.DefaultNullSeriesValueIndicator;
                 }
 
                 // The non-short-circuit | evaluates both sides; the result matches || because both
@@ -880,7 +880,7 @@ namespace IXTADOR.Shared.Services.Report
                 // eighths of its interval, or of the span from 0 to its depth, so it shows as a
                 // band.
                 var sparseDefaultBuilder = new IncludeMissingDepthSeriesBuilder(columnHeader,
-                    zeroIsNull, -9999d);
+                    zeroIsNull, DepthSeries.DefaultNullSeriesValueIndicator);
 
                 var fromDepthValuesArray = fromDepthValues.ToArray();
                 var toDepthValuesArray = toDepthValues.ToArray();

@@ -10,7 +10,7 @@ namespace IXTADOR.Shared.Services.Report
     {
         private readonly DepthSeries _mineralSeries;
 
-        public DefaultSeriesBuilder(string seriesName, bool zeroIsNull, double missingDepthValue = -9999)
+        public DefaultSeriesBuilder(string seriesName, bool zeroIsNull, double missingDepthValue = DepthSeries.DefaultNullSeriesValueIndicator)
         {
             _mineralSeries = new DepthSeries(seriesName, zeroIsNull, missingDepthValue);
         }

@@ -23,7 +23,7 @@ namespace IXTADOR.Shared.Services.Report
         private double _chipDifference;
 
 
-        public IncludeMissingDepthSeriesBuilder(string seriesName, bool zeroIsNull, double missingDepthValue = -9999)
+        public IncludeMissingDepthSeriesBuilder(string seriesName, bool zeroIsNull, double missingDepthValue = DepthSeries.DefaultNullSeriesValueIndicator)
         {
             _missingDepthValue = missingDepthValue;
             _mineralSeries = new DepthSeries(seriesName, zeroIsNull, missingDepthValue);
