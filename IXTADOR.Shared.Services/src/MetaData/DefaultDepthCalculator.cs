@@ -10,11 +10,11 @@ namespace IXTADOR.Shared.Services.MetaData
         public double CalculateDepth(IEnumerable<ISegment> segments, int xPosition, int yPosition)
         {
             // -1 is the result for both a null input and a point outside every segment.
-            if (segments == null) return -1;
+            if (segments == null) return ServiceConstants.InvalidDepth;
             // The input is enumerated only once, and an existing array is reused without copying.
             var castedSegments = segments as ISegment[] ?? segments.ToArray();
             var foundSegment = FindSegment(castedSegments, xPosition, yPosition);
-            if (foundSegment == null) return -1;
+            if (foundSegment == null) return ServiceConstants.InvalidDepth;
 
             return GetDepthInSegment(foundSegment, yPosition);
         }
@@ -68,10 +68,10 @@ namespace IXTADOR.Shared.Services.MetaData
 
         public double CalculateDepth(IEnumerable<ISegment> segments, double xPercentage, double yPercentage)
         {
-            if (segments == null) return -1;
+            if (segments == null) return ServiceConstants.InvalidDepth;
             var castedSegments = segments as ISegment[] ?? segments.ToArray();
             var foundSegment = FindSegment(castedSegments, xPercentage, yPercentage);
-            if (foundSegment == null) return -1;
+            if (foundSegment == null) return ServiceConstants.InvalidDepth;
 
             var retVal = GetDepthInSegment(foundSegment, yPercentage);
             return retVal;
@@ -79,10 +79,10 @@ namespace IXTADOR.Shared.Services.MetaData
 
         public double CalculateClosestDepth(IEnumerable<ISegment> segments, double xPercentage, double yPercentage)
         {
-            if (segments == null) return -1;
+            if (segments == null) return ServiceConstants.InvalidDepth;
             var castedSegments = segments as ISegment[] ?? segments.ToArray();
             var foundSegment = FindClosestSegment(castedSegments, xPercentage, yPercentage);
-            if (foundSegment == null) return -1;
+            if (foundSegment == null) return ServiceConstants.InvalidDepth;
 
             var retVal = GetDepthInSegment(foundSegment, yPercentage);
             return retVal;

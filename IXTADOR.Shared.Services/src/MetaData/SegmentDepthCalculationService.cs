@@ -42,7 +42,7 @@ namespace IXTADOR.Shared.Services.MetaData
             }
             catch (Exception)
             {
-                return -1;
+                return ServiceConstants.InvalidDepth;
             }
         }
 
@@ -54,7 +54,7 @@ namespace IXTADOR.Shared.Services.MetaData
             }
             catch (Exception)
             {
-                return -1;
+                return ServiceConstants.InvalidDepth;
             }
         }
 

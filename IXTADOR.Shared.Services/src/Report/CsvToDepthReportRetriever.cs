@@ -337,11 +337,11 @@ namespace IXTADOR.Shared.Services.Report
 
             for (var i = 1; i < csvParser.NumberOfRows; i++)
             {
-                var fromDepth = csvParser.DoubleValueFor(fromDepthColumnIndex, i) ?? -1;
-                var toDepth = csvParser.DoubleValueFor(toDepthColumnIndex, i) ?? -1;
+                var fromDepth = csvParser.DoubleValueFor(fromDepthColumnIndex, i) ?? ServiceConstants.InvalidDepth;
+                var toDepth = csvParser.DoubleValueFor(toDepthColumnIndex, i) ?? ServiceConstants.InvalidDepth;
 
                 // -1 marks an unreadable depth, so a real depth of exactly -1 is dropped as well.
-                if (fromDepth != -1 && toDepth != -1)
+                if (fromDepth != ServiceConstants.InvalidDepth && toDepth != ServiceConstants.InvalidDepth)
                 {
                     intervals.Add(new SpecificIntervalModel { From = fromDepth, To = toDepth });
                 }
@@ -372,12 +372,12 @@ namespace IXTADOR.Shared.Services.Report
 
             for (var i = 1; i < csvParser.NumberOfRows; i++)
             {
-                var depth = csvParser.DoubleValueFor(fromDepthColumnIndex, i) ?? -1;
+                var depth = csvParser.DoubleValueFor(fromDepthColumnIndex, i) ?? ServiceConstants.InvalidDepth;
 
-                if (depth != -1)
+                if (depth != ServiceConstants.InvalidDepth)
                 {
                     // Single-depth intervals have no end, and To is set to -1 for that.
-                    intervals.Add(new SpecificIntervalModel { From = depth, To = -1 });
+                    intervals.Add(new SpecificIntervalModel { From = depth, To = ServiceConstants.InvalidDepth });
                 }
             }
 
