@@ -22,8 +22,8 @@ namespace IXTADOR.Shared.Services.ClientResources
 
             // projectId goes into the path unencoded, so it must not contain path separators.
             var endpoint = $"clientresources/v1/project/{projectId}/grouping";
-            IList<BoreholeGroups> task = await _requestInterface.Request<IList<BoreholeGroups>>(endpoint);
-            return task;
+            IList<BoreholeGroups> boreholeGroups = await _requestInterface.Request<IList<BoreholeGroups>>(endpoint);
+            return boreholeGroups;
         }
 
         public async Task<BoreholeGroups> SaveBoreholeGroup(BoreholeGroups boreholeGroup)

@@ -28,11 +28,11 @@ namespace IXTADOR.Shared.Services.Report
 
         public static double CalculateStandardDeviationOfKey(List<KeyValuePair<double, int>> keyValuePairs, out double mean)
         {
-            var mean1 = keyValuePairs.Select(kvp => kvp.Key).ToList();
-            mean = mean1.Average();
-            var _mean = mean1.Average();
+            var keys = keyValuePairs.Select(kvp => kvp.Key).ToList();
+            mean = keys.Average();
+            var _mean = keys.Average();
             // Population standard deviation over distinct keys; counts do not weight it.
-            var standardDeviation = Math.Sqrt(mean1.Select(key => (key - _mean) * (key - _mean)).Sum() / mean1.Count);
+            var standardDeviation = Math.Sqrt(keys.Select(key => (key - _mean) * (key - _mean)).Sum() / keys.Count);
             return standardDeviation;
         }
 
