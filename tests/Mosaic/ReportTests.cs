@@ -370,8 +370,8 @@ namespace Mitatix.Tests.Mosaic
             var store = new MosaicStore(With(Borehole()).Navigated(), new AsyncMiddleware<AppState>("UserSignOut"));
             var panel = ReportPanel(store, presenter: presenter);
             panel.OnResume();
-            var spectral = (DorbeRelReportViewModel)Mvx.Resolve<IMvxViewModelLoader>()
-                .LoadViewModel(new MvxViewModelRequest<DorbeRelReportViewModel>(), null);
+            var spectral = (SciSpectralReportViewModel)Mvx.Resolve<IMvxViewModelLoader>()
+                .LoadViewModel(new MvxViewModelRequest<SciSpectralReportViewModel>(), null);
 
             spectral.ShowCreateRGBReportDialogCommand.Execute(null);
             store.PumpUntil(() => presenter.Hints.Any());
@@ -457,8 +457,8 @@ namespace Mitatix.Tests.Mosaic
             Mapper.Initialize(cfg => cfg.CreateMissingTypeMaps = true);
             var store = new MosaicStore(With(Borehole()).Navigated(), new AsyncMiddleware<AppState>("UserSignOut"));
             var panel = ReportPanel(store);
-            var spectral = (DorbeRelReportViewModel)Mvx.Resolve<IMvxViewModelLoader>()
-                .LoadViewModel(new MvxViewModelRequest<DorbeRelReportViewModel>(), null);
+            var spectral = (SciSpectralReportViewModel)Mvx.Resolve<IMvxViewModelLoader>()
+                .LoadViewModel(new MvxViewModelRequest<SciSpectralReportViewModel>(), null);
 
             spectral.ShowCreateRGBReportDialogCommand.Execute(null);
             store.Scheduler.Run();
@@ -543,7 +543,7 @@ namespace Mitatix.Tests.Mosaic
                 StartTests.Pump(() => (report = mosaic.BoreholeItemsContainer.BoundaryItems.OfType<ThreeBandReportViewModel>().FirstOrDefault(x => x.ImportedReport != null))?.DataLoaded == true);
                 // The panel goes on changing with the report in it.
                 panel.AddableItems.Single(a => a.ReportType == ReportType.SingleSeriesSelection).AddCommand.Execute(null);
-                StartTests.Pump(() => mosaic.BoreholeItemsContainer.Items.OfType<DorbeRelReportViewModel>().FirstOrDefault()?.DataLoaded == true);
+                StartTests.Pump(() => mosaic.BoreholeItemsContainer.Items.OfType<SciSpectralReportViewModel>().FirstOrDefault()?.DataLoaded == true);
 
                 Func<IEnumerable<BoundaryDisplay>, IEnumerable<string>> zones = bs => bs.Select(b => $"{b.Title} {b.From}-{b.To} {b.BackgroundColour.R},{b.BackgroundColour.G},{b.BackgroundColour.B}");
                 Assert.Equal(zones(settings.Boundaries.Select(b => b.Convert())), zones(report.Boundaries));

@@ -743,7 +743,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
 
             foreach (var item in Items.OrderBy(x => x.Order))
             {
-                if (item is DorbeRelReportViewModel report)
+                if (item is SciSpectralReportViewModel report)
                 {
                     UpdateBaseReport(report);
                     allDepthReports.Add(new DepthReportDisplayModel(report));
@@ -788,7 +788,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
             {
                 if (spectralOuterLoopItem != item)
                 {
-                    if (item is DorbeRelReportViewModel otherReport)
+                    if (item is SciSpectralReportViewModel otherReport)
                     {
                         thisDepthReports.Add(new DepthReportDisplayModel(otherReport));
                     }

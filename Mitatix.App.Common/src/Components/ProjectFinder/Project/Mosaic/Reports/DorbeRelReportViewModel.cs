@@ -27,7 +27,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
     /// View model for one kind of spectral depth report: picks graph types the report data
     /// supports, shows one series at a time, and opens the cluster and three-band report wizards.
     /// </summary>
-    public class DorbeRelReportViewModel
+    public class SciSpectralReportViewModel
         : SpectralReportViewModel, IBoreholeItem, IBoreholeDepthItem
     {
         public ICommand ShowClusterReportDialogCommand
@@ -89,7 +89,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             ShowDialog(viewModel);
         }
 
-        public DorbeRelReportViewModel(
+        public SciSpectralReportViewModel(
             IMvxFileStore fileStore,
             IDepthReportRetriever reportRetriever, ICsvReportRetriever csvReportRetriever, IStore<AppState> store,
             IReportExporter reportExporter, IMvxViewModelLoader viewModelLoader,

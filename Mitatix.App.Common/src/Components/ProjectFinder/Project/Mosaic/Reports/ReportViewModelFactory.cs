@@ -98,7 +98,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         {
             // The loader builds the Sci subtype and the result is used through its
             // SpectralReportViewModel base.
-            var reportVm = _loader.LoadViewModel(new MvxViewModelRequest<DorbeRelReportViewModel>(), null) as SpectralReportViewModel;
+            var reportVm = _loader.LoadViewModel(new MvxViewModelRequest<SciSpectralReportViewModel>(), null) as SpectralReportViewModel;
 
             if (!string.IsNullOrWhiteSpace(selectedSeries))
             {
@@ -157,7 +157,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             switch (reportOptions.Type)
             {
                 case ReportType.SingleSeriesSelection:
-                    returnVm = _loader.LoadViewModel(new MvxViewModelRequest<DorbeRelReportViewModel>(), null) as DorbeRelReportViewModel;
+                    returnVm = _loader.LoadViewModel(new MvxViewModelRequest<SciSpectralReportViewModel>(), null) as SciSpectralReportViewModel;
                     break;
                 case ReportType.MultiSeriesSelection:
                     returnVm = _loader.LoadViewModel(new MvxViewModelRequest<SciMineralReportViewModel>(), null) as SciMineralReportViewModel;

@@ -37,7 +37,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dis
             ReportType = ReportType.None;
         }
 
-        public DepthReportDisplayModel(DorbeRelReportViewModel report)
+        public DepthReportDisplayModel(SciSpectralReportViewModel report)
         {
             SpectralReport = report;
             ReportType = ReportType.SingleSeriesSelection;
@@ -123,7 +123,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dis
             }
         }
 
-        public DorbeRelReportViewModel SpectralReport { get; }
+        public SciSpectralReportViewModel SpectralReport { get; }
 
         public SciMineralReportViewModel MineralReport { get; }
 
