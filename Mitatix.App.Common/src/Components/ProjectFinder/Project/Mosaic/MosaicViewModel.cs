@@ -869,7 +869,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
                                 return;
                             }
 
-                            ((Collection<BoxDisplayModel>)Boxes).Remove(box);
+                            Boxes.Remove(box);
                             RemoveChild(box.Image);
                         }
 
@@ -889,7 +889,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic
                                 box.IsVisible = true;
                             }
 
-                            ((Collection<BoxDisplayModel>)Boxes).Add(box);
+                            Boxes.Add(box);
                             // The height is reapplied on add because ImageWidth may have changed
                             // since the model was built in the background.
                             box.UpdateHeightForWidth(ImageWidth);

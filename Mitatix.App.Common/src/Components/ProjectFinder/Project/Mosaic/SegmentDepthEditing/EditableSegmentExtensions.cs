@@ -152,7 +152,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
 
             // Weights by depth length while the mean above weights by pixel count, so the two
             // statistics use different weights.
-            weightedVarianceSum += pixelSize * Math.Pow((double)segmentPixelSize - average, 2);
+            weightedVarianceSum += pixelSize * Math.Pow(segmentPixelSize - average, 2);
             totalWeightedDeviation += pixelSize;
          }
 

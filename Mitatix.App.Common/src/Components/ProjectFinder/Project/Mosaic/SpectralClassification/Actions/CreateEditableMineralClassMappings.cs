@@ -129,7 +129,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                 // class numbers {1,3} and {5} give max 5, and an empty ClassNumber list counts as
                 // 0.
                 var max = classification.MineralGroup.Select(x => x.ClassNumber).Max(x => x.Max(i => (int?)i).GetValueOrDefault());
-                var colours = ColourRanges.ColoursFromRange(max, (IList<SimpleColour>)ColourRanges.RainbowColourSpectrum).ToArray();
+                var colours = ColourRanges.ColoursFromRange(max, ColourRanges.RainbowColourSpectrum).ToArray();
 
                 // Entries that are classes sort last, so a plain titled mineral takes a class
                 // number before a class entry that shares it.
