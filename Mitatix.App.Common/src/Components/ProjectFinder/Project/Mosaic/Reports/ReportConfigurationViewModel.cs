@@ -676,10 +676,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 return addableItems;
             }
 
-            // The names are crossed: crossReportProductId holds the core-layer config and
-            // coreLayerProductId holds the cross report.
-            var crossReportProductId = projectState?.SelectedWorkspace?.BoundaryLayerConfig;
-            var coreLayerProductId = projectState?.SelectedWorkspace?.CrossReport;
+            var coreLayerProductId = projectState?.SelectedWorkspace?.BoundaryLayerConfig;
+            var crossReportProductId = projectState?.SelectedWorkspace?.CrossReport;
 
             List<AddableItem> addableList = addableItems != null ? addableItems.ToList() : new List<AddableItem>();
 
@@ -690,10 +688,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
                 // An unpublished selection is one without a "version" prop; the published variant
                 // always carries version=published.
-                var activeBackgroundForThisGroup = crossReportProductId?.ProviderId == item._id
-                    && !(crossReportProductId?.ProviderProps?.ContainsKey("version") ?? false);
                 var activeCoreLayerForThisGroup = coreLayerProductId?.ProviderId == item._id
                     && !(coreLayerProductId?.ProviderProps?.ContainsKey("version") ?? false);
+                var activeBackgroundForThisGroup = crossReportProductId?.ProviderId == item._id
+                    && !(crossReportProductId?.ProviderProps?.ContainsKey("version") ?? false);
 
                 if (annotationGroupInstanceStates.ContainsKey(item._id))
                 {
@@ -712,8 +710,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                             IsRgbReport = false,
                             IsClusterReport = false,
                             IsImported = false,
-                            IsVisibleOnCore = activeBackgroundForThisGroup,
-                            IsVisibleAsBackground = activeCoreLayerForThisGroup,
+                            IsVisibleOnCore = activeCoreLayerForThisGroup,
+                            IsVisibleAsBackground = activeBackgroundForThisGroup,
                             AddCommand = new MvxCommand(() =>
                             {
                                 var boundaryConfig = new BoundaryViewConfig
@@ -779,10 +777,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                         };
                         // When no unpublished changes exist, any active config for this group
                         // counts as the published one; otherwise it must carry a version prop.
-                        var activeCoreLayerForThisPublishedGroup = crossReportProductId?.ProviderId == item._id
-                            && (instance.HasUnpublishedChanges ? (crossReportProductId?.ProviderProps?.ContainsKey("version") ?? false) : true);
-                        var activeBackgroundForThisPublishedGroup = coreLayerProductId?.ProviderId == item._id
+                        var activeCoreLayerForThisPublishedGroup = coreLayerProductId?.ProviderId == item._id
                             && (instance.HasUnpublishedChanges ? (coreLayerProductId?.ProviderProps?.ContainsKey("version") ?? false) : true);
+                        var activeBackgroundForThisPublishedGroup = crossReportProductId?.ProviderId == item._id
+                            && (instance.HasUnpublishedChanges ? (crossReportProductId?.ProviderProps?.ContainsKey("version") ?? false) : true);
                         var item2 = new AddableItem
                         {
                             ProductId = item._id,

@@ -144,16 +144,15 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
 
          for (var i = 0; i < segments.Count; i++)
          {
-            // Despite its name this holds the segment's depth length, which is the weight here,
-            // not a pixel size.
-            var pixelSize = Math.Abs(segments[i].EndDepth - segments[i].StartDepth);
+            // The segment's depth length is the weight here.
+            var depthLength = Math.Abs(segments[i].EndDepth - segments[i].StartDepth);
 
-            var segmentPixelSize = pixelSize / (Math.Abs(segments[i].PixelEndY - segments[i].PixelStartY) + 1);
+            var segmentPixelSize = depthLength / (Math.Abs(segments[i].PixelEndY - segments[i].PixelStartY) + 1);
 
             // Weights by depth length while the mean above weights by pixel count, so the two
             // statistics use different weights.
-            weightedVarianceSum += pixelSize * Math.Pow(segmentPixelSize - average, 2);
-            totalWeightedDeviation += pixelSize;
+            weightedVarianceSum += depthLength * Math.Pow(segmentPixelSize - average, 2);
+            totalWeightedDeviation += depthLength;
          }
 
          // If every included segment has zero depth length the total weight is zero and the result

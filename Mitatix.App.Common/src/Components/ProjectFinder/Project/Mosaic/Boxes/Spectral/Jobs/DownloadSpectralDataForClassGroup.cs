@@ -52,10 +52,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
 		{
 			var exceptions = new Dictionary<string, Exception>();
 
-			// Despite the names, true means the header succeeded and its data file may be fetched;
+			// True means the header succeeded and its data file may be fetched;
 			// a header failure sets it false and the matching data download is skipped.
-			var errorFound   = true;
-			var libraryError = true;
+			var somHeaderLoaded     = true;
+			var libraryHeaderLoaded = true;
 
 			try
 			{
@@ -64,7 +64,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
 			}
 			catch ( Exception ex )
 			{
-				errorFound = false;
+				somHeaderLoaded = false;
 				exceptions.Add( "Som Header", ex );
 			}
 
@@ -78,7 +78,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
 			}
 			catch ( Exception ex )
 			{
-				libraryError = false;
+				libraryHeaderLoaded = false;
 				if ( this.LibraryHeader == null )
 					exceptions.Add( "Download Library Header", ex );
 				else
@@ -86,7 +86,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
 			}
 
 			// SOM data is only attempted when the SOM header downloaded and read without error.
-			if ( errorFound )
+			if ( somHeaderLoaded )
 			{
 				try
 				{
@@ -101,7 +101,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
 
 			// Library data is only attempted when the library header succeeded, independent of the
 			// SOM side.
-			if ( libraryError )
+			if ( libraryHeaderLoaded )
 			{
 				try
 				{
