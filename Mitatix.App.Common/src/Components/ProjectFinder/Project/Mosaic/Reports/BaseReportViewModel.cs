@@ -1186,8 +1186,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             // 100 and visible range 25 to 75 gives 1 - 50/100 = 0.5. A full range of zero width
             // divides by zero and yields infinity or NaN.
             var bounds = Math.Round(VisibleEndDepth - VisibleStartDepth, 2);
-            var x = Math.Round(_maxDepth - _minDepth, 2);
-            return 1 - (bounds / x);
+            var total = Math.Round(_maxDepth - _minDepth, 2);
+            return 1 - (bounds / total);
         }
 
         public event EventHandler<SelectableSeries> SeriesVisibilityChangedEvent;

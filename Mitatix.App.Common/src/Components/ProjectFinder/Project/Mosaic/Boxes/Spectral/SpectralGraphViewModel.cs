@@ -1115,20 +1115,20 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spect
         /// </summary>
         private void UpdateXAxisStepSize()
         {
-            var j = (VisibleEndX - VisibleStartX) / 5;
+            var tempStep = (VisibleEndX - VisibleStartX) / 5;
 
             // Casting to int truncates toward zero, so any width under 50 (a fifth under 10) lands
             // in the else branch and gets a whole-number step of at least 1.
-            var exponent = (int)Math.Log10(j);
+            var exponent = (int)Math.Log10(tempStep);
 
             if (exponent > 0)
             {
                 int factor = (int)Math.Pow(10, exponent);
-                XStep = ((int)(j / factor)) * factor;
+                XStep = ((int)(tempStep / factor)) * factor;
             }
             else
             {
-                XStep = (j > 1) ? (int)j : 1;
+                XStep = (tempStep > 1) ? (int)tempStep : 1;
             }
         }
 
