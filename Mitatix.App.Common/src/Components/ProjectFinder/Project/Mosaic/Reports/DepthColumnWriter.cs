@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text;
+using IXTADOR.Shared.Services.Files;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 {
@@ -53,9 +54,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
         public bool WriteValuesForRow(int row)
         {
             var values = _useSingleDepthColumn ? _depthValues : _fromDepthValues;
-            var depth = values != null && row < values.Length ? values[row] : -9999d;
+            var depth = values != null && row < values.Length ? values[row] : CsvParser.InvalidValue;
 
-            if (depth == -9999d)
+            if (depth == CsvParser.InvalidValue)
                 return false;
 
             StringBuilder.Append(depth.ToString(CultureInfo.InvariantCulture));

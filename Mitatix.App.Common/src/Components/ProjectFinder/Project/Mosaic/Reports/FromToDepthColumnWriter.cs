@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text;
+using IXTADOR.Shared.Services.Files;
 
 namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 {
@@ -55,11 +56,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 var depth = _depthValues[i];
 
                 // -9999 marks a missing depth and is skipped.
-                if (depth != -9999d)
+                if (depth != CsvParser.InvalidValue)
                     return depth;
             }
 
-            return -9999d;
+            return CsvParser.InvalidValue;
         }
 
         /// <summary>
@@ -71,11 +72,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             {
                 var depth = _depthValues[i];
 
-                if (depth != -9999d)
+                if (depth != CsvParser.InvalidValue)
                     return depth;
             }
 
-            return -9999d;
+            return CsvParser.InvalidValue;
         }
 
         /// <summary>
@@ -90,19 +91,19 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             if (_useSingleDepthColumn)
             {
                 var depth = _depthValues[row];
-                if (depth == -9999d)
+                if (depth == CsvParser.InvalidValue)
                     return false;
 
                 var before = ValueBefore(row);
                 var after = ValueAfter(row);
-                from = before == -9999d ? depth : (before + depth) / 2;
-                to = after == -9999d ? depth : (depth + after) / 2;
+                from = before == CsvParser.InvalidValue ? depth : (before + depth) / 2;
+                to = after == CsvParser.InvalidValue ? depth : (depth + after) / 2;
             }
             else
             {
-                from = row < _fromDepthValues.Length ? _fromDepthValues[row] : -9999d;
-                to = _toDepthValues != null && row < _toDepthValues.Length ? _toDepthValues[row] : -9999d;
-                if (from == -9999d || to == -9999d)
+                from = row < _fromDepthValues.Length ? _fromDepthValues[row] : CsvParser.InvalidValue;
+                to = _toDepthValues != null && row < _toDepthValues.Length ? _toDepthValues[row] : CsvParser.InvalidValue;
+                if (from == CsvParser.InvalidValue || to == CsvParser.InvalidValue)
                     return false;
             }
 
