@@ -280,7 +280,7 @@ namespace Mitatix.App.Common
             Mvx.LazyConstructAndRegisterSingleton<ISpectralImageExporter>(Mvx.IocConstruct<SpectralImageExporter>);
             Mvx.LazyConstructAndRegisterSingleton<ISegmentExporter>(Mvx.IocConstruct<SegmentExporter>);
             Mvx.LazyConstructAndRegisterSingleton<IProjectStatisticsExporter>(Mvx.IocConstruct<ProjectStatisticsExporter>);
-            Mvx.LazyConstructAndRegisterSingleton<ITelemetriesExporter>(Mvx.IocConstruct<TelematreisExporter>);
+            Mvx.LazyConstructAndRegisterSingleton<ITelemetriesExporter>(Mvx.IocConstruct<TelemetriesExporter>);
             Mvx.LazyConstructAndRegisterSingleton<IExampleExporter>(Mvx.IocConstruct<ExampleExporter>);
             // Registered as types rather than singletons, so each resolve builds a new instance.
             Mvx.RegisterType<IClassMeanLibraryRetriever, DefaultClassMeanLibraryRetriever>();

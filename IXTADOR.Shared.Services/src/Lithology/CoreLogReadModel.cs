@@ -10,7 +10,7 @@ namespace IXTADOR.Shared.Services.Lithology
     /// Client for the core-logging endpoints under boreholemetadata/v1/corelogging; each method
     /// builds a relative URL and hands transport to the injected request interface.
     /// </summary>
-    public class CoreLogReadModel : EvtaTiaLogReadModel
+    public class CoreLogReadModel : ICoreLogReadModel
     {
         private IMicroServiceRequestInterface _requestInterface;
 
@@ -53,7 +53,7 @@ namespace IXTADOR.Shared.Services.Lithology
             }
         }
 
-        public async Task<IEnumerable<CoreLogItemDTO>> AddItems(string typeKey, IEnumerable<EvtaTiaLogItem> items, string projectId)
+        public async Task<IEnumerable<CoreLogItemDTO>> AddItems(string typeKey, IEnumerable<ICoreLogItem> items, string projectId)
         {
             var url = $"boreholemetadata/v1/corelogging/type/{typeKey}";
 

@@ -12,10 +12,10 @@ namespace IXTADOR.Shared.Services.Mineral
     {
         IMineralColour ResolveColor(string nameOrCode);
 
-        EvtaTiaLogItem ResolveCoreLogItem(string nameOrCode);
+        ICoreLogItem ResolveCoreLogItem(string nameOrCode);
 
         List<IMineralColour> GetMinerals();
 
-        List<EvtaTiaLogItem> GetCoreLogItems();
+        List<ICoreLogItem> GetCoreLogItems();
     }
 }

@@ -73,7 +73,7 @@ namespace Mitatix.App.Common.Components
         /// </summary>
         public static Message FetchCoreLogSchemaFor(string projectId, string typeKey, System.DateTime? modifiedDate)
         {
-            return new FetchCoreLogSchemaForProject(Mvx.Resolve<IXTADOR.Shared.Services.Lithology.EvtaTiaLogReadModel>(), projectId, typeKey, modifiedDate);
+            return new FetchCoreLogSchemaForProject(Mvx.Resolve<IXTADOR.Shared.Services.Lithology.ICoreLogReadModel>(), projectId, typeKey, modifiedDate);
         }
 
         public static Message UpdatePixelSize(string projectId, double pixelSize)

@@ -151,7 +151,7 @@ namespace Mitatix.App.Common.UserControls
         private void UpdateRecommendedSearchText(string value)
         {
             var foundMinerals = new List<StringExtension.MatchResult<IMineralColour>>();
-            var foundLithologies = new List<StringExtension.MatchResult<EvtaTiaLogItem>>();
+            var foundLithologies = new List<StringExtension.MatchResult<ICoreLogItem>>();
 
 
             // Recommended lists are only generated once a mineral colour resolver has been set.

@@ -6,7 +6,7 @@ namespace IXTADOR.Shared.Services.Lithology.DataTransferObject
     /// <summary>
     /// Rock Type DTO
     /// </summary>
-    public class CoreLogItemDTO : EvtaTiaLogItem, IPolymorphicJsonObject
+    public class CoreLogItemDTO : ICoreLogItem, IPolymorphicJsonObject
     {
         /// <summary>
         /// Discriminator used for polymorphic JSON; the string must match the type name the parser
@@ -66,9 +66,9 @@ namespace IXTADOR.Shared.Services.Lithology.DataTransferObject
         public bool IsHighlighting { get; set; }
 
         /// <summary>
-        /// Copies the fields an EvtaTiaLogItem exposes; IsHighlighting always starts false.
+        /// Copies the fields an ICoreLogItem exposes; IsHighlighting always starts false.
         /// </summary>
-        public static CoreLogItemDTO Convert(EvtaTiaLogItem item)
+        public static CoreLogItemDTO Convert(ICoreLogItem item)
         {
             return new CoreLogItemDTO()
             {

@@ -11,7 +11,7 @@ namespace IXTADOR.Shared.Services.Lithology.DataTransferObject
         /// Typed by interface, so deserializing needs the ObjectType discriminator to pick RockType
         /// or CoreLogItemDTO.
         /// </summary>
-        public IEnumerable<EvtaTiaLogItem> Items { get; set; }
+        public IEnumerable<ICoreLogItem> Items { get; set; }
 
         /// <summary>
         /// Lower-case name matches the posted JSON field.

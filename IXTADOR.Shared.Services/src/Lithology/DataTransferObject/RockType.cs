@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 
 namespace IXTADOR.Shared.Services.Lithology.DataTransferObject
 {
-    public class RockType : IMetaDataTransferContext, EvtaTiaLogItem, IPolymorphicJsonObject
+    public class RockType : IMetaDataTransferContext, ICoreLogItem, IPolymorphicJsonObject
     {
         /// <summary>
         /// Discriminator used for polymorphic JSON; the string must match the type name the parser

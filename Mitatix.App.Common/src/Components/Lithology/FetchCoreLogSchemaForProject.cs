@@ -18,7 +18,7 @@ namespace Mitatix.App.Common.Components.Lithology
     /// </summary>
     public class FetchCoreLogSchemaForProject : AsyncAction<AppState>
     {
-        private readonly EvtaTiaLogReadModel _coreLogReadModel;
+        private readonly ICoreLogReadModel _coreLogReadModel;
         public const string Type = nameof(FetchCoreLogSchemaForProject);
 
         public string TypeKey { get; }
@@ -123,7 +123,7 @@ namespace Mitatix.App.Common.Components.Lithology
         /// Starts from the default item and replaces only the override fields that are set; Title
         /// and ShortCode are never overridden.
         /// </summary>
-        public static CoreLogItemDTO CreateFromItem(EvtaTiaLogItem rockType, CoreLogItemOverride itemOverride)
+        public static CoreLogItemDTO CreateFromItem(ICoreLogItem rockType, CoreLogItemOverride itemOverride)
         {
             CoreLogItemDTO itemDTO = new CoreLogItemDTO
             {
@@ -149,7 +149,7 @@ namespace Mitatix.App.Common.Components.Lithology
             return itemDTO;
         }
 
-        public FetchCoreLogSchemaForProject(EvtaTiaLogReadModel coreLogReadModel, string projectId, string typeKey, DateTime? modifiedDate) 
+        public FetchCoreLogSchemaForProject(ICoreLogReadModel coreLogReadModel, string projectId, string typeKey, DateTime? modifiedDate) 
             : base(nameof(FetchCoreLogSchemaForProject))
         {
             _coreLogReadModel = coreLogReadModel;

@@ -13,12 +13,12 @@ namespace Mitatix.App.Common.Components.Lithology
 	/// </summary>
 	public class FetchCoreLogTypes : AsyncAction<AppState>
 	{
-		private readonly EvtaTiaLogReadModel _coreLogReadModel;
+		private readonly ICoreLogReadModel _coreLogReadModel;
 
 		public const string Type = "FetchCoreLogTypes";
 
 		public FetchCoreLogTypes(
-			EvtaTiaLogReadModel coreLogReadModel)
+			ICoreLogReadModel coreLogReadModel)
 			: base(Type)
 		{
 			_coreLogReadModel = coreLogReadModel;

@@ -8,9 +8,9 @@ namespace Mitatix.App.Common.General.JsonConverters
     /// Maps the stored type name to a concrete core-log item to fill; unknown names return null and
     /// produce no instance.
     /// </summary>
-    public class CoreLogItemJsonConverter : PolymorphicJsonObjectConverter<EvtaTiaLogItem>
+    public class CoreLogItemJsonConverter : PolymorphicJsonObjectConverter<ICoreLogItem>
     {
-        protected override EvtaTiaLogItem Create(string objectType)
+        protected override ICoreLogItem Create(string objectType)
         {
             switch (objectType)
             {

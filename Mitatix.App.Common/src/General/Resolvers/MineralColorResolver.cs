@@ -27,8 +27,8 @@ namespace Mitatix.App.Common.General.Resolvers
         /// </summary>
         private readonly Dictionary<string, IMineralColour> _titleLookupDict = new Dictionary<string, IMineralColour>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, IMineralColour> _shortCodeLookupDict = new Dictionary<string, IMineralColour>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, EvtaTiaLogItem> _coreLogTitleLookupDict = new Dictionary<string, EvtaTiaLogItem>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, EvtaTiaLogItem> _coreLogShortCodeLookupDict = new Dictionary<string, EvtaTiaLogItem>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, ICoreLogItem> _coreLogTitleLookupDict = new Dictionary<string, ICoreLogItem>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, ICoreLogItem> _coreLogShortCodeLookupDict = new Dictionary<string, ICoreLogItem>(StringComparer.OrdinalIgnoreCase);
         private IEnumerable<IMineralColour> _originalMinerals => getMineralState().Minerals;
         private IEnumerable<IMineralColour> _mineralGroups => getMineralState().MineralGroups;
         private IEnumerable<IMineralColour> _projectMinerals => getProjectMineral().Object;
@@ -153,7 +153,7 @@ namespace Mitatix.App.Common.General.Resolvers
         /// <summary>
         /// Same overwrite rule as minerals: the last visible item with a given title or code wins.
         /// </summary>
-        private void AddToCoreLogLookup(EvtaTiaLogItem item)
+        private void AddToCoreLogLookup(ICoreLogItem item)
         {
             _coreLogTitleLookupDict[item.Title.ToLowerInvariant()] = item;
 
@@ -163,9 +163,9 @@ namespace Mitatix.App.Common.General.Resolvers
             }
         }
 
-        public EvtaTiaLogItem ResolveCoreLogItem(string nameOrCode)
+        public ICoreLogItem ResolveCoreLogItem(string nameOrCode)
         {
-            if (_coreLogTitleLookupDict.TryGetValue(nameOrCode.ToLowerInvariant(), out EvtaTiaLogItem item))
+            if (_coreLogTitleLookupDict.TryGetValue(nameOrCode.ToLowerInvariant(), out ICoreLogItem item))
             {
                 return item;
             }
@@ -185,7 +185,7 @@ namespace Mitatix.App.Common.General.Resolvers
             return _titleLookupDict.Values.ToList();
         }
 
-        public List<EvtaTiaLogItem> GetCoreLogItems()
+        public List<ICoreLogItem> GetCoreLogItems()
         {
             return _coreLogTitleLookupDict.Values.ToList();
         }

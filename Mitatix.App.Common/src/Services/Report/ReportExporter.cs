@@ -436,7 +436,7 @@ namespace Mitatix.App.Common.Services.Report
 		{
 			var project = AppStateSelectors.GetProject(_store.State, projectId);
 
-			var coreLogReadModel = Mvx.Resolve<EvtaTiaLogReadModel>();
+			var coreLogReadModel = Mvx.Resolve<ICoreLogReadModel>();
 			// Log name and core log type come from the first entry only, and every entry in the
 			// batch is written under that name and folder.
 			var coreLogInfo = coreLogInfos.FirstOrDefault();

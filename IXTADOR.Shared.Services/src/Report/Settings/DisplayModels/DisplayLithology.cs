@@ -11,7 +11,7 @@ namespace IXTADOR.Shared.Services.Report.Settings.DisplayModels;
 /// </summary>
 public class DisplayLithology : ILithologyColour, IPolymorphicColour
 {
-    private EvtaTiaLogItem _coreLog;
+    private ICoreLogItem _coreLog;
 
     /// <summary>
     /// _id and Title throw when CoreLog is null, unlike ShortCode and BaseColour, which return null
@@ -31,7 +31,7 @@ public class DisplayLithology : ILithologyColour, IPolymorphicColour
 
     public bool IsSelected { get; set; }
 
-    public EvtaTiaLogItem CoreLog
+    public ICoreLogItem CoreLog
 
     {
         get => _coreLog;
@@ -53,7 +53,7 @@ public class DisplayLithology : ILithologyColour, IPolymorphicColour
 
 public static class DisplayLithologyExtensions
 {
-    public static DisplayLithology ToDisplay(this EvtaTiaLogItem coreLog)
+    public static DisplayLithology ToDisplay(this ICoreLogItem coreLog)
     {
         return new() { CoreLog = coreLog };
     }

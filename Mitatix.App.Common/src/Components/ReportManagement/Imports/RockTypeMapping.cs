@@ -20,9 +20,9 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
     /// Editable copy of a core log item. IsDirty compares against the item given to the
     /// constructor; DidOverride and AsOverride compare against GlobalValue.
     /// </summary>
-    public class EditableRockType : MvxNotifyPropertyChanged, EvtaTiaLogItem, IPolymorphicJsonObject
+    public class EditableRockType : MvxNotifyPropertyChanged, ICoreLogItem, IPolymorphicJsonObject
     {
-        private readonly EvtaTiaLogItem _internal;
+        private readonly ICoreLogItem _internal;
         private bool _selected;
         private ForegroundOptions _selectedForeground;
         private IHaveColour _recommendedColour;
@@ -391,12 +391,12 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
             }
         }
 
-        #region public EvtaTiaLogItem GlobalValue
+        #region public ICoreLogItem GlobalValue
 
-        private EvtaTiaLogItem _globalValue;
+        private ICoreLogItem _globalValue;
         private bool _addToSchema;
 
-        public EvtaTiaLogItem GlobalValue
+        public ICoreLogItem GlobalValue
         {
             get
             {
@@ -473,7 +473,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
 
         
 
-        public EditableRockType(EvtaTiaLogItem toEdit)
+        public EditableRockType(ICoreLogItem toEdit)
         {
             // _internal must be set before the property assignments, because their setters raise
             // IsDirty, which reads it.

@@ -91,7 +91,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
             {
                 SelectedTab = CustomColourSource.ColourPicker;
             }
-            else if (Colour is EvtaTiaLogItem)
+            else if (Colour is ICoreLogItem)
             {
                 SelectedTab = CustomColourSource.Lithologies;
             }
@@ -270,7 +270,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
         /// Both lists are null when no resolver was supplied.
         /// </summary>
         public IEnumerable<IMineralColour> Minerals => MineralColorResolver?.GetMinerals();
-        public IEnumerable<EvtaTiaLogItem> Lithologies => MineralColorResolver?.GetCoreLogItems();
+        public IEnumerable<ICoreLogItem> Lithologies => MineralColorResolver?.GetCoreLogItems();
 
         public string RecommendedLithologySearchText
         {
@@ -330,7 +330,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.
         void UpdateRecommendedSearchText(string value)
         {
             var mineralMatches = new List<StringExtension.MatchResult<IMineralColour>>();
-            var lithologyMatches = new List<StringExtension.MatchResult<EvtaTiaLogItem>>();
+            var lithologyMatches = new List<StringExtension.MatchResult<ICoreLogItem>>();
 
             if (MineralColorResolver != null)
             {

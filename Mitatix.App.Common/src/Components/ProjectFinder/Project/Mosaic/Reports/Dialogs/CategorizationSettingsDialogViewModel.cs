@@ -627,7 +627,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dia
 
         public IEnumerable<IMineralColour> Minerals => MineralColorResolver?.GetMinerals();
 
-        public IEnumerable<EvtaTiaLogItem> Lithologies => MineralColorResolver?.GetCoreLogItems();
+        public IEnumerable<ICoreLogItem> Lithologies => MineralColorResolver?.GetCoreLogItems();
 
         public int BucketCount
         {

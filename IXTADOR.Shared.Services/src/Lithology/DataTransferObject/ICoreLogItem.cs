@@ -5,7 +5,7 @@ namespace IXTADOR.Shared.Services.Lithology.DataTransferObject
     /// <summary>
     /// Polymorphic JSON item, so ObjectType selects the concrete class.
     /// </summary>
-    public interface EvtaTiaLogItem : IPolymorphicJsonObject
+    public interface ICoreLogItem : IPolymorphicJsonObject
     {
         string _id { get; set; }
         string Title { get; set; }

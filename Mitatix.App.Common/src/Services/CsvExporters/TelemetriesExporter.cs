@@ -15,12 +15,12 @@ namespace Mitatix.App.Common.Services.CsvExporters
     /// Writes a table of telemetry columns to a time-stamped CSV under the export location, then
     /// opens the folder it wrote to.
     /// </summary>
-    public class TelematreisExporter : ITelemetriesExporter
+    public class TelemetriesExporter : ITelemetriesExporter
     {
         private readonly IEnvironment _environment;
         private readonly IMvxFileStore _fileStore;
 
-        public TelematreisExporter(IMvxFileStore fileStore, IEnvironment environment)
+        public TelemetriesExporter(IMvxFileStore fileStore, IEnvironment environment)
         {
             _fileStore = fileStore;
             _environment = environment;

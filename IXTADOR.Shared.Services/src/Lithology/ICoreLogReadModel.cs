@@ -8,7 +8,7 @@ namespace IXTADOR.Shared.Services.Lithology
     /// <summary>
     /// Reads and writes core log types, project schemas, items and logs.
     /// </summary>
-    public interface EvtaTiaLogReadModel
+    public interface ICoreLogReadModel
     {
         Task<IEnumerable<CoreLogTypeDTO>> GetCoreLogTypes();
         Task<CoreLogTypeDTO> SaveCoreLogType(CoreLogTypeDTO coreLogType);
@@ -20,7 +20,7 @@ namespace IXTADOR.Shared.Services.Lithology
         /// <summary>
         /// Items are added under a type key within one project.
         /// </summary>
-        Task<IEnumerable<CoreLogItemDTO>> AddItems(string typeKey, IEnumerable<EvtaTiaLogItem> items, string projectId);
+        Task<IEnumerable<CoreLogItemDTO>> AddItems(string typeKey, IEnumerable<ICoreLogItem> items, string projectId);
         /// <summary>
         /// The result is cacheable; pass the last modified date to avoid refetching unchanged logs.
         /// </summary>
