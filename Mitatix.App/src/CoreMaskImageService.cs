@@ -17,7 +17,7 @@ namespace Mitatix.App
     /// (one that reaches no edge of the image; core is joined across corners, holes only across
     /// sides). Null when the file can't be read as an image.
     /// </summary>
-    public class CoreMaskImageService : EvtaTiaMaskImageService
+    public class CoreMaskImageService : ICoreMaskImageService
     {
         public int? IssueCount(ImageDisplayModel image)
         {

@@ -90,7 +90,7 @@ namespace Mitatix.App
             Mvx.LazyConstructAndRegisterSingleton<ICommandHandler, CommandHandler>();
             Mvx.LazyConstructAndRegisterSingleton<IImageFileHandler, ImageFileHandler>();
             Mvx.LazyConstructAndRegisterSingleton<IErrorNotifier, ConsoleErrorNotifier>();
-            Mvx.LazyConstructAndRegisterSingleton<EvtaTiaMaskImageService, CoreMaskImageService>();
+            Mvx.LazyConstructAndRegisterSingleton<ICoreMaskImageService, CoreMaskImageService>();
             // Classes of the parts that their callers resolve but nothing registers.
             Mvx.LazyConstructAndRegisterSingleton<IUpdateLock, UpdateLock>();
             Mvx.LazyConstructAndRegisterSingleton<IAutoSaveFileSaver, LocalStorageAutoSaveFileSaver>();

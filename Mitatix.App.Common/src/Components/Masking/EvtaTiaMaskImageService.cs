@@ -2,7 +2,7 @@ using Mitatix.App.Common.Services.Image;
 
 namespace Mitatix.App.Common.Components.Masking
 {
-    public interface EvtaTiaMaskImageService
+    public interface ICoreMaskImageService
     {
         /// <summary>
         /// Nullable so "no count known" stays distinct from zero issues.

@@ -16,9 +16,9 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
     /// </summary>
     public sealed class MaskingBoxLayer : BoxLayerWithQaqcAndDimensions
     {
-        EvtaTiaMaskImageService _coreMaskImageService;
+        ICoreMaskImageService _coreMaskImageService;
         public MaskingBoxLayer(IBoxLayerActions boxLayerActionContainer,
-            EvtaTiaMaskImageService coreMaskImageService)
+            ICoreMaskImageService coreMaskImageService)
             : base(boxLayerActionContainer)
         {
             _coreMaskImageService = coreMaskImageService;

@@ -36,7 +36,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
         private readonly IImagePathProvider _pathProvider;
         private readonly IMvxViewModelLoader _viewModelLoader;
         private readonly IStore<AppState> _store;
-        private readonly EvtaTiaMaskImageService _coreMaskImageService;
+        private readonly ICoreMaskImageService _coreMaskImageService;
 
         private string _projectId;
         private string _boreholeId;
@@ -84,7 +84,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
         private bool? _isEdited;
 
 
-        public TrayMaskEditingImageViewModel(IStore<AppState> store, IImagePathProvider pathProvider, IMvxViewModelLoader viewModelLoader, EvtaTiaMaskImageService coreMaskImageService) : base(store)
+        public TrayMaskEditingImageViewModel(IStore<AppState> store, IImagePathProvider pathProvider, IMvxViewModelLoader viewModelLoader, ICoreMaskImageService coreMaskImageService) : base(store)
         {
             _pathProvider = pathProvider;
             _viewModelLoader = viewModelLoader;
