@@ -49,9 +49,9 @@ namespace Mitatix.App.Common.Components.Lithology
                 case FetchCoreLogSchemaForProjectSucceeded.Type:
                 case FetchCoreLogSchemaForProjectStarted.Type:
                 case FetchCoreLogSchemaForProjectFailed.Type:
-                    // All three schema messages implement EvtaTiaLogTypeSpecific, so this cast is
+                    // All three schema messages implement ICoreLogTypeSpecific, so this cast is
                     // what yields TypeKey.
-                    if (!(message is EvtaTiaLogTypeSpecific m))
+                    if (!(message is ICoreLogTypeSpecific m))
                         return state;
 
                     // Messages for a type not loaded are ignored, including while CoreLogTypes is

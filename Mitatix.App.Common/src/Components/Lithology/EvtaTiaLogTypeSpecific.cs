@@ -3,7 +3,7 @@ namespace Mitatix.App.Common.Components.Lithology
     /// <summary>
     /// Marks an object as belonging to one core log type, keyed by TypeKey.
     /// </summary>
-    public interface EvtaTiaLogTypeSpecific
+    public interface ICoreLogTypeSpecific
     {
         string TypeKey { get; }
     }

@@ -7,7 +7,7 @@ namespace Mitatix.App.Common.Components.Lithology
     /// Names the project and type whose schema fetch threw, so the reducer can set that project's
     /// error.
     /// </summary>
-    public class FetchCoreLogSchemaForProjectFailed : Message, EvtaTiaLogTypeSpecific
+    public class FetchCoreLogSchemaForProjectFailed : Message, ICoreLogTypeSpecific
     {
         public const string Type = nameof(FetchCoreLogSchemaForProjectFailed);
 

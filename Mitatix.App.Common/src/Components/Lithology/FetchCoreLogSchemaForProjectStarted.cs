@@ -5,7 +5,7 @@ namespace Mitatix.App.Common.Components.Lithology
     /// <summary>
     /// Marks a project schema fetch for one type as in progress.
     /// </summary>
-    public class FetchCoreLogSchemaForProjectStarted : Message, EvtaTiaLogTypeSpecific
+    public class FetchCoreLogSchemaForProjectStarted : Message, ICoreLogTypeSpecific
     {
         public const string Type = nameof(FetchCoreLogSchemaForProjectStarted);
 

@@ -10,7 +10,7 @@ namespace Mitatix.App.Common.Components.Lithology
     /// Carries the merged rock items for one project; RockTypes.DidChange decides whether stored
     /// items are replaced.
     /// </summary>
-    public class FetchCoreLogSchemaForProjectSucceeded : Message, EvtaTiaLogTypeSpecific
+    public class FetchCoreLogSchemaForProjectSucceeded : Message, ICoreLogTypeSpecific
     {
         public const string Type = nameof(FetchCoreLogSchemaForProjectSucceeded);
 
