@@ -657,11 +657,11 @@ namespace Mitatix.App.Common.Components
 						continue;
 					}
 
-					var product1 = data.BoxProducts[configuredLayer.Key];
+					var product = data.BoxProducts[configuredLayer.Key];
 					// A non-null Modified is the only trigger for queueing a layer that is not yet
 					// cached or queued.
-					bool shouldForce1 = product1.Modified != null;
-					if (shouldForce1)
+					bool shouldForce = product.Modified != null;
+					if (shouldForce)
 					{
 						isBusy = true;
 						_cacheQueue.Enqueue(new BoxCacheItem()
