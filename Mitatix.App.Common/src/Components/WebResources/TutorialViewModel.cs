@@ -44,23 +44,23 @@ namespace Mitatix.App.Common.Components.WebResources
                 var orderedStateWebResourcesList = tutorialList.OrderBy(x => x.DisplayOrder);
                 var orderedTutorials = TutorialItems.OrderBy(x => x.DisplayOrder);
 
-                var a = "";
+                var stateText = "";
                 foreach (var webResource in orderedStateWebResourcesList)
                 {
-                    a += webResource.Title + webResource.Description + webResource.ResourceUrl + webResource.ImgUrl;
+                    stateText += webResource.Title + webResource.Description + webResource.ResourceUrl + webResource.ImgUrl;
                 }
 
-                var b = "";
+                var shownText = "";
                 foreach (Tutorials webResource in orderedTutorials)
                 {
-                    b += webResource.Title + webResource.Description + webResource.ResourceUrl + webResource.ImgUrl;
+                    shownText += webResource.Title + webResource.Description + webResource.ResourceUrl + webResource.ImgUrl;
                 }
 
-                if (a.Length != b.Length)
+                if (stateText.Length != shownText.Length)
                 {
                     _tutorialsLoaded = false;
                 }
-                else if (a != b)
+                else if (stateText != shownText)
                 {
                     _tutorialsLoaded = false;
                 }

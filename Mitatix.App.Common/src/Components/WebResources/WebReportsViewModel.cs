@@ -48,23 +48,23 @@ namespace Mitatix.App.Common.Components.WebResources
                 // added below.
                 var orderedWebReports = WebReports.Cast<WebResourceReport>().OrderBy(x => x.DisplayOrder);
 
-                var a = "";
+                var stateText = "";
                 foreach (var webReport in orderedStateWebReportsList)
                 {
-                    a += webReport.Title + webReport.Description + webReport.ResourceUrl + webReport.ImgUrl;
+                    stateText += webReport.Title + webReport.Description + webReport.ResourceUrl + webReport.ImgUrl;
                 }
 
-                var b = "";
+                var shownText = "";
                 foreach (WebResourceReport webReport in orderedWebReports)
                 {
-                    b += webReport.Title + webReport.Description + webReport.ResourceUrl + webReport.ImgUrl;
+                    shownText += webReport.Title + webReport.Description + webReport.ResourceUrl + webReport.ImgUrl;
                 }
 
-                if (a.Length != b.Length)
+                if (stateText.Length != shownText.Length)
                 {
                     _webReportsLoaded = false;
                 }
-                else if (a != b)
+                else if (stateText != shownText)
                 {
                     _webReportsLoaded = false;
                 }

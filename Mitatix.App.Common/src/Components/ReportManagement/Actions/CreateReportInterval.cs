@@ -189,9 +189,9 @@ namespace Mitatix.App.Common.Components.ReportManagement.Actions
 
             for (int i = 1; i < count - 1; i++)
             {
-                double a = (depths[i - 1] + depths[i]) / 2.0;
-                double b = (depths[i] + depths[i + 1]) / 2.0;
-                AddInterval(result, a, b, maxInterval);
+                double fromBoundary = (depths[i - 1] + depths[i]) / 2.0;
+                double toBoundary = (depths[i] + depths[i + 1]) / 2.0;
+                AddInterval(result, fromBoundary, toBoundary, maxInterval);
             }
 
             double lastBoundary = (depths[count - 2] + depths[count - 1]) / 2.0;
