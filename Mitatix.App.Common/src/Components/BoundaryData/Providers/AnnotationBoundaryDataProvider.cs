@@ -1,3 +1,4 @@
+using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
@@ -410,7 +411,7 @@ namespace Mitatix.App.Common.Components.BoundaryData.Providers
             if (_disconnected) return;
             CrossReportDisplayItem item = null;
             // -1 means the pointer has left the track, which clears the hover.
-            if (depth != -1)
+            if (depth != ServiceConstants.InvalidDepth)
             {
                 // Strict bounds, so a depth exactly on a boundary matches no zone.
                 item = Boundaries.FirstOrDefault(x => x.From < depth && x.To > depth);

@@ -274,7 +274,7 @@ namespace Mitatix.App.Common.Components.BoundaryData.Providers
             CrossReportDisplayItem hoveredItem = null;
             // A depth of -1 means the pointer has left the track; hoveredItem stays null, which
             // clears the hover.
-            if (depth != -1)
+            if (depth != ServiceConstants.InvalidDepth)
             {
                 var source = _boundaryReportViewModel?.Boundaries?.FirstOrDefault(x => x.From > depth && x.To < depth);
                 // Bounds are strict, so a depth exactly on a zone's From or To edge matches no
