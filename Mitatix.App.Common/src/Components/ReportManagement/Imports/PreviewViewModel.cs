@@ -389,7 +389,7 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
             {
 				// Requires a BaseReportViewModel preview; boundary previews never offer the graph
 				// type dialog.
-				return _canShowGraphTypeSelectDialog && (PreviewReport as BaseReportViewModel) is BaseReportViewModel;
+				return _canShowGraphTypeSelectDialog && PreviewReport is BaseReportViewModel;
 			}
         }
     }
