@@ -751,7 +751,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes
             {
                 if (_provider != null)
                 {
-                    _provider.HoverAtDepth(-1);
+                    _provider.HoverAtDepth(ServiceConstants.InvalidDepth);
                 }
             }
         }

@@ -92,7 +92,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
     {
         public static bool IsUneditedAutoDominant(this SpectralClassificationFilter filter)
         {
-            return filter.ClassificationGroup.LIB_FILETYPEID == 386 && !filter.IsEdited;
+            return filter.ClassificationGroup.LIB_FILETYPEID == (int)ServiceConstants.GlobalLibraryType.DominantMaterial && !filter.IsEdited;
         }
 
         public static bool GetHasDeliveredProducts(this SpectralClassificationFilter filter, BoreholeState borehole)
