@@ -1883,16 +1883,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
                     coll.BoreholeStatus = theBoreholeStatus;
 
-                    var things = new List<ImportedReport> { };
+                    var reportsInGroup = new List<ImportedReport> { };
 
                     if (state.ImportedReportsByGroup.ContainsKey(addToGroupMessage.ExternalReportCollection._id))
                     {
-                        things.AddRange(state.ImportedReportsByGroup[addToGroupMessage.ExternalReportCollection._id]);
+                        reportsInGroup.AddRange(state.ImportedReportsByGroup[addToGroupMessage.ExternalReportCollection._id]);
                     }
 
-                    things.AddRange(addToGroupMessage.ImportedReports);
+                    reportsInGroup.AddRange(addToGroupMessage.ImportedReports);
 
-                    state.ImportedReportsByGroup[addToGroupMessage.ExternalReportCollection._id] = things;
+                    state.ImportedReportsByGroup[addToGroupMessage.ExternalReportCollection._id] = reportsInGroup;
 
                     state.ExternalReportShareStatus.ErrorMessage = null;
                     state.ExternalReportShareStatus.IsBusy = false;

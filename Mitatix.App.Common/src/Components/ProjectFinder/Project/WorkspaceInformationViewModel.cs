@@ -267,13 +267,13 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                             {
                                 // An interval of 153 is taken first when a group has one;
                                 // otherwise the smallest interval is used.
-                                var bark = reportGroup.FirstOrDefault(x => x.Interval == 153);
-                                if (bark == null)
+                                var reportModel = reportGroup.FirstOrDefault(x => x.Interval == 153);
+                                if (reportModel == null)
                                 {
-                                    bark = reportGroup.OrderBy(x => x.Interval).FirstOrDefault();
+                                    reportModel = reportGroup.OrderBy(x => x.Interval).FirstOrDefault();
                                 }
 
-                                return bark.ReportSensorName;
+                                return reportModel.ReportSensorName;
                             }
                         }
                     }

@@ -124,9 +124,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                     state.Where(x => x.SpectralClassification.EditableMineralClassMappings.Object?.Keys.Contains(filter) ?? false).ToList();
                 // Builds the mapping only from boreholes that carry this filter. A borehole
                 // without the filter contributes nothing, so it cannot dilute or block the model.
-                var eggedeBoreholer = ProjectClassificationMappingModel.ToModel(projectState, boreholesWithSelectedFilter, filter, dispatch);
+                var mappingModel = ProjectClassificationMappingModel.ToModel(projectState, boreholesWithSelectedFilter, filter, dispatch);
                 
-                availableFilters.Add(filter, eggedeBoreholer);
+                availableFilters.Add(filter, mappingModel);
 
             }
 
