@@ -189,7 +189,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
                 // Keeps only the mappings flagged as edited whose group file type id is 386;
                 // x.ClassificationGroup must be non-null for every mapping.
                 InterpretationEditedClassifications = Borehole.SpectralClassification.ClassificationMappings.Object
-                    .Where(x => x.ClassificationEdited && x.ClassificationGroup.LIB_FILETYPEID == 386)
+                    .Where(x => x.ClassificationEdited && x.ClassificationGroup.LIB_FILETYPEID == (int)ServiceConstants.GlobalLibraryType.DominantMaterial)
                     .ToList();
                 // Assigned after the list so the dates are computed from the freshly filtered
                 // mappings.

@@ -172,7 +172,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
             // When any link in the chain is null the previous Classifications are kept unchanged,
             // not cleared.
             if (this.Borehole.SpectralClassification?.ClassificationMappings?.Object != null)
-                this.Classifications = this.Borehole.SpectralClassification.ClassificationMappings.Object.Where<ClassificationMapping>((Func<ClassificationMapping, bool>) (x => x.ClassificationGroup.LIB_FILETYPEID == 386)).ToList<ClassificationMapping>();
+                this.Classifications = this.Borehole.SpectralClassification.ClassificationMappings.Object.Where<ClassificationMapping>((Func<ClassificationMapping, bool>) (x => x.ClassificationGroup.LIB_FILETYPEID == (int)ServiceConstants.GlobalLibraryType.DominantMaterial)).ToList<ClassificationMapping>();
             // Raised every time, even when Classifications did not change, so bindings reread
             // values after a resume.
             this.OnPropertyChanged("Numerator");

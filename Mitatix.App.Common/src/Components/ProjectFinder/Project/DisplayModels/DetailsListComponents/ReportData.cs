@@ -161,7 +161,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
             if (AvailableReports == null || !AvailableReports.Any())
                 return null;
             // Only reports with a known line count are compared, and sensor value 11 is left out.
-            IEnumerable<ReportAvailabilityModel> source = AvailableReports.Where(r => r.LineCount.HasValue && r.Sensor != (Sensor) 11);
+            IEnumerable<ReportAvailabilityModel> source = AvailableReports.Where(r => r.LineCount.HasValue && r.Sensor != Sensor.HyLogger3);
             if (!source.Any())
                 return null;
             // When every compared report has zero or fewer lines, one general message replaces the

@@ -4,6 +4,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
+    using IXTADOR.Shared.Services.General.Colour;
     using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
     using Messages = Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
     using Redux;
@@ -149,7 +150,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
             // A squared distance below 2500 means a Euclidean RGB distance under 50, so it avoids
             // a square root. For example, (10,20,30) against (40,50,30) gives 900 + 900 + 0 =
             // 1800, which counts as close.
-            return DistanceSqr(x, y) < 2500;
+            return DistanceSqr(x, y) < HaveColour.CloseColourSquared;
         }
 
         private static int DistanceSqr(EditableUsedMineralGroupModel x, EditableUsedMineralGroupModel y)
