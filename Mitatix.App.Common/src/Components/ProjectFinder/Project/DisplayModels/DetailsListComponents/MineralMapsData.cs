@@ -94,7 +94,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
         {
             // Replaced on every update; a different collection instance raises all the count
             // notifications even when its items are the same.
-            this.MineralMaps = (IEnumerable<ProjectImageProductSectionAvailabilityDto>) this.Borehole.MineralMapAvailability;
+            this.MineralMaps = this.Borehole.MineralMapAvailability;
             // Capture dates are taken from the maps just assigned, so this must follow the
             // assignment above.
             this.CaptureDates = this.MineralMaps.GetCaptureDates();
