@@ -64,8 +64,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
             {
                 // Both timestamps are Unix milliseconds; null stays null instead of becoming the
                 // epoch.
-                var fromUnixTimeMilliseconds = BoxMaskModifiedDate.HasValue ? UnixDateTimeConverter.FromUnixTimeMilliseconds(BoxMaskModifiedDate) : null;
-                return fromUnixTimeMilliseconds;
+                return BoxMaskModifiedDate.HasValue ? UnixDateTimeConverter.FromUnixTimeMilliseconds(BoxMaskModifiedDate) : null;
             }
         }
         
@@ -73,8 +72,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
         {
             get
             {
-                var fromUnixTimeMilliseconds = BoxCaptureDate.HasValue ? UnixDateTimeConverter.FromUnixTimeMilliseconds(BoxCaptureDate) : null;
-                return fromUnixTimeMilliseconds;
+                return BoxCaptureDate.HasValue ? UnixDateTimeConverter.FromUnixTimeMilliseconds(BoxCaptureDate) : null;
             }
         }
     }

@@ -84,19 +84,18 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
                     return (object) (float) this.Numerator;
                 float numerator = (float) this.Numerator;
                 denominator = this.Denominator;
-                float? nullable1;
+                float? floatDenominator;
                 if (!denominator.HasValue)
                 {
-                    nullable1 = new float?();
+                    floatDenominator = new float?();
                 }
                 else
                 {
                     denominator = this.Denominator;
-                    nullable1 = new float?((float) denominator.GetValueOrDefault());
+                    floatDenominator = new float?((float) denominator.GetValueOrDefault());
                 }
-                float? nullable2 = nullable1;
                 // A denominator of 0 divides floats and gives infinity or NaN instead of throwing.
-                return !nullable2.HasValue ? new float?() : new float?(numerator / nullable2.GetValueOrDefault());
+                return !floatDenominator.HasValue ? new float?() : new float?(numerator / floatDenominator.GetValueOrDefault());
             }
         }
 
@@ -190,10 +189,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
                     List<ReportAvailabilityModel> list = par.Where(r =>
                     {
                         int? lineCount = r.LineCount;
-                        int num = maxLineCount;
                         // E.g. lines 120, 120 and 80 give a maximum of 120, and only the 80-line
                         // report is listed.
-                        return lineCount.GetValueOrDefault() < num & lineCount.HasValue;
+                        return lineCount.GetValueOrDefault() < maxLineCount & lineCount.HasValue;
                     }).ToList();
                     if (list.Any())
                     {
