@@ -187,17 +187,17 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
             // 4000 with history 2500 gives Oldest 2500 and Latest 4000.
             var done = classificationQAQCs.Where(x => x.Completed);
             if (!done.Any()) return null;
-            var dparts = UnixDateTimeConverter.FromUnixTimeMilliseconds(done.Select(x => x.DateModified).Max());
-            var dpartso = done.Select(x => x.DateModified).Min();
+            var latest = UnixDateTimeConverter.FromUnixTimeMilliseconds(done.Select(x => x.DateModified).Max());
+            var oldestModified = done.Select(x => x.DateModified).Min();
             var history = classificationQAQCs.Where(x => x.History != null).SelectMany(x => x.History)?.Select(x => x.DateModified);
             if (history != null && history.Any())
-                dpartso = System.Math.Min(dpartso, history.Min());
+                oldestModified = System.Math.Min(oldestModified, history.Min());
 
-            var dpartso2 = UnixDateTimeConverter.FromUnixTimeMilliseconds(dpartso);
+            var oldest = UnixDateTimeConverter.FromUnixTimeMilliseconds(oldestModified);
             return new CaptureDates
             {
-                Latest = dparts,
-                Oldest = dpartso2
+                Latest = latest,
+                Oldest = oldest
             };
         }
 

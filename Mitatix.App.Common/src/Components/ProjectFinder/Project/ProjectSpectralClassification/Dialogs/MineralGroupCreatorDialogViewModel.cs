@@ -399,8 +399,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
 
 		public void SelectMixingMineral(MineralDisplayModel mixingMineral)
 		{
-			foreach (MineralDisplayModel minixMix in this.MixingMinerals) {
-				minixMix.IsSelected = false;
+			foreach (MineralDisplayModel nextMixingMineral in this.MixingMinerals) {
+				nextMixingMineral.IsSelected = false;
 			}
 
 			mixingMineral.IsSelected = true;
