@@ -52,12 +52,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                     // All six messages (and FetchClassificationMappingsForBoreholeSuccess, which
                     // jumps here) must implement IProjectSpecific; the "as" cast gives null
                     // otherwise and reading ProjectId then throws.
-                    var pid1 = message as IProjectSpecific;
+                    var projectSpecific = message as IProjectSpecific;
                     // Colour conflicts are dispatched before colourizing; its success message also
                     // colourizes again below, so colouring may run twice for one change.
-                    store.Dispatch(new ApplyColourConflicts(pid1.ProjectId));
-                    store.Dispatch(ActionCreator.GetProjectSpectralClassificationPendingEdits(pid1.ProjectId));
-                    store.Dispatch(ActionCreator.ColourizeProjectSpectralClassification(pid1.ProjectId));
+                    store.Dispatch(new ApplyColourConflicts(projectSpecific.ProjectId));
+                    store.Dispatch(ActionCreator.GetProjectSpectralClassificationPendingEdits(projectSpecific.ProjectId));
+                    store.Dispatch(ActionCreator.ColourizeProjectSpectralClassification(projectSpecific.ProjectId));
                     break;
                 case nameof(ProjectMineralSpectralClassificationBoreholeLoadingDoneMessage):
                     var projSpecificMessage = message as IProjectSpecific;
