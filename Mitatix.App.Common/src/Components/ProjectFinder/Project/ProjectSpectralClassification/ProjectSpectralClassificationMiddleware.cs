@@ -119,10 +119,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
                 case nameof(MassMoveMineralsSuccess):
                 case nameof(ReassignSelectedSeriesSuccess):
                     var isSelSer = message as IProjectSpecific;
-                    var psid = isSelSer.ProjectId;
                     // Project minerals are rebuilt from the edited boreholes before filters are
                     // requested, so the filters see the moved minerals.
-                    store.Dispatch(ActionCreator.UpdateProjectMineralsFromEditedBoreholes(psid));
+                    store.Dispatch(ActionCreator.UpdateProjectMineralsFromEditedBoreholes(isSelSer.ProjectId));
                     store.Dispatch(new GetAvailableSpectralFiltersForSelectedBoreholes(isSelSer.ProjectId, true));
                 break;
                 case nameof(ProjectSaveMineralGroupSuccess):
