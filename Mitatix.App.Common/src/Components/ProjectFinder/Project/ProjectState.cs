@@ -1238,10 +1238,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 						if (workspaceReportForLinkedDepthReportChange != null)
 						{
-							var message1 = message.To<ChangeLinkedDepthReportForReportMessage>();
-							if (message1.LinkedInstanceId != null)
+							var changeLinkedDepthReportMessage = message.To<ChangeLinkedDepthReportForReportMessage>();
+							if (changeLinkedDepthReportMessage.LinkedInstanceId != null)
 							{
-								workspaceReportForLinkedDepthReportChange.Settings.LinkedReport = new LinkedReportIdentifier { InstanceId = message1.LinkedInstanceId, Name = message1.LinkedName };
+								workspaceReportForLinkedDepthReportChange.Settings.LinkedReport = new LinkedReportIdentifier { InstanceId = changeLinkedDepthReportMessage.LinkedInstanceId, Name = changeLinkedDepthReportMessage.LinkedName };
 							}
 							else
 							{

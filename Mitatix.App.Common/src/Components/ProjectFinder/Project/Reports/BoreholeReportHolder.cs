@@ -270,10 +270,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports
                 // longer reports back to this holder.
                 viewmodel.Delegate = null;
 
-                var viewmodel1 = viewmodel as IPausable;
-                if (viewmodel1 != null)
+                var pausable = viewmodel as IPausable;
+                if (pausable != null)
                 {
-                    RemoveChild(viewmodel1);
+                    RemoveChild(pausable);
                 }
 
                 Items.Remove(viewmodel);
