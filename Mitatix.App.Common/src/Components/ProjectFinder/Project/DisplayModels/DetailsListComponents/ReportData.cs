@@ -173,20 +173,20 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
             }))
                 return "Warning: The line count is not valid. Please check the reports.";
             // Reports are compared only within the same interval name.
-            var array = source.GroupBy(r => r.IntervalName);
+            var intervalGroups = source.GroupBy(r => r.IntervalName);
             var sb = new StringBuilder();
             bool hasAnyWarning = false;
-            foreach (var par in array)
+            foreach (var intervalGroup in intervalGroups)
             {
-                string intervalName = par.Key;
+                string intervalName = intervalGroup.Key;
                 // LineCount.Value is safe here because the filter above kept only reports with a
                 // value.
-                int maxLineCount = par.Max(r => r.LineCount.Value);
+                int maxLineCount = intervalGroup.Max(r => r.LineCount.Value);
                 // An interval whose maximum is 0 or less has no meaningful maximum and gives no
                 // warning.
                 if (maxLineCount > 0)
                 {
-                    List<ReportAvailabilityModel> list = par.Where(r =>
+                    List<ReportAvailabilityModel> list = intervalGroup.Where(r =>
                     {
                         int? lineCount = r.LineCount;
                         // E.g. lines 120, 120 and 80 give a maximum of 120, and only the 80-line
@@ -197,8 +197,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
                     {
                         hasAnyWarning = true;
                         sb.AppendLine($"Interval '{intervalName}' has reports with fewer lines than the maximum ({maxLineCount}):");
-                        foreach (var par2 in list)
-                            sb.AppendLine($"  - {par2.ReportName} (Lines: {par2.LineCount})");
+                        foreach (var report in list)
+                            sb.AppendLine($"  - {report.ReportName} (Lines: {report.LineCount})");
                     }
                 }
             }
