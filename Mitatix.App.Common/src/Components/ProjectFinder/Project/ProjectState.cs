@@ -1238,10 +1238,10 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
 						if (workspaceReportForLinkedDepthReportChange != null)
 						{
-							var message1 = message.To<ChangeLinkedDepthReportForReportMessage>();
-							if (message1.LinkedInstanceId != null)
+							var changeLinkedDepthReportMessage = message.To<ChangeLinkedDepthReportForReportMessage>();
+							if (changeLinkedDepthReportMessage.LinkedInstanceId != null)
 							{
-								workspaceReportForLinkedDepthReportChange.Settings.LinkedReport = new LinkedReportIdentifier { InstanceId = message1.LinkedInstanceId, Name = message1.LinkedName };
+								workspaceReportForLinkedDepthReportChange.Settings.LinkedReport = new LinkedReportIdentifier { InstanceId = changeLinkedDepthReportMessage.LinkedInstanceId, Name = changeLinkedDepthReportMessage.LinkedName };
 							}
 							else
 							{
@@ -1883,16 +1883,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 
                     coll.BoreholeStatus = theBoreholeStatus;
 
-                    var things = new List<ImportedReport> { };
+                    var reportsInGroup = new List<ImportedReport> { };
 
                     if (state.ImportedReportsByGroup.ContainsKey(addToGroupMessage.ExternalReportCollection._id))
                     {
-                        things.AddRange(state.ImportedReportsByGroup[addToGroupMessage.ExternalReportCollection._id]);
+                        reportsInGroup.AddRange(state.ImportedReportsByGroup[addToGroupMessage.ExternalReportCollection._id]);
                     }
 
-                    things.AddRange(addToGroupMessage.ImportedReports);
+                    reportsInGroup.AddRange(addToGroupMessage.ImportedReports);
 
-                    state.ImportedReportsByGroup[addToGroupMessage.ExternalReportCollection._id] = things;
+                    state.ImportedReportsByGroup[addToGroupMessage.ExternalReportCollection._id] = reportsInGroup;
 
                     state.ExternalReportShareStatus.ErrorMessage = null;
                     state.ExternalReportShareStatus.IsBusy = false;

@@ -84,19 +84,18 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
                     return (object) (float) this.Numerator;
                 float numerator = (float) this.Numerator;
                 denominator = this.Denominator;
-                float? nullable1;
+                float? floatDenominator;
                 if (!denominator.HasValue)
                 {
-                    nullable1 = new float?();
+                    floatDenominator = new float?();
                 }
                 else
                 {
                     denominator = this.Denominator;
-                    nullable1 = new float?((float) denominator.GetValueOrDefault());
+                    floatDenominator = new float?((float) denominator.GetValueOrDefault());
                 }
-                float? nullable2 = nullable1;
                 // A denominator of 0 divides floats and gives infinity or NaN instead of throwing.
-                return !nullable2.HasValue ? new float?() : new float?(numerator / nullable2.GetValueOrDefault());
+                return !floatDenominator.HasValue ? new float?() : new float?(numerator / floatDenominator.GetValueOrDefault());
             }
         }
 
@@ -161,7 +160,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
             if (AvailableReports == null || !AvailableReports.Any())
                 return null;
             // Only reports with a known line count are compared, and sensor value 11 is left out.
-            IEnumerable<ReportAvailabilityModel> source = AvailableReports.Where(r => r.LineCount.HasValue && r.Sensor != (Sensor) 11);
+            IEnumerable<ReportAvailabilityModel> source = AvailableReports.Where(r => r.LineCount.HasValue && r.Sensor != Sensor.HyLogger3);
             if (!source.Any())
                 return null;
             // When every compared report has zero or fewer lines, one general message replaces the
@@ -174,33 +173,32 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.DisplayModels.Deta
             }))
                 return "Warning: The line count is not valid. Please check the reports.";
             // Reports are compared only within the same interval name.
-            var array = source.GroupBy(r => r.IntervalName);
+            var intervalGroups = source.GroupBy(r => r.IntervalName);
             var sb = new StringBuilder();
             bool hasAnyWarning = false;
-            foreach (var par in array)
+            foreach (var intervalGroup in intervalGroups)
             {
-                string intervalName = par.Key;
+                string intervalName = intervalGroup.Key;
                 // LineCount.Value is safe here because the filter above kept only reports with a
                 // value.
-                int maxLineCount = par.Max(r => r.LineCount.Value);
+                int maxLineCount = intervalGroup.Max(r => r.LineCount.Value);
                 // An interval whose maximum is 0 or less has no meaningful maximum and gives no
                 // warning.
                 if (maxLineCount > 0)
                 {
-                    List<ReportAvailabilityModel> list = par.Where(r =>
+                    List<ReportAvailabilityModel> list = intervalGroup.Where(r =>
                     {
                         int? lineCount = r.LineCount;
-                        int num = maxLineCount;
                         // E.g. lines 120, 120 and 80 give a maximum of 120, and only the 80-line
                         // report is listed.
-                        return lineCount.GetValueOrDefault() < num & lineCount.HasValue;
+                        return lineCount.GetValueOrDefault() < maxLineCount & lineCount.HasValue;
                     }).ToList();
                     if (list.Any())
                     {
                         hasAnyWarning = true;
                         sb.AppendLine($"Interval '{intervalName}' has reports with fewer lines than the maximum ({maxLineCount}):");
-                        foreach (var par2 in list)
-                            sb.AppendLine($"  - {par2.ReportName} (Lines: {par2.LineCount})");
+                        foreach (var report in list)
+                            sb.AppendLine($"  - {report.ReportName} (Lines: {report.LineCount})");
                     }
                 }
             }
