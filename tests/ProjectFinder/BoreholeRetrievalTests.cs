@@ -57,6 +57,7 @@ namespace Mitatix.Tests.ProjectFinder
                 var store = AppStore.Finder(state);
 
                 store.Dispatch(new FetchProjectsSucceeded(new[] { Data.Project("P1", "Alpha") }));
+                if (fetched) store.WaitFor(_ => service.Paths.Contains("GET /clientresources/v1/project/P1/borehole"), "the boreholes' request");
                 store.Settle();
 
                 Assert.Equal(fetched, service.Paths.Contains("GET /clientresources/v1/project/P1/borehole"));

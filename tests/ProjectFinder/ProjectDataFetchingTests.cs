@@ -58,10 +58,12 @@ namespace Mitatix.Tests.ProjectFinder
                 var store = AppStore.Finder(Data.State((Data.Project("P1", "Alpha"), new[] { Data.Borehole("B1", "P1", "DH-1") })));
 
                 store.Dispatch(new FetchProjectPermissionsSuccess("P1", Data.Parse<IXTADOR.Shared.Services.ClientResources.DataTransferObjects.ProjectPermissionSet>(Permissions(canExportData)), DateTime.Now));
+                const string annotationValues = "GET /boreholemetadata/v1/annotation/project/P1/annotationGroupInstances";
+                store.WaitFor(_ => service.Paths.Contains("GET /minerallookup/v1/projectmineralgroup/P1"), "the mineral groups' request");
+                if (canExportData) store.WaitFor(_ => service.Paths.Contains(annotationValues), "the annotation values' request");
                 store.Settle();
 
-                Assert.Equal(canExportData, service.Paths.Contains("GET /boreholemetadata/v1/annotation/project/P1/annotationGroupInstances"));
-                Assert.Contains("GET /minerallookup/v1/projectmineralgroup/P1", service.Paths);
+                Assert.Equal(canExportData, service.Paths.Contains(annotationValues));
             }
         }
 
@@ -85,6 +87,7 @@ namespace Mitatix.Tests.ProjectFinder
                 store.Dispatch(succeeded
                     ? (Mitatix.App.Common.Redux.Message)new FetchBoreholesSuccess(fetchedProject, new[] { Data.Borehole(fetchedProject == "P1" ? "B1" : "B2", fetchedProject, "DH") }, DateTime.Now)
                     : new FetchBoreholesFailed(fetchedProject, new Exception("offline")));
+                if (loaded) store.WaitFor(_ => service.Paths.Any(p => p.Contains("imageproduct")), "the image products' request");
                 store.Settle();
 
                 Assert.Equal(loaded ? new[] { "POST /filemanagement/v1/imageproduct/project/P1" } : new string[0],

@@ -121,6 +121,7 @@ namespace Mitatix.Tests.ProjectFinder
                 dialog.AcceptCommand.Execute(null);
 
                 store.WaitFor(s => navigation.Closed.Contains(dialog), "the dialog to close");
+                if (reloaded) store.WaitFor(_ => service.Paths.Contains("GET /clientresources/v1/project/P1/workspace/"), "the workspaces' reload");
                 var put = service.Requests.Single(r => r.Item1.StartsWith("PUT")).Item3;
                 Assert.Contains("\"Title\":\"Renamed\"", put);
                 Assert.Contains(makeDefault ? "\"Everyone\":\"None\"" : "\"Everyone\":\"View\"", put);
