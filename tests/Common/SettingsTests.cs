@@ -20,7 +20,7 @@ namespace Mitatix.Tests.Common
         /// came while the registration ran.
         /// </summary>
         [Fact]
-        public void UntickingUrlLaunchUnregistersAfterAPublishDuringTheRegistration()
+        public void UntickingUrlLaunchUnregistersAfterAPublishDuringTheRegistration() => StartTests.OnMainThread(() =>
         {
             var url = Loopback.FreeUrl();
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
@@ -50,7 +50,7 @@ namespace Mitatix.Tests.Common
                 dashboard.SignOutCommand.Execute(null);
                 StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
-        }
+        });
 
         /// <summary>The URL scheme's registration, held in Register until the test lets it finish.</summary>
         private sealed class HeldRegistration : IUrlLaunchRegistrationService

@@ -43,27 +43,30 @@ namespace Mitatix.Tests.Mosaic
         /// </summary>
         private static T AddSwirLayer<T>(string section, Func<T, bool> ready) where T : class
         {
-            var url = Loopback.FreeUrl();
-            using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
+            T panel = null;
+            StartTests.OnMainThread(() =>
             {
-                server.Start();
-                var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-legend-" + Guid.NewGuid()),
-                    "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
-                StartTests.SignIn(presenter);
+                var url = Loopback.FreeUrl();
+                using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
+                {
+                    server.Start();
+                    var presenter = StartTests.Start(url, Path.Combine(Path.GetTempPath(), "mitatix-legend-" + Guid.NewGuid()),
+                        "com.ralletec.mitatix://projectId/650000000000000000000201/boreholeId/650000000000000000000301");
+                    StartTests.SignIn(presenter);
 
-                var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
-                OverlayConfigurationViewModel layers = null;
-                StartTests.Pump(() => (layers = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<OverlayConfigurationViewModel>().FirstOrDefault())?.CanAddLayer == true);
-                layers.SelectedSensor = layers.Sensors.Single(x => x.Name == "SWIR");
-                layers.SelectedSection = layers.Sections.Single(x => x.Name == section);
-                layers.SelectedImageProduct = layers.ImageProducts.Single();
+                    var mosaic = StartTests.PumpUntilShown<MosaicViewModel>(presenter);
+                    OverlayConfigurationViewModel layers = null;
+                    StartTests.Pump(() => (layers = mosaic.SidePanel?.ActiveViews.Select(v => v.ViewModel).OfType<OverlayConfigurationViewModel>().FirstOrDefault())?.CanAddLayer == true);
+                    layers.SelectedSensor = layers.Sensors.Single(x => x.Name == "SWIR");
+                    layers.SelectedSection = layers.Sections.Single(x => x.Name == section);
+                    layers.SelectedImageProduct = layers.ImageProducts.Single();
 
-                T panel = null;
-                StartTests.Pump(() => (panel = mosaic.SidePanel.ActiveViews.Select(v => v.ViewModel).OfType<T>().FirstOrDefault()) != null && ready(panel));
-                StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
-                StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
-                return panel;
-            }
+                    StartTests.Pump(() => (panel = mosaic.SidePanel.ActiveViews.Select(v => v.ViewModel).OfType<T>().FirstOrDefault()) != null && ready(panel));
+                    StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
+                    StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
+                }
+            });
+            return panel;
         }
     }
 }

@@ -555,7 +555,7 @@ namespace Mitatix.Tests.Mosaic
         /// From the start over the stand-in and its data: signs in through DH-001's launch link,
         /// runs then with its mosaic's report panel once the panel offers reports, and signs out.
         /// </summary>
-        private static void OnDh001sReportPanel(string name, Action<MvxViewPresenter, MosaicViewModel, ReportConfigurationViewModel> then)
+        private static void OnDh001sReportPanel(string name, Action<MvxViewPresenter, MosaicViewModel, ReportConfigurationViewModel> then) => StartTests.OnMainThread(() =>
         {
             var url = Loopback.FreeUrl();
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
@@ -571,6 +571,6 @@ namespace Mitatix.Tests.Mosaic
                 StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
                 StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
-        }
+        });
     }
 }

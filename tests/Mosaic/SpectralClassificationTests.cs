@@ -188,7 +188,7 @@ namespace Mitatix.Tests.Mosaic
         /// takes the editing rights and drags the class to the target group as the panel's view
         /// would; runs then with the panel and the presenter, and signs out.
         /// </summary>
-        internal static void MovingAClass(string boreholeId, int number, string target, Action<ClassificationSidePanelViewModel, MvxViewPresenter> then)
+        internal static void MovingAClass(string boreholeId, int number, string target, Action<ClassificationSidePanelViewModel, MvxViewPresenter> then) => StartTests.OnMainThread(() =>
         {
             // The lock caches are process-wide (a run has one endpoint) and would keep an earlier start's client.
             var locks = new RemoteAwsLockRetriever(null);
@@ -220,7 +220,7 @@ namespace Mitatix.Tests.Mosaic
                 StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
                 StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
-        }
+        });
 
         [Fact]
         public void HidingClassificationDeselectsTheMineralGroups()

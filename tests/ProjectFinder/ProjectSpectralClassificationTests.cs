@@ -150,7 +150,7 @@ namespace Mitatix.Tests.ProjectFinder
         /// Kaolin leaves both boreholes with unsaved mappings, so the page has unsaved edits.
         /// </summary>
         [Fact]
-        public void AMassMoveLeavesThePageWithUnsavedEdits()
+        public void AMassMoveLeavesThePageWithUnsavedEdits() => StartTests.OnMainThread(() =>
         {
             var url = Loopback.FreeUrl();
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(StartTests.Data), SignInService.Load(StartTests.Data)))
@@ -190,7 +190,7 @@ namespace Mitatix.Tests.ProjectFinder
                 StartTests.PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
                 StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
-        }
+        });
 
         [Fact]
         public void AutoAssigningWithNoGroupsLoadedReportsTheFailure()

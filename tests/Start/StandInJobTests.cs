@@ -49,7 +49,7 @@ namespace Mitatix.Tests.Start
         /// host then reads back, and box 3's rejected core mask reads back completed.
         /// </summary>
         [Fact]
-        public void ACompletedMaskIsReadBackThroughTheWebHost()
+        public void ACompletedMaskIsReadBackThroughTheWebHost() => OnMainThread(() =>
         {
             const string rejected = "650000000000000000000413";
             OpenMosaic(Run());
@@ -64,35 +64,41 @@ namespace Mitatix.Tests.Start
                 Assert.Equal(new Size(7, 5), read.Size);
             var qualityAssurance = CoreMaskQuality(rejected);
             Assert.Equal((true, false), ((bool)qualityAssurance["completed"], (bool)qualityAssurance["rejected"]));
-        }
+        });
 
         /// <summary>A core mask rejected through the web host's overrideBox reads back rejected in its box query.</summary>
         [Fact]
-        public void ARejectedCoreMaskReadsBackRejected()
+        public void ARejectedCoreMaskReadsBackRejected() => OnMainThread(() =>
         {
             OpenMosaic(Run());
             Assert.True((bool)GraphQL(Reject)["data"]["overrideBox"]["success"]);
             var qualityAssurance = CoreMaskQuality(Box);
             Assert.Equal((true, "gaps"), ((bool)qualityAssurance["rejected"], (string)qualityAssurance["rejectReason"]));
-        }
+        });
 
         /// <summary>The borehole turned right in the box-mask selector stays turned at the next start.</summary>
         [Fact]
         public void ARotatedBoreholeStaysRotatedAtTheNextStart()
         {
-            var presenter = Run();
-            OpenMosaic(presenter).BoxMaskEditingStarted.Execute(null);
-            PumpUntilShown<TrayMaskEditingSelectorViewModel>(presenter).RotateRightCommand.Execute(null);
-            var state = Mvx.Resolve<IStore<AppState>>();
-            Pump(() => state.State.BoreholeRotationState.IsDone && state.State.GetBox(Box).Rotation == 0);
+            OnMainThread(() =>
+            {
+                var presenter = Run();
+                OpenMosaic(presenter).BoxMaskEditingStarted.Execute(null);
+                PumpUntilShown<TrayMaskEditingSelectorViewModel>(presenter).RotateRightCommand.Execute(null);
+                var state = Mvx.Resolve<IStore<AppState>>();
+                Pump(() => state.State.BoreholeRotationState.IsDone && state.State.GetBox(Box).Rotation == 0);
+            });
 
-            OpenMosaic(StartTests.Start(_url, Folder()));
-            Assert.Equal(0, Mvx.Resolve<IStore<AppState>>().State.GetBox(Box).Rotation);
+            OnMainThread(() =>
+            {
+                OpenMosaic(StartTests.Start(_url, Folder()));
+                Assert.Equal(0, Mvx.Resolve<IStore<AppState>>().State.GetBox(Box).Rotation);
+            });
         }
 
         /// <summary>A box's edit history, opened from its tray, lists the override just made to it.</summary>
         [Fact]
-        public void ABoxsEditHistoryListsTheOverrideMadeToIt()
+        public void ABoxsEditHistoryListsTheOverrideMadeToIt() => OnMainThread(() =>
         {
             var presenter = Run();
             var mosaic = OpenMosaic(presenter);
@@ -106,11 +112,11 @@ namespace Mitatix.Tests.Start
             var log = Assert.Single(history.AuditLogs);
             Assert.Equal(("demo@example.com", "QAQC Override"), (log.User, log.Activity));
             Assert.Contains("coreMaskRejected true", log.Message);
-        }
+        });
 
         /// <summary>A box rejected through the web host's overrideBox is listed with box 3 as rejected in the masking report opened from the dashboard.</summary>
         [Fact]
-        public void TheMaskingReportListsABoxJustRejected()
+        public void TheMaskingReportListsABoxJustRejected() => OnMainThread(() =>
         {
             var presenter = Run();
             OpenMosaic(presenter);
@@ -120,7 +126,7 @@ namespace Mitatix.Tests.Start
             Pump(() => report.Rejected.Count > 1);
 
             Assert.Equal(new[] { "1", "3" }, report.Rejected.Select(b => b.Box).OrderBy(b => b));
-        }
+        });
 
         /// <summary>Serves the stand-in with its shipped data, and starts the program and its web host over it, as Mitatix.exe does.</summary>
         private MvxViewPresenter Run()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Threading;
 using IXTADOR.Shared.Services;
@@ -37,7 +38,7 @@ namespace Mitatix.Tests.Start
         /// out from the dashboard under it, which closes and shows the login again.
         /// </summary>
         [Fact]
-        public void AUserSignsInOpensABoreholesMosaicAndSignsOutFromTheDashboard()
+        public void AUserSignsInOpensABoreholesMosaicAndSignsOutFromTheDashboard() => OnMainThread(() =>
         {
             var url = Loopback.FreeUrl();
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
@@ -74,14 +75,14 @@ namespace Mitatix.Tests.Start
                 Assert.Contains(dashboard, presenter.Closed);
                 Assert.IsType<LoginViewModel>(presenter.Shown.Last().Key);
             }
-        }
+        });
 
         /// <summary>
         /// Started with a launch link, as a shared link starts the program: after sign-in the
         /// finders open the link's borehole, and the "Opening link" dialog shown meanwhile is closed.
         /// </summary>
         [Fact]
-        public void ALaunchLinkOpensItsBoreholesMosaicAndClosesTheOpeningLinkDialog()
+        public void ALaunchLinkOpensItsBoreholesMosaicAndClosesTheOpeningLinkDialog() => OnMainThread(() =>
         {
             var url = Loopback.FreeUrl();
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
@@ -101,14 +102,14 @@ namespace Mitatix.Tests.Start
                 PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
                 Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
-        }
+        });
 
         /// <summary>
         /// A launch link naming a borehole that is not in its project: once the project's boreholes
         /// are listed, the "Opening link" dialog says so without its spinner, and the project stays open.
         /// </summary>
         [Fact]
-        public void ALaunchLinksBoreholeNotInTheProjectIsToldOnTheOpeningLinkDialog()
+        public void ALaunchLinksBoreholeNotInTheProjectIsToldOnTheOpeningLinkDialog() => OnMainThread(() =>
         {
             var url = Loopback.FreeUrl();
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
@@ -129,14 +130,14 @@ namespace Mitatix.Tests.Start
                 PumpUntilShown<MainDashboardViewModel>(presenter).SignOutCommand.Execute(null);
                 Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
-        }
+        });
 
         /// <summary>
         /// A user signed in with "remember me", then moved the storage folder in the settings: the
         /// first start after the move moves the files and finds the user signed in.
         /// </summary>
         [Fact]
-        public void ARememberedSignInOutlivesAMoveOfTheStorageFolder()
+        public void ARememberedSignInOutlivesAMoveOfTheStorageFolder() => OnMainThread(() =>
         {
             var url = Loopback.FreeUrl();
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
@@ -162,13 +163,13 @@ namespace Mitatix.Tests.Start
                 Pump(() => presenter.Shown.Count > 1);
                 Assert.IsType<MainDashboardViewModel>(presenter.Shown[1].Key);
             }
-        }
+        });
 
         /// <summary>
         /// The dashboard opens the web reports screen, which lists the client's web reports.
         /// </summary>
         [Fact]
-        public void TheDashboardOpensTheWebReports()
+        public void TheDashboardOpensTheWebReports() => OnMainThread(() =>
         {
             var url = Loopback.FreeUrl();
             using (var server = new MicroServiceServer(url + "/", DocumentStore.Load(Data), SignInService.Load(Data)))
@@ -186,7 +187,7 @@ namespace Mitatix.Tests.Start
                 dashboard.SignOutCommand.Execute(null);
                 Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
-        }
+        });
 
         internal static MvxViewPresenter Start(string url, string dataFolder, string launchUrl = null, string webAppHost = null)
         {
@@ -216,6 +217,30 @@ namespace Mitatix.Tests.Start
         {
             Pump(() => presenter.Shown.Any(s => s.Key is T));
             return (T)presenter.Shown.Last(s => s.Key is T).Key;
+        }
+
+        /// <summary>
+        /// Runs a test of the program on a main thread of its own, as Mitatix.exe has its process's: the
+        /// program's timers post to that thread's dispatcher, which no later test runs.
+        /// </summary>
+        internal static void OnMainThread(Action test)
+        {
+            ExceptionDispatchInfo failure = null;
+            var main = new Thread(() =>
+            {
+                try
+                {
+                    test();
+                }
+                catch (Exception e)
+                {
+                    failure = ExceptionDispatchInfo.Capture(e);
+                }
+            });
+            main.SetApartmentState(ApartmentState.STA);
+            main.Start();
+            main.Join();
+            failure?.Throw();
         }
 
         /// <summary>Runs the main thread's dispatcher until the condition holds (or 30 seconds pass).</summary>
