@@ -578,15 +578,15 @@ namespace Mitatix.App.Common.Components.ReportManagement
 
 		/// <summary>
 		/// Custom collections fall under the annotate permission. Every other type needs the
-		/// share-reports permission. PermissionSet is not null-checked here, unlike in Update.
+		/// share-reports permission. As in Update, a missing permission set counts as no permission.
 		/// </summary>
 		private bool DetermineCanShare( ExternalReportCollection collection, ProjectState projectState )
 		{
 			if( collection.ReportType != ReportType.Custom )
 			{
-				return projectState.PermissionSet.CanShareReports;
+				return projectState.PermissionSet?.CanShareReports ?? false;
 			}
-			return projectState.PermissionSet.CanAnnotate;
+			return projectState.PermissionSet?.CanAnnotate ?? false;
 
 		}
 	}
