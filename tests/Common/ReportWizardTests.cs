@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.Report;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.ClusterReportsCreatorWizard;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport.Settings;
 using Mitatix.App.Common.Components.ReportManagement;
+using Mitatix.App.Common.Components.ReportManagement.Imports;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Xunit;
@@ -33,6 +36,38 @@ namespace Mitatix.Tests.Common
                 Assert.True(Shell.PumpUntil(() => cluster.SelectedStep != null && rgb.SelectedStep != null));
                 Assert.Equal(ReportType.ClusteredCoreLog, Assert.IsType<ClusterReportCreatorInformationStepViewModel>(cluster.SelectedStep).SelectedReportType.ReportType);
                 Assert.Equal(ReportType.ThreeBand, Assert.IsType<ThreeBandReportInformationViewModel>(rgb.SelectedStep).SelectedReportType.ReportType);
+            }
+        }
+
+        /// <summary>
+        /// A file with a borehole column maps its boreholes by name, and they stay mapped for the
+        /// import when a later project update picks the column again.
+        /// </summary>
+        [Fact]
+        public void Boreholes_mapped_from_the_borehole_column_stay_in_the_import_after_a_project_update()
+        {
+            using (var shell = new Shell())
+            {
+                shell.AddBorehole("Site A", "BH1");
+                shell.AddBorehole("Site A", "BH2", boreholeId: "bh2");
+                var context = new ImportReportContext { FileData = "Borehole,Depth,Fe\nBH1,1,2\nBH2,1,3\n" };
+                context.ExternalReportCollection.DisplayName = "Fe";
+                context.ExternalReportCollection.ReportType = ReportType.SingleSeriesSelection;
+                var step = new BoreholeSelectionViewModel(shell.Store);
+                step.Init("p1", "bh1");
+                step.Input(context);
+                step.OnResume();
+                var published = 0;
+                shell.Store.Subscribe(state => published++);
+
+                foreach (var update in new[] { 2, 3 })
+                {
+                    shell.Store.Dispatch(new UpdatePixelSizeStarted("p1"));
+                    Assert.True(Shell.PumpUntil(() => published == update));
+                }
+
+                Assert.True(step.ImportMultiBorehole);
+                Assert.Equal(new[] { "bh1", "bh2" }, context.Boreholes.Select(b => b.BoreholeId).OrderBy(id => id));
             }
         }
 

@@ -334,6 +334,11 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
                     return;
                 }
 
+                // The mode is switched before auto-matching, because leaving single-borehole mode
+                // clears Context.Boreholes.
+                ImportIntoCurrentBorehole = false;
+                ImportMultiBorehole = true;
+
                 foreach (var boreholeInfo in BoreholeInfos)
                 {
                     UnmatchedBoreholes.Add(boreholeInfo);
@@ -366,8 +371,6 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
                     UnmatchedIdentifiers.Add(boreholeIdentifier);
                 }
 
-                ImportIntoCurrentBorehole = false;
-                ImportMultiBorehole = true;
                 Context.BoreholeColumn = SelectedBoreholeColumn;
 
                 RaisePropertyChanged(() => HasUnmappedIdentifiers);
