@@ -72,6 +72,25 @@ namespace Mitatix.Tests.Common
         }
 
         /// <summary>
+        /// The depth step given a file that does not parse as CSV says so, in place of asking for
+        /// a depth column.
+        /// </summary>
+        [Fact]
+        public void The_depth_step_shows_why_a_file_does_not_parse()
+        {
+            using (var shell = new Shell())
+            {
+                var context = new ImportReportContext { FileData = "Depth,Fe\n1\n" };
+                var step = new DepthColumnSelectionViewModel(shell.Store);
+
+                step.Input(context);
+
+                Assert.StartsWith("Error parsing CSV file: ", Assert.Single(step.Errors));
+                Assert.True(step.ShowErrors);
+            }
+        }
+
+        /// <summary>
         /// The manage-reports screen lists a project's shared reports while the project's
         /// permissions are not known yet, as reports the user may not share.
         /// </summary>

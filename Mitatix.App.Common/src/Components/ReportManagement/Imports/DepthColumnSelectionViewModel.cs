@@ -462,7 +462,10 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
             Information.Clear();
             try
             {
-                if (UseSingleDepthColumn)
+                // A file that failed to parse keeps its parse error; there is nothing to validate.
+                if (Context?.Exception != null)
+                    Errors.Add("Error parsing CSV file: " + Context.Exception.Message);
+                else if (UseSingleDepthColumn)
                     ValidateSingleDepthColumn(boreholeColumn);
                 else if (UseTwoDepthColumn)
                     ValidateTwoDepthColumns(boreholeColumn);
