@@ -60,6 +60,7 @@ namespace Mitatix.Tests.Mosaic
 
             Assert.Empty(_jobs.Jobs);
             var confirm = Assert.IsType<ConfirmDialogViewModel>(Assert.IsType<MvxDialogHint>(Assert.Single(_presenter.Hints)).ViewModelToPresent);
+            Assert.True(confirm.EnterAccepts && confirm.EscapeRejects);
             confirm.AcceptCommand.Execute(null);
             store.PumpUntil(() => _jobs.Jobs.Count == 4);
 

@@ -44,6 +44,8 @@ namespace Mitatix.App.Common.ViewModels
                 _dialogConfiguration.Width =
                     _dialogConfiguration.Width.GetValueOrDefault(412);
             }
+            EnterAccepts = _dialogConfiguration.EnterAccepts;
+            EscapeRejects = _dialogConfiguration.EscapeRejects;
         }
 
         public bool EscapeRejects
