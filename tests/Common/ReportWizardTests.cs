@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.Report;
+using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.ClusterReportsCreatorWizard;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport.Settings;
@@ -99,7 +100,9 @@ namespace Mitatix.Tests.Common
         {
             using (var shell = new Shell())
             {
-                shell.AddBorehole("Site A", "BH1");
+                var intervals = shell.AddBorehole("Site A", "BH1").ReportIntervalState.ReportIntervalSettings;
+                intervals.Start();
+                intervals.Success(new List<ReportIntervalSettingDto> { new ReportIntervalSettingDto { Name = "1 m", ProjectId = "p1" } });
                 shell.Store.State.Projects.ProjectsById["p1"].ExternalReportCollections.Add(new ExternalReportCollection
                 {
                     _id = "c1", DisplayName = "Fe", ReportType = ReportType.SingleSeriesSelection, FileTypeId = "f1"
@@ -110,6 +113,7 @@ namespace Mitatix.Tests.Common
                 manage.OnResume();
 
                 Assert.False(Assert.Single(manage.Reports).IsEditable);
+                Assert.False(Assert.Single(manage.ReportIntervals).CanDelete);
             }
         }
     }

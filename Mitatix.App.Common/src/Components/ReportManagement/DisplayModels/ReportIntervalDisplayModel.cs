@@ -33,14 +33,15 @@ namespace Mitatix.App.Common.Components.ReportManagement.DisplayModels
         public bool CanDelete => CanDeleteReport(this, _projectPermissionSet);
 
         /// <summary>
-        /// Without the manage-interval-reports permission, nothing can be deleted. Otherwise
+        /// Without the manage-interval-reports permission (or before the project's permissions are
+        /// known), nothing can be deleted. Otherwise
         /// deletion also needs a ProjectId, and the creation time must either be missing or zero,
         /// or lie more than 24 hours in the past in local time. Example: created 10:00 yesterday is
         /// deletable from just after 10:00 today.
         /// </summary>
         private static bool CanDeleteReport(ReportIntervalSettingDto model, ProjectPermissionSet projectPermissionSet)
         {
-            if (!projectPermissionSet.CanManageIntervalReports)
+            if (projectPermissionSet?.CanManageIntervalReports != true)
             {
                 return false;
             }
