@@ -162,6 +162,22 @@ namespace Mitatix.Tests.Mosaic
             Assert.Same(report, store.State.Projects.ProjectsById[ProjectId].Boreholes[BoreholeId].Reports.ShowReportSettings.Object);
         }
 
+        /// <summary>A report panel opened again stays the current one once the panel it replaced is collected.</summary>
+        [Fact]
+        public void AReopenedReportPanelStaysCurrentAfterTheOldOneIsCollected()
+        {
+            ReportPanel(new MosaicStore(With(Borehole()).Navigated()));
+            Func<ReportConfigurationViewModel> open = () => (ReportConfigurationViewModel)Mvx.Resolve<IMvxViewModelLoader>()
+                .LoadViewModel(new MvxViewModelRequest<ReportConfigurationViewModel>(), null);
+            open();
+            var panel = open();
+
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Assert.Same(panel, ReportConfigurationViewModel.GetCurrent());
+        }
+
         /// <summary>
         /// The borehole with its boundary report (two zones) downloaded, a report panel as the
         /// program's, and the report as a boundary provider's config names it.

@@ -135,7 +135,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
         ~ReportConfigurationViewModel()
         {
-            _instance = null;
+            if (_instance == this)
+                _instance = null;
         }
 
         private SettingsActionViewModel _closeAllReports;
