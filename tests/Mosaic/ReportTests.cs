@@ -35,6 +35,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.MIddlew
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport.Settings;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Reports;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Reports.DepthStrategy;
 using Mitatix.App.Common.Components.ReportManagement;
 using Mitatix.App.Common.General.Factories;
 using Mitatix.App.Common.Redux;
@@ -435,6 +436,35 @@ namespace Mitatix.Tests.Mosaic
             var column = Assert.Single(reports.Items);
             Assert.Equal((BoreholeId, BoreholeId), (column.BoreholeId, column.ZoneReportViewModel?.BoreholeId));
             Assert.IsType<SciMineralReportViewModel>(Assert.Single(column.Items));
+        }
+
+        /// <summary>
+        /// With the boreholes aligned at their tops, a depth hovered on one borehole is marked on
+        /// another at the same distance below its own top.
+        /// </summary>
+        [Fact]
+        public void AHoveredDepthIsMarkedBelowEachBoreholesOwnTop()
+        {
+            var store = new MosaicStore(With(Borehole()).Navigated());
+            ReportPanel(store);
+            Mvx.Resolve<IMvxFileStore>().EnsureFolderExists("Mitatix/ImportedReports/");
+            Func<string, int, BoreholeReportHolder> column = (id, top) =>
+            {
+                var imported = new ImportedReport { Id = id, Name = "Zones", ProjectId = ProjectId, BoreholeId = id, Type = ReportType.ClusteredCoreLog };
+                Mvx.Resolve<IMvxFileStore>().WriteFile(imported.Path, $"FromDepth,ToDepth,Lithology,Colour\n{top},{top + 10},A,#FF8000");
+                var report = (BoundaryReportViewModel)Mvx.Resolve<IReportViewModelFactory>().GetViewModelForReport(null, imported);
+                report.UpdateAsync(store.State).Wait();
+                var holder = new BoreholeReportHolder(null, ProjectId, id, id);
+                holder.AddItem(report, id);
+                return holder;
+            };
+            var columns = new[] { column("h1", 0), column("h2", 100) };
+            var strategy = new BoreholeStartAlignedStategy();
+            strategy.Reset(columns);
+
+            strategy.SetHoverDepth("h1", 5, columns);
+
+            Assert.Equal(new[] { 0.5, 0.5 }, columns.Select(x => x.DepthIndicatorPercentage));
         }
 
         /// <summary>Serves every report file with the same CSV text, found off the caller's thread as a download's is.</summary>

@@ -89,9 +89,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.DepthStrat
 
         public void SetHoverDepth( string boreholeId, double hoverDepth, IEnumerable< BoreholeReportHolder > items )
         {
+            // The hovered borehole's offset from its start is carried to each borehole, measured
+            // from its own start.
+            var hovered = items.FirstOrDefault( x => x.BoreholeId == boreholeId );
             foreach( var bh in items )
             {
-                bh.SetHoverDepth( hoverDepth );
+                bh.SetHoverDepth( hovered == null ? hoverDepth : bh.StartDepth + hoverDepth - hovered.StartDepth );
             }
         }
     }
