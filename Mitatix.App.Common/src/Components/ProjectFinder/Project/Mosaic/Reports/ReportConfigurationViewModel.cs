@@ -1181,7 +1181,6 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             return seriesToOpen =>
             {
                 var reportViewModel = _reportViewModelFactory.GetViewModelForReport(reportModel, null, boreholeReportModels, seriesToOpen);
-                HandleInitializationDone(reportViewModel);
                 // Each opened view model gets a fresh callback, so series can be opened repeatedly
                 // from it.
                 reportViewModel.OpenSeriesCallback = GetOpenSeriesCallback(reportModel, boreholeReportModels);
@@ -1191,6 +1190,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 					WorkspaceReportSettingsFactory.CreateWorkspaceReportSettings(reportViewModel), reportModel.ReportType));
 
                 AddItem(reportViewModel);
+                HandleInitializationDone(reportViewModel);
             };
         }
 
