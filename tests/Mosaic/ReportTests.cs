@@ -439,7 +439,7 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
-        /// With the boreholes aligned at their tops, a depth hovered on one borehole is marked on
+        /// With the boreholes aligned at their tops (or, with no zone, their datums), a depth hovered on one borehole is marked on
         /// another at the same distance below its own top.
         /// </summary>
         [Fact]
@@ -459,12 +459,14 @@ namespace Mitatix.Tests.Mosaic
                 return holder;
             };
             var columns = new[] { column("h1", 0), column("h2", 100) };
-            var strategy = new BoreholeStartAlignedStategy();
-            strategy.Reset(columns);
+            foreach (var strategy in new IDepthAlignmentStrategy[] { new BoreholeStartAlignedStategy(), new ZoneAlignedStrategy() })
+            {
+                strategy.Reset(columns);
 
-            strategy.SetHoverDepth("h1", 5, columns);
+                strategy.SetHoverDepth("h1", 5, columns);
 
-            Assert.Equal(new[] { 0.5, 0.5 }, columns.Select(x => x.DepthIndicatorPercentage));
+                Assert.Equal(new[] { 0.5, 0.5 }, columns.Select(x => x.DepthIndicatorPercentage));
+            }
         }
 
         /// <summary>Serves every report file with the same CSV text, found off the caller's thread as a download's is.</summary>

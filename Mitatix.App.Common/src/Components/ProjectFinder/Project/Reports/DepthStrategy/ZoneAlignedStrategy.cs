@@ -278,10 +278,12 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Reports.DepthStrat
 
         public void SetHoverDepth(string boreholeId, double hoverDepth, IEnumerable<BoreholeReportHolder> items)
         {
-            // The same absolute depth is passed to every hole, not shifted by datum.
+            // The hovered hole's offset from its datum is carried to each hole, measured from its
+            // own datum.
+            var hovered = items.FirstOrDefault(x => x.BoreholeId == boreholeId);
             foreach (var borehole in items)
             {
-                borehole.SetHoverDepth(hoverDepth);
+                borehole.SetHoverDepth(hovered == null ? hoverDepth : GetDatumInfoForBorehole(borehole).DatumDepth + hoverDepth - GetDatumInfoForBorehole(hovered).DatumDepth);
             }
         }
     }
