@@ -29,7 +29,7 @@ namespace Mitatix.App.Common.Components.Update
                     mutex.ReleaseMutex();
                     IsLockAcquired = false;
                 }
-                mutex.Dispose();
+                mutex?.Dispose();
             }
         }
         
