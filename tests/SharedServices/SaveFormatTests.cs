@@ -35,5 +35,20 @@ namespace Mitatix.Tests.SharedServices
                     ((string)bodies[1]["title"], (string)bodies[1]["shortCode"], (string)bodies[1]["description"], (int)bodies[1]["b"]));
             }
         }
+
+        /// <summary>A borehole's QA/QC state read without its depth sections goes back to the service's form without them.</summary>
+        [Fact]
+        public async Task AQaqcStateReadWithoutItsDepthSectionsMapsBackWithoutThem()
+        {
+            using (var service = new Loopback())
+            {
+                service.Reply(200, "{\"_id\":\"q1\",\"projectId\":\"p1\"}");
+                var state = (await new MicroServiceBoreholeQAQCStateReadWriteModel(service.Client()).BoreholeQAQCState("p1", "b1")).ToModel();
+
+                var dto = state.ToDto();
+
+                Assert.Equal(("q1", "p1", null, null), (dto._id, dto.projectId, dto.depthPoints, dto.depthsegmentediting));
+            }
+        }
     }
 }

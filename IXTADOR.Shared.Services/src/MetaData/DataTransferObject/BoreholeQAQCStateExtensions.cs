@@ -3,8 +3,8 @@ using System.Linq;
 namespace IXTADOR.Shared.Services.MetaData.DataTransferObject
 {
     /// <summary>
-    /// Model to wire mapping. DepthPoints, DepthSegmentEditing, their History lists and both QA
-    /// lists must be non-null, or this throws.
+    /// Model to wire mapping. A missing DepthPoints or DepthSegmentEditing stays null; their
+    /// History lists and both QA lists must be non-null, or this throws.
     /// </summary>
     public static class BoreholeQAQCStateExtensions
     {
@@ -14,13 +14,13 @@ namespace IXTADOR.Shared.Services.MetaData.DataTransferObject
             {
                 _id = state._id,
                 projectId = state.ProjectId,
-                depthPoints = new BoreholeQAQCStateDto.Depthpoints
+                depthPoints = state.DepthPoints == null ? null : new BoreholeQAQCStateDto.Depthpoints
                 {
                     completed = state.DepthPoints.Completed,
                     dateModified = state.DepthPoints.DateModified,
                     history = state.DepthPoints.History.Select(x => x.ToDto()).ToArray()
                 },
-                depthsegmentediting = new BoreholeQAQCStateDto.Depthsegmentediting
+                depthsegmentediting = state.DepthSegmentEditing == null ? null : new BoreholeQAQCStateDto.Depthsegmentediting
                 {
                     completed = state.DepthSegmentEditing.Completed,
                     dateModified = state.DepthSegmentEditing.DateModified,
