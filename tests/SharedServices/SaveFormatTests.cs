@@ -36,18 +36,18 @@ namespace Mitatix.Tests.SharedServices
             }
         }
 
-        /// <summary>A borehole's QA/QC state read without its depth sections goes back to the service's form without them.</summary>
+        /// <summary>A borehole's QA/QC state read without a depth section or a history entry's user goes back to the service's form without them.</summary>
         [Fact]
-        public async Task AQaqcStateReadWithoutItsDepthSectionsMapsBackWithoutThem()
+        public async Task AQaqcStateReadWithMissingSectionsMapsBackWithoutThem()
         {
             using (var service = new Loopback())
             {
-                service.Reply(200, "{\"_id\":\"q1\",\"projectId\":\"p1\"}");
+                service.Reply(200, "{\"_id\":\"q1\",\"projectId\":\"p1\",\"depthsegmentediting\":{\"history\":[{\"dateModified\":5}]}}");
                 var state = (await new MicroServiceBoreholeQAQCStateReadWriteModel(service.Client()).BoreholeQAQCState("p1", "b1")).ToModel();
 
                 var dto = state.ToDto();
 
-                Assert.Equal(("q1", "p1", null, null), (dto._id, dto.projectId, dto.depthPoints, dto.depthsegmentediting));
+                Assert.Equal(("q1", "p1", null, 5, null), (dto._id, dto.projectId, dto.depthPoints, dto.depthsegmentediting.history.Single().dateModified, dto.depthsegmentediting.history.Single().user));
             }
         }
     }

@@ -34,14 +34,14 @@ namespace IXTADOR.Shared.Services.MetaData.DataTransferObject
 
         /// <summary>
         /// Only date and user go into a history entry, so Completed, CompletedDate, Type and the
-        /// ids are dropped. A null User throws here.
+        /// ids are dropped. A null User stays null.
         /// </summary>
         private static BoreholeQAQCStateDto.History ToDto(this StateBase state)
         {
             return new BoreholeQAQCStateDto.History
             {
                 dateModified = state.DateModified,
-                user = new BoreholeQAQCStateDto.User
+                user = state.User == null ? null : new BoreholeQAQCStateDto.User
                 {
                     _id = state.User._id,
                     username = state.User.username,
