@@ -26,6 +26,10 @@ namespace IXTADOR.Shared.Services.SpectralOperations
         /// The previous state
         /// </summary>
         private MultiSomClassGroup _previousState;
+        /// <summary>
+        /// The box of the previous state
+        /// </summary>
+        private string _previousBoxId;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="RemoteMultiSomDataSource"/> class.
@@ -72,10 +76,9 @@ namespace IXTADOR.Shared.Services.SpectralOperations
         /// <returns>Task&lt;System.Nullable&lt;System.Boolean&gt;&gt;.</returns>
         public async Task<bool?> Load(string boxId, MultiSomClassGroup classGroup)
         {
-            // A change of group clears every cached header and stream first, so data from the
-            // earlier group never survives into the new one. The cache tracks only the group;
-            // boxId is not compared.
-            if (_previousState != classGroup)
+            // A change of box or group clears every cached header and stream first, so data from
+            // the earlier box or group never survives into the new one.
+            if (_previousState != classGroup || _previousBoxId != boxId)
             {
                 HasData = false;
 
@@ -88,14 +91,15 @@ namespace IXTADOR.Shared.Services.SpectralOperations
                 // Recorded before the null check, so a null group also drops the cache, and the
                 // next real group reloads.
                 _previousState = classGroup;
+                _previousBoxId = boxId;
             }
 
             if (classGroup == null)
             {
                 return false;
             }
-            // Repeat calls for the same group return the cached results without touching remote
-            // storage.
+            // Repeat calls for the same box and group return the cached results without touching
+            // remote storage.
             if (HasData)
             {
                 return true;
