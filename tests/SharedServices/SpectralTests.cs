@@ -25,6 +25,13 @@ namespace Mitatix.Tests.SharedServices
             Assert.Equal((2, 2), (source.SomHeader.samples, source.LibraryHeader.samples));
         }
 
+        /// <summary>A spectrum that only rises has no turning point, so it has no features.</summary>
+        [Fact]
+        public void ASpectrumWithoutATurnHasNoFeatures()
+        {
+            Assert.Empty(new DescribeHyperspectralGraph().CalculateFeatureVectors(new[] { 2100d, 2150, 2200, 2250 }, new[] { 0.1, 0.2, 0.3, 0.4 }, false, "SWIR", 10));
+        }
+
         /// <summary>Each file of a box reads as a header whose samples are the box's number ("box2": 2).</summary>
         private sealed class BoxFiles : ISpectralFileRetriever
         {

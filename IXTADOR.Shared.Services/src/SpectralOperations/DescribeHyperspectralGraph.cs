@@ -121,12 +121,14 @@ namespace IXTADOR.Shared.Services.SpectralOperations
                 }
             }
 
+            // A spectrum without a sign change has no turning point to keep.
+            if (SpectralTurningPoints.Count == 0)
+                return SpectralTurningPoints;
+
             //Need to add the end points & they need to be constant through the calculation
             TurningPoints LastSpecVal = new TurningPoints();
             LastSpecVal.Wavelength = Wavelength[Wavelength.Length - 1];
             LastSpecVal.ReflectanceValue = ReflectanceValues[ReflectanceValues.Length - 1];
-            // This throws if no sign change was found, because the list is still empty when it is
-            // indexed.
             LastSpecVal.IsTurningPointDown = SpectralTurningPoints[SpectralTurningPoints.Count - 1].ReflectanceValue >= LastSpecVal.ReflectanceValue;  //If the reflectance of the point before the last is larger than the last reflectance it is a down ring(peak). Default for last point before the last is true
             SpectralTurningPoints.Add(LastSpecVal);
 
