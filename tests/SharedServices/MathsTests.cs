@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IXTADOR.Shared.Services.General;
 using IXTADOR.Shared.Services.General.Maths;
+using Mitatix.App.Common.Services;
 using Xunit;
 
 namespace Mitatix.Tests.SharedServices
@@ -91,6 +92,12 @@ namespace Mitatix.Tests.SharedServices
 
             Assert.Equal(new[] { 1.5, 2, 2.5, double.NaN, 5.5, 5.5 }, result.MovingAverage);
             Assert.Null(GraphStatistics.CalculateMovingMetrics(x, new[] { 1d }, 2));
+        }
+
+        [Fact]
+        public void SimplifyingNoPointsGivesNoPoints()
+        {
+            Assert.Empty(AlgorithmService.DouglasPeucker(new KeyValuePair<double, double>[0], 1));
         }
     }
 }

@@ -100,9 +100,13 @@ namespace Mitatix.App.Common.Services
 
             Tuple<double, double>[] values;
 
-            // A single point comes back duplicated, so every call returns exactly two points when
-            // it does not split.
-            if (end == 0)
+            // A single point comes back duplicated, so every call with points returns exactly two
+            // points when it does not split; no points give an empty result.
+            if (end < 0)
+            {
+                values = PointList;
+            }
+            else if (end == 0)
             {
                 values = new Tuple<double, double>[2] { PointList[0], PointList[0] };
             }
