@@ -35,5 +35,20 @@ namespace Mitatix.Tests.SharedServices
                     ((string)bodies[1]["title"], (string)bodies[1]["shortCode"], (string)bodies[1]["description"], (int)bodies[1]["b"]));
             }
         }
+
+        /// <summary>A borehole's QA/QC state read without a depth section or a history entry's user goes back to the service's form without them.</summary>
+        [Fact]
+        public async Task AQaqcStateReadWithMissingSectionsMapsBackWithoutThem()
+        {
+            using (var service = new Loopback())
+            {
+                service.Reply(200, "{\"_id\":\"q1\",\"projectId\":\"p1\",\"depthsegmentediting\":{\"history\":[{\"dateModified\":5}]}}");
+                var state = (await new MicroServiceBoreholeQAQCStateReadWriteModel(service.Client()).BoreholeQAQCState("p1", "b1")).ToModel();
+
+                var dto = state.ToDto();
+
+                Assert.Equal(("q1", "p1", null, 5, null), (dto._id, dto.projectId, dto.depthPoints, dto.depthsegmentediting.history.Single().dateModified, dto.depthsegmentediting.history.Single().user));
+            }
+        }
     }
 }

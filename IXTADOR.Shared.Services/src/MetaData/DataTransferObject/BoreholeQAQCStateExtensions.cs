@@ -3,8 +3,8 @@ using System.Linq;
 namespace IXTADOR.Shared.Services.MetaData.DataTransferObject
 {
     /// <summary>
-    /// Model to wire mapping. DepthPoints, DepthSegmentEditing, their History lists and both QA
-    /// lists must be non-null, or this throws.
+    /// Model to wire mapping. A missing DepthPoints or DepthSegmentEditing stays null; their
+    /// History lists and both QA lists must be non-null, or this throws.
     /// </summary>
     public static class BoreholeQAQCStateExtensions
     {
@@ -14,13 +14,13 @@ namespace IXTADOR.Shared.Services.MetaData.DataTransferObject
             {
                 _id = state._id,
                 projectId = state.ProjectId,
-                depthPoints = new BoreholeQAQCStateDto.Depthpoints
+                depthPoints = state.DepthPoints == null ? null : new BoreholeQAQCStateDto.Depthpoints
                 {
                     completed = state.DepthPoints.Completed,
                     dateModified = state.DepthPoints.DateModified,
                     history = state.DepthPoints.History.Select(x => x.ToDto()).ToArray()
                 },
-                depthsegmentediting = new BoreholeQAQCStateDto.Depthsegmentediting
+                depthsegmentediting = state.DepthSegmentEditing == null ? null : new BoreholeQAQCStateDto.Depthsegmentediting
                 {
                     completed = state.DepthSegmentEditing.Completed,
                     dateModified = state.DepthSegmentEditing.DateModified,
@@ -34,14 +34,14 @@ namespace IXTADOR.Shared.Services.MetaData.DataTransferObject
 
         /// <summary>
         /// Only date and user go into a history entry, so Completed, CompletedDate, Type and the
-        /// ids are dropped. A null User throws here.
+        /// ids are dropped. A null User stays null.
         /// </summary>
         private static BoreholeQAQCStateDto.History ToDto(this StateBase state)
         {
             return new BoreholeQAQCStateDto.History
             {
                 dateModified = state.DateModified,
-                user = new BoreholeQAQCStateDto.User
+                user = state.User == null ? null : new BoreholeQAQCStateDto.User
                 {
                     _id = state.User._id,
                     username = state.User.username,
