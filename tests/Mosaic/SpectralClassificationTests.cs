@@ -19,6 +19,7 @@ using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassif
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Dialogs;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.DisplayModels;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralClassification.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.DataModels;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Redux.Middleware;
 using Mitatix.App.Common.Services;
@@ -108,6 +109,33 @@ namespace Mitatix.Tests.Mosaic
                 Assert.Equal(2, service.Paths.Count(x => x == "GET " + MappingsPath));
                 Assert.Equal(new[] { 1, 2 }, Group("Kaolinite").ClassNumbers.Select(x => x.Number));
                 Assert.Empty(classification.UnsavedMineralClassMappings.Object);
+            }
+        }
+
+        /// <summary>
+        /// A series of class 1 reassigned to Illite, as the project page does it: the borehole's
+        /// mappings are left as they are until the store takes the move's Success message.
+        /// </summary>
+        [Fact]
+        public void ASeriesMovedToAGroupChangesTheMappingsOnlyWithItsSuccessMessage()
+        {
+            using (var service = new Loopback())
+            {
+                var store = Showing(service);
+                var classification = store.State.Projects.ProjectsById[ProjectId].Boreholes[BoreholeId].SpectralClassification;
+                int[] Numbers(string title) => classification.EditableMineralClassMappings.Object.Values.Single().Single(x => x.Title == title).ClassNumbers.Select(x => x.Number).ToArray();
+                var filter = classification.EditableMineralClassMappings.Object.Keys.Single();
+                var series = new ProjectHyperspectralSeries(new IXTADOR.Shared.Services.SpectralOperations.HyperspectralData(new[] { 50.0 }, new[] { 2200.0 }), "Class 1",
+                    new Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral.HyperspectralSeriesIdentifier { Sensor = filter.Sensor, BoreholeId = BoreholeId, Class = 1 });
+
+                Task.Run(() => MoveHyperspectralSeriesToMineralGroup.Run(store.Store.Dispatch, () => store.State, System.Threading.CancellationToken.None,
+                    ProjectId, BoreholeId, filter, new List<ProjectHyperspectralSeries> { series }, new IXTADOR.Shared.Services.Mineral.DataTransferObjects.MineralGroup { Title = "Illite" })).Wait();
+
+                Assert.Equal(new[] { 1, 2 }, Numbers("Kaolinite"));
+                store.Scheduler.Run();
+                Assert.Single(store.Dispatched<MoveHyperspectralSeriesToMineralGroupSuccess>());
+                Assert.Equal(new[] { 2 }, Numbers("Kaolinite"));
+                Assert.Equal(new[] { 1, 3 }, Numbers("Illite"));
             }
         }
 

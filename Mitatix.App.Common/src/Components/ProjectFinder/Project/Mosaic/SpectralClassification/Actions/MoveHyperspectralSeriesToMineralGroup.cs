@@ -7,6 +7,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
     using System.Threading;
     using System.Threading.Tasks;
 
+    using IXTADOR.Shared.Services.General.Extensions;
     using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 
     using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Spectral;
@@ -78,12 +79,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                                    {
                                        // The mappings are read from current state when the
                                        // background work runs, not when the action was built, and
-                                       // wrapped in a new dictionary that is later dispatched as
-                                       // the result.
+                                       // copied, each list and mapping with its class numbers, so
+                                       // the move changes only the copy later dispatched as the
+                                       // result.
                                        var spectralClassificationMineralsSnapshot =
                                            new SafeDictionary<SpectralClassificationFilter, MvxObservableCollection<EditableMineralClassMappingDisplay>>(
                                                AppStateSelectors.GetBorehole(getState(), boreholeId)
-                                                   .SpectralClassification.EditableMineralClassMappings.Object);
+                                                   .SpectralClassification.EditableMineralClassMappings.Object
+                                                   .ToDictionary(x => x.Key, x => new MvxObservableCollection<EditableMineralClassMappingDisplay>(x.Value.Select(CopyMapping))));
 
                                        var classificationMap = SpectralClassificationStateSelectors.GetRange(
                                            spectralClassificationMineralsSnapshot,
@@ -119,6 +122,17 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             {
                 dispatch(new MoveHyperspectralSeriesToMineralGroupFailure(projectId, boreholeId, filter, exception));
             }
+        }
+
+        private static EditableMineralClassMappingDisplay CopyMapping(EditableMineralClassMappingDisplay mapping)
+        {
+            var copy = mapping.CloneByReference();
+            foreach (var classNumber in mapping.ClassNumbers)
+            {
+                copy.ClassNumbers.Add(classNumber);
+            }
+
+            return copy;
         }
 
         [SuppressMessage(
