@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Classification.DataTransferObjects;
+using IXTADOR.Shared.Services.Files.DataTransferObjects;
 using IXTADOR.Shared.Services.Mineral.DataTransferObjects;
 using MicroServices;
 using Mitatix.App.Common;
@@ -11,6 +12,7 @@ using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.Login;
 using Mitatix.App.Common.Components.ProjectFinder;
 using Mitatix.App.Common.Components.ProjectFinder.Project;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralClassification.Dialogs;
@@ -60,6 +62,27 @@ namespace Mitatix.Tests.ProjectFinder
             Assert.Empty(editable[2].Conflicts);
             Assert.Equal("DH-1", editable[0].Conflicts[0].Identifiers.Single().BoreholeName);
             Assert.Empty(classification.PendingEdits.Object.EditedMinerals);
+        }
+
+        /// <summary>
+        /// The mineral colour page opened on a project whose file type aliases are loaded names its
+        /// classification groups by their aliases from its first update.
+        /// </summary>
+        [Fact]
+        public void TheMineralColourPageNamesTheClassificationGroupsByTheirAliases()
+        {
+            var quartz = Group("Quartz", 100, 100, 100);
+            quartz.UsedBy[0].ClassificationGroup.LIB_FILETYPEID = 8;
+            var store = Loaded(quartz);
+            store.Dispatch(new FetchProjectFileTypeAliasesSuccess("P1", new List<FileTypeAlias> { new FileTypeAlias { FileTypeID = 8, AliasDisplayName = "Dominant mineral" } }));
+            store.WaitFor(s => s.GetProject("P1").FileTypeAliases?.Any() == true, "the aliases");
+            store.State.NavigationState = new NavigationState("C1", "P1");
+            var page = new ProjectSpectralClassificationMineralColorViewModel(null, store.Store);
+
+            page.OnResume();
+
+            Assert.Equal("Dominant mineral", page.ClassificationGroups.Single().Name);
+            page.OnClose();
         }
 
         [Fact]

@@ -622,14 +622,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.ProjectSpectralCla
             CanReset = spectralClassificationState.PendingEdits.Object.HasPendingEdits;
             if (current != CanReset) RaisePropertyChanged(() => CanReloadProjectMinerals);
 
+            UpdateFileTypeAliases(projectState);
+
             // The mineral list is rebuilt only when the editable groups' LastUpdated changes.
             // DidChange keys each tracked value by the string given here, so that key must stay
             // unique within this view model.
             if (DidChange(spectralClassificationState.EditableUsedMineralGroups.LastUpdated, $"{nameof(projectState)}.UsedMineralGroups.LastUpdated")) PopulateMinerals(spectralClassificationState);
 
             if (DidChange(spectralClassificationState.MineralLock.LastUpdated, nameof(spectralClassificationState.MineralLock))) HandleMineralLockUpdated(spectralClassificationState);
-
-            UpdateFileTypeAliases(projectState);
         }
 
         private void UpdateLoadingIndicators(ProjectSpectralClassificationState state)
