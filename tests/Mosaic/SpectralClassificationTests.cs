@@ -113,8 +113,9 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
-        /// A series of class 1 reassigned to Illite, as the project page does it: the borehole's
-        /// mappings are left as they are until the store takes the move's Success message.
+        /// A series of class 1 reassigned to Illite, as the project page does it, then all of
+        /// Kaolinite moved into Illite: the borehole's mappings are left as they are until the
+        /// store takes each move's Success message.
         /// </summary>
         [Fact]
         public void ASeriesMovedToAGroupChangesTheMappingsOnlyWithItsSuccessMessage()
@@ -136,6 +137,13 @@ namespace Mitatix.Tests.Mosaic
                 Assert.Single(store.Dispatched<MoveHyperspectralSeriesToMineralGroupSuccess>());
                 Assert.Equal(new[] { 2 }, Numbers("Kaolinite"));
                 Assert.Equal(new[] { 1, 3 }, Numbers("Illite"));
+
+                Task.Run(() => TransferAllClassesInMineralGroupsIntoMineralGroup.Run(store.Store.Dispatch, () => store.State, System.Threading.CancellationToken.None, ProjectId, BoreholeId,
+                    new[] { new IXTADOR.Shared.Services.Mineral.DataTransferObjects.MineralGroup { Title = "Kaolinite" } }, new IXTADOR.Shared.Services.Mineral.DataTransferObjects.MineralGroup { Title = "Illite" }, filter)).Wait();
+
+                Assert.Equal(new[] { 2 }, Numbers("Kaolinite"));
+                store.Scheduler.Run();
+                Assert.Equal(new[] { 1, 3, 2 }, Numbers("Illite"));
             }
         }
 

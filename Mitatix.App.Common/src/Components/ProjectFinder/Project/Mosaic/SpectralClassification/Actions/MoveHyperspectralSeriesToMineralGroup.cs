@@ -124,7 +124,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
             }
         }
 
-        private static EditableMineralClassMappingDisplay CopyMapping(EditableMineralClassMappingDisplay mapping)
+        internal static EditableMineralClassMappingDisplay CopyMapping(EditableMineralClassMappingDisplay mapping)
         {
             var copy = mapping.CloneByReference();
             foreach (var classNumber in mapping.ClassNumbers)

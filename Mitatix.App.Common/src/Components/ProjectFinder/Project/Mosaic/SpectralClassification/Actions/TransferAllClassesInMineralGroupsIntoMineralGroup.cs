@@ -68,8 +68,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                 // Failure.
                 var result = await Task.Run(delegate
                 {
-                    // Built from the current borehole's mappings so edits land in the copy handed
-                    // to Success.
+                    // Built from the current borehole's mappings, each list and mapping copied, so
+                    // edits land in the copy handed to Success.
                     SafeDictionary<SpectralClassificationFilter, MvxObservableCollection<EditableMineralClassMappingDisplay>> list = 
                         new SafeDictionary<SpectralClassificationFilter, MvxObservableCollection<EditableMineralClassMappingDisplay>>
                         (
@@ -78,6 +78,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SpectralCla
                             .SpectralClassification
                             .EditableMineralClassMappings
                             .Object
+                            .ToDictionary(x => x.Key, x => new MvxObservableCollection<EditableMineralClassMappingDisplay>(x.Value.Select(MoveHyperspectralSeriesToMineralGroup.CopyMapping)))
                     );
                     // If the filter has no entry, the copy is returned unchanged and still
                     // reported as Success.
