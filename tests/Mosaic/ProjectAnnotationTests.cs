@@ -1,11 +1,16 @@
+using System.Linq;
+using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
+using Mitatix.App.Common.Components;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.CrossReport.Messages;
 using Mitatix.App.Common.Redux;
+using Mitatix.App.Common.Redux.Middleware;
+using MvvmCross.Platform;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
 
@@ -46,6 +51,24 @@ namespace Mitatix.Tests.Mosaic
             Assert.Equal(new[] { BoreholeId, "g1" }, new[] { stop.BoreholeId, stop.GroupId });
             Assert.Single(store.Dispatched<UnlockAnnotationGroupInstanceAction>());
             Assert.Null(store.State.AnnotationState.CurrentlyAnnotating);
+        }
+
+        /// <summary>A failed fetch of the project's annotation definitions shows its error and no longer loads.</summary>
+        [Fact]
+        public void AFailedFetchOfTheDefinitionsStopsLoading()
+        {
+            using (var service = new Loopback())
+            {
+                Mvx.LazyConstructAndRegisterSingleton<IBoreholeMetadataService>(() => new Service(service.Client()));
+                var store = new MosaicStore(With(Borehole()).Navigated(), new AsyncMiddleware<AppState>());
+
+                store.Dispatch(new FetchProjectAnnotationDefinitionsAction(ProjectId));
+                store.PumpUntil(() => store.Dispatched<FetchProjectAnnotationDefinitionsFailed>().Any());
+
+                var definitions = store.State.AnnotationState.ProjectAnnotationStates[ProjectId];
+                Assert.NotNull(definitions.ErrorMessage);
+                Assert.False(definitions.IsFetching);
+            }
         }
 
         /// <summary>Only a newly created group starts annotating at once.</summary>

@@ -163,6 +163,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation
                 case nameof(FetchProjectAnnotationDefinitionsFailed):
                     FetchProjectAnnotationDefinitionsFailed fetchAnnotationDefinitionsFailed = message.To<FetchProjectAnnotationDefinitionsFailed>();
                     state.ErrorMessage = fetchAnnotationDefinitionsFailed.Error.NiceMessage();
+                    state.IsFetching = false;
                     state.LastUpdated = DateTime.Now;
                     break;
 
