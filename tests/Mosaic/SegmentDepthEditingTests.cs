@@ -53,6 +53,19 @@ namespace Mitatix.Tests.Mosaic
             Assert.Equal(1.0, store.State.SegmentDepthEditingState.BoreholeSegmentState[BoreholeId].AveragePixelSize, 6);
         }
 
+        /// <summary>A box's segments fetched again without those deleted on the server hold only the rest.</summary>
+        [Theory]
+        [InlineData("s1")]
+        [InlineData()]
+        public void SegmentsDeletedOnTheServerLeaveTheBoxAtTheNextFetch(params string[] remaining)
+        {
+            var store = Loaded(Seg("s1", "x1", 0, 1), Seg("s2", "x1", 1, 2));
+
+            store.Dispatch(new FetchBoxSegmentsSuccess(ProjectId, BoreholeId, "x1", remaining.Select(id => Seg(id, "x1", 0, 1)).ToList()));
+
+            Assert.Equal(remaining, store.State.SegmentDepthEditingState.BoreholeSegmentState[BoreholeId].Boxes["x1"].EditableSegments.Object.Select(x => x._id));
+        }
+
         /// <summary>
         /// Depths overlap only strictly; a reversed segment is checked over its swapped range and
         /// an excluded segment overlaps nothing.

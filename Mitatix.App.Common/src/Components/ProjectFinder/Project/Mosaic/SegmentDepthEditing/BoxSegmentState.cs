@@ -78,16 +78,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                 case nameof(FetchBoxSegmentsDone):
                     inputState.EditableSegments.Stop();
                     break;
-                // Fetched segments replace the list only when at least one differs from what is
-                // held; otherwise the fetch is stopped without a Success, so local state stays as
-                // it is.
+                // Fetched segments replace the list only when they differ from what is held (in
+                // count or in one segment); otherwise the fetch is stopped without a Success, so
+                // local state stays as it is.
                 case nameof(FetchBoxDepthInfoSucceeded):
                     var depthInfo = message.To<FetchBoxDepthInfoSucceeded>();
                     var segments = depthInfo.Segments;
 
                     var boxState = appState.GetBoxState(inputState.ProjectId, inputState.BoreholeId, inputState._id);
-                    // An empty incoming list counts as unchanged, so it never clears the held
-                    // segments.
                     if (!WasUpdated(inputState.EditableSegments.Object, segments))
                     {
                         inputState.EditableSegments.Stop();
@@ -165,11 +163,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
         }
 
         /// <summary>
-        /// True as soon as one incoming segment differs from the held segment with the same _id.
-        /// Held segments absent from newSegments are not considered.
+        /// True when the count differs, or as soon as one incoming segment differs from the held
+        /// segment with the same _id.
         /// </summary>
         private static bool WasUpdated(IEnumerable<ISegment> segmentsState, IEnumerable<ISegment> newSegments)
         {
+            if (segmentsState.Count() != newSegments.Count())
+                return true;
+
             foreach (var newSegment in newSegments)
             {
                 // When no held segment has this _id, FirstOrDefault yields null and
