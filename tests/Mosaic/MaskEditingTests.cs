@@ -2,13 +2,20 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Mitatix.App;
 using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.Masking;
 using Mitatix.App.Common.Components.Masking.MaskingLayers;
 using Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing;
 using Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Jobs;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
+using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Services.Caching;
+using Mitatix.App.Common.Services.Image;
+using Mitatix.Tests.Common;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
 
@@ -44,15 +51,54 @@ namespace Mitatix.Tests.Mosaic
             Assert.Empty(store.State.MaskingState.QualityAssurance.QAQCMetaData);
         }
 
+        /// <summary>
+        /// Trays built while the selector's width stays in one quality band (here Medium, set
+        /// before the trays are) show at that quality once on screen.
+        /// </summary>
+        [Fact]
+        public void TraysBuiltWithinTheWidthsBandShowAtItsQuality()
+        {
+            var editing = NavigationState.EditingState.BoxMaskEditing;
+            // The shell's registrations build the selector's side panel; the trays read this store.
+            using (new Shell())
+            {
+                var store = TrayStore(editing);
+                Shell.Register<IStore<AppState>>(store.Store);
+                Shell.Register<IImagePathProvider>(PathProvider(store));
+                Shell.Register<ICoreMaskImageService>(new CoreMaskImageService());
+                var selector = new TrayMaskEditingSelectorViewModel(store.Store, Mvx.Resolve<IMvxViewModelLoader>(), null, null, null) { Width = 408 };
+
+                selector.OnResume();
+                var tray = Assert.Single(selector.Boxes);
+                tray.IsVisible = true;
+                LoadImages(store, editing, () => tray.Image.BoxLayers.Any(x => x.ImageUri != null));
+
+                Assert.Equal(DisplayQuality.Medium, tray.Image.BoxLayers.Single().Image.Quality);
+            }
+        }
+
+        private static MosaicStore TrayStore(NavigationState.EditingState editing) =>
+            new MosaicStore(With(Borehole(BoreholeId, Sensor("RGB", Section("Core", true, Product("331"), Product("35"))))
+                .WithBoxes("x1")).Navigated(editing: editing), new MaskingLayerConfigurationMiddleware());
+
+        private static DefaultPathProvider PathProvider(MosaicStore store) =>
+            new DefaultPathProvider("cache", new MemoryImageDownloader(), new NoUpdates(), store.Store);
+
         /// <summary>Opens tray x1 of a borehole in the given editing mode and loads its images.</summary>
         private static (MosaicStore, TrayMaskEditingImageViewModel) OpenTray(NavigationState.EditingState editing)
         {
-            var store = new MosaicStore(With(Borehole(BoreholeId, Sensor("RGB", Section("Core", true, Product("331"), Product("35"))))
-                .WithBoxes("x1")).Navigated(editing: editing), new MaskingLayerConfigurationMiddleware());
-            var tray = new TrayMaskEditingImageViewModel(store.Store, new DefaultPathProvider("cache", new MemoryImageDownloader(), new NoUpdates(), store.Store), null, null);
+            var store = TrayStore(editing);
+            var tray = new TrayMaskEditingImageViewModel(store.Store, PathProvider(store), null, null);
             tray.Init(ProjectId, BoreholeId, "x1");
             tray.OnResume();
 
+            LoadImages(store, editing, () => tray.BoxLayers.Any(x => x.ImageUri != null));
+            return (store, tray);
+        }
+
+        /// <summary>Starts the editing mode on tray x1's borehole and downloads the tray's images.</summary>
+        private static void LoadImages(MosaicStore store, NavigationState.EditingState editing, Func<bool> loaded)
+        {
             store.Dispatch(new SelectTrayMaskEditing(ProjectId, BoreholeId, editing));
             foreach (var product in new[] { Product("331"), Product("35") })
             {
@@ -61,8 +107,7 @@ namespace Mitatix.Tests.Mosaic
                 store.Dispatch(new BoxDownloadJobCompleted(ProjectId, BoreholeId, "x1", job));
             }
 
-            store.PumpUntil(() => tray.BoxLayers.Any(x => x.ImageUri != null));
-            return (store, tray);
+            store.PumpUntil(loaded);
         }
 
         /// <summary>The cached images are taken as fresh.</summary>

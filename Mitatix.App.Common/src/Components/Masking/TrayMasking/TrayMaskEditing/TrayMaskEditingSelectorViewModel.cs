@@ -64,6 +64,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
                     // continuous.
                     var showStartBoxMask = boxMask == null || Math.Abs(box.BoxStart - boxMask.BoxEnd ?? 0) > 0.01;
                     var boxModel = new BoxDisplayModel(box, viewModel, maskingState, showStartBoxMask);
+                    boxModel.SetQuality(_displayQuality);
                     boxes.Add(boxModel);
                     boxMask = box;
                     AddChild(viewModel);
@@ -76,7 +77,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
             UpdateImageCount(maskingState);
             UpdateDisplayHeight(boreholeState.HeightRatio, false);
             // Reassigning the current width reruns the width setter, which sets image quality for
-            // the newly built trays and recomputes the height.
+            // the trays when it crosses a band and recomputes the height.
             Width = _width;
         }
 
@@ -169,6 +170,7 @@ namespace Mitatix.App.Common.Components.Masking.TrayMasking.TrayMaskEditing
                     // Trays already present keep their existing display model and image, so their
                     // show-start flag and image state are not refreshed from the new list.
                     Boxes.Insert(i, boxToAdd);
+                    boxToAdd.SetQuality(_displayQuality);
                     AddChild(boxToAdd.Image);
                 }
             }
