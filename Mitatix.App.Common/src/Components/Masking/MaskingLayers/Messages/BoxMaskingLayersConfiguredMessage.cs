@@ -9,7 +9,7 @@ namespace Mitatix.App.Common.Components.Masking.MaskingLayers.Messages
     /// <summary>
     /// Box layers carry single products with no overlay, unlike the core message.
     /// </summary>
-    public class BoxMaskingLayersConfiguredMessage : Message
+    public class BoxMaskingLayersConfiguredMessage : Message, IProjectSpecific, IBoreholeSpecific
     {
         /// <summary>
         /// Must stay distinct from the core type string, since both are switch cases in one
