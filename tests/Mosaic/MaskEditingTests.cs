@@ -81,7 +81,7 @@ namespace Mitatix.Tests.Mosaic
             new MosaicStore(With(Borehole(BoreholeId, Sensor("RGB", Section("Core", true, Product("331"), Product("35"))))
                 .WithBoxes("x1")).Navigated(editing: editing), new MaskingLayerConfigurationMiddleware());
 
-        private static DefaultPathProvider PathProvider(MosaicStore store) =>
+        internal static DefaultPathProvider PathProvider(MosaicStore store) =>
             new DefaultPathProvider("cache", new MemoryImageDownloader(), new NoUpdates(), store.Store);
 
         /// <summary>Opens tray x1 of a borehole in the given editing mode and loads its images.</summary>

@@ -1,12 +1,22 @@
 using System.Linq;
+using System.Threading;
 using IXTADOR.Shared.Services.MetaData;
 using IXTADOR.Shared.Services.MetaData.DataTransferObject;
+using IXTADOR.Shared.Services.SpatialGroups;
 using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Boxes.Jobs;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Download.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Layers.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Actions;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDepthEditing.Messages;
 using Mitatix.App.Common.Redux;
 using Mitatix.App.Common.Redux.Middleware;
+using Mitatix.App.Common.Services.Caching;
+using Mitatix.App.Common.Services.Image;
+using Mitatix.Tests.Common;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform;
 using Xunit;
 using static Mitatix.Tests.Mosaic.MosaicState;
 
@@ -96,6 +106,39 @@ namespace Mitatix.Tests.Mosaic
 
             var borehole = store.State.SegmentDepthEditingState.BoreholeSegmentState[BoreholeId];
             Assert.Equal((0.0, 0.0), (borehole.AverageBoxHeight, borehole.AverageBoxWidth));
+        }
+
+        /// <summary>
+        /// Boxes built while the screen's width stays in one quality band (here Medium, set before
+        /// the boxes are) show at that quality once on screen.
+        /// </summary>
+        [Fact]
+        public void BoxesBuiltWithinTheWidthsBandShowAtItsQuality()
+        {
+            // The shell's registrations build the boxes and their images; they read this store.
+            using (new Shell())
+            {
+                var product = Product("331");
+                product.IsBackground = true;
+                var store = new MosaicStore(With(Borehole(BoreholeId, Sensor("RGB", Section("Core", true, product))).WithBoxes("x1")).Navigated());
+                Shell.Register<IStore<AppState>>(store.Store);
+                Shell.Register<IImagePathProvider>(MaskEditingTests.PathProvider(store));
+                Mvx.LazyConstructAndRegisterSingleton<ISpatialGroupStore, SpatialGroupStore>();
+                store.Dispatch(new FetchBoxSegmentsSuccess(ProjectId, BoreholeId, "x1", new[] { Seg("s1", "x1", 0, 1) }));
+                store.Dispatch(new ShowLayerMessage(ProjectId, BoreholeId, product));
+                store.Dispatch(new SelectSegmentDepthEditing(ProjectId, BoreholeId));
+                var editing = new SegmentDepthEditingViewModel(store.Store, Mvx.Resolve<IMvxViewModelLoader>(), null) { Width = 408 };
+
+                editing.OnResume();
+                var box = Assert.Single(editing.Boxes);
+                var job = new DownloadNormalImage(product, new MemoryImageDownloader(), "x1");
+                job.RunActivity(CancellationToken.None).Wait();
+                store.Dispatch(new BoxDownloadJobCompleted(ProjectId, BoreholeId, "x1", job));
+                store.PumpUntil(() => box.Image.IsDisplayingImages);
+                box.IsVisible = true;
+
+                Assert.Equal(DisplayQuality.Medium, box.Image.BackgroundLayer.Image.Quality);
+            }
         }
 
         /// <summary>A segment drawn wholly inside another is an error only within one box.</summary>

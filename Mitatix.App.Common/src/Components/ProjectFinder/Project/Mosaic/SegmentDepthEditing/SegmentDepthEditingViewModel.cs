@@ -293,6 +293,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.SegmentDept
                      {"showStartDepth", sequentialVisualColumn.ToString() },
                      }), null), null) as SegmentDeptEditingBoxContainerViewModel;
                 viewModel.AspectRatio = box.AspectRatio ;
+                viewModel.SetQuality(_displayQuality);
 
 
                 createdBoxMosaicViews.Add(viewModel);
