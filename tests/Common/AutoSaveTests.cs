@@ -86,7 +86,7 @@ namespace Mitatix.Tests.Common
             File.WriteAllText(path, unixDate);
         }
 
-        private class Content : IFile
+        internal class Content : IFile
         {
             private readonly string _text;
             public Content(string text) { _text = text; }

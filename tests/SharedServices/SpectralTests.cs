@@ -1,12 +1,9 @@
-using System;
-using System.IO;
-using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Files;
 using IXTADOR.Shared.Services.SpectralOperations;
 using IXTADOR.Shared.Services.SpectralOperations.DataTransferObjects;
+using Mitatix.Tests.Common;
 using Xunit;
 
 namespace Mitatix.Tests.SharedServices
@@ -35,21 +32,11 @@ namespace Mitatix.Tests.SharedServices
         /// <summary>Each file of a box reads as a header whose samples are the box's number ("box2": 2).</summary>
         private sealed class BoxFiles : ISpectralFileRetriever
         {
-            private static Task<IFile> Of(string boxId) => Task.FromResult<IFile>(new Text("samples = " + boxId.Substring(3)));
+            private static Task<IFile> Of(string boxId) => Task.FromResult<IFile>(new AutoSaveTests.Content("samples = " + boxId.Substring(3)));
             public Task<IFile> SomHeader(string boxId, MultiSomClassGroup group) => Of(boxId);
             public Task<IFile> SomData(string boxId, MultiSomClassGroup group) => Of(boxId);
             public Task<IFile> LibraryHeader(string boxId, MultiSomClassGroup group) => Of(boxId);
             public Task<IFile> LibraryData(string boxId, MultiSomClassGroup group) => Of(boxId);
-        }
-
-        private sealed class Text : IFile
-        {
-            private readonly string _text;
-            public Text(string text) => _text = text;
-            public DateTime? DateModified => null;
-            public Task<Stream> ReadAsStream(CancellationToken cancellationToken) => Task.FromResult<Stream>(new MemoryStream(Encoding.UTF8.GetBytes(_text)));
-            public Task<string> ReadAsString(CancellationToken cancellationToken = default) => Task.FromResult(_text);
-            public Task<string> Path(CancellationToken cancellationToken = default) => Task.FromResult("");
         }
     }
 }
