@@ -67,13 +67,14 @@ namespace IXTADOR.Shared.Services {
 		}
 
 		/// <summary>
-		/// This constructor leaves _httpClient and _environment null. Without _environment,
-		/// requests are sent with no user-agent or X-UniqueId headers.
+		/// This constructor sends through its own AdaptiveHttpClient and leaves _environment null.
+		/// Without _environment, requests are sent with no user-agent or X-UniqueId headers.
 		/// </summary>
 		public DefaultMicroServiceRequestInterface(MicroServiceEndpoint endpoint,
 			IAuthenticationContext authenticationContext)
 		{
 
+			_httpClient = new AdaptiveHttpClient ();
 			_parser = new JsonResponseParser ();
 			_endpoint = endpoint;
 			_authenticationContext = authenticationContext;
@@ -84,6 +85,7 @@ namespace IXTADOR.Shared.Services {
 			IEnvironment environment)
 		{
 
+			_httpClient = new AdaptiveHttpClient ();
 			_parser = new JsonResponseParser ();
 			_endpoint = endpoint;
 			_authenticationContext = authenticationContext;
@@ -92,8 +94,6 @@ namespace IXTADOR.Shared.Services {
 
 		public void Dispose()
 		{
-			// The null-conditional call is needed because two constructors never assign
-			// _httpClient.
 			_httpClient?.Dispose();
 		}
 

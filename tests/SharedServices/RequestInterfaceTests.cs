@@ -38,6 +38,23 @@ namespace Mitatix.Tests.SharedServices
             }
         }
 
+        /// <summary>
+        /// The constructors that take no http client send through a client of their own.
+        /// </summary>
+        [Fact]
+        public async Task AnInterfaceBuiltWithoutAClientStillSends()
+        {
+            using (var service = new Loopback())
+            {
+                service.Reply(200, "\"done\"");
+                service.Reply(200, "\"done\"");
+                var endpoint = new MicroServiceEndpoint(service.Url);
+
+                Assert.Equal("\"done\"", await new DefaultMicroServiceRequestInterface(endpoint, service.Authentication).Request<string>("jobs/1"));
+                Assert.Equal("\"done\"", await new DefaultMicroServiceRequestInterface(endpoint, service.Authentication, null).Request<string>("jobs/1"));
+            }
+        }
+
         [Fact]
         public async Task ASignedInRequestCarriesTheTokenAndTheModifiedDateAndAcceptsNotModified()
         {
