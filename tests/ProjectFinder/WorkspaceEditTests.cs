@@ -4,6 +4,7 @@ using System.Linq;
 using IXTADOR.Shared.Services.Workspace;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
 using Mitatix.App.Common.Components;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Workspace;
 using MvvmCross.Platform;
 using Xunit;
@@ -206,6 +207,25 @@ namespace Mitatix.Tests.ProjectFinder
                 store.WaitFor(s => s.GetProject("P1").Workspaces.Count() == 1, "the delete");
                 Assert.Equal("W2", store.State.GetProject("P1").SelectedWorkspace._id);
                 Assert.True(store.State.NavigationState.WorkspaceSaveState.Done);
+            }
+        }
+
+        [Fact]
+        public void DeletingTheOnlyWorkspaceLeavesNoneSelectedAndAReportCanStillBeExplored()
+        {
+            using (var service = new Loopback().Register())
+            {
+                service.Route("DELETE /clientresources/v1/project/P1/workspace/W1", "{}");
+                Navigation.Register();
+                var store = Selected();
+                var dialog = new ManageWorkspaceViewModel(store.Store, Mvx.Resolve<IWorkspaceWriteModel>());
+                dialog.OnResume();
+
+                dialog.DeleteCommand.Execute(null);
+                store.WaitFor(s => !s.GetProject("P1").Workspaces.Any(), "the delete");
+
+                var explored = AppState.Reduce(store.State, new ExploreSpecificReportMessage("P1", "B1", "G1"));
+                Assert.Null(explored.GetProject("P1").SelectedWorkspace);
             }
         }
     }

@@ -256,6 +256,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                 case (nameof(ExploreSpecificReportMessage)):
                     if (state.Selected)
                     {
+                        if (state.SelectedWorkspace == null)
+                        {
+                            return state;
+                        }
+
                         var exploreSpecificReportMessage = message.To<ExploreSpecificReportMessage>();
 
                         // The user has selected and wants to explore the reports.
