@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using IXTADOR.Shared.Services;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
@@ -59,6 +61,40 @@ namespace Mitatix.Tests.ProjectFinder
             store.WaitFor(s => Graphs(s) == "18@1#0", "density removed");
             Assert.Equal(new[] { (porosity, 1) }, selection.VisibleReports.Select(r => (r, r.Order)));
             Assert.Contains(density, selection.Reports);
+        }
+
+        /// <summary>
+        /// Interval names are invariant ("0.5"), so a comma-decimal culture reads them alike; a custom
+        /// interval's name, not a number, keeps the 0.1 default.
+        /// </summary>
+        [Fact]
+        public void APickedReportKeepsItsIntervalUnderACommaDecimalCulture()
+        {
+            new Loopback().Register().Dispose();
+            var (culture, defaultCulture) = (Thread.CurrentThread.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture);
+            AppStore store;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                store = AppStore.Finder(AppState.Reduce(WithReports(), new FetchProjectReportsSucceeded("P1", new Dictionary<string, ProjectReportProducts>
+                {
+                    ["17"] = Product("Density", ("0.5", "B1")),
+                    ["20"] = Product("Magnetics", ("Mine", "B1"))
+                }, DateTime.Now)));
+                var selection = new ProjectReportsSelectionViewModel(store.Store);
+                selection.OnResume();
+
+                selection.Reports.Single(r => r.OriginalName.StartsWith("Density")).IsSelected = true;
+                selection.Reports.Single(r => r.OriginalName.StartsWith("Magnetics")).IsSelected = true;
+                store.WaitFor(s => s.GetProject("P1").SelectedWorkspace.Graphs.Count() == 2, "both reports in the workspace");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = defaultCulture;
+            }
+
+            Assert.Equal("17@0.5#0, 20@0.1#1", Graphs(store.State));
         }
 
         [Fact]

@@ -877,11 +877,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 							return state;
 						}
 
-						// TryParse writes 0 on failure, so the 0.1 start value is always
-						// overwritten. An interval name like "abc" gives a range of 0, and "0.5"
-						// gives 0.5. The parse uses the current culture.
+						// Interval names are written in the invariant culture ("0.5"), so they are
+						// read back in it. A name that is not a number, like a custom interval's
+						// "abc", keeps the 0.1 start value.
 						var range = 0.1d;
-						double.TryParse(reportToAdd.IntervalName, out range);
+						if (double.TryParse(reportToAdd.IntervalName, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedRange))
+						{
+							range = parsedRange;
+						}
 
 						var graphs = state.SelectedWorkspace.Graphs.ToList();
 						var existing = graphs.FirstOrDefault(x => x.UniqueId == reportToAdd.UniqueId);
