@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using IXTADOR.Shared.Services;
+using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
@@ -13,6 +14,9 @@ using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Reports;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
+using Mitatix.App.Common.Components.ReportManagement;
+using Mitatix.App.Common.Components.ReportManagement.Actions;
+using Mitatix.App.Common.Components.ReportManagement.Messages;
 using Xunit;
 using File = IXTADOR.Shared.Services.Files.DataTransferObjects.File;
 
@@ -151,6 +155,22 @@ namespace Mitatix.Tests.ProjectFinder
                 }
             } } }
         };
+
+        /// <summary>A borehole that has not fetched its imported report yet doesn't stop the rename of the collection and of the others' reports.</summary>
+        [Fact]
+        public void RenamingACollectionRenamesItAndTheReportsTheBoreholesHold()
+        {
+            new Loopback().Register().Dispose();
+            var collection = new ExternalReportCollection { _id = "X1", ProjectId = "P1", DisplayName = "Zones" };
+            var reports = new[] { new ImportedReport { Id = "r1", Name = "Zones", BoreholeId = "B1" }, new ImportedReport { Id = "r2", Name = "Zones", BoreholeId = "B2" } };
+            var state = AppState.Reduce(WithReports(), new AddImportedReport(new ImportedReport { Id = "r2", Name = "Zones", BoreholeId = "B2" }));
+            var store = AppStore.Finder(AppState.Reduce(state, new AddReportsToExternalReportCollection(collection, reports)));
+
+            store.Dispatch(new RenameExternalReportCollection(collection, "Alteration"));
+
+            store.WaitFor(s => s.GetProject("P1").ExternalReportCollections.Single().DisplayName == "Alteration", "the collection renamed");
+            Assert.Equal("Alteration", store.State.GetProject("P1").Boreholes["B2"].Reports.ImportedReports.Single().Name);
+        }
 
         [Fact]
         public void AReportFetchIsNotStartedWhileOneIsRunning()

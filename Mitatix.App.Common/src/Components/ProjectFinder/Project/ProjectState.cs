@@ -1833,13 +1833,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                             if (state.Boreholes.ContainsKey(report.BoreholeId))
                             {
                                 var boreholeWithImportedReports = state.Boreholes[report.BoreholeId];
-                                // Assumes the borehole holds this imported report. If it does not,
-                                // matchingReport is null and the next line throws.
+                                // A borehole that has not fetched this imported report yet is
+                                // left as it is.
                                 var matchingReport = boreholeWithImportedReports.Reports.ImportedReports.FirstOrDefault(x => x.Id == report.Id);
 
-                                matchingReport.Name = report.Name;
-                                matchingReport.Description = report.Description;
-                                boreholeWithImportedReports.Reports.ChangedDate = DateTime.Now;
+                                if (matchingReport != null)
+                                {
+                                    matchingReport.Name = report.Name;
+                                    matchingReport.Description = report.Description;
+                                    boreholeWithImportedReports.Reports.ChangedDate = DateTime.Now;
+                                }
                             }
                         }
                     }
