@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using IXTADOR.Shared.Services;
+using IXTADOR.Shared.Services.BoreholeMetadataService;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using IXTADOR.Shared.Services.Workspace.DataTransferObjects;
@@ -11,6 +14,9 @@ using Mitatix.App.Common.Components.ProjectFinder.Project;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Messages;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Reports;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Workspace.Messages;
+using Mitatix.App.Common.Components.ReportManagement;
+using Mitatix.App.Common.Components.ReportManagement.Actions;
+using Mitatix.App.Common.Components.ReportManagement.Messages;
 using Xunit;
 using File = IXTADOR.Shared.Services.Files.DataTransferObjects.File;
 
@@ -59,6 +65,40 @@ namespace Mitatix.Tests.ProjectFinder
             store.WaitFor(s => Graphs(s) == "18@1#0", "density removed");
             Assert.Equal(new[] { (porosity, 1) }, selection.VisibleReports.Select(r => (r, r.Order)));
             Assert.Contains(density, selection.Reports);
+        }
+
+        /// <summary>
+        /// Interval names are invariant ("0.5"), so a comma-decimal culture reads them alike; a custom
+        /// interval's name, not a number, keeps the 0.1 default.
+        /// </summary>
+        [Fact]
+        public void APickedReportKeepsItsIntervalUnderACommaDecimalCulture()
+        {
+            new Loopback().Register().Dispose();
+            var (culture, defaultCulture) = (Thread.CurrentThread.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture);
+            AppStore store;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                store = AppStore.Finder(AppState.Reduce(WithReports(), new FetchProjectReportsSucceeded("P1", new Dictionary<string, ProjectReportProducts>
+                {
+                    ["17"] = Product("Density", ("0.5", "B1")),
+                    ["20"] = Product("Magnetics", ("Mine", "B1"))
+                }, DateTime.Now)));
+                var selection = new ProjectReportsSelectionViewModel(store.Store);
+                selection.OnResume();
+
+                selection.Reports.Single(r => r.OriginalName.StartsWith("Density")).IsSelected = true;
+                selection.Reports.Single(r => r.OriginalName.StartsWith("Magnetics")).IsSelected = true;
+                store.WaitFor(s => s.GetProject("P1").SelectedWorkspace.Graphs.Count() == 2, "both reports in the workspace");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = defaultCulture;
+            }
+
+            Assert.Equal("17@0.5#0, 20@0.1#1", Graphs(store.State));
         }
 
         [Fact]
@@ -115,6 +155,22 @@ namespace Mitatix.Tests.ProjectFinder
                 }
             } } }
         };
+
+        /// <summary>A borehole that has not fetched its imported report yet doesn't stop the rename of the collection and of the others' reports.</summary>
+        [Fact]
+        public void RenamingACollectionRenamesItAndTheReportsTheBoreholesHold()
+        {
+            new Loopback().Register().Dispose();
+            var collection = new ExternalReportCollection { _id = "X1", ProjectId = "P1", DisplayName = "Zones" };
+            var reports = new[] { new ImportedReport { Id = "r1", Name = "Zones", BoreholeId = "B1" }, new ImportedReport { Id = "r2", Name = "Zones", BoreholeId = "B2" } };
+            var state = AppState.Reduce(WithReports(), new AddImportedReport(new ImportedReport { Id = "r2", Name = "Zones", BoreholeId = "B2" }));
+            var store = AppStore.Finder(AppState.Reduce(state, new AddReportsToExternalReportCollection(collection, reports)));
+
+            store.Dispatch(new RenameExternalReportCollection(collection, "Alteration"));
+
+            store.WaitFor(s => s.GetProject("P1").ExternalReportCollections.Single().DisplayName == "Alteration", "the collection renamed");
+            Assert.Equal("Alteration", store.State.GetProject("P1").Boreholes["B2"].Reports.ImportedReports.Single().Name);
+        }
 
         [Fact]
         public void AReportFetchIsNotStartedWhileOneIsRunning()

@@ -256,6 +256,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                 case (nameof(ExploreSpecificReportMessage)):
                     if (state.Selected)
                     {
+                        if (state.SelectedWorkspace == null)
+                        {
+                            return state;
+                        }
+
                         var exploreSpecificReportMessage = message.To<ExploreSpecificReportMessage>();
 
                         // The user has selected and wants to explore the reports.
@@ -872,11 +877,14 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
 							return state;
 						}
 
-						// TryParse writes 0 on failure, so the 0.1 start value is always
-						// overwritten. An interval name like "abc" gives a range of 0, and "0.5"
-						// gives 0.5. The parse uses the current culture.
+						// Interval names are written in the invariant culture ("0.5"), so they are
+						// read back in it. A name that is not a number, like a custom interval's
+						// "abc", keeps the 0.1 start value.
 						var range = 0.1d;
-						double.TryParse(reportToAdd.IntervalName, out range);
+						if (double.TryParse(reportToAdd.IntervalName, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedRange))
+						{
+							range = parsedRange;
+						}
 
 						var graphs = state.SelectedWorkspace.Graphs.ToList();
 						var existing = graphs.FirstOrDefault(x => x.UniqueId == reportToAdd.UniqueId);
@@ -1825,13 +1833,16 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project
                             if (state.Boreholes.ContainsKey(report.BoreholeId))
                             {
                                 var boreholeWithImportedReports = state.Boreholes[report.BoreholeId];
-                                // Assumes the borehole holds this imported report. If it does not,
-                                // matchingReport is null and the next line throws.
+                                // A borehole that has not fetched this imported report yet is
+                                // left as it is.
                                 var matchingReport = boreholeWithImportedReports.Reports.ImportedReports.FirstOrDefault(x => x.Id == report.Id);
 
-                                matchingReport.Name = report.Name;
-                                matchingReport.Description = report.Description;
-                                boreholeWithImportedReports.Reports.ChangedDate = DateTime.Now;
+                                if (matchingReport != null)
+                                {
+                                    matchingReport.Name = report.Name;
+                                    matchingReport.Description = report.Description;
+                                    boreholeWithImportedReports.Reports.ChangedDate = DateTime.Now;
+                                }
                             }
                         }
                     }
