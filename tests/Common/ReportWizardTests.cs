@@ -92,6 +92,26 @@ namespace Mitatix.Tests.Common
         }
 
         /// <summary>
+        /// The depth step of a core log import keeps the from/to layout, the only one a core log
+        /// offers, although the file has a column named Depth.
+        /// </summary>
+        [Fact]
+        public void The_depth_step_of_a_core_log_takes_from_to_depths_for_a_file_with_a_depth_column()
+        {
+            using (var shell = new Shell())
+            {
+                var context = new ImportReportContext { FileData = "Depth,Name\n1,Granite\n2,Basalt\n" };
+                context.ExternalReportCollection.ReportType = ReportType.CoreLog;
+                var step = new DepthColumnSelectionViewModel(shell.Store);
+
+                step.Input(context);
+
+                Assert.False(step.CanSelectSingle);
+                Assert.Equal((false, true), (context.UseSingleDepthColumn, context.UseTwoDepthColumn));
+            }
+        }
+
+        /// <summary>
         /// The manage-reports screen lists a project's shared reports while the project's
         /// permissions are not known yet, as reports the user may not share.
         /// </summary>

@@ -166,6 +166,12 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports
             // Core logs and boundary reports describe intervals, so only the from/to layout is
             // offered for them.
             CanSelectSingle = input.ReportType != ReportType.CoreLog && input.ReportType != ReportType.Boundary;
+            // A single depth picked from a "Depth" column gives way to the from/to layout there.
+            if (!CanSelectSingle && UseSingleDepthColumn)
+            {
+                UseSingleDepthColumn = false;
+                UseTwoDepthColumn = true;
+            }
         
 
             // Applies the depth selection to the data columns and validates once before any
