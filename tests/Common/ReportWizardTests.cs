@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXTADOR.Shared.Services.BoreholeMetadataService;
+using IXTADOR.Shared.Services.ClientResources.DataTransferObjects;
 using IXTADOR.Shared.Services.Report;
 using IXTADOR.Shared.Services.Report.DataTransferObjects;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Messages;
+using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Annotation;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Dialogs.ClusterReportsCreatorWizard;
 using Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.ThreeBandReport.Settings;
 using Mitatix.App.Common.Components.ReportManagement;
@@ -108,6 +111,51 @@ namespace Mitatix.Tests.Common
 
                 Assert.False(step.CanSelectSingle);
                 Assert.Equal((false, true), (context.UseSingleDepthColumn, context.UseTwoDepthColumn));
+            }
+        }
+
+        /// <summary>
+        /// A core log import whose annotations the service refuses to save reports the failure
+        /// once the save has answered, in place of reporting the import done.
+        /// </summary>
+        [Fact]
+        public void A_core_log_import_whose_annotations_are_not_saved_reports_the_failure()
+        {
+            using (var service = new Loopback())
+            using (var shell = new Shell())
+            {
+                Shell.Register<IBoreholeMetadataService>(new Service(service.Client()));
+                shell.AddBorehole("Site A", "BH1");
+                shell.Store.State.Projects.ProjectsById["p1"].PermissionSet = new ProjectPermissionSet { CanAnnotate = true };
+                shell.Store.State.AnnotationState.ProjectAnnotationStates["p1"] = new ProjectAnnotationState { LastUpdated = DateTime.Now };
+                service.Reply("POST /boreholemetadata/v1/annotation/project/p1/annotationgroups", 200,
+                    "{\"_id\":\"g1\",\"projectId\":\"p1\",\"name\":\"Logs\",\"annotationDefinitions\":[{\"_id\":\"d1\",\"name\":\"Granite\",\"shortCode\":\"GR\"}]}");
+                service.Reply("DELETE /boreholemetadata/v1/annotation/project/p1/borehole/bh1/annotationgroups/g1", 200);
+                service.Reply("POST /boreholemetadata/v1/annotation/project/p1/borehole/bh1/annotationgroups", 400, "\"refused\"");
+                var context = new ImportReportContext { FileData = "From,To,Name,Code\n0,1,Granite,GR\n" };
+                context.ExternalReportCollection.DisplayName = "Logs";
+                context.ExternalReportCollection.ReportType = ReportType.CoreLog;
+                new DepthColumnSelectionViewModel(shell.Store).Input(context);
+                var data = new CoreLogDataSelectionViewModel(shell.Store);
+                data.Input(context);
+                data.NameColumn = data.PossibleColumns.Single(c => c.Column.Item2 == "Name");
+                data.ShortCodeColumn = data.PossibleColumns.Single(c => c.Column.Item2 == "Code");
+                var schema = new CoreLogSchemaViewModel(shell.Store);
+                schema.Init("p1", "bh1");
+                schema.Input(context);
+                schema.OnResume();
+                shell.Store.Dispatch(new UpdatePixelSizeStarted("p1"));
+                Assert.True(Shell.PumpUntil(() => schema.CsvRockTypes != null));
+                var done = new List<bool>();
+
+                schema.Import(done.Add);
+                Assert.True(Shell.PumpUntil(() => schema.PendingImportResult?.ShowConfirm == true));
+                schema.ConfirmImportCommand.Execute(null);
+
+                Assert.True(Shell.PumpUntil(() => done.Count > 0));
+                Assert.Equal(new[] { false }, done);
+                Assert.StartsWith("An error occurred: ", schema.PendingImportResult.Status);
+                Assert.Contains(service.Paths, p => p == "POST /boreholemetadata/v1/annotation/project/p1/borehole/bh1/annotationgroups");
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using System.Windows.Input;
 using IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects;
 using IXTADOR.Shared.Services.General.Colour;
@@ -747,6 +748,8 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports {
         return;
       }
 
+      var onDone = PendingImportResult.OnDone;
+      var remaining = PendingImportResult.CoreLogDictionary.Count;
       foreach (var item in PendingImportResult.CoreLogDictionary) {
         var boreholeId = item.Key;
         var coreLogState = item.Value;
@@ -790,15 +793,17 @@ namespace Mitatix.App.Common.Components.ReportManagement.Imports {
         // annotations instead of adding to them.
         if (annotationGroupInstance != null) {
           Dispatch(new DeleteAnnotationGroupInstanceAction(_savedAnnotationGroupDefinition, boreholeId, id => {
-            Dispatch(new SaveAnnotationGroupInstanceAction(annotationGroupInstance, null, null));
-          }, null));
+            Dispatch(new SaveAnnotationGroupInstanceAction(annotationGroupInstance, saved => {
+              // Done is reported once every borehole's instance is saved; a failed delete or save
+              // fails the import instead.
+              if (Interlocked.Decrement(ref remaining) == 0) {
+                onDone?.Invoke(true);
+                IsBusy = false;
+              }
+            }, exception => FailImport(exception, onDone)));
+          }, exception => FailImport(exception, onDone)));
         }
       }
-
-      // Done is reported as soon as the actions are dispatched, without waiting for the delete and
-      // save callbacks.
-      PendingImportResult.OnDone?.Invoke(true);
-      IsBusy = false;
     }
 
     private string BoreholeFor(int rowIndex) {
