@@ -126,6 +126,29 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
+        /// A spectral report of a project where no workspace is selected goes on showing its series
+        /// through the store's updates once its file is read.
+        /// </summary>
+        [Fact]
+        public void ASpectralReportShowsItsSeriesWhereNoWorkspaceIsSelected()
+        {
+            var jobs = new RecordingJobManager();
+            var store = new MosaicStore(With(Borehole()).Navigated(), new JobSchedulingMiddleware(jobs));
+            var panel = ReportPanel(store, new ReportFiles("Depth,Kaolin,Illite\n0.25,30,10\n0.75,20,15\n"));
+            panel.OnResume();
+            var report = (BaseReportViewModel)Open(Report(ReportType.SingleSeriesSelection));
+
+            panel.AddItem(report);
+            store.Scheduler.Run();
+            ((Job)Assert.Single(jobs.Jobs)).RunActivity(CancellationToken.None).Wait();
+            store.PumpUntil(() => report.DataLoaded);
+            report.ShowReportSettings.Execute(null);
+            store.PumpUntil(() => false, 2);
+
+            Assert.Equal((true, "Illite"), (report.HasResults, report.SelectedSeries?.Name));
+        }
+
+        /// <summary>
         /// A chip report whose rows are not in depth order shows each row's value over that row's
         /// own interval.
         /// </summary>

@@ -458,9 +458,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             _canConfigure = project.IsEditingWorkspace;
             RaisePropertyChanged(() => CanConfigure);
 
-            // Assumes the project has a selected workspace whenever a project is present, because
-            // Graphs is read without a null check.
-            var myWSRep = project.SelectedWorkspace.Graphs.FirstOrDefault(x => x.UniqueId == InstanceId);
+            // A project without a selected workspace has no workspace entry for this report.
+            var myWSRep = project.SelectedWorkspace?.Graphs.FirstOrDefault(x => x.UniqueId == InstanceId);
 
             // Values are applied from the workspace only when its change marker has moved, so
             // unrelated state updates do not overwrite local edits.
