@@ -364,9 +364,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 AddableItems = AddAnnotationBoundariesAsAddables(AddableItems, projectState, state);
             }
 
-            // This indexes ProjectAnnotationStates without a key check, so the dictionary must
-            // already hold an entry for the current project when this line runs.
-            var annotationGroupsChanged = DidChange(state.AnnotationState.ProjectAnnotationStates[projectState._id].LastUpdated, "projectAnnotationStateChanged");
+            // A project without an annotation entry yet reads as a null date, which DidChange
+            // treats as no change until the entry arrives.
+            ProjectAnnotationState projectAnnotationState;
+            state.AnnotationState.ProjectAnnotationStates.TryGetValue(projectState._id, out projectAnnotationState);
+            var annotationGroupsChanged = DidChange(projectAnnotationState?.LastUpdated, "projectAnnotationStateChanged");
             // Background options are rebuilt when either the addable items or the annotation
             // groups changed, because annotation groups also appear as background choices.
             if (availableReportsChanged || annotationGroupsChanged)
@@ -655,9 +657,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
             {
                 return addableItems;
             }
-            // This indexes the dictionary directly, so a project without an annotation entry
-            // throws instead of returning.
-            var projectAnnotationState = state.AnnotationState.ProjectAnnotationStates[projectState._id];
+            ProjectAnnotationState projectAnnotationState;
+            state.AnnotationState.ProjectAnnotationStates.TryGetValue(projectState._id, out projectAnnotationState);
             var annotationGroupDefinitions = projectAnnotationState?.AnnotationGroupDefinitions;
 
             if (annotationGroupDefinitions == null)
@@ -895,19 +896,19 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
             // Annotation background options require annotate permission, unlike the addable items,
             // which also list published groups for other users.
-            if (projectState.PermissionSet.CanAnnotate && state.AnnotationState.ProjectAnnotationStates.ContainsKey(projectState._id))
+            if (projectState.PermissionSet?.CanAnnotate == true && state.AnnotationState.ProjectAnnotationStates.ContainsKey(projectState._id))
             {
                 var projectAnnotationState = state.AnnotationState.ProjectAnnotationStates[projectState._id];
 
                 BoreholeAnnotationState boreholeAnnotationState;
-                if (projectAnnotationState != null && projectAnnotationState.BoreholeAnnotationStates.TryGetValue(BoreholeId, out boreholeAnnotationState))
+                if (projectAnnotationState?.AnnotationGroupDefinitions != null && projectAnnotationState.BoreholeAnnotationStates.TryGetValue(BoreholeId, out boreholeAnnotationState))
                 {
                     foreach (var annotationGroupDefinition in projectAnnotationState.AnnotationGroupDefinitions)
                     {
                         if (boreholeAnnotationState.AnnotationGroupInstanceStates.ContainsKey(annotationGroupDefinition._id))
                         {
                             var annotationGroupInstanceState = boreholeAnnotationState.AnnotationGroupInstanceStates[annotationGroupDefinition._id];
-                            if (annotationGroupInstanceState.Instance.HasUnpublishedChanges)
+                            if (annotationGroupInstanceState.Instance?.HasUnpublishedChanges == true)
                             {
                                 backgroundReportOptions.Add(new SelectableCrossReportConfig()
                                 {
@@ -917,7 +918,7 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                                     ReportTypeString = annotationGroupDefinition.ReportTypeDescription()
                                 });
                             }
-                            if (annotationGroupInstanceState.Instance.HasPublished)
+                            if (annotationGroupInstanceState.Instance?.HasPublished == true)
                             {
                                 backgroundReportOptions.Add(new SelectableCrossReportConfig()
                                 {
