@@ -149,6 +149,55 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
+        /// The report panel, open on the borehole before its project's permissions or annotations
+        /// are all loaded, offers the borehole's boundary report, also as a background, once the
+        /// borehole's reports arrive, and tells its view that it has backgrounds to show.
+        /// </summary>
+        [Theory]
+        [InlineData("nothing")]
+        [InlineData("permissions")]
+        [InlineData("instances")]
+        [InlineData("definitions")]
+        public void TheReportPanelOffersABoreholesReportsBeforeItsProjectsAnnotationsAreLoaded(string loaded)
+        {
+            var state = With(Borehole()).Navigated();
+            if (loaded != "nothing")
+                state.Projects.ProjectsById[ProjectId].PermissionSet = new ProjectPermissionSet { CanAnnotate = true };
+            if (loaded == "instances" || loaded == "definitions")
+                state.AnnotationState.ProjectAnnotationStates[ProjectId] = new ProjectAnnotationState
+                {
+                    // Definitions not loaded yet, or loaded while the group's instance on the borehole is not.
+                    AnnotationGroupDefinitions = loaded == "instances" ? null : new[]
+                    {
+                        new IXTADOR.Shared.Services.BoreholeMetadataService.DataTransferObjects.AnnotationGroupDefinition { _id = "g1", Name = "Lithology" }
+                    },
+                    BoreholeAnnotationStates = { [BoreholeId] = new BoreholeAnnotationState { AnnotationGroupInstanceStates = { ["g1"] = new AnnotationGroupInstanceState() } } },
+                };
+            var store = new MosaicStore(state);
+            ReportPanel(store);
+            var panel = (ReportConfigurationViewModel)Mvx.Resolve<IMvxViewModelLoader>()
+                .LoadViewModel(new MvxViewModelRequest<ReportConfigurationViewModel>(), null);
+            panel.OnResume();
+            var changed = new List<string>();
+            panel.PropertyChanged += (o, e) => changed.Add(e.PropertyName);
+
+            store.Dispatch(new FetchBoreholeReportsSuccess(BoreholeId, new BoreholeReportProductModel { ReportCategories = new List<ReportCategory>
+            {
+                new ReportCategory { Reports = new List<BoreholeReportType> { new BoreholeReportType
+                {
+                    Name = "Weathering",
+                    Intervals = new List<ReportInterval> { new ReportInterval { Interval = 0.5, ReportFileGroups = new List<BoreholeReportModel> { Report(ReportType.Boundary) } } }
+                } } }
+            } }, DateTime.Now));
+            store.PumpUntil(() => panel.AddableItems.Any());
+
+            Assert.Equal("Weathering", Assert.Single(panel.AddableItems).Name);
+            Assert.Contains(panel.AvailableBackgroundReports, x => x.Title == "Weathering");
+            Assert.True(panel.HasBackgroundReports);
+            Assert.Contains(nameof(panel.HasBackgroundReports), changed);
+        }
+
+        /// <summary>
         /// A chip report whose rows are not in depth order shows each row's value over that row's
         /// own interval.
         /// </summary>

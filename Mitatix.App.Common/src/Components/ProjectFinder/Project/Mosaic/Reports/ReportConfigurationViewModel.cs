@@ -859,7 +859,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
         /// <summary>
         /// Syncs AvailableBackgroundReports in place rather than replacing it, so bound views keep
-        /// the same collection. The "None" entry is kept first and is never removed.
+        /// the same collection, and so announces HasBackgroundReports itself. The "None" entry is
+        /// kept first and is never removed.
         /// </summary>
         private void UpdateAddableItemsThatCanBeBackgrounds(IEnumerable<AddableItem> addableReports, ProjectState projectState, AppState state)
         {
@@ -950,6 +951,8 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 if (!backgroundReportOptions.Any(x => x.IsSame(availableBackgroundReport)))
                     AvailableBackgroundReports.Remove(availableBackgroundReport);
             }
+
+            RaisePropertyChanged(() => HasBackgroundReports);
         }
 
         /// <summary>
