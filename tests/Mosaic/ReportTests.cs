@@ -620,5 +620,28 @@ namespace Mitatix.Tests.Mosaic
                 StartTests.Pump(() => presenter.Shown.Last().Key is LoginViewModel);
             }
         });
+
+        /// <summary>
+        /// An imported mineral report opened from the panel whose file cannot be parsed shows the
+        /// parse's error and is no longer loading.
+        /// </summary>
+        [Fact]
+        public void AnImportedReportWhoseFileCannotBeParsedShowsItsError()
+        {
+            var store = new MosaicStore(With(Borehole()).Navigated());
+            var panel = ReportPanel(store);
+            panel.OnResume();
+            var imported = new ImportedReport { Id = "m1", Name = "Minerals", ProjectId = ProjectId, BoreholeId = BoreholeId, Type = ReportType.MultiSeriesSelection };
+            Mvx.Resolve<IMvxFileStore>().EnsureFolderExists("Mitatix/ImportedReports/");
+            // Its second row is cut short.
+            Mvx.Resolve<IMvxFileStore>().WriteFile(imported.Path, "Depth,Kaolin,Illite\n0.25,30,10\n0.75,20\n");
+            var report = (BaseReportViewModel)Mvx.Resolve<IReportViewModelFactory>().GetViewModelForReport(null, imported);
+            report.IsImportedReport = true;
+
+            panel.AddItem(report);
+            store.PumpUntil(() => report.HasError, 5);
+
+            Assert.Equal(("An error occurred while parsing the CSV file.", false), (report.ErrorMessage, report.IsLoading));
+        }
     }
 }

@@ -1825,15 +1825,23 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
 
             if (IsImportedReport)
             {
-                // The imported data set by InitWithData is used when present; otherwise the file
-                // at the report's path is read.
-                DepthReport = await LoadImportedReport();
-                if (!updateDepthsCalled)
+                try
                 {
-                    UpdateDepths();
-                }
+                    // The imported data set by InitWithData is used when present; otherwise the
+                    // file at the report's path is read, and a file that cannot be read shows its
+                    // error.
+                    DepthReport = await LoadImportedReport();
+                    if (!updateDepthsCalled)
+                    {
+                        UpdateDepths();
+                    }
 
-                RaisePropertyChanged(() => DepthReport);
+                    RaisePropertyChanged(() => DepthReport);
+                }
+                catch (Exception ex)
+                {
+                    ErrorMessage = ex.Message;
+                }
             }
             else
             {
