@@ -643,5 +643,30 @@ namespace Mitatix.Tests.Mosaic
 
             Assert.Equal(("An error occurred while parsing the CSV file.", false), (report.ErrorMessage, report.IsLoading));
         }
+
+        /// <summary>
+        /// A report whose model has no interval shows its series over the depths they cover once
+        /// its file is downloaded.
+        /// </summary>
+        [Fact]
+        public void AReportWithoutAnIntervalShowsItsDepths()
+        {
+            var jobs = new RecordingJobManager();
+            var state = With(Borehole()).Navigated();
+            state.Projects.ProjectsById[ProjectId].SelectedWorkspace = WorkspaceDTO.EmptyWorkspace;
+            var store = new MosaicStore(state, new JobSchedulingMiddleware(jobs));
+            var panel = ReportPanel(store, new ReportFiles("Depth,Kaolin\n0.25,30\n0.75,20\n1.25,10\n"));
+            panel.OnResume();
+            var model = Report(ReportType.MultiSeriesSelection);
+            model.Interval = null;
+            var report = (BaseReportViewModel)Open(model);
+
+            panel.AddItem(report);
+            store.Scheduler.Run();
+            ((Job)Assert.Single(jobs.Jobs)).RunActivity(CancellationToken.None).Wait();
+            store.PumpUntil(() => report.DataLoaded);
+
+            Assert.Equal((0.25, 1.25, true, false), (report.StartDepth, report.EndDepth, report.HasResults, report.IsLoading));
+        }
     }
 }

@@ -1888,10 +1888,11 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports
                 return;
             }
             // The model's interval is used only when there are intervals and the model is not an
-            // elevation report; otherwise the first series that has a depth interval supplies it.
+            // elevation report; otherwise, or when the model has no interval, the first series
+            // that has a depth interval supplies it.
             var reportIntervalFromModel = Intervals == null || Model.IntervalIsElevation
                 ? (int?) null
-                : (int) Model.Interval;
+                : (int?) Model.Interval;
 
             var workspaceDepth = AppStateSelectors.GetProject(_store.State, _projectId)?.SelectedWorkspace?.Depth;
             // Only a positive workspace depth counts as a user choice.
