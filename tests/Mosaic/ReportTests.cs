@@ -296,6 +296,24 @@ namespace Mitatix.Tests.Mosaic
         }
 
         /// <summary>
+        /// A boundary report added to the panel before its project's annotations are loaded shows
+        /// its zones.
+        /// </summary>
+        [Fact]
+        public void ABoundaryReportShowsItsZonesBeforeItsProjectsAnnotationsAreLoaded()
+        {
+            var store = WithBoundaryReport(out var config);
+            var panel = new BoreholeItemsContainerViewModel(store.Store, Mvx.Resolve<IMvxViewModelLoader>(), new MvxMessengerHub());
+            panel.OnResume();
+            var report = Mvx.Resolve<IReportViewModelFactory>().BoundaryDataReportViewModel(config, BoreholeId);
+
+            panel.AddItem(report);
+            store.PumpUntil(() => report.Boundaries.Count == 2, 5);
+
+            Assert.Equal(new[] { "Oxide", "Fresh" }, report.Boundaries.Select(x => x.Title));
+        }
+
+        /// <summary>
         /// The project export's boundary export writes the boundaries of its project's boreholes
         /// while a borehole of another project is open.
         /// </summary>

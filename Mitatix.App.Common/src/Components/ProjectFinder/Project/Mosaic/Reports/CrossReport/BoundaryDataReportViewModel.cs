@@ -297,9 +297,9 @@ namespace Mitatix.App.Common.Components.ProjectFinder.Project.Mosaic.Reports.Cro
             IsOnCore = projectState.SelectedWorkspace?.BoundaryLayerConfig?.ProviderId == Config.ProviderId;
             RaisePropertyChanged(() => IsOnCore);
 
-            // The indexer throws if the store holds no annotation state for this project.
-            var metadata = state.AnnotationState.ProjectAnnotationStates[ProjectId];
-            _group = metadata.AnnotationGroupDefinitions.FirstOrDefault(x => x._id == Config.ProviderId);
+            // A project whose annotation state or group definitions are not loaded yet has no group.
+            state.AnnotationState.ProjectAnnotationStates.TryGetValue(ProjectId, out var metadata);
+            _group = metadata?.AnnotationGroupDefinitions?.FirstOrDefault(x => x._id == Config.ProviderId);
             CanAnnotate = _group != null && projectState.PermissionSet?.CanAnnotate == true;
             RaisePropertyChanged(() => CanAnnotate);
             // DidChange is keyed by the provider's change date and the random id made in
