@@ -94,12 +94,13 @@ namespace Mitatix.Tests.Mosaic
         /// <summary>
         /// A mineral or spectral report added to the open panel downloads its file as a job; once
         /// the job is done it shows its series over the depths they cover, is no longer loading,
-        /// and keeps the window the user zooms to.
+        /// and keeps the window the user zooms to; a model without an interval takes its series'.
         /// </summary>
         [Theory]
-        [InlineData(ReportType.MultiSeriesSelection)]
-        [InlineData(ReportType.SingleSeriesSelection)]
-        public void AnAddedReportDownloadsItsFileAndShowsItsDepths(ReportType type)
+        [InlineData(ReportType.MultiSeriesSelection, 0.5)]
+        [InlineData(ReportType.SingleSeriesSelection, 0.5)]
+        [InlineData(ReportType.MultiSeriesSelection, null)]
+        public void AnAddedReportDownloadsItsFileAndShowsItsDepths(ReportType type, double? interval)
         {
             var jobs = new RecordingJobManager();
             var state = With(Borehole()).Navigated();
@@ -107,7 +108,9 @@ namespace Mitatix.Tests.Mosaic
             var store = new MosaicStore(state, new JobSchedulingMiddleware(jobs));
             var panel = ReportPanel(store, new ReportFiles("Depth,Kaolin,Illite\n0.25,30,10\n0.75,20,15\n1.25,10,20\n"));
             panel.OnResume();
-            var report = (BaseReportViewModel)Open(Report(type));
+            var model = Report(type);
+            model.Interval = interval;
+            var report = (BaseReportViewModel)Open(model);
 
             panel.AddItem(report);
             store.Scheduler.Run();
@@ -732,31 +735,6 @@ namespace Mitatix.Tests.Mosaic
             store.PumpUntil(() => report.HasError, 5);
 
             Assert.Equal(("An error occurred while parsing the CSV file.", false), (report.ErrorMessage, report.IsLoading));
-        }
-
-        /// <summary>
-        /// A report whose model has no interval shows its series over the depths they cover once
-        /// its file is downloaded.
-        /// </summary>
-        [Fact]
-        public void AReportWithoutAnIntervalShowsItsDepths()
-        {
-            var jobs = new RecordingJobManager();
-            var state = With(Borehole()).Navigated();
-            state.Projects.ProjectsById[ProjectId].SelectedWorkspace = WorkspaceDTO.EmptyWorkspace;
-            var store = new MosaicStore(state, new JobSchedulingMiddleware(jobs));
-            var panel = ReportPanel(store, new ReportFiles("Depth,Kaolin\n0.25,30\n0.75,20\n1.25,10\n"));
-            panel.OnResume();
-            var model = Report(ReportType.MultiSeriesSelection);
-            model.Interval = null;
-            var report = (BaseReportViewModel)Open(model);
-
-            panel.AddItem(report);
-            store.Scheduler.Run();
-            ((Job)Assert.Single(jobs.Jobs)).RunActivity(CancellationToken.None).Wait();
-            store.PumpUntil(() => report.DataLoaded);
-
-            Assert.Equal((0.25, 1.25, true, false), (report.StartDepth, report.EndDepth, report.HasResults, report.IsLoading));
         }
     }
 }
